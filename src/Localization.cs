@@ -1,0 +1,223 @@
+using System;
+using UnityEngine;
+
+public static class Localization
+{
+	/// <summary>
+	/// Only the first call loads anything; later calls return at once, even with a different asset.
+	/// </summary>
+	public static void LoadLocalizationTerms(Asset asset)
+	{
+		if (Localization.m_loaded)
+		{
+			return;
+		}
+		// The flag is set before reading, so if a read throws, later calls still return without
+		// retrying.
+		Localization.m_loaded = true;
+		// Terms come out of the asset in this fixed sequence, so reordering these lines or the
+		// asset shifts every term after it.
+		Localization.RUSSIAN = asset.ReadTerm();
+		Localization.RUSSIAN_ACCENTED = asset.ReadTerm();
+		Localization.SPANISH = asset.ReadTerm();
+		Localization.SPANISH_ACCENTED = asset.ReadTerm();
+		Localization.FRENCH = asset.ReadTerm();
+		Localization.FRENCH_ACCENTED = asset.ReadTerm();
+		Localization.GERMAN = asset.ReadTerm();
+		Localization.GERMAN_ACCENTED = asset.ReadTerm();
+		Localization.LATIN = asset.ReadTerm();
+		Localization.LATIN_ACCENTED = asset.ReadTerm();
+		Localization.CYRILLIC = asset.ReadTerm();
+		Localization.CYRILLIC_ACCENTED = asset.ReadTerm();
+		Localization.CJK = asset.ReadTerm();
+		Localization.CJK_ACCENTED = asset.ReadTerm();
+		Localization.A11Y_OFF = asset.ReadTerm();
+		Localization.IS_FLICKER = asset.ReadTerm();
+		Localization.IS_NO_CHOICES = asset.ReadTerm();
+		Localization.IS_FLICKER_COMPLETE = asset.ReadTerm();
+		Localization.HONG_KONG = asset.ReadTerm();
+		Localization.CHINA = asset.ReadTerm();
+		Localization.TAIWAN = asset.ReadTerm();
+		Localization.FRENCH_CANADA = asset.ReadTerm();
+		Localization.IS_POPUP = asset.ReadTerm();
+		Localization.IS_HUD = asset.ReadTerm();
+		Localization.IS_DIALOGUE = asset.ReadTerm();
+		Localization.HINDUSTANI = asset.ReadTerm();
+		Localization.HINDUSTANI_ACCENTED = asset.ReadTerm();
+		Localization.BENGALI = asset.ReadTerm();
+		Localization.BENGALI_ACCENTED = asset.ReadTerm();
+		Localization.TERM_29 = asset.ReadTerm();
+		Localization.TERM_30 = asset.ReadTerm();
+		Localization.TERM_31 = asset.ReadTerm();
+		Localization.TERM_32 = asset.ReadTerm();
+		Localization.TERM_33 = asset.ReadTerm();
+		Localization.TERM_34 = asset.ReadTerm();
+		Localization.TERM_35 = asset.ReadTerm();
+		Localization.TERM_36 = asset.ReadTerm();
+		// One slot per locale, indexed the same as m_locales and m_localesAlphabet.
+		Localization.SUBTITLE_SPEED_SLOW_WPS = new float[Globals.instance.m_locales.Length];
+		Localization.SUBTITLE_SPEED_FAST_WPS = new float[Globals.instance.m_locales.Length];
+		for (int i = 0; i < Globals.instance.m_locales.Length; i++)
+		{
+			// Default rates for any locale that the alphabet and name checks below do not match.
+			Localization.SUBTITLE_SPEED_SLOW_WPS[i] = 0.44f;
+			Localization.SUBTITLE_SPEED_FAST_WPS[i] = 0.4f;
+			switch (Globals.instance.m_localesAlphabet[i])
+			{
+			case Localization.ALPHABET.LATIN:
+			{
+				// Latin locales are told apart by lowercased name; only french and german get
+				// their own rates.
+				string text = Globals.instance.m_locales[i].ToLower();
+				if (text == "french")
+				{
+					Localization.SUBTITLE_SPEED_SLOW_WPS[i] = 0.42f;
+					Localization.SUBTITLE_SPEED_FAST_WPS[i] = 0.38f;
+				}
+				else if (text == "german")
+				{
+					Localization.SUBTITLE_SPEED_SLOW_WPS[i] = 0.46f;
+					Localization.SUBTITLE_SPEED_FAST_WPS[i] = 0.42f;
+				}
+				break;
+			}
+			case Localization.ALPHABET.CYRILLIC:
+				Localization.SUBTITLE_SPEED_SLOW_WPS[i] = 0.5f;
+				Localization.SUBTITLE_SPEED_FAST_WPS[i] = 0.46f;
+				break;
+			case Localization.ALPHABET.CJK:
+				Localization.SUBTITLE_SPEED_SLOW_WPS[i] = 0.42f;
+				Localization.SUBTITLE_SPEED_FAST_WPS[i] = 0.38f;
+				break;
+			}
+		}
+	}
+
+	/// <summary>
+	/// Subtitle display time is word count times a per-locale rate. Ten words at the default slow
+	/// rate give 4.4; three words at the default fast rate give 1.2, which is raised to 2.
+	/// </summary>
+	public static float GetChatSpeedAmount(int wordCount)
+	{
+		float num = 0f;
+		SUBTITLE chatSpeedOption = Globals.instance.m_subtitleSpeed;
+		switch (chatSpeedOption)
+		{
+		case SUBTITLE.SLOW:
+			// Needs LoadLocalizationTerms to have run first, since these arrays are created there
+			// and indexed by the current locale.
+			num = (float)wordCount * Localization.SUBTITLE_SPEED_SLOW_WPS[Globals.instance.m_locale];
+			break;
+		case SUBTITLE.FAST:
+			num = (float)wordCount * Localization.SUBTITLE_SPEED_FAST_WPS[Globals.instance.m_locale];
+			break;
+		case SUBTITLE.MANUAL:
+			num = 0f;
+			break;
+		case SUBTITLE.NONE:
+			num = 0.5f;
+			break;
+		}
+		// Every mode except MANUAL has a floor of 2, so NONE's 0.5 and an unmatched option's 0
+		// both end up as 2.
+		if (chatSpeedOption != SUBTITLE.MANUAL && num < 2f)
+		{
+			num = 2f;
+		}
+		// MANUAL returns -1 rather than a duration.
+		if (chatSpeedOption == SUBTITLE.MANUAL)
+		{
+			num = -1f;
+		}
+		return num;
+	}
+
+	public static Localization.ALPHABET[] LOCALES_ALPHABET;
+
+	private static bool m_loaded = false;
+
+	public static Term RUSSIAN;
+
+	public static Term RUSSIAN_ACCENTED;
+
+	public static Term SPANISH;
+
+	public static Term SPANISH_ACCENTED;
+
+	public static Term FRENCH;
+
+	public static Term FRENCH_ACCENTED;
+
+	public static Term GERMAN;
+
+	public static Term GERMAN_ACCENTED;
+
+	public static Term LATIN;
+
+	public static Term LATIN_ACCENTED;
+
+	public static Term CYRILLIC;
+
+	public static Term CYRILLIC_ACCENTED;
+
+	public static Term CJK;
+
+	public static Term CJK_ACCENTED;
+
+	public static Term A11Y_OFF;
+
+	public static Term IS_FLICKER;
+
+	public static Term IS_NO_CHOICES;
+
+	public static Term IS_FLICKER_COMPLETE;
+
+	public static Term HONG_KONG;
+
+	public static Term CHINA;
+
+	public static Term TAIWAN;
+
+	public static Term FRENCH_CANADA;
+
+	public static Term IS_POPUP;
+
+	public static Term IS_HUD;
+
+	public static Term IS_DIALOGUE;
+
+	public static Term HINDUSTANI;
+
+	public static Term HINDUSTANI_ACCENTED;
+
+	public static Term BENGALI;
+
+	public static Term BENGALI_ACCENTED;
+
+	public static Term TERM_29;
+
+	public static Term TERM_30;
+
+	public static Term TERM_31;
+
+	public static Term TERM_32;
+
+	public static Term TERM_33;
+
+	public static Term TERM_34;
+
+	public static Term TERM_35;
+
+	public static Term TERM_36;
+
+	public static float[] SUBTITLE_SPEED_SLOW_WPS;
+
+	public static float[] SUBTITLE_SPEED_FAST_WPS;
+
+	public enum ALPHABET
+	{
+		LATIN,
+		CYRILLIC,
+		CJK
+	}
+}

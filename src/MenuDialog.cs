@@ -1,0 +1,454 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// The dialog is open while m_dialog is set. It walks a tree of Sentence nodes, switching between a
+/// sayer speaking a line and a list of player choices.
+/// </summary>
+public class MenuDialog : Menu
+{
+	public override void Update()
+	{
+		if (this.IsOpen())
+		{
+			if (this.m_isPlayerChoicesActive)
+			{
+				int num = -1;
+				for (int i = 0; i < this.m_listChoiceRect.Count; i++)
+				{
+					if (this.m_listChoiceRect[i].m_rectangle.Contains(Globals.instance.m_mousePosX, Globals.instance.m_mousePosY))
+					{
+						num = i;
+						break;
+					}
+				}
+				int num2 = 0;
+				if (num != -1)
+				{
+					num2 = this.m_listChoiceRect[num].m_size.x;
+				}
+				// A hover change restarts the scroll. Only a choice wider than the camera width
+				// minus the 20 px margin gets a scroll index.
+				if (num != this.m_fxIndex)
+				{
+					this.m_fxTimer = 0f;
+					this.m_fxIndex = ((num2 <= Globals.instance.m_camRect.width - 20) ? -1 : num);
+				}
+				if (this.m_fxIndex != -1)
+				{
+					// Scroll speed scales with the font's line height relative to the screen
+					// height.
+					float num3 = Globals.instance.GetFont().m_scale * Globals.instance.GetFont().GetLineHeight() / Globals.instance.m_camRect.height * 2000f;
+					this.m_fxTimer += Globals.instance.m_deltaTime * num3;
+					// The scroll stops once the text's right end reaches the margin. For example,
+					// text 1000 wide on an 800-wide camera stops at 220.
+					float num4 = (float)(num2 - (Globals.instance.m_camRect.width - 20));
+					if (this.m_fxTimer > num4)
+					{
+						this.m_fxTimer = num4;
+					}
+				}
+			}
+			else if (this.m_sayerGao != null && !this.m_sayerGao.Update())
+			{
+				this.Next(null, false, false);
+				this.m_fxIndex = -1;
+			}
+		}
+		base.Update();
+	}
+
+	public void Exit()
+	{
+		this.Quit();
+		// Next compares this counter before and after a sentence callback to detect that Exit was
+		// called during it.
+		this.m_doneWithRopper = 0;
+	}
+
+	public void Quit()
+	{
+		if (!this.IsOpen())
+		{
+			return;
+		}
+		if (this.m_sayerGao != null)
+		{
+			this.m_sayerGao.Quit();
+		}
+		this.m_dialog.m_onCloseFunc.Invoke();
+		this.m_dialog = null;
+		this.m_sayerGao = null;
+		this.m_sentence = null;
+		this.m_isPlayerChoicesActive = false;
+		this.m_isNoChoices = false;
+		this.m_fxIndex = -1;
+		this.m_fxTimer = 0f;
+		this.m_idleTimer = 0f;
+		this.m_sayerId = 0;
+		Scene activeScene = Globals.instance.GetActiveScene();
+		if (activeScene != null)
+		{
+			activeScene.OnDialogueClose();
+		}
+	}
+
+	public bool IsOpen()
+	{
+		return this.m_dialog != null;
+	}
+
+	/// <summary>
+	/// A non-null sentence is an explicit target. byUser means a chosen line to speak directly.
+	/// init skips the end-of-line handling of the current m_sentence.
+	/// </summary>
+	public void Next(Sentence sentence, bool byUser, bool init)
+	{
+		if (!this.IsOpen())
+		{
+			return;
+		}
+		this.m_idleTimer = Globals.instance.m_realTime;
+		if (!init)
+		{
+			this.m_sentence.m_visited = true;
+			if (this.m_sentence.m_endTimelineKeys != null)
+			{
+				for (int i = 0; i < this.m_sentence.m_endTimelineKeys.Length; i++)
+				{
+					this.m_sentence.m_dialog.EvaluateAt(this.m_sentence.m_endTimelineKeys[i]);
+				}
+			}
+		}
+		if (!init && this.m_sentence.m_onNextFunc != null)
+		{
+			// If the callback closes the dialog or calls Exit, this call stops here.
+			int doneWithRopper = this.m_doneWithRopper;
+			this.m_sentence.m_onNextFunc.Invoke();
+			if (!this.IsOpen() || doneWithRopper != this.m_doneWithRopper)
+			{
+				return;
+			}
+		}
+		// A triggered line marks itself and every player-choice ancestor unavailable, so they are
+		// not offered again.
+		if (!init && this.m_sentence.m_isTriggered)
+		{
+			for (Sentence sentence2 = this.m_sentence; sentence2 != null; sentence2 = sentence2.m_parent)
+			{
+				if (sentence2.m_isPlayerChoice)
+				{
+					sentence2.m_isAvailable = false;
+				}
+			}
+		}
+		if (!init && this.m_sentence.m_isQuit)
+		{
+			this.Quit();
+			return;
+		}
+		// A jump overrides the passed target: -1 goes back to the avatar sentence, and any other
+		// nonzero value goes to that index.
+		if (!init && this.m_sentence.m_jumpIndex != 0)
+		{
+			if (this.m_sentence.m_jumpIndex == -1)
+			{
+				sentence = this.m_dialog.m_avatarSentence;
+			}
+			else
+			{
+				sentence = this.m_dialog.GetSentenceAtIndex(this.m_sentence.m_jumpIndex);
+			}
+		}
+		// A triggered line without a jump returns to the avatar sentence and is spoken as if
+		// chosen.
+		if (!init && this.m_sentence.m_isTriggered && this.m_sentence.m_jumpIndex == 0)
+		{
+			sentence = this.m_dialog.m_avatarSentence;
+			byUser = true;
+		}
+		// These keep the prior line and the requested target, so a step that goes nowhere can be
+		// caught below.
+		Sentence sentence3 = this.m_sentence;
+		Sentence sentence4 = sentence;
+		// The default next line is the first child, or else the next ancestor with children. A
+		// choice whose parent has no available children also moves on that way.
+		if (sentence == null && this.m_sentence.m_children != null)
+		{
+			sentence = this.m_sentence.m_children[0];
+		}
+		if (sentence == null)
+		{
+			sentence = this.m_sentence.GetNextParentWithChildren();
+		}
+		else if (sentence.m_isPlayerChoice && sentence.m_parent.GetNumOfChildrenAvailable() == 0)
+		{
+			sentence = sentence.GetNextParentWithChildren();
+		}
+		if (sentence == null)
+		{
+			this.Quit();
+			return;
+		}
+		this.m_sentence = sentence;
+		this.m_isNoChoices = ((this.m_sentence != null) ? this.m_sentence.m_isNoChoices : false);
+		this.m_sayerGao = this.m_sentence.GetSayer();
+		if (this.m_sayerGao == null)
+		{
+			this.Quit();
+			return;
+		}
+		if (byUser)
+		{
+			if (this.m_sentence.m_isPlayerChoice && !this.m_sentence.m_neverHide)
+			{
+				this.m_sentence.Hide();
+			}
+			this.m_isPlayerChoicesActive = false;
+			if (!this.m_sentence.m_doNotSay)
+			{
+				this.m_sayerId = this.m_sayerGao.Say(this.m_sentence, this.m_sayerId);
+				return;
+			}
+			this.Next(null, false, false);
+			return;
+		}
+		else
+		{
+			// The current choice is used up, so the siblings are scanned. An empty-text choice
+			// rolls forward to the next sibling, and an available non-choice sibling becomes the
+			// line.
+			if (this.m_sentence.m_isPlayerChoice && !this.m_sentence.m_isAvailable && this.m_sentence.m_parent != null)
+			{
+				for (int j = 0; j < this.m_sentence.m_parent.m_children.Length; j++)
+				{
+					Sentence sentence5 = this.m_sentence.m_parent.m_children[j];
+					if (sentence5.m_isPlayerChoice)
+					{
+						if (sentence5.m_isAvailable)
+						{
+							break;
+						}
+						if (sentence5.m_choiceText.GetText().Length == 0)
+						{
+							if (j + 1 == this.m_sentence.m_parent.m_children.Length)
+							{
+								this.Quit();
+								return;
+							}
+							this.m_sentence = this.m_sentence.m_parent.m_children[j + 1];
+							this.m_sayerGao = this.m_sentence.GetSayer();
+							if (this.m_sayerGao == null)
+							{
+								this.Quit();
+								return;
+							}
+						}
+					}
+					else if (sentence5.m_isAvailable)
+					{
+						if (sentence5.m_quitsDialog)
+						{
+							this.Quit();
+							return;
+						}
+						this.m_sentence = sentence5;
+						this.m_sayerGao = this.m_sentence.GetSayer();
+						if (this.m_sayerGao == null)
+						{
+							this.Quit();
+							return;
+						}
+						break;
+					}
+				}
+			}
+			if (!this.m_sentence.m_isPlayerChoice)
+			{
+				// No explicit target and no movement means the dialog has run out.
+				if (sentence4 == null && this.m_sentence == sentence3)
+				{
+					this.Quit();
+					return;
+				}
+				// A line with no parent is spoken through the byUser path.
+				if (this.m_sentence.m_parent == null)
+				{
+					this.Next(this.m_sentence, true, false);
+					return;
+				}
+				this.m_isPlayerChoicesActive = false;
+				this.m_sayerId = this.m_sayerGao.Say(this.m_sentence, this.m_sayerId);
+				return;
+			}
+			else
+			{
+				// A choice with empty text is auto-selected rather than shown.
+				if (this.m_sentence.m_choiceText.GetText().Length == 0)
+				{
+					this.Next(this.m_sentence, true, false);
+					return;
+				}
+				this.m_isPlayerChoicesActive = true;
+				// While choices show, m_sentence is their parent, and ChoiceRectangle.m_parentId
+				// indexes its children.
+				this.m_sentence = this.m_sentence.m_parent;
+				this.CreatePlayerChoiceRectangles();
+				return;
+			}
+		}
+	}
+
+	/// <summary>
+	/// Builds the rectangles bottom-up from 20 px above the camera bottom, each stacked on the
+	/// previous. Inserting at 0 leaves the list ordered top to bottom.
+	/// </summary>
+	public void CreatePlayerChoiceRectangles()
+	{
+		this.m_listChoiceRect = new List<ChoiceRectangle>();
+		if (!this.m_isPlayerChoicesActive)
+		{
+			return;
+		}
+		int num = Globals.instance.m_camRect.Bottom() - 20;
+		for (int i = this.m_sentence.m_children.Length - 1; i >= 0; i--)
+		{
+			if (this.m_sentence.m_children[i].m_isAvailable && this.m_sentence.m_children[i].m_isPlayerChoice)
+			{
+				bool growUpward = this.m_sentence.m_children[i].m_growUpward;
+				string[] choices = this.m_sentence.m_children[i].m_choiceText.GetChoices();
+				for (int j = choices.Length - 1; j >= 0; j--)
+				{
+					// For growUpward, only one random alternative is shown and the loop ends after
+					// it.
+					if (growUpward)
+					{
+						j = Globals.GetRandom(choices.Length);
+					}
+					ChoiceRectangle choiceRectangle = new ChoiceRectangle();
+					choiceRectangle.m_parentId = i;
+					choiceRectangle.m_id = j;
+					choiceRectangle.m_text = choices[j];
+					choiceRectangle.m_size = Globals.instance.GetFont().GetTextSize(choiceRectangle.m_text);
+					choiceRectangle.m_rectangle.width = choiceRectangle.m_size.x;
+					choiceRectangle.m_rectangle.height = choiceRectangle.m_size.y;
+					choiceRectangle.m_rectangle.x = 20;
+					choiceRectangle.m_rectangle.y = num - choiceRectangle.m_rectangle.height;
+					this.m_listChoiceRect.Insert(0, choiceRectangle);
+					num = choiceRectangle.m_rectangle.y;
+					if (growUpward)
+					{
+						break;
+					}
+				}
+			}
+		}
+	}
+
+	public void OnClick(int x, int y)
+	{
+		float num = 0.5f;
+		// A click within 0.5 s of the last advance does nothing.
+		if (this.IsOpen() && Globals.instance.m_realTime - this.m_idleTimer > num)
+		{
+			if (this.m_isPlayerChoicesActive)
+			{
+				bool flag = true;
+				for (int i = 0; i < this.m_listChoiceRect.Count; i++)
+				{
+					if (this.m_listChoiceRect[i].m_rectangle.Contains(x, y))
+					{
+						flag = false;
+						// The clicked alternative's index becomes the id passed on to Say.
+						this.m_sayerId = this.m_listChoiceRect[i].m_id;
+						this.Next(this.m_sentence.m_children[this.m_listChoiceRect[i].m_parentId], true, false);
+						this.m_fxIndex = -1;
+						break;
+					}
+				}
+				// Missed clicks are ignored in no-choices mode, and quit when the list is empty.
+				// With safe-area padding, only the last HUD button inside the top pad quits;
+				// otherwise any missed click quits.
+				if (flag)
+				{
+					if (this.m_isNoChoices)
+					{
+						return;
+					}
+					if (this.m_listChoiceRect.Count == 0)
+					{
+						this.Quit();
+						return;
+					}
+					if (Globals.instance.m_hasSafeAreaPadding)
+					{
+						if (y < Globals.instance.m_hudTopPad && Globals.instance.m_hudButtonRect[Globals.instance.m_hudButtonRect.Length - 1].Contains(x, y))
+						{
+							this.Quit();
+							return;
+						}
+					}
+					else
+					{
+						this.Quit();
+						return;
+					}
+				}
+			}
+			else if (this.m_sayerGao != null)
+			{
+				this.m_sayerGao.OnClick();
+				this.m_fxIndex = -1;
+			}
+		}
+	}
+
+	public override void Draw()
+	{
+		if (this.IsOpen() && this.m_isPlayerChoicesActive)
+		{
+			// The black backdrop starts 8 px above the top choice; with no choices it covers the
+			// whole screen.
+			int num = (this.m_listChoiceRect.Count == 0) ? 0 : (this.m_listChoiceRect[0].m_rectangle.y - 8);
+			Globals.graphics.DrawTexture(Globals.instance.m_textures.m_black, new Rectangle(0, num, Globals.instance.m_camRect.width, Globals.instance.m_camRect.height - num), 1f);
+			for (int i = 0; i < this.m_listChoiceRect.Count; i++)
+			{
+				if (this.m_sentence.m_children[this.m_listChoiceRect[i].m_parentId].m_isAvailable && this.m_sentence.m_children[this.m_listChoiceRect[i].m_parentId].m_isPlayerChoice)
+				{
+					Color colWrite = this.m_listChoiceRect[i].m_rectangle.Contains(Globals.instance.m_mousePosX, Globals.instance.m_mousePosY) ? Globals.instance.m_col2 : Globals.instance.m_col1;
+					// Only the hovered overlong choice is shifted left by the scroll amount.
+					int num2 = (i == this.m_fxIndex) ? ((int)this.m_fxTimer) : 0;
+					Globals.instance.GetFont().DrawText(this.m_listChoiceRect[i].m_text, this.m_listChoiceRect[i].m_rectangle.x - num2, this.m_listChoiceRect[i].m_rectangle.y, colWrite, false);
+				}
+			}
+		}
+		base.Draw();
+	}
+
+	private const int TEXT_OFFSET_X = 20;
+
+	private const int TEXT_OFFSET_Y = 20;
+
+	public int m_doneWithRopper;
+
+	public Dialog m_dialog;
+
+	public SceneObj m_sayerGao;
+
+	public Sentence m_sentence;
+
+	public bool m_isPlayerChoicesActive;
+
+	public bool m_isNoChoices;
+
+	public int m_fxIndex;
+
+	public float m_fxTimer;
+
+	public float m_idleTimer;
+
+	public int m_sayerId;
+
+	public List<ChoiceRectangle> m_listChoiceRect;
+}

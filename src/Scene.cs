@@ -1,0 +1,1540 @@
+using UnityEngine;
+using System;
+using System.Collections.Generic;
+
+public class Scene
+{
+	public string m_uid;
+	public bool m_noSave;
+	public string m_music;
+	public BackgroundSprite m_back;
+	public bool m_backVisible;
+	public bool[] m_farVisibles = new bool[2];
+	public bool[] m_maskVisibles = new bool[4];
+	public BackgroundSprite[] m_masks = new BackgroundSprite[4];
+	public BackgroundSprite[] m_farBacks = new BackgroundSprite[2];
+	public Effect m_postFx;
+	public Effect[] m_maskFxs = new Effect[4];
+	public Effect m_backFx;
+	public Effect[] m_farFxs = new Effect[2];
+	public SceneObj m_globalObj;
+	public SceneObj[] m_objects;
+	public SceneLabel[] m_labels;
+	public SceneDoor[] m_doors;
+	public UserEvent[] m_userEvents;
+	public bool m_beforeExit;
+	public Goal[] m_goals;
+	public int m_width;
+	public int m_height;
+	public int m_gridWidth;
+	public int m_gridHeight;
+	public Rectangle m_rcAll;
+	public Rectangle m_rect;
+	public float[] m_maskSpeeds = new float[4];
+	public float[] m_farSpeeds = new float[2];
+	public float m_zoom;
+	public float m_targetZoom;
+	public int m_zoomOffsetX;
+	public int m_zoomOffsetY;
+	public Rectangle m_rcZoom;
+	public bool m_hasScrolling;
+	public int m_scroll;
+	public int m_cameraMode = -1;
+	public float m_scrollProgress;
+	public int m_scrollFrom;
+	public int m_scrollTo;
+	public bool m_isTraveling;
+	public int m_travelScrollFrom;
+	public int m_travelScrollTo;
+	public float m_travelZoomFrom;
+	public float m_travelZoomTo;
+	public string m_travelGoal = string.Empty;
+	public float m_travelDuration;
+	public float m_travelElapsed;
+	public SceneObj m_focusObj;
+	public int m_fieldColumn = -1;
+	public int m_fieldSize;
+	public SceneObj[] m_sortedObjects;
+	public SceneObj[] m_underMaskObjects;
+	public SceneObj[] m_overlayObjects;
+	public List<Delay> m_delays = new List<Delay>();
+	public Effect m_currentPostFx;
+	public Effect[] m_currentMaskFxs = new Effect[4];
+	public Effect m_currentBackFx;
+	public Effect[] m_currentFarFxs = new Effect[2];
+	public float[] m_maskFadeDirs = new float[4];
+	public float[] m_maskFadeTimes = new float[4];
+	public float[] m_maskFadeDurations = new float[4];
+	public float[] m_maskAlphas = new float[4];
+	public Dictionary<string, SceneObj> m_objectsByUid;
+	public Dictionary<Obj, SceneObj> m_objectsByObj;
+	public Dictionary<int, SceneObj> m_objectsById;
+	public Dictionary<string, SceneDoor> m_doorsByName;
+	public Dictionary<int, SceneDoor> m_doorsById;
+	public Dictionary<string, SceneLabel> m_labelsByName;
+	public Dictionary<int, SceneLabel> m_labelsById;
+	public Dictionary<string, Goal> m_goalsByName;
+
+	public void Initialize()
+	{
+		// A room narrower than the screen is centred: a 600-wide room on an 800-wide screen gets x
+		// = 100. A wider room starts at 0 and scrolls.
+		m_rect.x = m_width >= G._132._173.width ? 0 : (G._132._173.width - m_width) / 2;
+		m_rect.y = 0;
+		m_rect.width = m_width;
+		m_rect.height = m_height;
+		
+		// m_rcAll keeps the full room size; m_rect is then clipped to the screen width.
+		m_rcAll = m_rect;
+		if( m_rect.width > G._132._173.width )
+		{
+			m_rect.width = G._132._173.width;
+			m_hasScrolling = true;
+		}
+		else
+		{
+			m_hasScrolling = false;
+		}
+		
+		m_scroll = 0;
+		m_cameraMode = 0;
+		m_isTraveling = false;
+	}
+	
+	public void Reset()
+	{
+		Close();
+		
+		m_currentPostFx = m_postFx;
+		
+		// Each of the four mask slots may be empty; effects and fade state are still reset for
+		// every slot.
+		for( int i = 0; i < 4; i++ ){
+			if( m_masks[i] != null ){
+				m_masks[i].__548( m_maskVisibles[i] );
+			}
+			m_currentMaskFxs[i] = m_maskFxs[i];
+			m_maskFadeDirs[i] = 0f;
+			m_maskAlphas[i] = 1f;
+		}
+		
+		m_back.__548( m_backVisible );
+		m_currentBackFx = m_backFx;
+		
+		for( int j = 0; j < 2; j++ ){
+			if( m_farBacks[j] != null ){
+				m_farBacks[j].__548( m_farVisibles[j] );
+			}
+			m_currentFarFxs[j] = m_farFxs[j];
+		}
+		
+		for( int k = 0; k < m_labels.Length; k++ ){
+			m_labels[k].__31();
+		}
+		
+		for( int l = 0; l < m_doors.Length; l++ ){
+			m_doors[l].__31();
+		}
+		
+		for( int m = 0; m < m_objects.Length; m++ ){
+			m_objects[m].__31();
+		}
+		
+		m_globalObj.__31();
+	}
+	
+	public void Save( JsonObj json )
+	{
+		if( m_noSave ){
+			return;
+		}
+		
+		json.__229( "uid", m_uid );
+		// An empty string means no effect. Load and LoadJson pass the stored name back through the
+		// same lookup.
+		json.__229( "postfx", ( m_currentPostFx == null ) ? string.Empty : m_currentPostFx._1 );
+		
+		JsonArray masks = json.__237( "masks" );
+		// Always writes exactly four masks and two far backgrounds, even for empty slots, because
+		// LoadJson ignores these arrays unless their counts are 4 and 2.
+		for( int i = 0; i < 4; i++ ){
+			JsonObj mask = masks.__236();
+			mask.__232( "visible", ( m_masks[i] == null ) ? false : m_masks[i].__549() );
+			mask.__229( "fx", ( m_currentMaskFxs[i] == null ) ? string.Empty : m_currentMaskFxs[i]._1 );
+		}
+		
+		JsonObj back = json.__236( "back" );
+		back.__232( "visible", m_back.__549() );
+		back.__229( "fx", ( m_currentBackFx == null ) ? string.Empty : m_currentBackFx._1 );
+		
+		JsonArray farbacks = json.__237( "farbacks" );
+		for( int j = 0; j < 2; j++ ){
+			JsonObj farback = farbacks.__236();
+			farback.__232( "visible", ( m_farBacks[j] == null ) ? false : m_farBacks[j].__549() );
+			farback.__229( "fx", ( m_currentFarFxs[j] == null ) ? string.Empty : m_currentFarFxs[j]._1 );
+		}
+		
+		JsonArray labels = json.__237( "labels" );
+		for( int k = 0; k < m_labels.Length; k++ ){
+			JsonObj label = labels.__236();
+			label.__230( "id", m_labels[k]._35 );
+			label.__230( "sub", m_labels[k]._394.m_sub );
+		}
+		
+		JsonArray doors = json.__237( "doors" );
+		for( int l = 0; l < m_doors.Length; l++ ){
+			JsonObj door = doors.__236();
+			door.__230( "id", m_doors[l]._35 );
+			door.__230( "sub", m_doors[l]._394.m_sub );
+		}
+		
+		JsonArray objects = json.__237( "objects" );
+		for( int m = 0; m < m_objects.Length; m++ ){
+			JsonObj obj = objects.__236();
+			m_objects[m].__32( obj );
+		}
+	}
+	
+	public void Load( Asset asset )
+	{
+		if( m_noSave ){
+			return;
+		}
+		
+		// The fields must be read in exactly this order: post effect, then four masks (visible,
+		// fx), the back, two far backs, then label and door subs, then objects. The order and
+		// counts must match what was written.
+		m_currentPostFx = G._132.__170( asset.__13() );
+		for( int i = 0; i < 4; i++ ){
+			if( m_masks[i] != null ){
+				m_masks[i].__548( asset.__8() );
+			}
+			else {
+				// The visibility value is still read for an empty slot so the stream stays
+				// aligned.
+				asset.__8();
+			}
+			m_currentMaskFxs[i] = G._132.__170( asset.__13() );
+		}
+		
+		m_back.__548( asset.__8() );
+		m_currentBackFx = G._132.__170( asset.__13() );
+		for( int j = 0; j < 2; j++ ){
+			if( m_farBacks[j] != null ){
+				m_farBacks[j].__548( asset.__8() );
+			}
+			else {
+				asset.__8();
+			}
+			m_currentFarFxs[j] = G._132.__170( asset.__13() );
+		}
+		
+		// Labels and doors are read by position, so the saved data must come from the same room
+		// with the same number and order of labels and doors.
+		for( int k = 0; k < m_labels.Length; k++ ){
+			m_labels[k]._394.m_sub = asset.__10();
+		}
+		
+		for( int l = 0; l < m_doors.Length; l++ ){
+			m_doors[l]._394.m_sub = asset.__10();
+		}
+		
+		for( int m = 0; m < m_objects.Length; m++ ){
+			m_objects[m].__33( asset );
+		}
+	}
+	
+	public void LoadJson( JsonObj json )
+	{
+		if( m_noSave ){
+			return;
+		}
+		
+		m_currentPostFx = G._132.__170( json.__243( "postfx" ) );
+		
+		JsonArray masks = json.__241( "masks", false );
+		// Mask data is applied only when all four entries are present; any other count leaves the
+		// masks as they were.
+		if( masks != null && masks.__38() == 4 ){
+			for( int i = 0; i < 4; i++ ){
+				JsonObj mask = masks.__240( i );
+				if( m_masks[i] != null && mask != null ){
+					m_masks[i].__548( mask.__252( "visible" ) );
+				}
+				m_currentMaskFxs[i] = G._132.__170( mask.__243( "fx" ) );
+			}
+		}
+		
+		JsonObj back = json.__240( "back", false );
+		if( back != null ){
+			m_back.__548( back.__252( "visible" ) );
+			m_currentBackFx = G._132.__170( back.__243( "fx" ) );
+		}
+		
+		JsonArray farbacks = json.__241( "farbacks", false );
+		if( farbacks != null && farbacks.__38() == 2 ){
+			for( int j = 0; j < 2; j++ ){
+				JsonObj farback = farbacks.__240( j );
+				if( m_farBacks[j] != null && farback != null ){
+					m_farBacks[j].__548( farback.__252( "visible" ) );
+				}
+				m_currentFarFxs[j] = G._132.__170( farback.__243( "fx" ) );
+			}
+		}
+		
+		JsonArray labels = json.__241( "labels", false );
+		if( labels != null ){
+			for( int k = 0; k < labels.__38(); k++ ){
+				JsonObj label = labels.__240( k );
+				if( label != null ){
+					// Labels, doors and objects are matched by id rather than position, so unknown
+					// ids are skipped and missing ones keep their reset state.
+					SceneLabel lb = GetLabel( label.__245( "id" ) );
+					if( lb != null ){
+						lb._394.m_sub = label.__245( "sub" );
+					}
+				}
+			}
+		}
+		
+		JsonArray doors = json.__241( "doors", false );
+		if( doors != null ){
+			for( int l = 0; l < doors.__38(); l++ ){
+				JsonObj door = doors.__240( l );
+				if( door != null ){
+					SceneDoor dr = GetDoor( door.__245( "id" ) );
+					if( dr != null ){
+						dr._394.m_sub = door.__245( "sub" );
+					}
+				}
+			}
+		}
+		
+		JsonArray objects = json.__241( "objects", false );
+		if( objects != null ){
+			for( int m = 0; m < objects.__38(); m++ ){
+				JsonObj obj = objects.__240( m );
+				if( obj != null ){
+					SceneObj so = GetObject( obj.__245( "id" ) );
+					if( so != null ){
+						so.__34( obj );
+					}
+				}
+			}
+		}
+	}
+	
+	public void Open()
+	{
+		// If the asset cannot be opened, the room opens with nothing loaded and the camera state
+		// below is not reset.
+		Asset asset = G.__75( G._100 );
+		if( asset == null ){
+			return;
+		}
+		
+		if( m_music != string.Empty ){
+			G._132._287._297 = m_music;
+			G._132._287.__26( 1f );
+			G._132._291 = G._132._287;
+		}
+		
+		if( m_currentPostFx != null ){
+			m_currentPostFx.__55();
+		}
+		for( int i = 0; i < 4; i++ ){
+			if( m_currentMaskFxs[i] != null ){
+				m_currentMaskFxs[i].__55();
+			}
+		}
+		if( m_currentBackFx != null ){
+			m_currentBackFx.__55();
+		}
+		for( int j = 0; j < 2; j++ ){
+			if( m_currentFarFxs[j] != null ){
+				m_currentFarFxs[j].__55();
+			}
+		}
+		
+		m_back.__55( asset );
+		for( int k = 0; k < 4; k++ ){
+			if( m_masks[k] != null ){
+				m_masks[k].__55( asset );
+			}
+		}
+		for( int l = 0; l < 2; l++ ){
+			if( m_farBacks[l] != null ){
+				m_farBacks[l].__55( asset );
+			}
+		}
+		
+		for( int m = 0; m < m_objects.Length; m++ ){
+			m_objects[m].__55( asset );
+		}
+		
+		m_globalObj.__55( asset );
+		
+		// Objects whose state _563 is -1 are reported to G._132.__181 with the room uid when the
+		// room opens.
+		for( int n = 0; n < m_objects.Length; n++ ){
+			if( m_objects[n]._563 == -1 ){
+				G._132.__181( m_uid, m_objects[n]._405._1, true );
+			}
+		}
+		
+		for( int o = 0; o < m_goals.Length; o++ ){
+			m_goals[o].__55();
+		}
+		
+		// Objects must be sorted before the first draw or hit test, because both walk
+		// m_sortedObjects.
+		SortObjects();
+		
+		asset.Close();
+		
+		// Mode -1 makes the next UpdateScrolling snap straight to the player instead of scrolling
+		// smoothly. A target zoom of 0 makes the first UpdateZoom take the player's zoom at once.
+		m_cameraMode = -1;
+		m_zoom = 1.0f;
+		m_targetZoom = 0.0f;
+		m_zoomOffsetX = 0;
+		m_zoomOffsetY = 0;
+		m_isTraveling = false;
+		m_fieldColumn = -1;
+	}
+	
+	public void Close( Scene nextScene = null )
+	{
+		foreach( Goal goal in m_goals ){
+			goal.__56();
+		}
+		
+		if( m_currentPostFx != null ){
+			m_currentPostFx.__56();
+		}
+		for( int i = 0; i < 4; i++ ){
+			if( m_currentMaskFxs[i] != null ){
+				m_currentMaskFxs[i].__56();
+			}
+		}
+		if( m_currentBackFx != null ){
+			m_currentBackFx.__56();
+		}
+		for( int j = 0; j < 2; j++ ){
+			if( m_currentFarFxs[j] != null ){
+				m_currentFarFxs[j].__56();
+			}
+		}
+		
+		// Pending delays are dropped on close, so timed events never fire in another room.
+		m_delays.Clear();
+		
+		m_back.__56();
+		for( int k = 0; k < 4; k++ ){
+			if( m_masks[k] != null ){
+				m_masks[k].__56();
+			}
+		}
+		for( int l = 0; l < 2; l++ ){
+			if( m_farBacks[l] != null ){
+				m_farBacks[l].__56();
+			}
+		}
+		
+		foreach( SceneObj sceneObj in m_objects ){
+			sceneObj.__56( nextScene );
+		}
+		
+		m_globalObj.__56( nextScene );
+		
+		if( m_music != string.Empty ){
+			G._132._287.Stop();
+			G._132._291 = null;
+		}
+	}
+	
+	// ID lookup
+	
+	public SceneObj GetObject( string uid )
+	{
+		if( uid == string.Empty ){
+			return null;
+		}
+		SceneObj so;
+		if( !m_objectsByUid.TryGetValue( uid, out so ) ){
+			return null;
+		}
+		return so;
+	}
+	
+	public SceneObj GetObject( Obj obj )
+	{
+		if( obj == null ){
+			return null;
+		}
+		SceneObj so;
+		if( !m_objectsByObj.TryGetValue( obj, out so ) ){
+			return null;
+		}
+		return so;
+	}
+	
+	public SceneObj GetObject( int id )
+	{
+		SceneObj so;
+		if( !m_objectsById.TryGetValue( id, out so ) ){
+			return null;
+		}
+		return so;
+	}
+	
+	public SceneDoor GetDoor( string name )
+	{
+		if( name == string.Empty ){
+			return null;
+		}
+		SceneDoor dr;
+		if( !m_doorsByName.TryGetValue( name, out dr ) ){
+			return null;
+		}
+		return dr;
+	}
+	
+	public SceneDoor GetDoor( int id )
+	{
+		SceneDoor dr;
+		if( !m_doorsById.TryGetValue( id, out dr ) ){
+			return null;
+		}
+		return dr;
+	}
+	
+	public SceneLabel GetLabel( string name )
+	{
+		if( name == string.Empty ){
+			return null;
+		}
+		SceneLabel lb;
+		if( !m_labelsByName.TryGetValue( name, out lb ) ){
+			return null;
+		}
+		return lb;
+	}
+	
+	public SceneLabel GetLabel( int id )
+	{
+		SceneLabel lb;
+		if( !m_labelsById.TryGetValue( id, out lb ) ){
+			return null;
+		}
+		return lb;
+	}
+	
+	public Goal GetGoal( string name )
+	{
+		if( name == string.Empty ){
+			return null;
+		}
+		Goal goal;
+		if( !m_goalsByName.TryGetValue( name, out goal ) ){
+			return null;
+		}
+		return goal;
+	}
+	
+	// objects
+	
+	public SceneObj GetObjectAt( int xView, int yView, bool excludePlayer )
+	{
+		// test if the coordinates are on the screen
+		if( !G._132._173.__305( xView, yView ) ){
+			return null;
+		}
+		// test if the coordinates are not on the interface
+		if( G._132._292 && yView > m_rect.height - G._132._176 ){
+			return null;
+		}
+		
+		Player player = G._132.__174();
+		
+		// Objects are walked from the end of the sorted list, which is drawn last, so the object
+		// drawn on top is found first.
+		for( int i = m_sortedObjects.Length - 1; i >= 0; i-- ){
+			SceneObj sceneObj = m_sortedObjects[i];
+			
+			// don't handle hidden objects
+			if( sceneObj._563 != 1 ){
+				continue;
+			}
+			
+			// exclude the player if asked
+			if( excludePlayer && player != null && sceneObj == player._430 ){
+				continue;
+			}
+			
+			bool isFixed = sceneObj._405._395;
+			bool hasHotspot = ( sceneObj._405._394.__239().Length != 0 );
+			bool hasSubObj = ( sceneObj._405._401.Length != 0 );
+			
+			// object is fixed, or it has no hotspot
+			if( isFixed || !hasHotspot ){
+				// no sub object
+				if( !hasSubObj ){
+					continue;
+				}
+				// test sub objects
+				if( GetSubObjectAt( sceneObj, xView, yView ) == null ){
+					continue;
+				}
+				return sceneObj;
+			}
+			// has sub object
+			else if( hasSubObj && GetSubObjectAt( sceneObj, xView, yView ) != null ){
+				return sceneObj;
+			}
+			
+			// test if the coordinates are within the rectangle
+			if( !sceneObj._416.__305( xView, yView ) ){
+				continue;
+			}
+			// test collision frame
+			if( !sceneObj._405._396 ){
+				Frame frame = sceneObj.__365();
+				if( frame == null || frame._418 == null ){
+					continue;
+				}
+				int xFrame = xView - sceneObj._416.x;
+				int yFrame = yView - sceneObj._416.y;
+				// The view offset is divided by the object's scale _69 to get pixel coordinates
+				// inside the unscaled frame.
+				xFrame = (int)( xFrame / sceneObj._69 );
+				yFrame = (int)( yFrame / sceneObj._69 );
+				int index = yFrame * frame._416.width + xFrame;
+				// The mask holds one bit per pixel, most significant bit first. Example: index 10
+				// reads byte 1, bit 5. An index past the mask counts as a hit, and so does a
+				// negative one, because the bit test is then skipped.
+				if( index >= 0 && index / 8 < frame._418._424.Length ){
+					byte value = frame._418._424[ index / 8 ];
+					if( ( value & ( 1 << ( 7 - ( index % 8 ) ) ) ) == 0 ){
+						continue;
+					}
+				}
+			}
+			
+			// the object has been found
+			return sceneObj;
+		}
+		
+		return null;
+	}
+	
+	public SubObj GetSubObjectAt( SceneObj sceneObj, int xView, int yView )
+	{
+		if( sceneObj == null || sceneObj._405._401.Length == 0 ){
+			return null;
+		}
+		Frame frame = sceneObj.__365();
+		if( frame == null ){
+			return null;
+		}
+		int xFrame = xView - sceneObj._416.x;
+		int yFrame = yView - sceneObj._416.y;
+		xFrame = (int)( xFrame / sceneObj._69 );
+		yFrame = (int)( yFrame / sceneObj._69 );
+		
+		// Sub-object i is matched against frame rectangle i, so the frame must have at least as
+		// many rectangles as the object has sub-objects.
+		for( int i = 0; i < sceneObj._405._401.Length; i++ ){
+			if( xFrame >= frame._421[i].x && yFrame >= frame._421[i].y &&
+			    xFrame < frame._421[i].__302() && yFrame < frame._421[i].__303() )
+			{
+				return sceneObj._405._401[i];
+			}
+		}
+		return null;
+	}
+	
+	// labels
+
+	public SceneLabel GetLabelAt( int xView, int yView, bool forward )
+	{
+		// test if the coordinates are on the screen
+		if( !G._132._173.__305( xView, yView ) ){
+			return null;
+		}
+		// test if the coordinates are not on the interface
+		if( G._132._292 && yView > m_rect.height - G._132._176 ){
+			return null;
+		}
+		
+		foreach( SceneLabel sceneLabel in m_labels ){
+			// not the good depth
+			if( sceneLabel._549 != forward ){
+				continue;
+			}
+			// test the rectangle
+			if( !sceneLabel._21.__305( xView, yView ) ){
+				continue;
+			}
+			// test if the label works
+			if( sceneLabel._394.__239() == string.Empty ){
+				continue;
+			}
+			return sceneLabel;
+		}
+		
+		return null;
+	}
+	
+	// doors
+	
+	public SceneDoor GetDoorAt( int xView, int yView )
+	{
+		// test if the coordinates are on the screen
+		if( !G._132._173.__305( xView, yView ) ){
+			return null;
+		}
+		// test if the coordinates are not on the interface
+		if( G._132._292 && yView > m_rect.height - G._132._176 ){
+			return null;
+		}
+		
+		foreach( SceneDoor sceneDoor in m_doors ){
+			// test the rectangle
+			if( !sceneDoor._21.__305( xView, yView ) ){
+				continue;
+			}
+			// test if the door works
+			if( sceneDoor._394.__239() == string.Empty ){
+				continue;
+			}
+			return sceneDoor;
+		}
+		
+		return null;
+	}
+	
+	// coordinate transformation
+	
+	public int ToViewX( int x, bool useScroll=true )
+	{
+		if( useScroll ){
+			return m_rect.x + x - m_scroll;
+		}
+		return m_rect.x + x;
+	}
+	
+	public int ToViewY( int y )
+	{
+		return m_rect.y + y;
+	}
+	
+	public void ToView( ref Point pt )
+	{
+		pt.x = ToViewX( pt.x );
+		pt.y = ToViewY( pt.y );
+	}
+	
+	public void ToView( ref Rectangle rc )
+	{
+		rc.x = ToViewX( rc.x );
+		rc.y = ToViewY( rc.y );
+	}
+	
+	public int ToDocX( int x )
+	{
+		return x - m_rect.x + m_scroll;
+	}
+	
+	public int ToDocY( int y )
+	{
+		return y - m_rect.y;
+	}
+	
+	public void ToDoc( ref Point pt )
+	{
+		pt.x = ToDocX( pt.x );
+		pt.y = ToDocY( pt.y );
+	}
+	
+	public void ToDoc( ref Rectangle rc )
+	{
+		rc.x = ToDocX( rc.x );
+		rc.y = ToDocY( rc.y );
+	}
+	
+	// coordinate transformation with zoom
+	
+	public int ToZoomX( int x )
+	{
+		x -= m_scroll;
+		x = (int)( x * m_zoom );
+		// Zoom scales around the screen centre: subtract the scroll, scale, then add the scaled
+		// room offset minus the zoom offset. FromZoomX undoes these steps in reverse order.
+		return x + ( (int)( m_rect.x * m_zoom ) - m_zoomOffsetX );
+	}
+	
+	public int ToZoomY( int y )
+	{
+		y = (int)( y * m_zoom );
+		return y + ( m_rect.y - m_zoomOffsetY );
+	}
+	
+	public int FromZoomX( int x )
+	{
+		x -= ( (int)( m_rect.x * m_zoom ) - m_zoomOffsetX );
+		x = (int)( x / m_zoom );
+		return x + m_scroll;
+	}
+	
+	public int FromZoomY( int y )
+	{
+		y -= ( m_rect.y - m_zoomOffsetY );
+		// m_zoom must not be 0 here; UpdateZoom sets it from the player before these are used.
+		return (int)( y / m_zoom );
+	}
+	
+	// sorting objects
+	
+	public int FindSortIndex( int z, int length )
+	{
+		int left = 0;
+		int right = length;
+		while( right - left > 0 ){
+			int middle = ( left + right ) / 2;
+			int value;
+			// Objects with _553 sort as depth 100000, so they stay after every normal object.
+			if( m_sortedObjects[middle]._553 ){
+				value = 100000;
+			}
+			else {
+				value = m_sortedObjects[middle]._579 + m_sortedObjects[middle]._550;
+			}
+			if( z == value ){
+				return middle;
+			}
+			if( z < value ){
+				right = middle;
+			}
+			else {
+				left = middle + 1;
+			}
+		}
+		// The binary search returns the first slot whose depth is greater than z. Equal depths
+		// return the matching index, so the new object goes before the match.
+		if( left >= length ){
+			return length;
+		}
+		int val;
+		if( m_sortedObjects[left]._553 ){
+			val = 100000;
+		}
+		else {
+			val = m_sortedObjects[left]._579 + m_sortedObjects[left]._550;
+		}
+		if( z < val ){
+			return left;
+		}
+		return left + 1;
+	}
+	
+	// goals
+	
+	public void RemoveGoalDelays( Goal goal )
+	{
+		// Step back after RemoveAt so the next delay is not skipped.
+		for( int i = 0; i < m_delays.Count; i++ ){
+			if( G.Compare( m_delays[ i ].m_name, goal._297 ) == 0 ){
+				m_delays.RemoveAt( i );
+				i--;
+			}
+		}
+	}
+	
+	// camera
+	
+	public void ResetCamera()
+	{
+		m_cameraMode = 0;
+	}
+
+	public void StartCameraIntro( int x, bool leftSide )
+	{
+		m_cameraMode = 1;
+		m_scrollProgress = 0.0f;
+		m_scrollFrom = m_scroll;
+		m_scrollTo = ComputeScroll( x, leftSide );
+	}
+	
+	public void UpdateCameraFollow()
+	{
+		Player player = G._132.__174();
+		if( player == null || player._430 == null || !player._428 ){
+			return;
+		}
+		
+		int to = ComputeFollowScroll( player._430.__353(), true );
+		
+		// the destination has not changed
+		if( to == m_scroll ){
+			m_cameraMode = 0;
+		}
+		else if( ( m_cameraMode != 2 ) || ( to != m_scrollTo ) ){
+			m_cameraMode = 2;
+			m_scrollProgress = 0.0f;
+			m_scrollFrom = m_scroll;
+			m_scrollTo = to;
+		}
+	}
+	
+	public int ComputeScroll( int x, bool leftSide )
+	{
+		if( x < 0 ){
+			x = 0;
+		}
+		else if( x > m_width ){
+			x = m_width;
+		}
+		
+		int xCoor = ToViewX( x, false );
+		int width = ToViewX( m_width, false );
+		
+		int to = xCoor;
+		if( !leftSide ){
+			to -= G._132._173.width;
+		}
+		// Clamped to 0..room view width minus screen width so the camera never shows past either
+		// edge.
+		if( to < 0 ){
+			to = 0;
+		}
+		else if( to > width - G._132._173.width ){
+			to = width - G._132._173.width;
+		}
+		
+		return to;
+	}
+	
+	public int ComputeFollowScroll( int x, bool useField )
+	{
+		int xView = ToViewX( x, false );
+		int length = ToViewX( m_width, false );
+		int max = length - G._132._173.width;
+		
+		int to = 0;
+		// follow the player
+		if( useField && m_fieldColumn != -1 ){
+			// Field mode keeps the player inside a window of m_fieldSize 16-pixel columns around
+			// column m_fieldColumn's centre. Column 5 gives a centre at 88.
+			int screen = m_fieldColumn * 16 + 8;
+			int left = screen - m_rect.width/2;
+			int right = screen + m_rect.width/2;
+			// When the player's margin crosses the window edge, the camera moves by the overshoot;
+			// otherwise it stays at the column centre.
+			int frontier = x - m_fieldSize*16;
+			int behindier = x + m_fieldSize*16;
+			if( frontier < left ){
+				to = screen - ( left - frontier );
+			}
+			else if( behindier > right ){
+				to = screen + ( behindier - right );
+			}
+			else {
+				to = screen;
+			}
+			to = ToViewX( to, false );
+			to -= G._132._173.width/2;
+		}
+		// follow the center of the player
+		else {
+			to = xView - G._132._173.width/2;
+		}
+		
+		if( to < 0 ){
+			to = 0;
+		}
+		else if( to > max ){
+			to = max;
+		}
+		
+		return to;
+	}
+	
+	// test if a sprite is out of the room
+
+	public bool IsOutOfRoom( int x, int width )
+	{
+		return ( x > m_rect.__302() || x + width < 0 );
+	}
+	
+	// advance scripting
+	
+	public bool RunAdvanceEvents()
+	{
+		bool found = false;
+		for( int i = 0; i < m_userEvents.Length; i++ ){
+			// Type 22 events all fire; the return value only reports whether any of them exist.
+			if( m_userEvents[ i ]._56 != 22 ){
+				continue;
+			}
+			m_userEvents[ i ]._51.__389();
+			found = true;
+		}
+		return found;
+	}
+	
+	public void OnRoomClick( int xDoc, int yDoc )
+	{
+		for( int i = 0; i < m_userEvents.Length; i++ ){
+			if( m_userEvents[ i ]._56 != 17 ){
+				continue;
+			}
+			if( G.Compare( m_userEvents[ i ]._650, m_uid ) == 0 ){
+				if( m_userEvents[ i ]._651 == string.Empty ){
+					m_userEvents[ i ]._51.__389();
+				}
+				else {
+					string[] pos = m_userEvents[ i ]._651.Split( new char[]{ ',' } );
+					// The parameter is "x1,y1,x2,y2" in room coordinates, with the right and
+					// bottom edges excluded; int.Parse throws on text that is not a number.
+					if( pos.Length == 4 && 
+					   xDoc >= int.Parse( pos[0] ) && xDoc < int.Parse( pos[2] ) &&
+					   yDoc >= int.Parse( pos[1] ) && yDoc < int.Parse( pos[3] ) )
+					{
+						m_userEvents[ i ]._51.__389();
+					}
+				}
+			}
+		}
+	}
+	
+	// user events
+	
+	public void OnLabel( SceneLabel label )
+	{
+		RaiseUserEvent( 3, label._297, string.Empty, false, false, null );
+	}
+	
+	public void OnUseObjectOnLabel( Obj obj, SceneLabel label )
+	{
+		// If nothing matches, the object's generic "*" event is passed to the player.
+		if( ! RaiseUserEvent( 6, obj._1, label._297, false ) ){
+			Player player = G._132.__174();
+			if( player != null ){
+				player.__286( 6, obj._1, "*", false );
+			}
+		}
+	}
+	
+	public void OnDoor( SceneDoor door )
+	{
+		RaiseUserEvent( 4, door._297, string.Empty, false, false, null );
+	}
+	
+	public void OnObjectEvent( Obj obj, string name )
+	{
+		RaiseUserEvent( 11, obj._1, name, false, false, null );
+	}
+	
+	public bool RaiseUserEvent( int type, string param1, string param2, bool alreadyFound=false, bool twice=false, Variable result=null )
+	{
+		if( result != null ){
+			// result defaults to "0" and keeps the last non-zero return value among the matched
+			// handlers.
+			result._311 = "0";
+		}
+		
+		bool found = false;
+		for( int i = 0; i < m_userEvents.Length; i++ ){
+			if( m_userEvents[ i ]._56 == type &&
+			    G.Compare( m_userEvents[ i ]._650, param1 ) == 0 &&
+			    G.Compare( m_userEvents[ i ]._651, param2 ) == 0 ){
+				found = true;
+				int ret = m_userEvents[ i ]._51.__389();
+				if( result != null && ret != 0 ){
+					result._311 = ret.ToString();
+				}
+			}
+		}
+		// For type 5 with twice set, the pair is also tried with the two parameters swapped, so
+		// both orders match.
+		if( twice && type == 5 ){
+			for( int i = 0; i < m_userEvents.Length; i++ ){
+				if( m_userEvents[ i ]._56 == type &&
+				    G.Compare( m_userEvents[ i ]._650, param2 ) == 0 &&
+				    G.Compare( m_userEvents[ i ]._651, param1 ) == 0 ){
+					found = true;
+					int ret = m_userEvents[ i ]._51.__389();
+					if( result != null && ret != 0 ){
+						result._311 = ret.ToString();
+					}
+				}
+			}
+		}
+		// Fallbacks run only when nothing exact matched: first param1 with "*", then "*" with "*".
+		// alreadyFound turns both off.
+		if( !found && !alreadyFound ){
+			for( int i = 0; i < m_userEvents.Length; i++ ){
+				if( m_userEvents[ i ]._56 == type &&
+				   G.Compare( m_userEvents[ i ]._650, param1 ) == 0 &&
+				   m_userEvents[ i ]._651 == "*" ){
+					found = true;
+					int ret = m_userEvents[ i ]._51.__389();
+					if( result != null && ret != 0 ){
+						result._311 = ret.ToString();
+					}
+				}
+			}
+			if( !found ){
+				for( int i = 0; i < m_userEvents.Length; i++ ){
+					if( m_userEvents[ i ]._56 == type &&
+					   m_userEvents[ i ]._650 == "*" &&
+					   m_userEvents[ i ]._651 == "*" ){
+						found = true;
+						int ret = m_userEvents[ i ]._51.__389();
+						if( result != null && ret != 0 ){
+							result._311 = ret.ToString();
+						}
+					}
+				}
+			}
+		}
+		return found;
+	}
+	
+	public void SortObjects()
+	{
+		// This is an insertion sort into m_sortedObjects, searching only the first i slots that
+		// are already sorted. _580 keeps each object's slot, but only for the object just placed;
+		// objects shifted right keep their old _580.
+		for( int i = 0; i < m_objects.Length; i++ ){
+			int index = FindSortIndex( m_objects[ i ]._579 + m_objects[ i ]._550, i );
+			if( index != i ){
+				for( int j = i; j > index; j-- ){
+					m_sortedObjects[ j ] = m_sortedObjects[ j - 1 ];
+				}
+			}
+			m_sortedObjects[ index ] = m_objects[ i ];
+			m_sortedObjects[ index ]._580 = index;
+		}
+	}
+	
+	public void UpdateZoom()
+	{
+		Player player = G._132.__174();
+		if( player == null || player._430 == null ){
+			return;
+		}
+		
+		float zoom = player._430.__375( player._430.__354() );
+		// Zoom eases toward the player's zoom by 0.05 per time unit only while the player is
+		// moving and a target is set; otherwise it snaps.
+		if( m_targetZoom != 0f && player._429 ){
+			float max = 0.05f;
+			float speed = max * G._132._296;
+			m_targetZoom = zoom;
+			if( Mathf.Abs( m_targetZoom - m_zoom ) < 0.0001f ){
+				m_zoom = m_targetZoom;
+			}
+			else if( m_zoom < m_targetZoom ){
+				m_zoom += speed;
+				if( m_zoom > m_targetZoom ){
+					m_zoom = m_targetZoom;
+				}
+			}
+			else {
+				m_zoom -= speed;
+				if( m_zoom < m_targetZoom ){
+					m_zoom = m_targetZoom;
+				}
+			}
+		}
+		else {
+			m_zoom = zoom;
+			m_targetZoom = zoom;
+		}
+		
+		// Exactly 1 disables zoom and clears the offsets, so Draw skips the zoom pass.
+		if( m_zoom == 1.0f ){
+			m_targetZoom = 1.0f;
+			m_zoomOffsetX = 0;
+			m_zoomOffsetY = 0;
+			return;
+		}
+		
+		UpdateZoomRect();
+	}
+	
+	public void UpdateZoomRect()
+	{
+		Rectangle rcScreen = G._132._173;
+		
+		float width = rcScreen.width * m_zoom;
+		float height = rcScreen.height * m_zoom;
+		
+		m_rcZoom.width = (int)Mathf.Round( width );
+		m_rcZoom.height = (int)Mathf.Round( height );
+		
+		// Half the extra size centres the zoom rectangle: at zoom 1.5 on an 800-wide screen, the
+		// width becomes 1200 and the offset 200.
+		m_zoomOffsetX = (int)Mathf.Round( ( width - rcScreen.width ) / 2.0f );
+		m_zoomOffsetY = (int)Mathf.Round( ( height - rcScreen.height ) / 2.0f );
+		
+		m_rcZoom.x = rcScreen.x - m_zoomOffsetX;
+		m_rcZoom.y = rcScreen.y - m_zoomOffsetY;
+	}
+	
+	public void UpdateScrolling()
+	{
+		if( !m_hasScrolling ){
+			return;
+		}
+		Player player = G._132.__174();
+		if( player == null || player._430 == null || !player._428 ){
+			return;
+		}
+		switch( m_cameraMode ){
+		case -1:
+			m_cameraMode = 0;
+			m_scroll = ComputeFollowScroll( player._430.__353(), true );
+			break;
+		case 0:
+			if( player._429 ){
+				// The walk angle splits speed between the horizontal and vertical speeds. The 0.7
+				// factor keeps the camera slightly behind the player.
+				float hSpeed = Mathf.Abs( Mathf.Sin( player._430._611 ) );
+				float vSpeed = Mathf.Abs( Mathf.Cos( player._430._611 ) );
+				float decalage = hSpeed + vSpeed;
+				float rateH = hSpeed / decalage;
+				float rateV = vSpeed / decalage;
+				float speed = ( player._430._385 * rateH + player._430._386 * rateV ) * player._430._69;
+				speed *= 0.7f; // the value has been determined by testing
+				int to = ComputeFollowScroll( player._430.__353(), true );
+				// the camera has to move to the right
+				if( m_scroll < to ){
+					m_scroll += (int)( speed * G._132._296 );
+					if( m_scroll > to ){
+						m_scroll = to;
+					}
+				}
+				// the camera has to move to the left
+				else {
+					m_scroll -= (int)( speed * G._132._296 );
+					if( m_scroll < to ){
+						m_scroll = to;
+					}
+				}
+			}
+			else {
+				m_scroll = ComputeFollowScroll( player._430.__353(), true );
+			}
+			break;
+		case 1:
+			m_scrollProgress += G._132._296 * 1.0f;
+			if( m_scrollProgress > 1.0f ){
+				m_scrollProgress = 1.0f;
+			}
+			// A sine ease-out from the start scroll to the target, taking one time unit.
+			m_scroll = G.__84( Mathf.Sin( m_scrollProgress * Mathf.PI/2.0f ), m_scrollFrom, m_scrollTo );
+			break;
+		case 2:
+			UpdateCameraFollow();
+			m_scrollProgress += G._132._296 * 1.0f;
+			if( m_scrollProgress > 1.0f ){
+				m_scrollProgress = 1.0f;
+			}
+			m_scroll = G.__84( Mathf.Sin( m_scrollProgress * Mathf.PI/2.0f ), m_scrollFrom, m_scrollTo );
+			if( m_scrollProgress == 1.0f ){
+				m_cameraMode = 0;
+			}
+			break;
+		}
+	}
+	
+	public void UpdateTravel()
+	{
+		if( !m_isTraveling ){
+			return;
+		}
+		
+		m_travelElapsed += G._132._296;
+		// Travel progress is elapsed over duration, clamped to 0..1; a zero or negative duration
+		// jumps straight to the end (ratio 1) instead of dividing by zero.
+		float ratio = ( m_travelDuration <= 0f ) ? 1f : G.Clamp( m_travelElapsed / m_travelDuration ); // security
+		ratio = G.__86( ratio, 0f, 1f, true, true );
+		
+		m_scroll = m_travelScrollFrom + (int)( ( m_travelScrollTo - m_travelScrollFrom ) * ratio );
+		m_zoom = m_travelZoomFrom + ( m_travelZoomTo - m_travelZoomFrom ) * ratio;
+		UpdateZoomRect();
+		
+		// Travel only ends when a goal name is set; with an empty m_travelGoal the ratio stays at
+		// 1 and m_isTraveling remains true, so Update keeps calling UpdateTravel instead of
+		// scrolling and zoom.
+		if( ratio == 1.0f && m_travelGoal != string.Empty ){
+			m_isTraveling = false;
+			Goal goal = GetGoal( m_travelGoal );
+			if( goal != null && goal._299 != -1 ){
+				goal.__201();
+			}
+		}
+	}
+
+	public void Update()
+	{
+		// camera
+		if( m_isTraveling ){
+			UpdateTravel();
+		}
+		else {
+			UpdateScrolling();
+			UpdateZoom();
+		}
+		
+		// remove pending delays
+		List<Delay> actions = null;
+		// Expired delays are moved to a separate list first and run only after the loop, because
+		// raising events or goals may add or remove entries in m_delays while it is being walked.
+		for( int i = 0; i < m_delays.Count; i++ ){
+			m_delays[ i ].m_elapsed += G._132._296;
+			if( m_delays[ i ].m_elapsed >= m_delays[ i ].m_duration ){
+				if( actions == null ){
+					actions = new List<Delay>();
+				}
+				actions.Add( m_delays[ i ] );
+				m_delays.RemoveAt( i );
+				// Step back after RemoveAt so the element that shifted into this slot is not
+				// skipped.
+				i--;
+			}
+		}
+		// process actions
+		if( actions != null ){
+			for( int i = 0; i < actions.Count; i++ ){
+				switch( actions[ i ].m_type ){
+				case Delay.EVENT:
+					RaiseUserEvent( 18, actions[ i ].m_name, string.Empty, false, false, null );
+					break;
+				case Delay.GOAL:
+					Goal goal = GetGoal( actions[ i ].m_name );
+					// A goal delay fires only if the goal is still running the same id it had when
+					// the delay was queued; a goal that was stopped (-1) or restarted since then
+					// ignores the stale delay.
+					if( goal != null && goal._299 != -1 && goal._299 == actions[ i ].m_goalId ){
+						goal.__200( actions[ i ].m_sectorId );
+					}
+					break;
+				default:
+					break;
+				}
+			}
+			actions = null;
+		}
+		
+		// objects
+		foreach( SceneLabel sceneLabel in m_labels ){
+			sceneLabel.__355();
+		}
+		foreach( SceneDoor sceneDoor in m_doors ){
+			sceneDoor.__355();
+		}
+		foreach( SceneObj sceneObj in m_objects ){
+			sceneObj.__355();
+		}
+		m_globalObj.__355();
+		
+		foreach( SceneObj sceneObj in m_objects ){
+			sceneObj.__25();
+		}
+		
+		SortObjects();
+		
+		// was it just before an exit?
+		if( m_beforeExit ){
+			RaiseUserEvent( 14, m_uid, string.Empty, false, false, null );
+		}
+	}
+	
+	public void Draw()
+	{
+		Rectangle rc = m_rcAll;
+		int left = rc.x;
+		// Scroll as a fraction of the scrollable range, used for layers whose speed is 0. Example:
+		// room 1200 wide, view 800, scroll 200 gives 0.5. When the room does not scroll the
+		// divisor is zero and the result is NaN or infinity.
+		float pos = (float)m_scroll / (float)( m_rcAll.width - m_rect.width );
+		
+		// Far backgrounds are drawn from index 1 down to 0, so layer 1 is the farthest and layer 0
+		// is drawn over it.
+		for( int i = 1; i >= 0; i-- ){
+			if( m_farBacks[i] != null && m_farBacks[i].__549() == true ){
+				Rectangle rcFar = rc;
+				rcFar.height = m_rect.height;
+				// Layer width keeps the image aspect ratio at the room height. Example: a 2000x500
+				// image on a 400-high room gets 1600 wide.
+				float ratio = m_farBacks[i]._16 / (float)m_farBacks[i]._17;
+				rcFar.width = (int)( ratio * rcFar.height );
+				// Speed 0 stretches the layer's scroll so its full width spans the room's scroll
+				// range; any other speed moves it at that fixed fraction of m_scroll.
+				if( m_farSpeeds[i] == 0.0f ){
+					rcFar.x = left - (int)( ( rcFar.width - m_rect.width ) * pos );
+				}
+				else {
+					rcFar.x = left - (int)( m_scroll * m_farSpeeds[i] );
+				}
+				
+				// draw the far background
+				while( rcFar.x < m_rcAll.__302() ){
+					if( !IsOutOfRoom( rcFar.x, rcFar.width ) ){
+						G._124.__213( m_farBacks[i], rcFar, m_currentFarFxs[i] );
+					}
+					rcFar.x += rcFar.width;
+				}
+			}
+		}
+		
+		rc.x = left - m_scroll;
+		if( m_back.__549() == true && !IsOutOfRoom( rc.x, rc.width ) ){
+			G._124.__213( m_back, rc, m_currentBackFx );
+		}
+		
+		// Only objects with _552 == 0 that are not _553 are drawn here, under the masks; the
+		// others come from m_underMaskObjects or m_overlayObjects.
+		foreach( SceneObj sceneObj in m_sortedObjects ){
+			if( sceneObj._552 == 0 && !sceneObj._553 ){
+				sceneObj.__30();
+			}
+		}
+		foreach( SceneObj sceneObj in m_underMaskObjects ){
+			sceneObj.__30();
+		}
+		
+		// Masks are drawn from index 3 down to 0, so mask 0 ends up on top.
+		for( int i = 3; i >= 0; i-- ){
+			if( m_masks[i] != null && m_masks[i].__549() == true ){
+				float alpha = m_maskAlphas[i];
+				// A non-zero fade direction advances the fade each frame; a positive one fades in
+				// and a negative one fades out. A fade-out that reaches 0 also hides the mask, so
+				// it stays hidden after the fade ends.
+				if( m_maskFadeDirs[i] != 0.0f ){
+					m_maskFadeTimes[i] += G._132._296;
+					if( m_maskFadeTimes[i] >= m_maskFadeDurations[i] ){
+						m_maskFadeTimes[i] = m_maskFadeDurations[i];
+					}
+					if( m_maskFadeDirs[i] > 0.0f ){
+						alpha = m_maskFadeTimes[i] / m_maskFadeDurations[i];
+						if( alpha >= 1.0f ){
+							m_maskFadeDirs[i] = 0.0f;
+						}
+					}
+					else {
+						alpha = 1.0f - m_maskFadeTimes[i] / m_maskFadeDurations[i];
+						if( alpha <= 0.0f ){
+							m_maskFadeDirs[i] = 0.0f;
+							m_masks[i].__548( false );
+						}
+					}
+					alpha = G.__86( G.Clamp( alpha ), 0.0f, 1.0f, true, true );
+				}
+				
+				for( int j = 0; j < m_masks[i].__38(); j++ )
+				{
+					// One branch keeps the colour white and changes only alpha; the other scales
+					// RGB by alpha as well, matching premultiplied-alpha drawing.
+					if( G._132._192 ){
+						m_masks[i]._399[ j ]._11.color = new Color( 1.0f, 1.0f, 1.0f, alpha );
+					}
+					else {
+						m_masks[i]._399[ j ]._11.color = new Color( alpha, alpha, alpha, alpha );
+					}
+				}
+				Rectangle rcClose = rc;
+				rcClose.height = m_rect.height;
+				float ratio = m_masks[i]._16 / (float)m_masks[i]._17;
+				rcClose.width = (int)( ratio * rcClose.height );
+				if( m_maskSpeeds[i] == 0.0f ){
+					rcClose.x = left - (int)( ( rcClose.width - m_rect.width ) * pos );
+				}
+				else {
+					rcClose.x = left - (int)( m_scroll * m_maskSpeeds[i] );
+				}
+				
+				// draw the mask
+				while( rcClose.x < m_rcAll.__302() ){
+					if( !IsOutOfRoom( rcClose.x, rcClose.width ) ){
+						G._124.__213( m_masks[i], rcClose, m_currentMaskFxs[i] );
+					}
+					rcClose.x += rcClose.width;
+				}
+			}
+		}
+		
+		// test zoom
+		if( m_zoom != 1.0f ){
+			RenderTexture tmp0 = G.__100();
+			RenderTexture tmp1 = G.__107( tmp0 );
+			G._128.mainTexture = tmp1;
+			
+			G._124.__213( G._128, m_rcZoom, 1.0f );
+			
+			G._128.mainTexture = null;
+			G.__103( tmp1 );
+		}
+		
+		// effect
+		if( m_currentPostFx != null ){
+			RenderTexture tmp0 = G.__100();
+			RenderTexture tmp1 = G.__107( tmp0 );
+			G.__105();
+			
+			G._124.__212( tmp1, m_currentPostFx );
+			G.__103( tmp1 );
+		}
+		
+		foreach( SceneObj sceneObj in m_overlayObjects ){
+			sceneObj.__30();
+		}
+
+		// hide the invisible part of the screen
+		if( m_rect.x > 0 ){
+			int width = (int)( m_rect.width * m_zoom );
+			int diff = G._132._173.width - width;
+			int widthL = diff / 2;
+			int widthR = diff / 2 + diff % 2;
+			
+			G._124.__213( G._126, new Rectangle( 0, 0, widthL, G._132._173.height ), 1.0f );
+			G._124.__213( G._126, new Rectangle( G._132._173.width - widthR, 0, widthR, G._132._173.height ), 1.0f );
+		}
+	}
+	
+	public void DrawInfos()
+	{
+		foreach( SceneLabel sceneLabel in m_labels ){
+			sceneLabel.__30();
+		}
+		foreach( SceneObj sceneObj in m_sortedObjects ){
+			sceneObj.__386();
+		}
+		m_globalObj.__386();
+	}
+}
+
+public class Delay
+{
+	public const int EVENT = 1;
+	public const int GOAL = 2;
+
+	public int m_type;
+	public float m_duration;
+	public float m_elapsed;
+	public string m_name;
+	
+	public int m_goalId = -1; // goal id
+	public int m_sectorId = -1; // sector id
+	
+	public Delay( int type, float duration, string name )
+	{
+		m_type = type;
+		m_duration = duration;
+		m_name = name;
+	}
+}
