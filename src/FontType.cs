@@ -83,35 +83,35 @@ public class FontType
 	public void __53(Asset asset, float scale, Localization.ALPHABET alphabet)
 	{
 		_60 = alphabet;
-		m_textureOffset = asset.__12();
-		asset.__11();
-		m_textureSize = asset.__12();
+		m_textureOffset = asset.ReadUInt();
+		asset.ReadInt();
+		m_textureSize = asset.ReadUInt();
 		_12 = null;
 		_61 = Shader.Find("AGE/Text");
 		_11 = new Material(_61);
-		m_textureDim = asset.__11();
-		_62 = asset.__10();
-		_63 = asset.__10();
+		m_textureDim = asset.ReadInt();
+		_62 = asset.ReadByte();
+		_63 = asset.ReadByte();
 		// CJK glyphs get an extra gap of half the space width after each glyph; other alphabets
 		// get none.
 		_64 = (_60 == Localization.ALPHABET.CJK) ? _63 / 2 : 0;
-		_65 = asset.__11();
-		_66 = asset.__13();
+		_65 = asset.ReadInt();
+		_66 = asset.ReadString();
 		for (int i = 0; i < _66.Length; i++) {
 			_68.Add(_66[i], i);
 		}
 		// Extra characters listed after the glyph string are mapped to indices following it, so
 		// _65 must count those rectangles too. A duplicate character makes Add throw.
-		for (int count = asset.__11(), i = 0; i < count; i++) {
-			_68.Add((char)asset.__11(), _66.Length + i);
+		for (int count = asset.ReadInt(), i = 0; i < count; i++) {
+			_68.Add((char)asset.ReadInt(), _66.Length + i);
 		}
 		_67 = new Rectangle[_65];
 		for (int i = 0; i < _65; i++) {
 			_67[i] = default (Rectangle);
-			_67[i].x = asset.__11();
-			_67[i].y = asset.__11();
-			_67[i].width = asset.__11();
-			_67[i].height = asset.__11();
+			_67[i].x = asset.ReadInt();
+			_67[i].y = asset.ReadInt();
+			_67[i].width = asset.ReadInt();
+			_67[i].height = asset.ReadInt();
 		}
 		for (int i = 0; i < 2; i++) {
 			_71[i] = new Mesh();
@@ -211,9 +211,9 @@ public class FontType
 
 	public void __57(Color color, ref string[] lines, ref Point[] positions, bool drawBack = false)
 	{
-		float aspect = G._87;
-		float screenWidth = (float)G._132._173.width;
-		float screenHeight = (float)G._132._173.height;
+		float aspect = G.m_ratioViewport;
+		float screenWidth = (float)G.instance.m_rectCamera.width;
+		float screenHeight = (float)G.instance.m_rectCamera.height;
 		float glyphHeight = (float)_62 * __62() / screenHeight * 2f;
 		float spaceWidth = (float)_63 * __62() / screenWidth * 2f * aspect;
 		float glyphSpacing = (float)_64 * __62() / screenWidth * 2f * aspect;
@@ -318,11 +318,11 @@ public class FontType
 			int bottom = positions[positions.Length - 1].y + (int)((float)_62 * __62());
 			Rectangle back = new Rectangle(left, top, (int)maxWidth - left + 4, bottom - top + 2);
 			G._130.color = new Color(0f, 0f, 0f, 0.5f);
-			G._124.__213(G._130, back, 1f);
+			G.m_graphicsDevice.Draw(G._130, back, 1f);
 		}
 		_11.color = new Color(color.r, color.g, color.b, 1f);
 		if (_71[_70] != null) {
-			G._124.__215(_71[_70], _11);
+			G.m_graphicsDevice.__215(_71[_70], _11);
 		}
 		_70 = 1 - _70;
 	}
@@ -337,21 +337,21 @@ public class FontType
 		// Row heights are summed first so the last row ends vertMargin above the bottom edge; rows
 		// are then drawn downward from there, each centred horizontally.
 		if (isBottom) {
-			int y = G._132._173.height - vertMargin;
+			int y = G.instance.m_rectCamera.height - vertMargin;
 			for (int i = 0; i < rows.Count; i++) {
 				y -= rowRects[i].height;
 			}
 			for (int i = 0; i < rows.Count; i++) {
-				int x = G._132._173.width / 2 - rowRects[i].width / 2;
-				__57(rows[i], x, y, color, G._132._202);
+				int x = G.instance.m_rectCamera.width / 2 - rowRects[i].width / 2;
+				__57(rows[i], x, y, color, G.instance.m_useShaderColor);
 				y += rowRects[i].height;
 			}
 			return;
 		}
 		int top = vertMargin;
 		for (int i = 0; i < rows.Count; i++) {
-			int x = G._132._173.width / 2 - rowRects[i].width / 2;
-			__57(rows[i], x, top, color, G._132._202);
+			int x = G.instance.m_rectCamera.width / 2 - rowRects[i].width / 2;
+			__57(rows[i], x, top, color, G.instance.m_useShaderColor);
 			top += rowRects[i].height;
 		}
 	}

@@ -310,7 +310,7 @@ public class Game
 
 	public void Unload()
 	{
-		G.DestroyTexture(m_lut);
+		G.__110(m_lut);
 		m_lut = null;
 	}
 
@@ -445,12 +445,12 @@ public class Game
 			case 9: m_scaleDPI = 1.7f; break;
 		}
 
-		if (m_fontLatin != null) m_fontLatin.m_extraScale = m_scaleDPI;
-		if (m_fontCyrillic != null) m_fontCyrillic.m_extraScale = m_scaleDPI;
+		if (m_fontLatin != null) m_fontLatin._69 = m_scaleDPI;
+		if (m_fontCyrillic != null) m_fontCyrillic._69 = m_scaleDPI;
 		// Requires m_fontIndividual to exist, so this may only run after LoadData has sized it.
 		for (int fi = 0; fi < m_fontIndividual.Length; fi++)
 		{
-			if (m_fontIndividual[fi] != null) m_fontIndividual[fi].m_extraScale = m_scaleDPI;
+			if (m_fontIndividual[fi] != null) m_fontIndividual[fi]._69 = m_scaleDPI;
 		}
 	}
 
@@ -468,23 +468,23 @@ public class Game
 			assetGraphics = G.OpenAsset(G.m_appFileNameGraphics);
 		}
 
-		if (m_fontLatin != null) m_fontLatin.Unload();
-		if (m_fontCyrillic != null) m_fontCyrillic.Unload();
+		if (m_fontLatin != null) m_fontLatin.__56();
+		if (m_fontCyrillic != null) m_fontCyrillic.__56();
 		for (int fi = 0; fi < m_fontIndividual.Length; fi++)
 		{
-			if (m_fontIndividual[fi] != null) m_fontIndividual[fi].Unload();
+			if (m_fontIndividual[fi] != null) m_fontIndividual[fi].__56();
 		}
 
 		switch (GetAlphabet())
 		{
 			case Localization.ALPHABET.LATIN:
-				if (m_fontLatin != null) m_fontLatin.Load(assetGraphics);
+				if (m_fontLatin != null) m_fontLatin.__55(assetGraphics);
 				break;
 			case Localization.ALPHABET.CYRILLIC:
-				if (m_fontCyrillic != null) m_fontCyrillic.Load(assetGraphics);
+				if (m_fontCyrillic != null) m_fontCyrillic.__55(assetGraphics);
 				break;
 			case Localization.ALPHABET.CJK:
-				if (m_fontIndividual[m_yTextLanguage] != null) m_fontIndividual[m_yTextLanguage].Load(assetGraphics);
+				if (m_fontIndividual[m_yTextLanguage] != null) m_fontIndividual[m_yTextLanguage].__55(assetGraphics);
 				break;
 		}
 
@@ -626,7 +626,7 @@ public class Game
 
 		for (int si = 0; si < m_scenes.Length; si++)
 		{
-			m_scenes[si].UpdateResolution();
+			m_scenes[si].Initialize();
 		}
 	}
 
@@ -676,38 +676,38 @@ public class Game
 		for (int playerIndex = 0; playerIndex < m_players.Length; playerIndex++)
 		{
 			Player player = m_players[playerIndex];
-			if (player != null && player.m_icon != null && player.m_icon.NeedsLoading())
+			if (player != null && player._397 != null && player._397.NeedsLoading())
 			{
-				player.m_icon.Load(asset);
+				player._397.Load(asset);
 			}
 		}
 
 		Scene scene = GetCurrentScene();
 		if (scene != null)
 		{
-			scene.m_backgroundSprite.Load(asset);
+			scene.m_back.Load(asset);
 
 			// Scenes always have 4 mask layers and 2 far layers, matching the counts read in
 			// ReadScene.
 			for (int layerIndex = 0; layerIndex < 4; layerIndex++)
 			{
-				if (scene.m_masksSprites[layerIndex] != null)
+				if (scene.m_masks[layerIndex] != null)
 				{
-					scene.m_masksSprites[layerIndex].Load(asset);
+					scene.m_masks[layerIndex].Load(asset);
 				}
 			}
 
 			for (int layerIndex = 0; layerIndex < 2; layerIndex++)
 			{
-				if (scene.m_farsSprites[layerIndex] != null)
+				if (scene.m_farBacks[layerIndex] != null)
 				{
-					scene.m_farsSprites[layerIndex].Load(asset);
+					scene.m_farBacks[layerIndex].Load(asset);
 				}
 			}
 
-			for (int objIndex = 0; objIndex < scene.m_sceneObjs.Length; objIndex++)
+			for (int objIndex = 0; objIndex < scene.m_objects.Length; objIndex++)
 			{
-				Obj obj = scene.m_sceneObjs[objIndex].m_obj;
+				Obj obj = scene.m_objects[objIndex].m_obj;
 				if (obj == null)
 				{
 					continue;
@@ -855,7 +855,7 @@ public class Game
 			}
 		}
 
-		Localization.Read(asset);
+		Localization.LoadLocalizationTerms(asset);
 
 		// Low quality is forced before LoadConfig, but a saved "quality" entry in the config
 		// overrides it.
@@ -910,9 +910,9 @@ public class Game
 		m_ratioMode = (RATIOMODE)asset.ReadByte();
 
 		m_fontLatin = new FontType();
-		m_fontLatin.Read(asset, m_scaleDPI, Localization.ALPHABET.LATIN);
+		m_fontLatin.__53(asset, m_scaleDPI, Localization.ALPHABET.LATIN);
 		m_fontCyrillic = new FontType();
-		m_fontCyrillic.Read(asset, m_scaleDPI, Localization.ALPHABET.CYRILLIC);
+		m_fontCyrillic.__53(asset, m_scaleDPI, Localization.ALPHABET.CYRILLIC);
 
 		// Each argument triple is the fallback RGB passed to ReadColor.
 		m_subtitleTextColorDialog = asset.ReadColor(255, 255, 255);
@@ -951,7 +951,7 @@ public class Game
 			if (size > 0)
 			{
 				string filePath = G.m_pathSaves + "newgame" + i + ".sav";
-				byte[] byteArray = asset.ReadBytes(size);
+				byte[] byteArray = asset.__7(size);
 				Stream streamNewgame = new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.Write);
 				if (streamNewgame != null)
 				{
@@ -992,7 +992,7 @@ public class Game
 			}
 
 			m_fontIndividual[fontLanguageIndex] = new FontType();
-			m_fontIndividual[fontLanguageIndex].Read(asset, m_scaleDPI, Localization.ALPHABET.CJK);
+			m_fontIndividual[fontLanguageIndex].__53(asset, m_scaleDPI, Localization.ALPHABET.CJK);
 		}
 
 		for (int i = 0; i < m_GameOvers.Length; i++)
@@ -1057,9 +1057,9 @@ public class Game
 
 		for (int playerIndex = 0; playerIndex < m_players.Length; playerIndex++)
 		{
-			if (m_players[playerIndex] != null && m_players[playerIndex].m_icon != null)
+			if (m_players[playerIndex] != null && m_players[playerIndex]._397 != null)
 			{
-				m_players[playerIndex].m_icon.Load(asset2);
+				m_players[playerIndex]._397.Load(asset2);
 			}
 		}
 
@@ -1080,7 +1080,7 @@ public class Game
 
 		if (G.m_splashScreen != null)
 		{
-			G.m_splashScreen.Unload();
+			G.m_splashScreen.__56();
 			G.m_splashScreen = null;
 		}
 
@@ -1117,10 +1117,10 @@ public class Game
 	public UserEvent ReadUserEvent(Asset asset)
 	{
 		UserEvent userEvent = new UserEvent();
-		userEvent.m_type = asset.ReadByte();
-		userEvent.m_name = (asset.ReadString());
-		userEvent.m_value = (asset.ReadString());
-		userEvent.m_action.Read(asset);
+		userEvent._56 = asset.ReadByte();
+		userEvent._650 = (asset.ReadString());
+		userEvent._651 = (asset.ReadString());
+		userEvent._51.Read(asset);
 		return userEvent;
 	}
 	/// <summary>
@@ -1240,51 +1240,51 @@ public class Game
 		scene.m_uid = uid;
 		// The stored flag is inverted: true in the data means the scene is saved.
 		scene.m_noSave = !asset.ReadBool();
-		scene.m_soundsType = GetEffect(asset.ReadString());
-		scene.m_sceneWidth = asset.ReadInt();
-		scene.m_sceneHeight = asset.ReadInt();
-		scene.m_blockWidth = asset.ReadInt();
-		scene.m_blockHeight = asset.ReadInt();
+		scene.m_postFx = GetEffect(asset.ReadString());
+		scene.m_width = asset.ReadInt();
+		scene.m_height = asset.ReadInt();
+		scene.m_gridWidth = asset.ReadInt();
+		scene.m_gridHeight = asset.ReadInt();
 
-		scene.m_backgroundSprite = asset.ReadSceneSprite();
-		scene.m_backgroundRepeat = true;
-		scene.m_backgroundEffectEnum = GetEffect(asset.ReadString());
+		scene.m_back = asset.ReadSceneSprite();
+		scene.m_backVisible = true;
+		scene.m_backFx = GetEffect(asset.ReadString());
 
 		for (int farIndex = 0; farIndex < 2; farIndex++)
 		{
-			scene.m_farsSprites[farIndex] = asset.ReadSceneSprite();
-			scene.m_farsTile[farIndex] = asset.ReadBool();
-			scene.m_farsEffect[farIndex] = GetEffect(asset.ReadString());
+			scene.m_farBacks[farIndex] = asset.ReadSceneSprite();
+			scene.m_farVisibles[farIndex] = asset.ReadBool();
+			scene.m_farFxs[farIndex] = GetEffect(asset.ReadString());
 			// Speeds are stored in hundredths. Example: 50 becomes 0.5.
 			scene.m_farSpeeds[farIndex] = asset.ReadInt() / 100.0f;
 		}
 
 		for (int maskIndex = 0; maskIndex < 4; maskIndex++)
 		{
-			scene.m_masksSprites[maskIndex] = asset.ReadSceneSprite();
-			scene.m_masksTile[maskIndex] = asset.ReadBool();
-			scene.m_masksEffect[maskIndex] = GetEffect(asset.ReadString());
+			scene.m_masks[maskIndex] = asset.ReadSceneSprite();
+			scene.m_maskVisibles[maskIndex] = asset.ReadBool();
+			scene.m_maskFxs[maskIndex] = GetEffect(asset.ReadString());
 			scene.m_maskSpeeds[maskIndex] = asset.ReadInt() / 100.0f;
 		}
 
-		scene.m_SoundUid = asset.ReadString();
+		scene.m_music = asset.ReadString();
 
-		scene.m_defaultSceneObj = new SceneObj();
-		scene.m_defaultSceneObj.m_scene = scene;
-		scene.m_defaultSceneObj.m_obj = null;
+		scene.m_globalObj = new SceneObj();
+		scene.m_globalObj.m_scene = scene;
+		scene.m_globalObj.m_obj = null;
 
-		scene.m_sceneObjs = new SceneObj[asset.ReadInt()];
-		scene.m_mapSceneObjsUid = new Dictionary<string, SceneObj>(scene.m_sceneObjs.Length);
-		scene.m_mapSceneObjsObj = new Dictionary<Obj, SceneObj>(scene.m_sceneObjs.Length);
-		scene.m_mapSceneObjsIndex = new Dictionary<int, SceneObj>(scene.m_sceneObjs.Length);
+		scene.m_objects = new SceneObj[asset.ReadInt()];
+		scene.m_objectsByUid = new Dictionary<string, SceneObj>(scene.m_objects.Length);
+		scene.m_objectsByObj = new Dictionary<Obj, SceneObj>(scene.m_objects.Length);
+		scene.m_objectsById = new Dictionary<int, SceneObj>(scene.m_objects.Length);
 
-		scene.m_sceneObjsSorted = new SceneObj[scene.m_sceneObjs.Length];
+		scene.m_sortedObjects = new SceneObj[scene.m_objects.Length];
 		int cgCount = 0;
 		int colliderCount = 0;
-		for (int sceneObjIndex = 0; sceneObjIndex < scene.m_sceneObjs.Length; sceneObjIndex++)
+		for (int sceneObjIndex = 0; sceneObjIndex < scene.m_objects.Length; sceneObjIndex++)
 		{
 			SceneObj sceneObj = new SceneObj();
-			scene.m_sceneObjs[sceneObjIndex] = sceneObj;
+			scene.m_objects[sceneObjIndex] = sceneObj;
 			sceneObj.m_scene = scene;
 			sceneObj.m_obj = GetObj(asset.ReadString());
 			sceneObj.m_index = asset.ReadInt();
@@ -1306,8 +1306,8 @@ public class Game
 			sceneObj.m_isCG = asset.ReadBool();
 			sceneObj.m_blendingMode = asset.ReadBool() ? BLENDMODE.POS : BLENDMODE.NORMAL;
 			// The names of these two counters are swapped: colliderCount counts non-NORMAL
-			// blending and sizes m_sceneObjsCGs, cgCount counts colliders and sizes
-			// m_sceneObjsColliders.
+			// blending and sizes m_underMaskObjects, cgCount counts colliders and sizes
+			// m_overlayObjects.
 			if (sceneObj.m_blendingMode != BLENDMODE.NORMAL)
 			{
 				colliderCount++;
@@ -1320,9 +1320,9 @@ public class Game
 
 			// Each object may appear only once per scene, and each index only once; a repeat makes
 			// Add throw.
-			scene.m_mapSceneObjsUid.Add(sceneObj.m_obj.m_uid, sceneObj);
-			scene.m_mapSceneObjsObj.Add(sceneObj.m_obj, sceneObj);
-			scene.m_mapSceneObjsIndex.Add(sceneObj.m_index, sceneObj);
+			scene.m_objectsByUid.Add(sceneObj.m_obj.m_uid, sceneObj);
+			scene.m_objectsByObj.Add(sceneObj.m_obj, sceneObj);
+			scene.m_objectsById.Add(sceneObj.m_index, sceneObj);
 
 			// Actions
 			bool spotEnabled = asset.ReadBool();
@@ -1380,14 +1380,14 @@ public class Game
 					sheetInAction.m_mapCellByCellName = new Dictionary<string, SceneCell>(StringComparer.OrdinalIgnoreCase);
 					sheetInAction.m_takableCells = new SceneCell[asset.ReadInt()];
 					sheetInAction.m_RouterObstacles = new Router();
-					sheetInAction.m_RouterObstacles.Init(scene.m_blockWidth, scene.m_blockHeight);
+					sheetInAction.m_RouterObstacles.Init(scene.m_gridWidth, scene.m_gridHeight);
 					// A second router is built only when a player with m_useUnderObject has
 					// already been read, which makes m_router2 depend on players coming before
 					// scenes in the file.
 					if (m_router2)
 					{
 						sheetInAction.m_RouterObstacles2 = new Router();
-						sheetInAction.m_RouterObstacles2.Init(scene.m_blockWidth, scene.m_blockHeight);
+						sheetInAction.m_RouterObstacles2.Init(scene.m_gridWidth, scene.m_gridHeight);
 					}
 
 					int takableCount = 0;
@@ -1407,7 +1407,7 @@ public class Game
 
 						// Linear block index, row-major. Example: width 40, x 3, y 2 gives 83.
 						// Only the first cell at a given index or name enters the lookup maps.
-						int index = cell.m_blocksYIndex * scene.m_blockWidth + cell.m_blocksXIndex;
+						int index = cell.m_blocksYIndex * scene.m_gridWidth + cell.m_blocksXIndex;
 						if (!sheetInAction.m_mapCellByIndex.ContainsKey(index))
 						{
 							sheetInAction.m_mapCellByIndex.Add(index, cell);
@@ -1568,94 +1568,94 @@ public class Game
 			}
 		}
 
-		// Fills the subsets in scene order so they keep the drawing order of m_sceneObjs.
-		scene.m_sceneObjsCGs = new SceneObj[colliderCount];
+		// Fills the subsets in scene order so they keep the drawing order of m_objects.
+		scene.m_underMaskObjects = new SceneObj[colliderCount];
 		int iSceneObjCG = 0;
-		for (int iSceneObj = 0; iSceneObj < scene.m_sceneObjs.Length; iSceneObj++)
+		for (int iSceneObj = 0; iSceneObj < scene.m_objects.Length; iSceneObj++)
 		{
-			if (scene.m_sceneObjs[iSceneObj].m_blendingMode != BLENDMODE.NORMAL)
+			if (scene.m_objects[iSceneObj].m_blendingMode != BLENDMODE.NORMAL)
 			{
-				scene.m_sceneObjsCGs[iSceneObjCG] = scene.m_sceneObjs[iSceneObj];
+				scene.m_underMaskObjects[iSceneObjCG] = scene.m_objects[iSceneObj];
 				iSceneObjCG++;
 			}
 		}
 
-		scene.m_sceneObjsColliders = new SceneObj[cgCount];
+		scene.m_overlayObjects = new SceneObj[cgCount];
 		int iSceneObjCollider = 0;
-		for (int iSceneObj = 0; iSceneObj < scene.m_sceneObjs.Length; iSceneObj++)
+		for (int iSceneObj = 0; iSceneObj < scene.m_objects.Length; iSceneObj++)
 		{
-			if (scene.m_sceneObjs[iSceneObj].m_colliderEnabled)
+			if (scene.m_objects[iSceneObj].m_colliderEnabled)
 			{
-				scene.m_sceneObjsColliders[iSceneObjCollider] = scene.m_sceneObjs[iSceneObj];
+				scene.m_overlayObjects[iSceneObjCollider] = scene.m_objects[iSceneObj];
 				iSceneObjCollider++;
 			}
 		}
 
 		// Labels
-		scene.m_sceneLabels = new SceneLabel[asset.ReadInt()];
-		scene.m_mapSceneLabelsUid = new Dictionary<string, SceneLabel>(scene.m_sceneLabels.Length);
-		scene.m_mapSceneLabelsIndex = new Dictionary<int, SceneLabel>(scene.m_sceneLabels.Length);
+		scene.m_labels = new SceneLabel[asset.ReadInt()];
+		scene.m_labelsByName = new Dictionary<string, SceneLabel>(scene.m_labels.Length);
+		scene.m_labelsById = new Dictionary<int, SceneLabel>(scene.m_labels.Length);
 
-		for (int sceneLabelIndex = 0; sceneLabelIndex < scene.m_sceneLabels.Length; sceneLabelIndex++)
+		for (int sceneLabelIndex = 0; sceneLabelIndex < scene.m_labels.Length; sceneLabelIndex++)
 		{
-			scene.m_sceneLabels[sceneLabelIndex] = new SceneLabel();
-			scene.m_sceneLabels[sceneLabelIndex].m_scene = scene;
-			scene.m_sceneLabels[sceneLabelIndex].m_uid = asset.ReadString();
-			scene.m_sceneLabels[sceneLabelIndex].m_key = asset.ReadInt();
-			scene.m_sceneLabels[sceneLabelIndex].m_x16K = asset.ReadInt();
-			scene.m_sceneLabels[sceneLabelIndex].m_y16K = asset.ReadInt();
-			scene.m_sceneLabels[sceneLabelIndex].m_rX = asset.ReadInt();
-			scene.m_sceneLabels[sceneLabelIndex].m_rY = asset.ReadInt();
+			scene.m_labels[sceneLabelIndex] = new SceneLabel();
+			scene.m_labels[sceneLabelIndex].m_scene = scene;
+			scene.m_labels[sceneLabelIndex].m_uid = asset.ReadString();
+			scene.m_labels[sceneLabelIndex].m_key = asset.ReadInt();
+			scene.m_labels[sceneLabelIndex].m_x16K = asset.ReadInt();
+			scene.m_labels[sceneLabelIndex].m_y16K = asset.ReadInt();
+			scene.m_labels[sceneLabelIndex].m_rX = asset.ReadInt();
+			scene.m_labels[sceneLabelIndex].m_rY = asset.ReadInt();
 
-			scene.m_sceneLabels[sceneLabelIndex].m_action = asset.ReadTerm();
-			scene.m_sceneLabels[sceneLabelIndex].m_jumpToSearchingDirection = asset.ReadByte() == 1;
-			scene.m_sceneLabels[sceneLabelIndex].m_jumpAllowed = asset.ReadByte() == 1;
+			scene.m_labels[sceneLabelIndex]._394 = asset.ReadTerm();
+			scene.m_labels[sceneLabelIndex].m_jumpToSearchingDirection = asset.ReadByte() == 1;
+			scene.m_labels[sceneLabelIndex].m_jumpAllowed = asset.ReadByte() == 1;
 
 			// A repeated label uid or key makes Add throw; the same holds for doors and goals
 			// below.
-			scene.m_mapSceneLabelsUid.Add(scene.m_sceneLabels[sceneLabelIndex].m_uid, scene.m_sceneLabels[sceneLabelIndex]);
-			scene.m_mapSceneLabelsIndex.Add(scene.m_sceneLabels[sceneLabelIndex].m_key, scene.m_sceneLabels[sceneLabelIndex]);
+			scene.m_labelsByName.Add(scene.m_labels[sceneLabelIndex].m_uid, scene.m_labels[sceneLabelIndex]);
+			scene.m_labelsById.Add(scene.m_labels[sceneLabelIndex].m_key, scene.m_labels[sceneLabelIndex]);
 		}
 
 		// Doors
-		scene.m_sceneDoors = new SceneDoor[asset.ReadInt()];
-		scene.m_mapSceneDoorsUid = new Dictionary<string, SceneDoor>(scene.m_sceneDoors.Length);
-		scene.m_mapSceneDoorsIndex = new Dictionary<int, SceneDoor>(scene.m_sceneDoors.Length);
-		for (int sceneDoorIndex = 0; sceneDoorIndex < scene.m_sceneDoors.Length; sceneDoorIndex++)
+		scene.m_doors = new SceneDoor[asset.ReadInt()];
+		scene.m_doorsByName = new Dictionary<string, SceneDoor>(scene.m_doors.Length);
+		scene.m_doorsById = new Dictionary<int, SceneDoor>(scene.m_doors.Length);
+		for (int sceneDoorIndex = 0; sceneDoorIndex < scene.m_doors.Length; sceneDoorIndex++)
 		{
-			scene.m_sceneDoors[sceneDoorIndex] = new SceneDoor();
-			scene.m_sceneDoors[sceneDoorIndex].m_scene = scene;
-			scene.m_sceneDoors[sceneDoorIndex].m_uid = asset.ReadString();
-			scene.m_sceneDoors[sceneDoorIndex].m_index = asset.ReadInt();
-			scene.m_sceneDoors[sceneDoorIndex].m_x16K = asset.ReadInt();
-			scene.m_sceneDoors[sceneDoorIndex].m_y16K = asset.ReadInt();
-			scene.m_sceneDoors[sceneDoorIndex].m_rX = asset.ReadInt();
-			scene.m_sceneDoors[sceneDoorIndex].m_rY = asset.ReadInt();
-			scene.m_sceneDoors[sceneDoorIndex].m_action = asset.ReadTerm();
+			scene.m_doors[sceneDoorIndex] = new SceneDoor();
+			scene.m_doors[sceneDoorIndex].m_scene = scene;
+			scene.m_doors[sceneDoorIndex].m_uid = asset.ReadString();
+			scene.m_doors[sceneDoorIndex].m_index = asset.ReadInt();
+			scene.m_doors[sceneDoorIndex].m_x16K = asset.ReadInt();
+			scene.m_doors[sceneDoorIndex].m_y16K = asset.ReadInt();
+			scene.m_doors[sceneDoorIndex].m_rX = asset.ReadInt();
+			scene.m_doors[sceneDoorIndex].m_rY = asset.ReadInt();
+			scene.m_doors[sceneDoorIndex]._394 = asset.ReadTerm();
 
-			scene.m_mapSceneDoorsUid.Add(scene.m_sceneDoors[sceneDoorIndex].m_uid, scene.m_sceneDoors[sceneDoorIndex]);
-			scene.m_mapSceneDoorsIndex.Add(scene.m_sceneDoors[sceneDoorIndex].m_index, scene.m_sceneDoors[sceneDoorIndex]);
+			scene.m_doorsByName.Add(scene.m_doors[sceneDoorIndex].m_uid, scene.m_doors[sceneDoorIndex]);
+			scene.m_doorsById.Add(scene.m_doors[sceneDoorIndex].m_index, scene.m_doors[sceneDoorIndex]);
 		}
 
 		// Events
-		scene.m_usersEvents = new UserEvent[asset.ReadInt()];
-		for (int eventIndex = 0; eventIndex < scene.m_usersEvents.Length; eventIndex++)
+		scene.m_userEvents = new UserEvent[asset.ReadInt()];
+		for (int eventIndex = 0; eventIndex < scene.m_userEvents.Length; eventIndex++)
 		{
-			scene.m_usersEvents[eventIndex] = ReadUserEvent(asset);
+			scene.m_userEvents[eventIndex] = ReadUserEvent(asset);
 			// Event type 14 flags the scene as having a bounds area.
-			if (scene.m_usersEvents[eventIndex].m_type == 14)
+			if (scene.m_userEvents[eventIndex]._56 == 14)
 			{
 				scene.m_hasBoundsArea = true;
 			}
 		}
 
 		// Goals
-		scene.m_sceneGoals = new Goal[asset.ReadInt()];
-		scene.m_mapGoalsUid = new Dictionary<string, Goal>(scene.m_sceneGoals.Length);
-		for (int goalIndex = 0; goalIndex < scene.m_sceneGoals.Length; goalIndex++)
+		scene.m_goals = new Goal[asset.ReadInt()];
+		scene.m_goalsByName = new Dictionary<string, Goal>(scene.m_goals.Length);
+		for (int goalIndex = 0; goalIndex < scene.m_goals.Length; goalIndex++)
 		{
 			Goal goal = new Goal();
-			scene.m_sceneGoals[goalIndex] = goal;
+			scene.m_goals[goalIndex] = goal;
 
 			goal.m_uid = asset.ReadString();
 			goal.m_states = new GoalState[asset.ReadInt()];
@@ -1671,7 +1671,7 @@ public class Game
 				state.m_action.m_goal = goal;
 			}
 
-			scene.m_mapGoalsUid.Add(goal.m_uid, goal);
+			scene.m_goalsByName.Add(goal.m_uid, goal);
 		}
 
 		return scene;
@@ -1785,12 +1785,12 @@ public class Game
 					if (binaryLinked == 255)
 					{
 						obj.m_anims[animIndex].m_animDirs[orientationIndexReal].m_frames[frameIndex].m_linked = false;
-						obj.m_anims[animIndex].m_animDirs[orientationIndexReal].m_frames[frameIndex].m_hitBox = asset.ReadHitBox();
+						obj.m_anims[animIndex].m_animDirs[orientationIndexReal].m_frames[frameIndex]._418 = asset.ReadHitBox();
 					}
 					else
 					{
 						obj.m_anims[animIndex].m_animDirs[orientationIndexReal].m_frames[frameIndex].m_linked = true;
-						obj.m_anims[animIndex].m_animDirs[orientationIndexReal].m_frames[frameIndex].m_hitBox = obj.m_anims[binaryLinked].m_animDirs[orientationIndexEff].m_frames[frameIndexEff].m_hitBox;
+						obj.m_anims[animIndex].m_animDirs[orientationIndexReal].m_frames[frameIndex]._418 = obj.m_anims[binaryLinked].m_animDirs[orientationIndexEff].m_frames[frameIndexEff]._418;
 						asset.ReadUInt();
 					}
 
@@ -1905,7 +1905,7 @@ public class Game
 		int sentenceCount = asset.ReadInt();
 		if (sentenceCount > 0)
 		{
-			dialog.m_firstSentence.m_childrenSentences = new Sentence[sentenceCount];
+			dialog.m_firstSentence.m_children = new Sentence[sentenceCount];
 			ReadChildSentences(asset, dialog.m_firstSentence);
 		}
 
@@ -1929,21 +1929,21 @@ public class Game
 		sentence.m_index = asset.ReadInt();
 		sentence.m_dialog.m_mapRootSentences.Add(sentence.m_index, sentence);
 
-		sentence.m_optionEnabled = asset.ReadBool();
+		sentence.m_isPlayerChoice = asset.ReadBool();
 		sentence.m_optionOverrideReactivate = asset.ReadBool();
-		sentence.m_optionSearchableIndex = asset.ReadInt();
+		sentence.m_jumpIndex = asset.ReadInt();
 
 		int sentenceRequirementCount = asset.ReadByte();
 		if (sentenceRequirementCount != 0)
 		{
-			sentence.m_phraseRequirements = new int[sentenceRequirementCount];
+			sentence.m_endTimelineKeys = new int[sentenceRequirementCount];
 			for (int phraseRequirementIndex = 0; phraseRequirementIndex < sentenceRequirementCount; phraseRequirementIndex++)
 			{
-				sentence.m_phraseRequirements[phraseRequirementIndex] = asset.ReadInt();
+				sentence.m_endTimelineKeys[phraseRequirementIndex] = asset.ReadInt();
 			}
 		}
 
-		sentence.m_invalidateOption = asset.ReadBool();
+		sentence.m_isTriggered = asset.ReadBool();
 
 		sentence.m_onShow = asset.ReadUInt();
 		sentence.m_onSuccess = asset.ReadUInt();
@@ -1968,7 +1968,7 @@ public class Game
 
 		sentence.m_optionVerbLanguages = asset.ReadTerm();
 
-		if (!sentence.m_optionEnabled)
+		if (!sentence.m_isPlayerChoice)
 		{
 			// Disabled options get a 0x01 placeholder in empty translations so they are no longer
 			// treated as empty strings.
@@ -1979,7 +1979,7 @@ public class Game
 			}
 		}
 
-		sentence.m_cinematicFileName = asset.ReadActions();
+		sentence.m_onNextFunc = asset.ReadActions();
 
 		sentence.m_voice = new SentenceVoice();
 		// Voice lists are read for every language; up to 255 lines per language.
@@ -1995,7 +1995,7 @@ public class Game
 		int childrenCount = asset.ReadInt();
 		if (childrenCount > 0)
 		{
-			sentence.m_childrenSentences = new Sentence[childrenCount];
+			sentence.m_children = new Sentence[childrenCount];
 			ReadChildSentences(asset, sentence);
 		}
 	}
@@ -2012,15 +2012,15 @@ public class Game
 			bool forceMemoActif = false;
 			List<Sentence> forceMemoChildren = new List<Sentence>();
 			List<Sentence> forceMemoOk = new List<Sentence>();
-			for (int childIndex = 0; childIndex < parent.m_childrenSentences.Length; childIndex++)
+			for (int childIndex = 0; childIndex < parent.m_children.Length; childIndex++)
 			{
 				Sentence child = new Sentence();
 				child.m_ownerIndex = childIndex;
 				child.m_dialog = parent.m_dialog;
-				child.m_parentSentence = parent;
+				child.m_parent = parent;
 				ReadSentence(asset, child);
 
-				if (child.m_optionEnabled)
+				if (child.m_isPlayerChoice)
 				{
 					forceMemoChildren.Add(child);
 					if ((!forceMemoActif) && child.m_optionVerbLanguages.m_items[m_yAudioLanguage] == string.Empty)
@@ -2044,7 +2044,7 @@ public class Game
 					(forceMemoActif) ? 
 					childNewIndex : 
 					G.Random(forceMemoChildren.Count);
-				parent.m_childrenSentences[childNewIndex++] = forceMemoChildren[r]; 
+				parent.m_children[childNewIndex++] = forceMemoChildren[r]; 
 				if (!forceMemoActif)
 				{
 					forceMemoChildren.RemoveAt(r);
@@ -2052,18 +2052,18 @@ public class Game
 			}
 			for (int iForce = 0; iForce < forceMemoOk.Count; iForce++)
 			{
-				parent.m_childrenSentences[childNewIndex++] = forceMemoOk[iForce];
+				parent.m_children[childNewIndex++] = forceMemoOk[iForce];
 			}
 		}
 		else
 		{
-			for (int childIndex = 0; childIndex < parent.m_childrenSentences.Length; childIndex++)
+			for (int childIndex = 0; childIndex < parent.m_children.Length; childIndex++)
 			{
-				parent.m_childrenSentences[childIndex] = new Sentence();
-				parent.m_childrenSentences[childIndex].m_ownerIndex = childIndex;
-				parent.m_childrenSentences[childIndex].m_dialog = parent.m_dialog;
-				parent.m_childrenSentences[childIndex].m_parentSentence = parent;
-				ReadSentence(asset, parent.m_childrenSentences[childIndex]);
+				parent.m_children[childIndex] = new Sentence();
+				parent.m_children[childIndex].m_ownerIndex = childIndex;
+				parent.m_children[childIndex].m_dialog = parent.m_dialog;
+				parent.m_children[childIndex].m_parent = parent;
+				ReadSentence(asset, parent.m_children[childIndex]);
 			}
 		}
 	}
@@ -2124,28 +2124,28 @@ public class Game
 	public Player ReadPlayer(Asset asset, string uid)
 	{
 		Player player = new Player();
-		player.m_uid = uid;
-		player.m_walkingHackEnabled = asset.ReadBool();
-		player.m_startClose = asset.ReadBool();
-		player.m_useUnderObject = asset.ReadBool();
-		if (player.m_useUnderObject)
+		player._1 = uid;
+		player._425 = asset.ReadBool();
+		player._426 = asset.ReadBool();
+		player._427 = asset.ReadBool();
+		if (player._427)
 		{
 			m_router2 = true;
 		}
-		player.m_icon = asset.ReadSprite();
+		player._397 = asset.ReadSprite();
 
-		player.m_usersEvents = new UserEvent[asset.ReadInt()];
-		for (int eventIndex = 0; eventIndex < player.m_usersEvents.Length; eventIndex++)
+		player._402 = new UserEvent[asset.ReadInt()];
+		for (int eventIndex = 0; eventIndex < player._402.Length; eventIndex++)
 		{
-			player.m_usersEvents[eventIndex] = ReadUserEvent(asset);
+			player._402[eventIndex] = ReadUserEvent(asset);
 		}
 
-		if (player.m_useUnderObject)
+		if (player._427)
 		{
 			for (int meshIndex = 0; meshIndex < 2; meshIndex++)
 			{
-				player.depthMesh[meshIndex] = new Mesh();
-				player.depthMesh[meshIndex].MarkDynamic();
+				player._71[meshIndex] = new Mesh();
+				player._71[meshIndex].MarkDynamic();
 			}
 		}
 
@@ -2197,7 +2197,7 @@ public class Game
 
 		for (int playerIndex = 0; playerIndex < m_players.Length; playerIndex++)
 		{
-			m_players[playerIndex].Reset();
+			m_players[playerIndex].__31();
 		}
 
 		for (int effectIndex = 0; effectIndex < m_effects.Length; effectIndex++)
@@ -2214,7 +2214,7 @@ public class Game
 		listVariables = null;
 		m_mapVariables.Clear();
 
-		m_csMenuDialog.Reset();
+		m_csMenuDialog.Exit();
 
 		m_scenario.Reset();
 
@@ -2252,7 +2252,7 @@ public class Game
 	/// </summary>
 	public bool Save(int index)
 	{
-		JsonObj jsonRoot = Json.CreateRoot();
+		JsonObj jsonRoot = Json.CreateObj();
 
 		JsonArray jsonVariables = jsonRoot.AddArray("variables");
 		KeyValuePair<string, Variable>[] listVariables = new List<KeyValuePair<string, Variable>>(m_mapVariables).ToArray();
@@ -2260,18 +2260,18 @@ public class Game
 		{
 			JsonObj jsonVariable = jsonVariables.AddObj();
 			jsonVariable.SetString("name", listVariables[iVariable].Value.m_name);
-			jsonVariable.SetString("value", listVariables[iVariable].Value.m_value);
+			jsonVariable.SetString("value", listVariables[iVariable].Value._311);
 		}
 		listVariables = null;
 
 		JsonObj jsonGame = jsonRoot.AddObj("game");
 		jsonGame.SetString("scene", m_scene == -1 ? string.Empty : m_scenes[m_scene].m_uid);
 		jsonGame.SetString("oldScene", m_oldScene == -1 ? string.Empty : m_scenes[m_oldScene].m_uid);
-		jsonGame.SetString("player", m_player == -1 ? string.Empty : m_players[m_player].m_uid);
+		jsonGame.SetString("player", m_player == -1 ? string.Empty : m_players[m_player]._1);
 		JsonArray jsonItemPlayers = jsonGame.AddArray("itemPlayers");
 		for (int iItemPlayer = 0; iItemPlayer < m_itemPlayers.Length; iItemPlayer++)
 		{
-			jsonItemPlayers.AddString(m_itemPlayers[iItemPlayer].m_uid);
+			jsonItemPlayers.AddString(m_itemPlayers[iItemPlayer]._1);
 		}
 		jsonGame.SetBool("locked", m_locked);
 		jsonGame.SetBool("inventoryLocked", m_forceInventoryLocked);
@@ -2281,7 +2281,7 @@ public class Game
 		for (int iPlayer = 0; iPlayer < m_players.Length; iPlayer++)
 		{
 			JsonObj jsonPlayer = jsonPlayers.AddObj();
-			m_players[iPlayer].Save(jsonPlayer);
+			m_players[iPlayer].__32(jsonPlayer);
 		}
 
 		JsonArray jsonObjs = jsonRoot.AddArray("objects");
@@ -2312,12 +2312,12 @@ public class Game
 		if (m_songPlaying == null)
 		{
 			jsonSong.SetString("name", string.Empty);
-			jsonSong.SetInt("volume", 0);
+			jsonSong.SetLong("volume", 0);
 		}
 		else
 		{
 			jsonSong.SetString("name", m_songPlaying.m_name);
-			jsonSong.SetInt("volume", (int)(m_songPlaying.m_baseVolume * 100));
+			jsonSong.SetLong("volume", (int)(m_songPlaying.m_baseVolume * 100));
 		}
 
 		string filePath = G.m_pathSaves + "game" + index + ".sav";
@@ -2403,7 +2403,7 @@ public class Game
 		if (scene != null)
 		{
 			// Event 16 is sent to the scene after loading.
-			scene.CallEvent(16, scene.m_uid, string.Empty, false, false, null);
+			scene.RaiseUserEvent(16, scene.m_uid, string.Empty, false, false, null);
 		}
 		return true;
 	}
@@ -2420,7 +2420,7 @@ public class Game
 		{
 			Variable variable = new Variable();
 			variable.m_name = asset.ReadString();
-			variable.m_value = asset.ReadString();
+			variable._311 = asset.ReadString();
 			m_mapVariables.Add(variable.m_name, variable);
 		}
 
@@ -2441,7 +2441,7 @@ public class Game
 
 		for (int iPlayer = 0; iPlayer < m_players.Length; iPlayer++)
 		{
-			m_players[iPlayer].LoadBinary(asset);
+			m_players[iPlayer].__33(asset);
 		}
 
 		for (int iObj = 0; iObj < m_objs.Length; iObj++)
@@ -2451,7 +2451,7 @@ public class Game
 
 		for (int iScene = 0; iScene < m_scenes.Length; iScene++)
 		{
-			m_scenes[iScene].LoadBinary(asset);
+			m_scenes[iScene].Load(asset);
 		}
 
 		for (int iDialog = 0; iDialog < m_dialogs.Length; iDialog++)
@@ -2477,8 +2477,7 @@ public class Game
 	/// </summary>
 	public void LoadJson(Asset asset)
 	{
-		byte[] farData = Json.ReadData(asset);
-		JsonValue jsonData = Json.Parse(farData);
+		JsonValue jsonData = Json.Parse(Json.ToBuffer(asset));
 		if (jsonData == null)
 		{
 			return;
@@ -2499,7 +2498,7 @@ public class Game
 				{
 					Variable variable = new Variable();
 					variable.m_name = jsonVariable.GetString("name");
-					variable.m_value = jsonVariable.GetString("value");
+					variable._311 = jsonVariable.GetString("value");
 					m_mapVariables.Add(variable.m_name, variable);
 				}
 			}
@@ -2534,7 +2533,7 @@ public class Game
 				Player player = GetPlayer(uidObj);
 				if (player != null)
 				{
-					player.LoadJson(jsonPlayer);
+					player.__34(jsonPlayer);
 				}
 			}
 		}
@@ -2775,7 +2774,7 @@ public class Game
 			}
 			else
 			{
-				text1 += "{" + scene.m_uid + "," + scene.m_sceneWidth + "," + scene.m_sceneHeight + "} ";
+				text1 += "{" + scene.m_uid + "," + scene.m_width + "," + scene.m_height + "} ";
 			}
 			text1 += "{";
 			text1 += msg;
@@ -2841,7 +2840,7 @@ public class Game
 			return false;
 		}
 
-		if (G.instance.m_csMenuDialog.IsPlaying())
+		if (G.instance.m_csMenuDialog.IsOpen())
 		{
 			return false;
 		}
@@ -2910,7 +2909,7 @@ public class Game
 			return false;
 		}
 
-		if (G.instance.m_csMenuDialog.IsPlaying())
+		if (G.instance.m_csMenuDialog.IsOpen())
 		{
 			return false;
 		}
@@ -3152,7 +3151,7 @@ public class Game
 		}
 		for (int playerIndex = 1; playerIndex < m_players.Length; playerIndex++)
 		{
-			if (G.Compare(m_players[playerIndex].m_uid, uid) == 0)
+			if (G.Compare(m_players[playerIndex]._1, uid) == 0)
 			{
 				return playerIndex;
 			}
@@ -3221,7 +3220,7 @@ public class Game
 	public SceneObj GetCurrentSceneObj()
 	{
 		Player player = (m_player == -1) ? null : m_players[m_player];
-		return (player != null) ? player.m_SceneObj : null;
+		return (player != null) ? player._430 : null;
 	}
 
 	public Router GetRouter()
@@ -3231,12 +3230,12 @@ public class Game
 			return null;
 		}
 		Player player = G.instance.GetCurrentPlayer();
-		if ((player == null) || (player.m_SceneObj == null))
+		if ((player == null) || (player._430 == null))
 		{
 			return null;
 		}
 
-		return player.GetRouter();
+		return player.__176();
 	}
 	/// <summary>
 	/// Enters the scene restored from a save without enter events; the player's visibility is
@@ -3248,23 +3247,23 @@ public class Game
 		{
 			return;
 		}
-		m_scenes[m_scene].Load();
+		m_scenes[m_scene].Open();
 
 		// Assign corresponding SceneObj to Player
 		Player player = GetCurrentPlayer();
 		if (player != null)
 		{
-			player.m_SceneObj = m_scenes[m_scene].GetSceneObj(player.m_obj);
+			player._430 = m_scenes[m_scene].GetObject(player._405);
 		}
 
-		if (player != null && player.m_SceneObj != null)
+		if (player != null && player._430 != null)
 		{
-			SetObjVisible(m_scenes[m_scene].m_uid, player.m_SceneObj.m_obj.m_uid, true);
+			SetObjVisible(m_scenes[m_scene].m_uid, player._430.m_obj.m_uid, true);
 		}
 
-		for (int sceneObjIndex = 0; sceneObjIndex < m_scenes[m_scene].m_sceneObjs.Length; sceneObjIndex++)
+		for (int sceneObjIndex = 0; sceneObjIndex < m_scenes[m_scene].m_objects.Length; sceneObjIndex++)
 		{
-			m_scenes[m_scene].m_sceneObjs[sceneObjIndex].OnAppear();
+			m_scenes[m_scene].m_objects[sceneObjIndex].OnAppear();
 		}
 	}
 
@@ -3281,9 +3280,9 @@ public class Game
 		{
 			if (callEnterExitEvents)
 			{
-				m_scenes[m_scene].CallEvent(15, m_scenes[m_scene].m_uid, string.Empty, false, false, null);
+				m_scenes[m_scene].RaiseUserEvent(15, m_scenes[m_scene].m_uid, string.Empty, false, false, null);
 			}
-			m_scenes[m_scene].Unload(newScene);
+			m_scenes[m_scene].Close(newScene);
 		}
 
 		m_oldScene = m_scene;
@@ -3291,7 +3290,7 @@ public class Game
 
 		if (m_scene != -1)
 		{
-			m_scenes[m_scene].Load();
+			m_scenes[m_scene].Open();
 		}
 
 		Player player = GetCurrentPlayer();
@@ -3299,24 +3298,24 @@ public class Game
 		{
 			if (m_scene == -1)
 			{
-				player.m_SceneObj = null;
+				player._430 = null;
 			}
 			else
 			{
-				player.m_SceneObj = m_scenes[m_scene].GetSceneObj(player.m_obj);
+				player._430 = m_scenes[m_scene].GetObject(player._405);
 			}
 		}
 
-		if (m_scene != -1 && player != null && player.m_SceneObj != null)
+		if (m_scene != -1 && player != null && player._430 != null)
 		{
-			SetObjVisible(m_scenes[m_scene].m_uid, player.m_SceneObj.m_obj.m_uid, true);
+			SetObjVisible(m_scenes[m_scene].m_uid, player._430.m_obj.m_uid, true);
 		}
 
 		if (m_scene != -1)
 		{
-			for (int sceneObjIndex = 0; sceneObjIndex < m_scenes[m_scene].m_sceneObjs.Length; sceneObjIndex++)
+			for (int sceneObjIndex = 0; sceneObjIndex < m_scenes[m_scene].m_objects.Length; sceneObjIndex++)
 			{
-				m_scenes[m_scene].m_sceneObjs[sceneObjIndex].OnAppear();
+				m_scenes[m_scene].m_objects[sceneObjIndex].OnAppear();
 			}
 		}
 
@@ -3324,19 +3323,19 @@ public class Game
 		{
 			if (callEnterExitEvents)
 			{
-				m_scenes[m_scene].CallEvent(12, m_scenes[m_scene].m_uid, string.Empty, false, false, null);
+				m_scenes[m_scene].RaiseUserEvent(12, m_scenes[m_scene].m_uid, string.Empty, false, false, null);
 			}
 			if (callSwitchEvent)
 			{
-				m_scenes[m_scene].CallEvent(13, m_scenes[m_scene].m_uid, string.Empty, false, false, null);
+				m_scenes[m_scene].RaiseUserEvent(13, m_scenes[m_scene].m_uid, string.Empty, false, false, null);
 			}
 		}
 
 		if (m_scene != -1)
 		{
-			for (int sceneObjIndex = 0; sceneObjIndex < m_scenes[m_scene].m_sceneObjs.Length; sceneObjIndex++)
+			for (int sceneObjIndex = 0; sceneObjIndex < m_scenes[m_scene].m_objects.Length; sceneObjIndex++)
 			{
-				m_scenes[m_scene].m_sceneObjs[sceneObjIndex].OnAppear();
+				m_scenes[m_scene].m_objects[sceneObjIndex].OnAppear();
 			}
 
 			m_scenes[m_scene].StartEmitters();
@@ -3355,30 +3354,30 @@ public class Game
 		// The current scene is used when the new player has no last scene
 		Scene fromScene = GetCurrentScene();
 		Scene toScene = m_players[newIndex].m_lastScene;
-		Obj player_obj = m_players[newIndex].m_obj;
+		Obj player_obj = m_players[newIndex]._405;
 		SceneObj newSceneObj = null;
 		if (toScene != null)
 		{
-			newSceneObj = toScene.GetSceneObj(player_obj);
+			newSceneObj = toScene.GetObject(player_obj);
 		}
 		else if (fromScene != null)
 		{
-			newSceneObj = fromScene.GetSceneObj(player_obj);
+			newSceneObj = fromScene.GetObject(player_obj);
 		}
 
 		if (m_player != -1)
 		{
-			m_players[m_player].Unload();
+			m_players[m_player].__56();
 			m_players[m_player].m_lastScene = fromScene;
 			// Requires the outgoing player to have a scene object here, or this dereferences null.
-			m_players[m_player].m_lastX1K = m_players[m_player].m_SceneObj.m_x16K;
-			m_players[m_player].m_lastY1K = m_players[m_player].m_SceneObj.m_y16K;
-			m_players[m_player].m_SceneObj = null;
+			m_players[m_player].m_lastX1K = m_players[m_player]._430.m_x16K;
+			m_players[m_player].m_lastY1K = m_players[m_player]._430.m_y16K;
+			m_players[m_player]._430 = null;
 		}
 		m_player = newIndex;
 		m_takeActions = false;
-		m_players[m_player].Load();
-		m_players[m_player].m_SceneObj = newSceneObj;
+		m_players[m_player].__55();
+		m_players[m_player]._430 = newSceneObj;
 		OnPlayerSelect(m_players[m_player]);
 
 		// When the new player is in another scene, a fade is started; Draw switches scenes at the
@@ -3465,12 +3464,12 @@ public class Game
 		m_rectInventory[0].width = m_costumeIconWidth;
 		for (int i = 0; i < m_rectInventoryLeftMax; i++)
 		{
-			m_rectInventory[i + 1].x = m_rectInventory[i].Right();
+			m_rectInventory[i + 1].x = m_rectInventory[i].__302();
 			m_rectInventory[i + 1].width = m_costumeIconWidth;
 		}
 		if (m_rectInventoryLeftMax + 1 < maxIconsHorz)
 		{
-			m_rectInventory[m_rectInventoryLeftMax + 1].x = m_rectInventory[m_rectInventoryLeftMax].Right();
+			m_rectInventory[m_rectInventoryLeftMax + 1].x = m_rectInventory[m_rectInventoryLeftMax].__302();
 			m_rectInventory[m_rectInventoryLeftMax + 1].width = m_costumeIconWidth;
 		}
 
@@ -3487,14 +3486,14 @@ public class Game
 				break;
 			}
 
-			m_rectInventory[playerInventoryIndex].x = m_rectInventory[playerInventoryIndex - 1].Right();
+			m_rectInventory[playerInventoryIndex].x = m_rectInventory[playerInventoryIndex - 1].__302();
 			m_rectInventory[playerInventoryIndex].width = m_costumeIconWidth;
 			playerInventoryIndex++;
 		}
 
 		if (maxIconsHorz - 3 >= 0)
 		{
-			m_rectInventory[maxIconsHorz - 2].x = m_rectInventory[maxIconsHorz - 3].Right();
+			m_rectInventory[maxIconsHorz - 2].x = m_rectInventory[maxIconsHorz - 3].__302();
 			m_rectInventory[maxIconsHorz - 2].width = m_costumeIconWidth;
 		}
 
@@ -3509,8 +3508,8 @@ public class Game
 		}
 		m_rectInventory[maxIconsHorz - 1].width = m_costumeIconWidth;
 		m_rectInventory[maxIconsHorz - 1].y = 10;
-		m_inventoryBackX = m_rectInventory[maxIconsHorz - 1].Center().x;
-		m_inventoryBackY = m_rectInventory[maxIconsHorz - 1].Center().y;
+		m_inventoryBackX = m_rectInventory[maxIconsHorz - 1].__304().x;
+		m_inventoryBackY = m_rectInventory[maxIconsHorz - 1].__304().y;
 	}
 
 	/// <summary>
@@ -3536,11 +3535,11 @@ public class Game
 		// Initialize invisible
 		for (iScene = 0; iScene < m_scenes.Length; iScene++)
 		{
-			for (iObj = 0; iObj < m_scenes[iScene].m_sceneObjs.Length; iObj++)
+			for (iObj = 0; iObj < m_scenes[iScene].m_objects.Length; iObj++)
 			{
-				if (m_scenes[iScene].m_sceneObjs[iObj].m_obj == obj)
+				if (m_scenes[iScene].m_objects[iObj].m_obj == obj)
 				{
-					m_scenes[iScene].m_sceneObjs[iObj].m_iDisplay = 0;
+					m_scenes[iScene].m_objects[iObj].m_iDisplay = 0;
 					// Only the first match in each scene is hidden, which relies on each object
 					// appearing once per scene.
 					break;
@@ -3567,7 +3566,7 @@ public class Game
 		Scene scene = (uidScene == string.Empty) ? GetCurrentScene() : GetScene(uidScene);
 		if (scene != null)
 		{
-			SceneObj sceneObj = scene.GetSceneObj(uidObj);
+			SceneObj sceneObj = scene.GetObject(uidObj);
 			if (sceneObj != null)
 			{
 				sceneObj.m_iDisplay = 1;
@@ -3593,7 +3592,7 @@ public class Game
 			return null;
 		}
 
-		return scene.GetSceneObj(uidObj);
+		return scene.GetObject(uidObj);
 	}
 
 	/// <summary>
@@ -3610,25 +3609,25 @@ public class Game
 			return;
 		}
 
-		m_csMenuDialog.m_currentSentence = dialog.GetSentence(idSentence);
-		if (m_csMenuDialog.m_currentSentence == null)
+		m_csMenuDialog.m_sentence = dialog.GetSentence(idSentence);
+		if (m_csMenuDialog.m_sentence == null)
 		{
-			m_csMenuDialog.m_currentSentence = dialog.m_firstSentence;
+			m_csMenuDialog.m_sentence = dialog.m_firstSentence;
 		}
 
-		if (m_csMenuDialog.m_currentSentence == dialog.m_firstSentence
-			&& dialog.m_firstSentence.GetOptionCount() == 0
+		if (m_csMenuDialog.m_sentence == dialog.m_firstSentence
+			&& dialog.m_firstSentence.GetNumOfChildrenAvailable() == 0
 			&& dialog.m_lockPhrases.Length > 0)
 		{
 			// Random jump
 			int iReplayJump = dialog.m_lockPhrases[G.Random(dialog.m_lockPhrases.Length)];
-			m_csMenuDialog.m_currentSentence = dialog.GetSentence(iReplayJump);
+			m_csMenuDialog.m_sentence = dialog.GetSentence(iReplayJump);
 		}
 
-		m_csMenuDialog.m_timeReplay++;
+		m_csMenuDialog.m_doneWithRopper++;
 		m_csMenuDialog.m_dialog = dialog;
-		m_csMenuDialog.m_dialog.m_onShow.Execute();
-		m_csMenuDialog.Next(m_csMenuDialog.m_currentSentence, true, true);
+		m_csMenuDialog.m_dialog.m_onShow.__389();
+		m_csMenuDialog.Next(m_csMenuDialog.m_sentence, true, true);
 	}
 
 	public void StopDialog()
@@ -3640,7 +3639,7 @@ public class Game
 
 	public bool IsDialogPlaying()
 	{
-		return m_csMenuDialog.IsPlaying();
+		return m_csMenuDialog.IsOpen();
 	}
 
 	public bool IsBoxPlayed(int id)
@@ -3662,7 +3661,7 @@ public class Game
 		SceneObj currentSceneObj = GetCurrentSceneObj();
 		if (scene != null && currentSceneObj != null)
 		{
-			Point pos = currentSceneObj.m_rectPosition.Center();
+			Point pos = currentSceneObj._416.__304();
 			// Screen positions are divided by 10 for the take animation.
 			op.m_xView = pos.x / 10;
 			op.m_yView = pos.y / 10;
@@ -3676,7 +3675,7 @@ public class Game
 			return null;
 		}
 
-		if (!G.instance.m_rectCamera.Contains(xView, yView))
+		if (!G.instance.m_rectCamera.__305(xView, yView))
 		{
 			return null;
 		}
@@ -3703,7 +3702,7 @@ public class Game
 			}
 
 			Rectangle rect = m_rectInventory[inventoryItemIndex];
-			if (rect.Contains(xView, yView))
+			if (rect.__305(xView, yView))
 			{
 				return m_itemPlayers[inventoryIndex];
 			}
@@ -3720,7 +3719,7 @@ public class Game
 		m_subObj = subObj;
 		if (scene != null)
 		{
-			scene.CallEvent(1, obj.m_uid, string.Empty, false, false, null);
+			scene.RaiseUserEvent(1, obj.m_uid, string.Empty, false, false, null);
 		}
 
 		for (int sceneObjIndex = 0; sceneObjIndex < m_objs.Length; sceneObjIndex++)
@@ -3730,7 +3729,7 @@ public class Game
 
 		if (player != null)
 		{
-			player.CallEvent(1, obj.m_uid, string.Empty, false, false);
+			player.__286(1, obj.m_uid, string.Empty, false, false);
 		}
 
 		m_subObj = null;
@@ -3744,7 +3743,7 @@ public class Game
 		m_subObj = subObj;
 		if (scene != null)
 		{
-			scene.CallEvent(2, obj.m_uid, string.Empty, false, false, null);
+			scene.RaiseUserEvent(2, obj.m_uid, string.Empty, false, false, null);
 		}
 
 		for (int sceneObjIndex = 0; sceneObjIndex < m_objs.Length; sceneObjIndex++)
@@ -3754,7 +3753,7 @@ public class Game
 
 		if (player != null)
 		{
-			player.CallEvent(2, obj.m_uid, string.Empty, false, false);
+			player.__286(2, obj.m_uid, string.Empty, false, false);
 		}
 
 		m_subObj = null;
@@ -3774,7 +3773,7 @@ public class Game
 		if (scene != null)
 		{
 			// Scene
-			if (scene.CallEvent(5, objA.m_uid, objB.m_uid, use, twice, null))
+			if (scene.RaiseUserEvent(5, objA.m_uid, objB.m_uid, use, twice, null))
 			{
 				use = true;
 			}
@@ -3795,7 +3794,7 @@ public class Game
 		if (!use && player != null)
 		{
 			// Player
-			if (player.CallEvent(5, objA.m_uid, objB.m_uid, use, twice))
+			if (player.__286(5, objA.m_uid, objB.m_uid, use, twice))
 			{
 				use = true;
 			}
@@ -3815,20 +3814,20 @@ public class Game
 
 		if (scene != null)
 		{
-			scene.CallEvent(21, player.m_uid, string.Empty, false, false, null);
+			scene.RaiseUserEvent(21, player._1, string.Empty, false, false, null);
 		}
 
 		for (int sceneObjIndex = 0; sceneObjIndex < m_objs.Length; sceneObjIndex++)
 		{
-			m_objs[sceneObjIndex].CallEvent(21, player.m_uid, string.Empty, false, false);
+			m_objs[sceneObjIndex].CallEvent(21, player._1, string.Empty, false, false);
 		}
 
 		if (playerCurrent != null)
 		{
-			playerCurrent.CallEvent(21, player.m_uid, string.Empty, false, false);
+			playerCurrent.__286(21, player._1, string.Empty, false, false);
 		}
 
-		player.CallEvent(21, player.m_uid, string.Empty, false, false);
+		player.__286(21, player._1, string.Empty, false, false);
 	}
 
 	public void OnMetagame(string name) // Metagame
@@ -3836,7 +3835,7 @@ public class Game
 		Scene scene = GetCurrentScene();
 		if (scene != null)
 		{
-			scene.CallEvent(23, name, string.Empty, false, false, null);
+			scene.RaiseUserEvent(23, name, string.Empty, false, false, null);
 		}
 
 		for (int sceneObjIndex = 0; sceneObjIndex < m_objs.Length; sceneObjIndex++)
@@ -3847,7 +3846,7 @@ public class Game
 		Player player = GetCurrentPlayer();
 		if (player != null)
 		{
-			player.CallEvent(23, name, string.Empty, false, false);
+			player.__286(23, name, string.Empty, false, false);
 		}
 	}
 
@@ -3927,7 +3926,7 @@ public class Game
 			Draw();
 
 			if (m_logToFileText.Length > 0)
-				G.GetDebugFont().DrawText(m_logToFileText, 10, 10, Color.white, false);
+				G.GetDebugFont().__57(m_logToFileText, 10, 10, Color.white, false);
 
 			G.m_graphicsDevice.Flush();
 		}
@@ -3966,7 +3965,7 @@ public class Game
 		else
 		{
 			scene.Draw(); // Scene's background
-			scene.DrawEmitters(); // scene's emitters
+			scene.DrawInfos(); // scene's emitters
 		}
 
 		bool isInventoryDisplayed = IsInteractive();
@@ -3989,17 +3988,17 @@ public class Game
 				}
 			}
 
-			bool hasMoreItems = (playerCurrent != null && playerCurrent.m_listUse.Count > m_rectInventoryLeftMax);
+			bool hasMoreItems = (playerCurrent != null && playerCurrent._55.Count > m_rectInventoryLeftMax);
 			bool canScrollLeft = false;
 			bool canScrollRight = false;
 			if (hasMoreItems)
 			{
-				int leftMaxCurrent = playerCurrent.m_leftIndex;
+				int leftMaxCurrent = playerCurrent._355;
 				if (leftMaxCurrent > 0)
 				{
 					canScrollLeft = true;
 				}
-				if (playerCurrent.m_listUse.Count - leftMaxCurrent > m_rectInventoryLeftMax)
+				if (playerCurrent._55.Count - leftMaxCurrent > m_rectInventoryLeftMax)
 				{
 					canScrollRight = true;
 				}
@@ -4042,9 +4041,9 @@ public class Game
 				}
 			}
 		}
-		else if (m_csMenuDialog.IsPlaying())
+		else if (m_csMenuDialog.IsOpen())
 		{
-			if (m_dialogEndEnabled && m_csMenuDialog.m_endVisible && (!m_csMenuDialog.m_timer) && m_rectInventory[m_rectInventory.Length - 1].width > 0)
+			if (m_dialogEndEnabled && m_csMenuDialog.m_isPlayerChoicesActive && (!m_csMenuDialog.m_sentence.m_timer) && m_rectInventory[m_rectInventory.Length - 1].width > 0)
 			{
 				G.m_graphicsDevice.Draw(m_buttonQuitHover.m_material, m_rectInventory[m_rectInventory.Length - 1], 1.0f);
 			}
@@ -4063,7 +4062,7 @@ public class Game
 
 		if (playerCurrent != null)
 		{
-			playerCurrent.Draw(); // Cursor
+			playerCurrent.__30(); // Cursor
 		}
 
 		for (int takerIndex = 0; takerIndex < m_listTakers.Count; takerIndex++)
@@ -4137,32 +4136,32 @@ public class Game
 		if (!IsLocked())
 		{
 			// SceneLabels
-			if (scene != null && !m_csMenuDialog.IsPlaying())
+			if (scene != null && !m_csMenuDialog.IsOpen())
 			{
-				overTextLabel = scene.PickLabel(m_mouseX, m_mouseY, true);
+				overTextLabel = scene.GetLabelAt(m_mouseX, m_mouseY, true);
 				if (overTextLabel != null)
 				{
-					txtAction = overTextLabel.m_action.GetText();
+					txtAction = overTextLabel._394.GetText();
 				}
 			}
 
 			// SceneObjects
 			if (overTextLabel == null)
 			{
-				if (scene != null && !m_csMenuDialog.IsPlaying())
+				if (scene != null && !m_csMenuDialog.IsOpen())
 				{
-					SceneObj overSceneObj = scene.PickSceneObj(m_mouseX, m_mouseY, m_subtitleForceText == null);
+					SceneObj overSceneObj = scene.GetObjectAt(m_mouseX, m_mouseY, m_subtitleForceText == null);
 					if (overSceneObj != null)
 					{
 						overTextObj = overSceneObj.m_obj;
-						overTextSubObj = scene.PickSubObj(overSceneObj, m_mouseX, m_mouseY);
+						overTextSubObj = scene.GetSubObjectAt(overSceneObj, m_mouseX, m_mouseY);
 					}
 				}
 
 				// Player
 				if (overTextObj == null && playerCurrent != null)
 				{
-					overTextObj = playerCurrent.PickInventoryObj(m_InventoryX, m_InventoryY);
+					overTextObj = playerCurrent.__297(m_InventoryX, m_InventoryY);
 				}
 
 				if (overTextObj != null)
@@ -4181,12 +4180,12 @@ public class Game
 			// SceneLabels
 			if (overTextLabel == null && overTextObj == null)
 			{
-				if (scene != null && !m_csMenuDialog.IsPlaying())
+				if (scene != null && !m_csMenuDialog.IsOpen())
 				{
-					overTextLabel = scene.PickLabel(m_mouseX, m_mouseY, false);
+					overTextLabel = scene.GetLabelAt(m_mouseX, m_mouseY, false);
 					if (overTextLabel != null)
 					{
-						txtAction = overTextLabel.m_action.GetText();
+						txtAction = overTextLabel._394.GetText();
 					}
 				}
 			}
@@ -4194,12 +4193,12 @@ public class Game
 			// Inventory players
 			if (overTextLabel == null && overTextObj == null)
 			{
-				if (scene != null && !m_csMenuDialog.IsPlaying())
+				if (scene != null && !m_csMenuDialog.IsOpen())
 				{
 					overTextPlayer = GetInventoryPlayer(m_InventoryX, m_InventoryY);
-					if (overTextPlayer != null && overTextPlayer.m_obj != null)
+					if (overTextPlayer != null && overTextPlayer._405 != null)
 					{
-						txtAction = overTextPlayer.m_obj.m_word.GetText();
+						txtAction = overTextPlayer._405.m_word.GetText();
 					}
 				}
 			}
@@ -4207,12 +4206,12 @@ public class Game
 			// SceneDoors
 			if (overTextObj == null && overTextLabel == null && overTextPlayer == null)
 			{
-				if (scene != null && !m_csMenuDialog.IsPlaying())
+				if (scene != null && !m_csMenuDialog.IsOpen())
 				{
-					overTextDoor = scene.PickDoor(m_mouseX, m_mouseY);
+					overTextDoor = scene.GetDoorAt(m_mouseX, m_mouseY);
 					if (overTextDoor != null)
 					{
-						txtAction = overTextDoor.m_action.GetText();
+						txtAction = overTextDoor._394.GetText();
 					}
 				}
 			}
@@ -4230,7 +4229,7 @@ public class Game
 		{
 			rectActions = m_backgroundVerbs.m_rect;
 
-			if (!isInventoryDisplayed && (!m_csMenuDialog.IsPlaying()))
+			if (!isInventoryDisplayed && (!m_csMenuDialog.IsOpen()))
 			{
 				backActions = m_backgroundVerbsOff.m_material;
 			}
@@ -4352,12 +4351,12 @@ public class Game
 
 				if (G.IsMobile())
 				{
-					fontCurrent.DrawCentered(txtAction, color, m_rectCamera.width, 16, false);
+					fontCurrent.__64(txtAction, color, m_rectCamera.width, 16, false);
 				}
 				else
 				{
 					int titleX = m_takeActions ? (m_costumeIconHeight + 16) : 16;
-					fontCurrent.DrawCentered(txtAction, color, m_rectCamera.width, titleX, true);
+					fontCurrent.__64(txtAction, color, m_rectCamera.width, titleX, true);
 				}
 			}
 		}
@@ -4390,17 +4389,17 @@ public class Game
 					ChangeScene(m_doReturnSceneUid,
 						m_doReturnCinematics,
 						m_doReturnEvents);
-					if (m_doReturnKeepXY && playerCurrent != null && playerCurrent.m_SceneObj != null)
+					if (m_doReturnKeepXY && playerCurrent != null && playerCurrent._430 != null)
 					{
 						if (playerCurrent.m_lastX1K != -1)
 						{
-							playerCurrent.m_SceneObj.m_x16K = playerCurrent.m_lastX1K;
-							playerCurrent.m_SceneObj.m_cellX = playerCurrent.m_SceneObj.m_x16K / 16000;
+							playerCurrent._430.m_x16K = playerCurrent.m_lastX1K;
+							playerCurrent._430.m_cellX = playerCurrent._430.m_x16K / 16000;
 						}
 						if (playerCurrent.m_lastY1K != -1)
 						{
-							playerCurrent.m_SceneObj.m_y16K = playerCurrent.m_lastY1K;
-							playerCurrent.m_SceneObj.m_cellY = playerCurrent.m_SceneObj.m_y16K / 16000;
+							playerCurrent._430.m_y16K = playerCurrent.m_lastY1K;
+							playerCurrent._430.m_cellY = playerCurrent._430.m_y16K / 16000;
 						}
 					}
 				}
@@ -4408,7 +4407,7 @@ public class Game
 				{
 					if (scene != null)
 					{
-						scene.CallEvent(19, m_doReturnSceneUid, "ENTER", false, false, null);
+						scene.RaiseUserEvent(19, m_doReturnSceneUid, "ENTER", false, false, null);
 					}
 				}
 				G.m_blackTexture.color = new Color(0, 0, 0, 1.0f);
@@ -4443,7 +4442,7 @@ public class Game
 					m_fade = 0;
 					if (scene != null && (!m_doReturnAppear))
 					{
-						scene.CallEvent(19, m_doReturnSceneUid, "EXIT", false, false, null);
+						scene.RaiseUserEvent(19, m_doReturnSceneUid, "EXIT", false, false, null);
 					}
 				}
 				else
@@ -4486,13 +4485,13 @@ public class Game
 			G.m_graphicsDevice.Draw(G.m_quadRender, viewRect, 1.0f);
 			G.m_quadRender.mainTexture = null;
 
-			G.ReleaseRenderTexture(rtShaker);
+			G.__103(rtShaker);
 
 			if (alphaTimeShake == 1.0f)
 			{
 				m_shake = 0;
 				// Event 20 reports the end of the shake; assumes a current scene exists.
-				scene.CallEvent(20, m_shakeUid, string.Empty, false, false, null);
+				scene.RaiseUserEvent(20, m_shakeUid, string.Empty, false, false, null);
 			}
 		}
 

@@ -202,8 +202,8 @@ public class Json
 	public static JsonValue Parse(JsonBuffer content){
 		JsonBuffer stream = content;
 		
-		while( !stream.__274() ){
-			char c = stream.__273(0);
+		while( !stream.HasReachedEnd() ){
+			char c = stream.ReadChar(0);
 			if(c == '{'){
 				// Steps past the opening bracket before handing over, because the helpers start
 				// reading just after it.

@@ -68,7 +68,7 @@ public class JsonArray : JsonValue
     public override bool __221(JsonBuffer src)
     {
         Clear();
-        if (src.__273(0) != '[') { return false; }//先頭チェック
+        if (src.ReadChar(0) != '[') { return false; }//先頭チェック
 
         src.Add(1);
         // The empty name and true flag are passed to the shared array parser, as in Json.Parse.

@@ -89,7 +89,7 @@ public class JsonObj : JsonValue
         // Clears first, so a failed parse still leaves this object empty and never holds stale
         // members.
         Clear();
-        if (src.__273(0) != '{') { return false; }//先頭チェック
+        if (src.ReadChar(0) != '{') { return false; }//先頭チェック
 
         src.Add(1);
         return (JsonValue.__267(src, this) != -1);

@@ -54,21 +54,30 @@ public static class Localization
 		Localization.TERM_34 = asset.ReadTerm();
 		Localization.TERM_35 = asset.ReadTerm();
 		Localization.TERM_36 = asset.ReadTerm();
-		// One slot per locale, indexed the same as m_locales and m_localesAlphabet.
-		Localization.SUBTITLE_SPEED_SLOW_WPS = new float[Globals.instance.m_locales.Length];
-		Localization.SUBTITLE_SPEED_FAST_WPS = new float[Globals.instance.m_locales.Length];
-		for (int i = 0; i < Globals.instance.m_locales.Length; i++)
+		Localization.LANGUAGES = asset.ReadTerm();
+		Localization.OPT_SUBTITLE_NONE = asset.ReadTerm();
+		Localization.OPT_SUBTITLE_SLOW = asset.ReadTerm();
+		Localization.OPT_SUBTITLE_FAST = asset.ReadTerm();
+		Localization.OPT_SUBTITLE_MANUAL = asset.ReadTerm();
+		Localization.OPT_QUALITY_HIGH = asset.ReadTerm();
+		Localization.OPT_QUALITY_LOW = asset.ReadTerm();
+		Localization.PHYSIC = asset.ReadTerm();
+		Localization.PHYSIC_PRE = asset.ReadTerm();
+		// One slot per locale, indexed the same as m_languageNames and m_languageAlphabets.
+		Localization.SUBTITLE_SPEED_SLOW_WPS = new float[G.instance.m_languageNames.Length];
+		Localization.SUBTITLE_SPEED_FAST_WPS = new float[G.instance.m_languageNames.Length];
+		for (int i = 0; i < G.instance.m_languageNames.Length; i++)
 		{
 			// Default rates for any locale that the alphabet and name checks below do not match.
 			Localization.SUBTITLE_SPEED_SLOW_WPS[i] = 0.44f;
 			Localization.SUBTITLE_SPEED_FAST_WPS[i] = 0.4f;
-			switch (Globals.instance.m_localesAlphabet[i])
+			switch (G.instance.m_languageAlphabets[i])
 			{
 			case Localization.ALPHABET.LATIN:
 			{
 				// Latin locales are told apart by lowercased name; only french and german get
 				// their own rates.
-				string text = Globals.instance.m_locales[i].ToLower();
+				string text = G.instance.m_languageNames[i].ToLower();
 				if (text == "french")
 				{
 					Localization.SUBTITLE_SPEED_SLOW_WPS[i] = 0.42f;
@@ -100,16 +109,16 @@ public static class Localization
 	public static float GetChatSpeedAmount(int wordCount)
 	{
 		float num = 0f;
-		SUBTITLE chatSpeedOption = Globals.instance.m_subtitleSpeed;
+		SUBTITLE chatSpeedOption = G.instance.m_subtitle;
 		switch (chatSpeedOption)
 		{
 		case SUBTITLE.SLOW:
 			// Needs LoadLocalizationTerms to have run first, since these arrays are created there
 			// and indexed by the current locale.
-			num = (float)wordCount * Localization.SUBTITLE_SPEED_SLOW_WPS[Globals.instance.m_locale];
+			num = (float)wordCount * Localization.SUBTITLE_SPEED_SLOW_WPS[G.instance.m_yTextLanguage];
 			break;
 		case SUBTITLE.FAST:
-			num = (float)wordCount * Localization.SUBTITLE_SPEED_FAST_WPS[Globals.instance.m_locale];
+			num = (float)wordCount * Localization.SUBTITLE_SPEED_FAST_WPS[G.instance.m_yTextLanguage];
 			break;
 		case SUBTITLE.MANUAL:
 			num = 0f;
@@ -209,6 +218,28 @@ public static class Localization
 	public static Term TERM_35;
 
 	public static Term TERM_36;
+
+	/// <summary>
+	/// The names of the languages (item i of each language is the name of language i), then the
+	/// option labels and the two words of the use-with line.
+	/// </summary>
+	public static Term LANGUAGES;
+
+	public static Term OPT_SUBTITLE_NONE;
+
+	public static Term OPT_SUBTITLE_SLOW;
+
+	public static Term OPT_SUBTITLE_FAST;
+
+	public static Term OPT_SUBTITLE_MANUAL;
+
+	public static Term OPT_QUALITY_HIGH;
+
+	public static Term OPT_QUALITY_LOW;
+
+	public static Term PHYSIC;
+
+	public static Term PHYSIC_PRE;
 
 	public static float[] SUBTITLE_SPEED_SLOW_WPS;
 

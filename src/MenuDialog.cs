@@ -17,7 +17,7 @@ public class MenuDialog : Menu
 				int num = -1;
 				for (int i = 0; i < this.m_listChoiceRect.Count; i++)
 				{
-					if (this.m_listChoiceRect[i].m_rectangle.Contains(Globals.instance.m_mousePosX, Globals.instance.m_mousePosY))
+					if (this.m_listChoiceRect[i].m_rectangle.__305(G.instance.m_mouseX, G.instance.m_mouseY))
 					{
 						num = i;
 						break;
@@ -33,17 +33,17 @@ public class MenuDialog : Menu
 				if (num != this.m_fxIndex)
 				{
 					this.m_fxTimer = 0f;
-					this.m_fxIndex = ((num2 <= Globals.instance.m_camRect.width - 20) ? -1 : num);
+					this.m_fxIndex = ((num2 <= G.instance.m_rectCamera.width - 20) ? -1 : num);
 				}
 				if (this.m_fxIndex != -1)
 				{
 					// Scroll speed scales with the font's line height relative to the screen
 					// height.
-					float num3 = Globals.instance.GetFont().m_scale * Globals.instance.GetFont().GetLineHeight() / Globals.instance.m_camRect.height * 2000f;
-					this.m_fxTimer += Globals.instance.m_deltaTime * num3;
+					float num3 = G.instance.GetFont()._69 * G.instance.GetFont()._62 / G.instance.m_rectCamera.height * 2000f;
+					this.m_fxTimer += G.instance.m_deltaTime * num3;
 					// The scroll stops once the text's right end reaches the margin. For example,
 					// text 1000 wide on an 800-wide camera stops at 220.
-					float num4 = (float)(num2 - (Globals.instance.m_camRect.width - 20));
+					float num4 = (float)(num2 - (G.instance.m_rectCamera.width - 20));
 					if (this.m_fxTimer > num4)
 					{
 						this.m_fxTimer = num4;
@@ -77,7 +77,7 @@ public class MenuDialog : Menu
 		{
 			this.m_sayerGao.Quit();
 		}
-		this.m_dialog.m_onCloseFunc.Invoke();
+		this.m_dialog.m_onClose.__389();
 		this.m_dialog = null;
 		this.m_sayerGao = null;
 		this.m_sentence = null;
@@ -87,7 +87,7 @@ public class MenuDialog : Menu
 		this.m_fxTimer = 0f;
 		this.m_idleTimer = 0f;
 		this.m_sayerId = 0;
-		Scene activeScene = Globals.instance.GetActiveScene();
+		Scene activeScene = G.instance.GetCurrentScene();
 		if (activeScene != null)
 		{
 			activeScene.OnDialogueClose();
@@ -109,7 +109,7 @@ public class MenuDialog : Menu
 		{
 			return;
 		}
-		this.m_idleTimer = Globals.instance.m_realTime;
+		this.m_idleTimer = G.instance.m_timeManual;
 		if (!init)
 		{
 			this.m_sentence.m_visited = true;
@@ -125,7 +125,7 @@ public class MenuDialog : Menu
 		{
 			// If the callback closes the dialog or calls Exit, this call stops here.
 			int doneWithRopper = this.m_doneWithRopper;
-			this.m_sentence.m_onNextFunc.Invoke();
+			this.m_sentence.m_onNextFunc.__389();
 			if (!this.IsOpen() || doneWithRopper != this.m_doneWithRopper)
 			{
 				return;
@@ -143,7 +143,7 @@ public class MenuDialog : Menu
 				}
 			}
 		}
-		if (!init && this.m_sentence.m_isQuit)
+		if (!init && this.m_sentence.m_finalSentence)
 		{
 			this.Quit();
 			return;
@@ -154,18 +154,18 @@ public class MenuDialog : Menu
 		{
 			if (this.m_sentence.m_jumpIndex == -1)
 			{
-				sentence = this.m_dialog.m_avatarSentence;
+				sentence = this.m_dialog.m_firstSentence;
 			}
 			else
 			{
-				sentence = this.m_dialog.GetSentenceAtIndex(this.m_sentence.m_jumpIndex);
+				sentence = this.m_dialog.GetSentence(this.m_sentence.m_jumpIndex);
 			}
 		}
 		// A triggered line without a jump returns to the avatar sentence and is spoken as if
 		// chosen.
 		if (!init && this.m_sentence.m_isTriggered && this.m_sentence.m_jumpIndex == 0)
 		{
-			sentence = this.m_dialog.m_avatarSentence;
+			sentence = this.m_dialog.m_firstSentence;
 			byUser = true;
 		}
 		// These keep the prior line and the requested target, so a step that goes nowhere can be
@@ -230,7 +230,7 @@ public class MenuDialog : Menu
 						{
 							break;
 						}
-						if (sentence5.m_choiceText.GetText().Length == 0)
+						if (sentence5.m_optionVerbLanguages.GetText().Length == 0)
 						{
 							if (j + 1 == this.m_sentence.m_parent.m_children.Length)
 							{
@@ -248,7 +248,7 @@ public class MenuDialog : Menu
 					}
 					else if (sentence5.m_isAvailable)
 					{
-						if (sentence5.m_quitsDialog)
+						if (sentence5.m_finalSentence)
 						{
 							this.Quit();
 							return;
@@ -285,7 +285,7 @@ public class MenuDialog : Menu
 			else
 			{
 				// A choice with empty text is auto-selected rather than shown.
-				if (this.m_sentence.m_choiceText.GetText().Length == 0)
+				if (this.m_sentence.m_optionVerbLanguages.GetText().Length == 0)
 				{
 					this.Next(this.m_sentence, true, false);
 					return;
@@ -311,26 +311,26 @@ public class MenuDialog : Menu
 		{
 			return;
 		}
-		int num = Globals.instance.m_camRect.Bottom() - 20;
+		int num = G.instance.m_rectCamera.__303() - 20;
 		for (int i = this.m_sentence.m_children.Length - 1; i >= 0; i--)
 		{
 			if (this.m_sentence.m_children[i].m_isAvailable && this.m_sentence.m_children[i].m_isPlayerChoice)
 			{
 				bool growUpward = this.m_sentence.m_children[i].m_growUpward;
-				string[] choices = this.m_sentence.m_children[i].m_choiceText.GetChoices();
+				string[] choices = this.m_sentence.m_children[i].m_optionVerbLanguages.GetChoices();
 				for (int j = choices.Length - 1; j >= 0; j--)
 				{
 					// For growUpward, only one random alternative is shown and the loop ends after
 					// it.
 					if (growUpward)
 					{
-						j = Globals.GetRandom(choices.Length);
+						j = G.Random(choices.Length);
 					}
 					ChoiceRectangle choiceRectangle = new ChoiceRectangle();
 					choiceRectangle.m_parentId = i;
 					choiceRectangle.m_id = j;
 					choiceRectangle.m_text = choices[j];
-					choiceRectangle.m_size = Globals.instance.GetFont().GetTextSize(choiceRectangle.m_text);
+					choiceRectangle.m_size = G.instance.GetFont().__63(choiceRectangle.m_text);
 					choiceRectangle.m_rectangle.width = choiceRectangle.m_size.x;
 					choiceRectangle.m_rectangle.height = choiceRectangle.m_size.y;
 					choiceRectangle.m_rectangle.x = 20;
@@ -350,14 +350,14 @@ public class MenuDialog : Menu
 	{
 		float num = 0.5f;
 		// A click within 0.5 s of the last advance does nothing.
-		if (this.IsOpen() && Globals.instance.m_realTime - this.m_idleTimer > num)
+		if (this.IsOpen() && G.instance.m_timeManual - this.m_idleTimer > num)
 		{
 			if (this.m_isPlayerChoicesActive)
 			{
 				bool flag = true;
 				for (int i = 0; i < this.m_listChoiceRect.Count; i++)
 				{
-					if (this.m_listChoiceRect[i].m_rectangle.Contains(x, y))
+					if (this.m_listChoiceRect[i].m_rectangle.__305(x, y))
 					{
 						flag = false;
 						// The clicked alternative's index becomes the id passed on to Say.
@@ -368,8 +368,8 @@ public class MenuDialog : Menu
 					}
 				}
 				// Missed clicks are ignored in no-choices mode, and quit when the list is empty.
-				// With safe-area padding, only the last HUD button inside the top pad quits;
-				// otherwise any missed click quits.
+				// With the dialog end button enabled, only a click on it (the last inventory
+				// slot) quits; otherwise any missed click quits.
 				if (flag)
 				{
 					if (this.m_isNoChoices)
@@ -381,9 +381,9 @@ public class MenuDialog : Menu
 						this.Quit();
 						return;
 					}
-					if (Globals.instance.m_hasSafeAreaPadding)
+					if (G.instance.m_dialogEndEnabled)
 					{
-						if (y < Globals.instance.m_hudTopPad && Globals.instance.m_hudButtonRect[Globals.instance.m_hudButtonRect.Length - 1].Contains(x, y))
+						if (G.instance.m_rectInventory[G.instance.m_rectInventory.Length - 1].__305(x, y))
 						{
 							this.Quit();
 							return;
@@ -411,15 +411,15 @@ public class MenuDialog : Menu
 			// The black backdrop starts 8 px above the top choice; with no choices it covers the
 			// whole screen.
 			int num = (this.m_listChoiceRect.Count == 0) ? 0 : (this.m_listChoiceRect[0].m_rectangle.y - 8);
-			Globals.graphics.DrawTexture(Globals.instance.m_textures.m_black, new Rectangle(0, num, Globals.instance.m_camRect.width, Globals.instance.m_camRect.height - num), 1f);
+			G.m_graphicsDevice.Draw(G.m_blackTexture, new Rectangle(0, num, G.instance.m_rectCamera.width, G.instance.m_rectCamera.height - num), 1f);
 			for (int i = 0; i < this.m_listChoiceRect.Count; i++)
 			{
 				if (this.m_sentence.m_children[this.m_listChoiceRect[i].m_parentId].m_isAvailable && this.m_sentence.m_children[this.m_listChoiceRect[i].m_parentId].m_isPlayerChoice)
 				{
-					Color colWrite = this.m_listChoiceRect[i].m_rectangle.Contains(Globals.instance.m_mousePosX, Globals.instance.m_mousePosY) ? Globals.instance.m_col2 : Globals.instance.m_col1;
+					Color colWrite = this.m_listChoiceRect[i].m_rectangle.__305(G.instance.m_mouseX, G.instance.m_mouseY) ? G.instance.m_subtitlePhysicalBorderColorDialog : G.instance.m_subtitleTextColorDialog;
 					// Only the hovered overlong choice is shifted left by the scroll amount.
 					int num2 = (i == this.m_fxIndex) ? ((int)this.m_fxTimer) : 0;
-					Globals.instance.GetFont().DrawText(this.m_listChoiceRect[i].m_text, this.m_listChoiceRect[i].m_rectangle.x - num2, this.m_listChoiceRect[i].m_rectangle.y, colWrite, false);
+					G.instance.GetFont().__57(this.m_listChoiceRect[i].m_text, this.m_listChoiceRect[i].m_rectangle.x - num2, this.m_listChoiceRect[i].m_rectangle.y, colWrite, false);
 				}
 			}
 		}

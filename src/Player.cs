@@ -26,7 +26,7 @@ public class Player
     public int[] _74;
 
     /// <summary>
-    /// Resets to an empty inventory. Each held item gets __56 on _397 and _398 before the list is
+    /// Resets to an empty inventory. Each held item gets __56 on m_sprite and m_spriteEffect before the list is
     /// cleared. Scroll flags return to their defaults _425 and _426.
     /// </summary>
     public void __31()
@@ -35,10 +35,10 @@ public class Player
         _430 = null;
         for (int i = 0; i < _55.Count; i++)
         {
-            if (_55[i]._397 != null)
-                _55[i]._397.__56();
-            if (_55[i]._398 != null)
-                _55[i]._398.__56();
+            if (_55[i].m_sprite != null)
+                _55[i].m_sprite.__56();
+            if (_55[i].m_spriteEffect != null)
+                _55[i].m_spriteEffect.__56();
         }
         _55.Clear();
         _405 = null;
@@ -55,17 +55,17 @@ public class Player
     /// </summary>
     public void __32(JsonObj json)
     {
-        json.__229("uid", _1);
-        json.__232("scroll", _428);
-        json.__232("smooth", _429);
-        json.__229("obj", _405 == null ? string.Empty : _405._1);
-        json.__229("lastScene", m_lastScene == null ? string.Empty : m_lastScene._1);
-        json.__230("lastX1K", m_lastX1K);
-        json.__230("lastY1K", m_lastY1K);
-        JsonArray jsonArray = json.__237("items");
+        json.AddString("uid", _1);
+        json.AddBool("scroll", _428);
+        json.AddBool("smooth", _429);
+        json.AddString("obj", _405 == null ? string.Empty : _405.m_uid);
+        json.AddString("lastScene", m_lastScene == null ? string.Empty : m_lastScene.m_uid);
+        json.AddLong("lastX1K", m_lastX1K);
+        json.AddLong("lastY1K", m_lastY1K);
+        JsonArray jsonArray = json.AddArray("items");
         for (int i = 0; i < _55.Count; i++)
         {
-            jsonArray.__229(_55[i]._1);
+            jsonArray.AddString(_55[i].m_uid);
         }
     }
 
@@ -75,17 +75,17 @@ public class Player
     /// </summary>
     public void __33(Asset asset)
     {
-        _428 = asset.__8();
-        _429 = asset.__8();
-        _405 = G._132.__165(asset.__13());
-        int i = asset.__12();
+        _428 = asset.ReadBool();
+        _429 = asset.ReadBool();
+        _405 = G.instance.GetObj(asset.ReadString());
+        int i = asset.ReadUInt();
         for (int j = 0; j < i; j++)
         {
-            __293(G._132.__165(asset.__13()));
+            __293(G.instance.GetObj(asset.ReadString()));
         }
-        m_lastScene = G._132.__163(asset.__13());
-        m_lastX1K = asset.__12();
-        m_lastY1K = asset.__12();
+        m_lastScene = G.instance.GetScene(asset.ReadString());
+        m_lastX1K = asset.ReadUInt();
+        m_lastY1K = asset.ReadUInt();
     }
 
     /// <summary>
@@ -94,18 +94,18 @@ public class Player
     /// </summary>
     public void __34(JsonObj json)
     {
-        _428 = json.__252("scroll");
-        _429 = json.__252("smooth");
-        _405 = G._132.__165(json.__243("obj"));
-        m_lastScene = G._132.__163(json.__243("lastScene"));
-        m_lastX1K = json.__245("lastX1K");
-        m_lastY1K = json.__245("lastY1K");
-        JsonArray jsonArray = json.__241("items", false);
+        _428 = json.GetBool("scroll");
+        _429 = json.GetBool("smooth");
+        _405 = G.instance.GetObj(json.GetString("obj"));
+        m_lastScene = G.instance.GetScene(json.GetString("lastScene"));
+        m_lastX1K = json.GetInt("lastX1K");
+        m_lastY1K = json.GetInt("lastY1K");
+        JsonArray jsonArray = json.GetArray("items", false);
         if (jsonArray == null)
             return;
-        for (int i = 0; i < jsonArray.__38(); i++)
+        for (int i = 0; i < jsonArray.Count(); i++)
         {
-            __293(G._132.__165(jsonArray.__243(i)));
+            __293(G.instance.GetObj(jsonArray.GetString(i)));
         }
     }
 
@@ -125,7 +125,7 @@ public class Player
 
     /// <summary>
     /// Null and already held items are ignored. In dump mode the item is listed without loading its
-    /// resources. If G._100 cannot be opened, the item is still added.
+    /// resources. If the graphics file cannot be opened, the item is still added.
     /// </summary>
     public void __293(Obj obj)
     {
@@ -136,13 +136,13 @@ public class Player
         _55.Add(obj);
         if (m_dump)
             return;
-        Asset asset = G.__75(G._100);
+        Asset asset = G.OpenAsset(G.m_appFileNameGraphics);
         if (asset != null)
         {
-            if (obj._397 != null)
-                obj._397.__55(asset);
-            if (obj._398 != null)
-                obj._398.__55(asset);
+            if (obj.m_sprite != null)
+                obj.m_sprite.Load(asset);
+            if (obj.m_spriteEffect != null)
+                obj.m_spriteEffect.Load(asset);
             asset.Close();
         }
     }
@@ -160,11 +160,11 @@ public class Player
         __296();
         if (m_dump)
             return;
-        if (obj._397 != null)
-            obj._397.__56();
-        if (obj._398 == null)
+        if (obj.m_sprite != null)
+            obj.m_sprite.__56();
+        if (obj.m_spriteEffect == null)
             return;
-        obj._398.__56();
+        obj.m_spriteEffect.__56();
     }
 
     public bool __295(Obj obj)
@@ -186,11 +186,11 @@ public class Player
         }
         else
         {
-            int freeSlots = G._132._178 - _55.Count;
+            int freeSlots = G.instance.m_rectInventoryLeftMax - _55.Count;
             if (freeSlots >= 0)
                 _355 = 0;
             else if (_355 > -freeSlots)
-                _355 = _55.Count - G._132._178;
+                _355 = _55.Count - G.instance.m_rectInventoryLeftMax;
         }
     }
 
@@ -199,14 +199,14 @@ public class Player
     /// </summary>
     public Obj __297(int xView, int yView)
     {
-        if (!G._132._292 || !G._132._173.__305(xView, yView))
+        if (!G.instance.m_takeActions || !G.instance.m_rectCamera.__305(xView, yView))
             return null;
         int itemIndex = _355;
-        for (int slot = 0; slot < G._132._178; ++slot)
+        for (int slot = 0; slot < G.instance.m_rectInventoryLeftMax; ++slot)
         {
             if (itemIndex >= _55.Count)
                 break;
-            if (G._132._177[slot + 1].__305(xView, yView))
+            if (G.instance.m_rectInventory[slot + 1].__305(xView, yView))
                 return _55[itemIndex];
             ++itemIndex;
         }
@@ -222,12 +222,12 @@ public class Player
             return null;
         if (_430 == null)
             return null;
-        if (_430._554 == null)
+        if (_430.m_listSheets == null)
             return null;
-        if (_430._554.Length == 0 || _430._569 >= _430._554.Length)
+        if (_430.m_listSheets.Length == 0 || _430._569 >= _430.m_listSheets.Length)
             return null;
-        Sheet obj = _430._554[_430._569];
-        return obj == null ? (Router)null : obj._620;
+        Sheet obj = _430.m_listSheets[_430._569];
+        return obj == null ? (Router)null : obj.m_RouterObstacles2;
     }
 
     public void __298()
@@ -309,7 +309,7 @@ public class Player
 
     public void __30()
     {
-        if (G._132.__151())
+        if (G.instance.CanOpenMenu())
         {
             Router router = __176();
             if (router != null && router._435.Count > 0)
@@ -318,7 +318,7 @@ public class Player
                 // _443 set, the first two cells are not drawn.
                 int start = router._443 ? 4 : 0;
                 Color lineColor = new Color(0.0f, 0.5f, 1f);
-                G._126.color = new Color(1f, 1f, 1f);
+                G.m_blackTexture.color = new Color(1f, 1f, 1f);
                 // Count - 2 keeps index + 3 in range.
                 for (int index = start; index < router._435.Count - 2; index += 2)
                 {
@@ -331,12 +331,12 @@ public class Player
                         // Adjacent cells are left to the tiles. A line joins cell centres (cell *
                         // 16 + 7) only across a gap wider than one cell.
                         if ((x2 != 0 || y2 != 0) && (Mathf.Abs(x1 - x2) > 1 || Mathf.Abs(y1 - y2) > 1))
-                            G._124.__216(x1 * 16 + 7 - G._132.__173()._355, y1 * 16 + 7, x2 * 16 + 7 - G._132.__173()._355, y2 * 16 + 7, lineColor, 3);
+                            G.m_graphicsDevice.__216(x1 * 16 + 7 - G.instance.GetCurrentScene().m_scroll, y1 * 16 + 7, x2 * 16 + 7 - G.instance.GetCurrentScene().m_scroll, y2 * 16 + 7, lineColor, 3);
                     }
                 }
-                float aspect = G._87;
-                float viewWidth = G._132._173.width;
-                float viewHeight = G._132._173.height;
+                float aspect = G.m_ratioViewport;
+                float viewWidth = G.instance.m_rectCamera.width;
+                float viewHeight = G.instance.m_rectCamera.height;
                 // 16 pixels in clip space. With viewWidth 320 and aspect 1, a tile is 0.1 wide.
                 float quadWidth = 16f / viewWidth * 2f * aspect;
                 float quadHeight = 16f / viewHeight * 2f;
@@ -360,7 +360,7 @@ public class Player
                     int cellY = router._435[i + 1];
                     if (cellX != 0 || cellY != 0)
                     {
-                        int px = cellX * 16 - G._132.__173()._355;
+                        int px = cellX * 16 - G.instance.GetCurrentScene().m_scroll;
                         int py = cellY * 16;
                         int vertex = quad * 4;
                         int tri = quad * 6;
@@ -397,40 +397,68 @@ public class Player
                     }
                     i += 2;
                 }
-                UnityEngine.Material material = G._132._160 == null ? G._126 : G._132._160._11;
+                UnityEngine.Material material = G.instance.m_backgroundDialogOptions == null ? G.m_blackTexture : G.instance.m_backgroundDialogOptions.m_material;
                 this._71[this._70].vertices = this._72;
                 this._71[this._70].uv = this._73;
                 this._71[this._70].triangles = this._74;
                 if ((UnityEngine.Object)this._71[this._70] != (UnityEngine.Object)null)
-                    G._124.__215(this._71[this._70], material);
+                    G.m_graphicsDevice.__215(this._71[this._70], material);
                 // Alternates between the two meshes, so the next call never clears the one just
                 // passed to __215.
                 this._70 = 1 - this._70;
-                G._126.color = new Color(0.0f, 0.0f, 0.0f);
+                G.m_blackTexture.color = new Color(0.0f, 0.0f, 0.0f);
             }
         }
-        if (!G._132._292)
+        if (!G.instance.m_takeActions)
             return;
         int itemIndex = _355;
         int slot = 0;
-        for (; slot < G._132._178 && itemIndex < _55.Count; ++slot)
+        for (; slot < G.instance.m_rectInventoryLeftMax && itemIndex < _55.Count; ++slot)
         {
             Obj obj = _55[itemIndex];
-            if (obj != null && obj._397 != null && (UnityEngine.Object)obj._397._11 != (UnityEngine.Object)null)
-                G._124.__213(obj._397._11, G._132._177[slot + 1], 1f);
+            if (obj != null && obj.m_sprite != null && (UnityEngine.Object)obj.m_sprite.m_material != (UnityEngine.Object)null)
+                G.m_graphicsDevice.Draw(obj.m_sprite.m_material, G.instance.m_rectInventory[slot + 1], 1f);
             ++itemIndex;
         }
         // Other players' icons follow the item slots. Null entries still take a slot; only this
         // player is skipped.
-        int portraitSlot = G._132._178 + 2;
-        for (int playerIndex = 0; playerIndex < G._132._179.Length; ++playerIndex)
+        int portraitSlot = G.instance.m_rectInventoryLeftMax + 2;
+        for (int playerIndex = 0; playerIndex < G.instance.m_itemPlayers.Length; ++playerIndex)
         {
-            Player player = G._132._179[playerIndex];
+            Player player = G.instance.m_itemPlayers[playerIndex];
             if (player != this)
             {
-                if (player != null && player._397 != null && (UnityEngine.Object)player._397._11 != (UnityEngine.Object)null)
-                    G._124.__213(player._397._11, G._132._177[portraitSlot], 1f);
+                if (player != null && player._397 != null && (UnityEngine.Object)player._397.m_material != (UnityEngine.Object)null)
+                    G.m_graphicsDevice.Draw(player._397.m_material, G.instance.m_rectInventory[portraitSlot], 1f);
                 ++portraitSlot;
+            }
+        }
+    }
+
+    /// <summary>
+    /// A player takes part in the game when it is the current player or one of the inventory's
+    /// players; the objects of other players stay hidden.
+    /// </summary>
+    public bool IsActive()
+    {
+        return this == G.instance.GetCurrentPlayer() || System.Array.IndexOf(G.instance.m_itemPlayers, this) != -1;
+    }
+
+    /// <summary>
+    /// Called when this player's object is shown in a scene: the current player walks with that
+    /// scene object, another player remembers the scene it is in.
+    /// </summary>
+    public void OnObjShown(Obj obj)
+    {
+        for (int i = 0; i < G.instance.m_scenes.Length; i++)
+        {
+            SceneObj sceneObj = G.instance.m_scenes[i].GetObject(obj);
+            if (sceneObj != null && sceneObj.m_iDisplay == 1)
+            {
+                if (this == G.instance.GetCurrentPlayer())
+                    _430 = sceneObj;
+                else
+                    m_lastScene = sceneObj.m_scene;
             }
         }
     }

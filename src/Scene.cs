@@ -23,6 +23,8 @@ public class Scene
 	public SceneDoor[] m_doors;
 	public UserEvent[] m_userEvents;
 	public bool m_beforeExit;
+	public bool m_hasBoundsArea;
+	public bool m_boundsTriggered;
 	public Goal[] m_goals;
 	public int m_width;
 	public int m_height;
@@ -79,16 +81,16 @@ public class Scene
 	{
 		// A room narrower than the screen is centred: a 600-wide room on an 800-wide screen gets x
 		// = 100. A wider room starts at 0 and scrolls.
-		m_rect.x = m_width >= G._132._173.width ? 0 : (G._132._173.width - m_width) / 2;
+		m_rect.x = m_width >= G.instance.m_rectCamera.width ? 0 : (G.instance.m_rectCamera.width - m_width) / 2;
 		m_rect.y = 0;
 		m_rect.width = m_width;
 		m_rect.height = m_height;
 		
 		// m_rcAll keeps the full room size; m_rect is then clipped to the screen width.
 		m_rcAll = m_rect;
-		if( m_rect.width > G._132._173.width )
+		if( m_rect.width > G.instance.m_rectCamera.width )
 		{
-			m_rect.width = G._132._173.width;
+			m_rect.width = G.instance.m_rectCamera.width;
 			m_hasScrolling = true;
 		}
 		else
@@ -149,48 +151,48 @@ public class Scene
 			return;
 		}
 		
-		json.__229( "uid", m_uid );
+		json.AddString( "uid", m_uid );
 		// An empty string means no effect. Load and LoadJson pass the stored name back through the
 		// same lookup.
-		json.__229( "postfx", ( m_currentPostFx == null ) ? string.Empty : m_currentPostFx._1 );
+		json.AddString( "postfx", ( m_currentPostFx == null ) ? string.Empty : m_currentPostFx.m_uid );
 		
-		JsonArray masks = json.__237( "masks" );
+		JsonArray masks = json.AddArray( "masks" );
 		// Always writes exactly four masks and two far backgrounds, even for empty slots, because
 		// LoadJson ignores these arrays unless their counts are 4 and 2.
 		for( int i = 0; i < 4; i++ ){
-			JsonObj mask = masks.__236();
-			mask.__232( "visible", ( m_masks[i] == null ) ? false : m_masks[i].__549() );
-			mask.__229( "fx", ( m_currentMaskFxs[i] == null ) ? string.Empty : m_currentMaskFxs[i]._1 );
+			JsonObj mask = masks.AddObj();
+			mask.AddBool( "visible", ( m_masks[i] == null ) ? false : m_masks[i].__549() );
+			mask.AddString( "fx", ( m_currentMaskFxs[i] == null ) ? string.Empty : m_currentMaskFxs[i].m_uid );
 		}
 		
-		JsonObj back = json.__236( "back" );
-		back.__232( "visible", m_back.__549() );
-		back.__229( "fx", ( m_currentBackFx == null ) ? string.Empty : m_currentBackFx._1 );
+		JsonObj back = json.AddObj( "back" );
+		back.AddBool( "visible", m_back.__549() );
+		back.AddString( "fx", ( m_currentBackFx == null ) ? string.Empty : m_currentBackFx.m_uid );
 		
-		JsonArray farbacks = json.__237( "farbacks" );
+		JsonArray farbacks = json.AddArray( "farbacks" );
 		for( int j = 0; j < 2; j++ ){
-			JsonObj farback = farbacks.__236();
-			farback.__232( "visible", ( m_farBacks[j] == null ) ? false : m_farBacks[j].__549() );
-			farback.__229( "fx", ( m_currentFarFxs[j] == null ) ? string.Empty : m_currentFarFxs[j]._1 );
+			JsonObj farback = farbacks.AddObj();
+			farback.AddBool( "visible", ( m_farBacks[j] == null ) ? false : m_farBacks[j].__549() );
+			farback.AddString( "fx", ( m_currentFarFxs[j] == null ) ? string.Empty : m_currentFarFxs[j].m_uid );
 		}
 		
-		JsonArray labels = json.__237( "labels" );
+		JsonArray labels = json.AddArray( "labels" );
 		for( int k = 0; k < m_labels.Length; k++ ){
-			JsonObj label = labels.__236();
-			label.__230( "id", m_labels[k]._35 );
-			label.__230( "sub", m_labels[k]._394.m_sub );
+			JsonObj label = labels.AddObj();
+			label.AddLong( "id", m_labels[k].m_key );
+			label.AddLong( "sub", m_labels[k]._394.m_sub );
 		}
 		
-		JsonArray doors = json.__237( "doors" );
+		JsonArray doors = json.AddArray( "doors" );
 		for( int l = 0; l < m_doors.Length; l++ ){
-			JsonObj door = doors.__236();
-			door.__230( "id", m_doors[l]._35 );
-			door.__230( "sub", m_doors[l]._394.m_sub );
+			JsonObj door = doors.AddObj();
+			door.AddLong( "id", m_doors[l].m_index );
+			door.AddLong( "sub", m_doors[l]._394.m_sub );
 		}
 		
-		JsonArray objects = json.__237( "objects" );
+		JsonArray objects = json.AddArray( "objects" );
 		for( int m = 0; m < m_objects.Length; m++ ){
-			JsonObj obj = objects.__236();
+			JsonObj obj = objects.AddObj();
 			m_objects[m].__32( obj );
 		}
 	}
@@ -204,39 +206,39 @@ public class Scene
 		// The fields must be read in exactly this order: post effect, then four masks (visible,
 		// fx), the back, two far backs, then label and door subs, then objects. The order and
 		// counts must match what was written.
-		m_currentPostFx = G._132.__170( asset.__13() );
+		m_currentPostFx = G.instance.GetEffect( asset.ReadString() );
 		for( int i = 0; i < 4; i++ ){
 			if( m_masks[i] != null ){
-				m_masks[i].__548( asset.__8() );
+				m_masks[i].__548( asset.ReadBool() );
 			}
 			else {
 				// The visibility value is still read for an empty slot so the stream stays
 				// aligned.
-				asset.__8();
+				asset.ReadBool();
 			}
-			m_currentMaskFxs[i] = G._132.__170( asset.__13() );
+			m_currentMaskFxs[i] = G.instance.GetEffect( asset.ReadString() );
 		}
 		
-		m_back.__548( asset.__8() );
-		m_currentBackFx = G._132.__170( asset.__13() );
+		m_back.__548( asset.ReadBool() );
+		m_currentBackFx = G.instance.GetEffect( asset.ReadString() );
 		for( int j = 0; j < 2; j++ ){
 			if( m_farBacks[j] != null ){
-				m_farBacks[j].__548( asset.__8() );
+				m_farBacks[j].__548( asset.ReadBool() );
 			}
 			else {
-				asset.__8();
+				asset.ReadBool();
 			}
-			m_currentFarFxs[j] = G._132.__170( asset.__13() );
+			m_currentFarFxs[j] = G.instance.GetEffect( asset.ReadString() );
 		}
 		
 		// Labels and doors are read by position, so the saved data must come from the same room
 		// with the same number and order of labels and doors.
 		for( int k = 0; k < m_labels.Length; k++ ){
-			m_labels[k]._394.m_sub = asset.__10();
+			m_labels[k]._394.m_sub = asset.ReadByte();
 		}
 		
 		for( int l = 0; l < m_doors.Length; l++ ){
-			m_doors[l]._394.m_sub = asset.__10();
+			m_doors[l]._394.m_sub = asset.ReadByte();
 		}
 		
 		for( int m = 0; m < m_objects.Length; m++ ){
@@ -250,72 +252,72 @@ public class Scene
 			return;
 		}
 		
-		m_currentPostFx = G._132.__170( json.__243( "postfx" ) );
+		m_currentPostFx = G.instance.GetEffect( json.GetString( "postfx" ) );
 		
-		JsonArray masks = json.__241( "masks", false );
+		JsonArray masks = json.GetArray( "masks", false );
 		// Mask data is applied only when all four entries are present; any other count leaves the
 		// masks as they were.
-		if( masks != null && masks.__38() == 4 ){
+		if( masks != null && masks.Count() == 4 ){
 			for( int i = 0; i < 4; i++ ){
-				JsonObj mask = masks.__240( i );
+				JsonObj mask = masks.GetObj( i );
 				if( m_masks[i] != null && mask != null ){
-					m_masks[i].__548( mask.__252( "visible" ) );
+					m_masks[i].__548( mask.GetBool( "visible" ) );
 				}
-				m_currentMaskFxs[i] = G._132.__170( mask.__243( "fx" ) );
+				m_currentMaskFxs[i] = G.instance.GetEffect( mask.GetString( "fx" ) );
 			}
 		}
 		
-		JsonObj back = json.__240( "back", false );
+		JsonObj back = json.GetObj( "back", false );
 		if( back != null ){
-			m_back.__548( back.__252( "visible" ) );
-			m_currentBackFx = G._132.__170( back.__243( "fx" ) );
+			m_back.__548( back.GetBool( "visible" ) );
+			m_currentBackFx = G.instance.GetEffect( back.GetString( "fx" ) );
 		}
 		
-		JsonArray farbacks = json.__241( "farbacks", false );
-		if( farbacks != null && farbacks.__38() == 2 ){
+		JsonArray farbacks = json.GetArray( "farbacks", false );
+		if( farbacks != null && farbacks.Count() == 2 ){
 			for( int j = 0; j < 2; j++ ){
-				JsonObj farback = farbacks.__240( j );
+				JsonObj farback = farbacks.GetObj( j );
 				if( m_farBacks[j] != null && farback != null ){
-					m_farBacks[j].__548( farback.__252( "visible" ) );
+					m_farBacks[j].__548( farback.GetBool( "visible" ) );
 				}
-				m_currentFarFxs[j] = G._132.__170( farback.__243( "fx" ) );
+				m_currentFarFxs[j] = G.instance.GetEffect( farback.GetString( "fx" ) );
 			}
 		}
 		
-		JsonArray labels = json.__241( "labels", false );
+		JsonArray labels = json.GetArray( "labels", false );
 		if( labels != null ){
-			for( int k = 0; k < labels.__38(); k++ ){
-				JsonObj label = labels.__240( k );
+			for( int k = 0; k < labels.Count(); k++ ){
+				JsonObj label = labels.GetObj( k );
 				if( label != null ){
 					// Labels, doors and objects are matched by id rather than position, so unknown
 					// ids are skipped and missing ones keep their reset state.
-					SceneLabel lb = GetLabel( label.__245( "id" ) );
+					SceneLabel lb = GetLabel( label.GetInt( "id" ) );
 					if( lb != null ){
-						lb._394.m_sub = label.__245( "sub" );
+						lb._394.m_sub = label.GetInt( "sub" );
 					}
 				}
 			}
 		}
 		
-		JsonArray doors = json.__241( "doors", false );
+		JsonArray doors = json.GetArray( "doors", false );
 		if( doors != null ){
-			for( int l = 0; l < doors.__38(); l++ ){
-				JsonObj door = doors.__240( l );
+			for( int l = 0; l < doors.Count(); l++ ){
+				JsonObj door = doors.GetObj( l );
 				if( door != null ){
-					SceneDoor dr = GetDoor( door.__245( "id" ) );
+					SceneDoor dr = GetDoor( door.GetInt( "id" ) );
 					if( dr != null ){
-						dr._394.m_sub = door.__245( "sub" );
+						dr._394.m_sub = door.GetInt( "sub" );
 					}
 				}
 			}
 		}
 		
-		JsonArray objects = json.__241( "objects", false );
+		JsonArray objects = json.GetArray( "objects", false );
 		if( objects != null ){
-			for( int m = 0; m < objects.__38(); m++ ){
-				JsonObj obj = objects.__240( m );
+			for( int m = 0; m < objects.Count(); m++ ){
+				JsonObj obj = objects.GetObj( m );
 				if( obj != null ){
-					SceneObj so = GetObject( obj.__245( "id" ) );
+					SceneObj so = GetObject( obj.GetInt( "id" ) );
 					if( so != null ){
 						so.__34( obj );
 					}
@@ -328,15 +330,15 @@ public class Scene
 	{
 		// If the asset cannot be opened, the room opens with nothing loaded and the camera state
 		// below is not reset.
-		Asset asset = G.__75( G._100 );
+		Asset asset = G.OpenAsset( G.m_appFileNameGraphics );
 		if( asset == null ){
 			return;
 		}
 		
 		if( m_music != string.Empty ){
-			G._132._287._297 = m_music;
-			G._132._287.__26( 1f );
-			G._132._291 = G._132._287;
+			G.instance.m_music.m_name = m_music;
+			G.instance.m_music.Play( 1f );
+			G.instance.m_songPlaying = G.instance.m_music;
 		}
 		
 		if( m_currentPostFx != null ){
@@ -356,15 +358,15 @@ public class Scene
 			}
 		}
 		
-		m_back.__55( asset );
+		m_back.Load( asset );
 		for( int k = 0; k < 4; k++ ){
 			if( m_masks[k] != null ){
-				m_masks[k].__55( asset );
+				m_masks[k].Load( asset );
 			}
 		}
 		for( int l = 0; l < 2; l++ ){
 			if( m_farBacks[l] != null ){
-				m_farBacks[l].__55( asset );
+				m_farBacks[l].Load( asset );
 			}
 		}
 		
@@ -374,11 +376,11 @@ public class Scene
 		
 		m_globalObj.__55( asset );
 		
-		// Objects whose state _563 is -1 are reported to G._132.__181 with the room uid when the
+		// Objects whose state m_iDisplay is -1 are reported to SetObjVisible with the room uid when the
 		// room opens.
 		for( int n = 0; n < m_objects.Length; n++ ){
-			if( m_objects[n]._563 == -1 ){
-				G._132.__181( m_uid, m_objects[n]._405._1, true );
+			if( m_objects[n].m_iDisplay == -1 ){
+				G.instance.SetObjVisible( m_uid, m_objects[n].m_obj.m_uid, true );
 			}
 		}
 		
@@ -448,8 +450,8 @@ public class Scene
 		m_globalObj.__56( nextScene );
 		
 		if( m_music != string.Empty ){
-			G._132._287.Stop();
-			G._132._291 = null;
+			G.instance.m_music.Stop();
+			G.instance.m_songPlaying = null;
 		}
 	}
 	
@@ -547,15 +549,15 @@ public class Scene
 	public SceneObj GetObjectAt( int xView, int yView, bool excludePlayer )
 	{
 		// test if the coordinates are on the screen
-		if( !G._132._173.__305( xView, yView ) ){
+		if( !G.instance.m_rectCamera.__305( xView, yView ) ){
 			return null;
 		}
 		// test if the coordinates are not on the interface
-		if( G._132._292 && yView > m_rect.height - G._132._176 ){
+		if( G.instance.m_takeActions && yView > m_rect.height - G.instance.m_costumeIconHeight ){
 			return null;
 		}
 		
-		Player player = G._132.__174();
+		Player player = G.instance.GetCurrentPlayer();
 		
 		// Objects are walked from the end of the sorted list, which is drawn last, so the object
 		// drawn on top is found first.
@@ -563,7 +565,7 @@ public class Scene
 			SceneObj sceneObj = m_sortedObjects[i];
 			
 			// don't handle hidden objects
-			if( sceneObj._563 != 1 ){
+			if( sceneObj.m_iDisplay != 1 ){
 				continue;
 			}
 			
@@ -572,9 +574,9 @@ public class Scene
 				continue;
 			}
 			
-			bool isFixed = sceneObj._405._395;
-			bool hasHotspot = ( sceneObj._405._394.__239().Length != 0 );
-			bool hasSubObj = ( sceneObj._405._401.Length != 0 );
+			bool isFixed = sceneObj.m_obj.m_backGround;
+			bool hasHotspot = ( sceneObj.m_obj.m_word.GetText().Length != 0 );
+			bool hasSubObj = ( sceneObj.m_obj.m_subObjs.Length != 0 );
 			
 			// object is fixed, or it has no hotspot
 			if( isFixed || !hasHotspot ){
@@ -598,7 +600,7 @@ public class Scene
 				continue;
 			}
 			// test collision frame
-			if( !sceneObj._405._396 ){
+			if( !sceneObj.m_obj._396 ){
 				Frame frame = sceneObj.__365();
 				if( frame == null || frame._418 == null ){
 					continue;
@@ -609,7 +611,7 @@ public class Scene
 				// inside the unscaled frame.
 				xFrame = (int)( xFrame / sceneObj._69 );
 				yFrame = (int)( yFrame / sceneObj._69 );
-				int index = yFrame * frame._416.width + xFrame;
+				int index = yFrame * frame.m_aabb.width + xFrame;
 				// The mask holds one bit per pixel, most significant bit first. Example: index 10
 				// reads byte 1, bit 5. An index past the mask counts as a hit, and so does a
 				// negative one, because the bit test is then skipped.
@@ -630,7 +632,7 @@ public class Scene
 	
 	public SubObj GetSubObjectAt( SceneObj sceneObj, int xView, int yView )
 	{
-		if( sceneObj == null || sceneObj._405._401.Length == 0 ){
+		if( sceneObj == null || sceneObj.m_obj.m_subObjs.Length == 0 ){
 			return null;
 		}
 		Frame frame = sceneObj.__365();
@@ -644,11 +646,11 @@ public class Scene
 		
 		// Sub-object i is matched against frame rectangle i, so the frame must have at least as
 		// many rectangles as the object has sub-objects.
-		for( int i = 0; i < sceneObj._405._401.Length; i++ ){
-			if( xFrame >= frame._421[i].x && yFrame >= frame._421[i].y &&
-			    xFrame < frame._421[i].__302() && yFrame < frame._421[i].__303() )
+		for( int i = 0; i < sceneObj.m_obj.m_subObjs.Length; i++ ){
+			if( xFrame >= frame.m_listFxRIndex[i].x && yFrame >= frame.m_listFxRIndex[i].y &&
+			    xFrame < frame.m_listFxRIndex[i].__302() && yFrame < frame.m_listFxRIndex[i].__303() )
 			{
-				return sceneObj._405._401[i];
+				return sceneObj.m_obj.m_subObjs[i];
 			}
 		}
 		return null;
@@ -659,17 +661,17 @@ public class Scene
 	public SceneLabel GetLabelAt( int xView, int yView, bool forward )
 	{
 		// test if the coordinates are on the screen
-		if( !G._132._173.__305( xView, yView ) ){
+		if( !G.instance.m_rectCamera.__305( xView, yView ) ){
 			return null;
 		}
 		// test if the coordinates are not on the interface
-		if( G._132._292 && yView > m_rect.height - G._132._176 ){
+		if( G.instance.m_takeActions && yView > m_rect.height - G.instance.m_costumeIconHeight ){
 			return null;
 		}
 		
 		foreach( SceneLabel sceneLabel in m_labels ){
 			// not the good depth
-			if( sceneLabel._549 != forward ){
+			if( sceneLabel.m_jumpToSearchingDirection != forward ){
 				continue;
 			}
 			// test the rectangle
@@ -677,7 +679,7 @@ public class Scene
 				continue;
 			}
 			// test if the label works
-			if( sceneLabel._394.__239() == string.Empty ){
+			if( sceneLabel._394.GetText() == string.Empty ){
 				continue;
 			}
 			return sceneLabel;
@@ -691,11 +693,11 @@ public class Scene
 	public SceneDoor GetDoorAt( int xView, int yView )
 	{
 		// test if the coordinates are on the screen
-		if( !G._132._173.__305( xView, yView ) ){
+		if( !G.instance.m_rectCamera.__305( xView, yView ) ){
 			return null;
 		}
 		// test if the coordinates are not on the interface
-		if( G._132._292 && yView > m_rect.height - G._132._176 ){
+		if( G.instance.m_takeActions && yView > m_rect.height - G.instance.m_costumeIconHeight ){
 			return null;
 		}
 		
@@ -705,7 +707,7 @@ public class Scene
 				continue;
 			}
 			// test if the door works
-			if( sceneDoor._394.__239() == string.Empty ){
+			if( sceneDoor._394.GetText() == string.Empty ){
 				continue;
 			}
 			return sceneDoor;
@@ -804,7 +806,7 @@ public class Scene
 			int middle = ( left + right ) / 2;
 			int value;
 			// Objects with _553 sort as depth 100000, so they stay after every normal object.
-			if( m_sortedObjects[middle]._553 ){
+			if( m_sortedObjects[middle].m_colliderEnabled ){
 				value = 100000;
 			}
 			else {
@@ -826,7 +828,7 @@ public class Scene
 			return length;
 		}
 		int val;
-		if( m_sortedObjects[left]._553 ){
+		if( m_sortedObjects[left].m_colliderEnabled ){
 			val = 100000;
 		}
 		else {
@@ -844,7 +846,7 @@ public class Scene
 	{
 		// Step back after RemoveAt so the next delay is not skipped.
 		for( int i = 0; i < m_delays.Count; i++ ){
-			if( G.Compare( m_delays[ i ].m_name, goal._297 ) == 0 ){
+			if( G.Compare( m_delays[ i ].m_name, goal.m_uid ) == 0 ){
 				m_delays.RemoveAt( i );
 				i--;
 			}
@@ -868,7 +870,7 @@ public class Scene
 	
 	public void UpdateCameraFollow()
 	{
-		Player player = G._132.__174();
+		Player player = G.instance.GetCurrentPlayer();
 		if( player == null || player._430 == null || !player._428 ){
 			return;
 		}
@@ -901,15 +903,15 @@ public class Scene
 		
 		int to = xCoor;
 		if( !leftSide ){
-			to -= G._132._173.width;
+			to -= G.instance.m_rectCamera.width;
 		}
 		// Clamped to 0..room view width minus screen width so the camera never shows past either
 		// edge.
 		if( to < 0 ){
 			to = 0;
 		}
-		else if( to > width - G._132._173.width ){
-			to = width - G._132._173.width;
+		else if( to > width - G.instance.m_rectCamera.width ){
+			to = width - G.instance.m_rectCamera.width;
 		}
 		
 		return to;
@@ -919,7 +921,7 @@ public class Scene
 	{
 		int xView = ToViewX( x, false );
 		int length = ToViewX( m_width, false );
-		int max = length - G._132._173.width;
+		int max = length - G.instance.m_rectCamera.width;
 		
 		int to = 0;
 		// follow the player
@@ -943,11 +945,11 @@ public class Scene
 				to = screen;
 			}
 			to = ToViewX( to, false );
-			to -= G._132._173.width/2;
+			to -= G.instance.m_rectCamera.width/2;
 		}
 		// follow the center of the player
 		else {
-			to = xView - G._132._173.width/2;
+			to = xView - G.instance.m_rectCamera.width/2;
 		}
 		
 		if( to < 0 ){
@@ -1012,28 +1014,28 @@ public class Scene
 	
 	public void OnLabel( SceneLabel label )
 	{
-		RaiseUserEvent( 3, label._297, string.Empty, false, false, null );
+		RaiseUserEvent( 3, label.m_uid, string.Empty, false, false, null );
 	}
 	
 	public void OnUseObjectOnLabel( Obj obj, SceneLabel label )
 	{
 		// If nothing matches, the object's generic "*" event is passed to the player.
-		if( ! RaiseUserEvent( 6, obj._1, label._297, false ) ){
-			Player player = G._132.__174();
+		if( ! RaiseUserEvent( 6, obj.m_uid, label.m_uid, false ) ){
+			Player player = G.instance.GetCurrentPlayer();
 			if( player != null ){
-				player.__286( 6, obj._1, "*", false );
+				player.__286( 6, obj.m_uid, "*", false );
 			}
 		}
 	}
 	
 	public void OnDoor( SceneDoor door )
 	{
-		RaiseUserEvent( 4, door._297, string.Empty, false, false, null );
+		RaiseUserEvent( 4, door.m_uid, string.Empty, false, false, null );
 	}
 	
 	public void OnObjectEvent( Obj obj, string name )
 	{
-		RaiseUserEvent( 11, obj._1, name, false, false, null );
+		RaiseUserEvent( 11, obj.m_uid, name, false, false, null );
 	}
 	
 	public bool RaiseUserEvent( int type, string param1, string param2, bool alreadyFound=false, bool twice=false, Variable result=null )
@@ -1121,7 +1123,7 @@ public class Scene
 	
 	public void UpdateZoom()
 	{
-		Player player = G._132.__174();
+		Player player = G.instance.GetCurrentPlayer();
 		if( player == null || player._430 == null ){
 			return;
 		}
@@ -1131,7 +1133,7 @@ public class Scene
 		// moving and a target is set; otherwise it snaps.
 		if( m_targetZoom != 0f && player._429 ){
 			float max = 0.05f;
-			float speed = max * G._132._296;
+			float speed = max * G.instance.m_deltaTime;
 			m_targetZoom = zoom;
 			if( Mathf.Abs( m_targetZoom - m_zoom ) < 0.0001f ){
 				m_zoom = m_targetZoom;
@@ -1167,7 +1169,7 @@ public class Scene
 	
 	public void UpdateZoomRect()
 	{
-		Rectangle rcScreen = G._132._173;
+		Rectangle rcScreen = G.instance.m_rectCamera;
 		
 		float width = rcScreen.width * m_zoom;
 		float height = rcScreen.height * m_zoom;
@@ -1189,7 +1191,7 @@ public class Scene
 		if( !m_hasScrolling ){
 			return;
 		}
-		Player player = G._132.__174();
+		Player player = G.instance.GetCurrentPlayer();
 		if( player == null || player._430 == null || !player._428 ){
 			return;
 		}
@@ -1212,14 +1214,14 @@ public class Scene
 				int to = ComputeFollowScroll( player._430.__353(), true );
 				// the camera has to move to the right
 				if( m_scroll < to ){
-					m_scroll += (int)( speed * G._132._296 );
+					m_scroll += (int)( speed * G.instance.m_deltaTime );
 					if( m_scroll > to ){
 						m_scroll = to;
 					}
 				}
 				// the camera has to move to the left
 				else {
-					m_scroll -= (int)( speed * G._132._296 );
+					m_scroll -= (int)( speed * G.instance.m_deltaTime );
 					if( m_scroll < to ){
 						m_scroll = to;
 					}
@@ -1230,7 +1232,7 @@ public class Scene
 			}
 			break;
 		case 1:
-			m_scrollProgress += G._132._296 * 1.0f;
+			m_scrollProgress += G.instance.m_deltaTime * 1.0f;
 			if( m_scrollProgress > 1.0f ){
 				m_scrollProgress = 1.0f;
 			}
@@ -1239,7 +1241,7 @@ public class Scene
 			break;
 		case 2:
 			UpdateCameraFollow();
-			m_scrollProgress += G._132._296 * 1.0f;
+			m_scrollProgress += G.instance.m_deltaTime * 1.0f;
 			if( m_scrollProgress > 1.0f ){
 				m_scrollProgress = 1.0f;
 			}
@@ -1257,11 +1259,11 @@ public class Scene
 			return;
 		}
 		
-		m_travelElapsed += G._132._296;
+		m_travelElapsed += G.instance.m_deltaTime;
 		// Travel progress is elapsed over duration, clamped to 0..1; a zero or negative duration
 		// jumps straight to the end (ratio 1) instead of dividing by zero.
 		float ratio = ( m_travelDuration <= 0f ) ? 1f : G.Clamp( m_travelElapsed / m_travelDuration ); // security
-		ratio = G.__86( ratio, 0f, 1f, true, true );
+		ratio = G.Ease( ratio, 0f, 1f, true, true );
 		
 		m_scroll = m_travelScrollFrom + (int)( ( m_travelScrollTo - m_travelScrollFrom ) * ratio );
 		m_zoom = m_travelZoomFrom + ( m_travelZoomTo - m_travelZoomFrom ) * ratio;
@@ -1295,7 +1297,7 @@ public class Scene
 		// Expired delays are moved to a separate list first and run only after the loop, because
 		// raising events or goals may add or remove entries in m_delays while it is being walked.
 		for( int i = 0; i < m_delays.Count; i++ ){
-			m_delays[ i ].m_elapsed += G._132._296;
+			m_delays[ i ].m_elapsed += G.instance.m_deltaTime;
 			if( m_delays[ i ].m_elapsed >= m_delays[ i ].m_duration ){
 				if( actions == null ){
 					actions = new List<Delay>();
@@ -1385,7 +1387,7 @@ public class Scene
 				// draw the far background
 				while( rcFar.x < m_rcAll.__302() ){
 					if( !IsOutOfRoom( rcFar.x, rcFar.width ) ){
-						G._124.__213( m_farBacks[i], rcFar, m_currentFarFxs[i] );
+						G.m_graphicsDevice.Draw( m_farBacks[i], rcFar, m_currentFarFxs[i] );
 					}
 					rcFar.x += rcFar.width;
 				}
@@ -1394,13 +1396,13 @@ public class Scene
 		
 		rc.x = left - m_scroll;
 		if( m_back.__549() == true && !IsOutOfRoom( rc.x, rc.width ) ){
-			G._124.__213( m_back, rc, m_currentBackFx );
+			G.m_graphicsDevice.Draw( m_back, rc, m_currentBackFx );
 		}
 		
 		// Only objects with _552 == 0 that are not _553 are drawn here, under the masks; the
 		// others come from m_underMaskObjects or m_overlayObjects.
 		foreach( SceneObj sceneObj in m_sortedObjects ){
-			if( sceneObj._552 == 0 && !sceneObj._553 ){
+			if( sceneObj.m_blendingMode == 0 && !sceneObj.m_colliderEnabled ){
 				sceneObj.__30();
 			}
 		}
@@ -1416,7 +1418,7 @@ public class Scene
 				// and a negative one fades out. A fade-out that reaches 0 also hides the mask, so
 				// it stays hidden after the fade ends.
 				if( m_maskFadeDirs[i] != 0.0f ){
-					m_maskFadeTimes[i] += G._132._296;
+					m_maskFadeTimes[i] += G.instance.m_deltaTime;
 					if( m_maskFadeTimes[i] >= m_maskFadeDurations[i] ){
 						m_maskFadeTimes[i] = m_maskFadeDurations[i];
 					}
@@ -1433,18 +1435,18 @@ public class Scene
 							m_masks[i].__548( false );
 						}
 					}
-					alpha = G.__86( G.Clamp( alpha ), 0.0f, 1.0f, true, true );
+					alpha = G.Ease( G.Clamp( alpha ), 0.0f, 1.0f, true, true );
 				}
 				
 				for( int j = 0; j < m_masks[i].__38(); j++ )
 				{
 					// One branch keeps the colour white and changes only alpha; the other scales
 					// RGB by alpha as well, matching premultiplied-alpha drawing.
-					if( G._132._192 ){
-						m_masks[i]._399[ j ]._11.color = new Color( 1.0f, 1.0f, 1.0f, alpha );
+					if( G.instance.m_key0to4ClickOptions ){
+						m_masks[i]._399[ j ].m_material.color = new Color( 1.0f, 1.0f, 1.0f, alpha );
 					}
 					else {
-						m_masks[i]._399[ j ]._11.color = new Color( alpha, alpha, alpha, alpha );
+						m_masks[i]._399[ j ].m_material.color = new Color( alpha, alpha, alpha, alpha );
 					}
 				}
 				Rectangle rcClose = rc;
@@ -1461,7 +1463,7 @@ public class Scene
 				// draw the mask
 				while( rcClose.x < m_rcAll.__302() ){
 					if( !IsOutOfRoom( rcClose.x, rcClose.width ) ){
-						G._124.__213( m_masks[i], rcClose, m_currentMaskFxs[i] );
+						G.m_graphicsDevice.Draw( m_masks[i], rcClose, m_currentMaskFxs[i] );
 					}
 					rcClose.x += rcClose.width;
 				}
@@ -1470,23 +1472,23 @@ public class Scene
 		
 		// test zoom
 		if( m_zoom != 1.0f ){
-			RenderTexture tmp0 = G.__100();
-			RenderTexture tmp1 = G.__107( tmp0 );
-			G._128.mainTexture = tmp1;
+			RenderTexture tmp0 = G.GetRenderTexture();
+			RenderTexture tmp1 = G.SetRenderTarget( tmp0 );
+			G.m_quadRender.mainTexture = tmp1;
 			
-			G._124.__213( G._128, m_rcZoom, 1.0f );
+			G.m_graphicsDevice.Draw( G.m_quadRender, m_rcZoom, 1.0f );
 			
-			G._128.mainTexture = null;
+			G.m_quadRender.mainTexture = null;
 			G.__103( tmp1 );
 		}
 		
 		// effect
 		if( m_currentPostFx != null ){
-			RenderTexture tmp0 = G.__100();
-			RenderTexture tmp1 = G.__107( tmp0 );
-			G.__105();
+			RenderTexture tmp0 = G.GetRenderTexture();
+			RenderTexture tmp1 = G.SetRenderTarget( tmp0 );
+			G.ClearScreen();
 			
-			G._124.__212( tmp1, m_currentPostFx );
+			G.m_graphicsDevice.__212( tmp1, m_currentPostFx );
 			G.__103( tmp1 );
 		}
 		
@@ -1497,12 +1499,33 @@ public class Scene
 		// hide the invisible part of the screen
 		if( m_rect.x > 0 ){
 			int width = (int)( m_rect.width * m_zoom );
-			int diff = G._132._173.width - width;
+			int diff = G.instance.m_rectCamera.width - width;
 			int widthL = diff / 2;
 			int widthR = diff / 2 + diff % 2;
 			
-			G._124.__213( G._126, new Rectangle( 0, 0, widthL, G._132._173.height ), 1.0f );
-			G._124.__213( G._126, new Rectangle( G._132._173.width - widthR, 0, widthR, G._132._173.height ), 1.0f );
+			G.m_graphicsDevice.Draw( G.m_blackTexture, new Rectangle( 0, 0, widthL, G.instance.m_rectCamera.height ), 1.0f );
+			G.m_graphicsDevice.Draw( G.m_blackTexture, new Rectangle( G.instance.m_rectCamera.width - widthR, 0, widthR, G.instance.m_rectCamera.height ), 1.0f );
+		}
+	}
+	
+	/// <summary>
+	/// Runs after the scene is entered and its events are sent: objects shown by those events are
+	/// sorted before the first draw.
+	/// </summary>
+	public void StartEmitters()
+	{
+		SortObjects();
+	}
+	
+	/// <summary>
+	/// The end of a dialog lets the scene and the player advance (events of type 22).
+	/// </summary>
+	public void OnDialogueClose()
+	{
+		RunAdvanceEvents();
+		Player player = G.instance.GetCurrentPlayer();
+		if( player != null ){
+			player.__299();
 		}
 	}
 	

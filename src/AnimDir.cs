@@ -1,0 +1,5 @@
+public class AnimDir
+{
+	public int m_orientation;
+	public Frame[] m_frames;
+}

@@ -1,0 +1,5 @@
+public enum BLENDMODE
+{
+	NORMAL,
+	POS
+}

@@ -1,0 +1,7 @@
+public enum SUBTITLE
+{
+	NONE,
+	SLOW,
+	FAST,
+	MANUAL
+}

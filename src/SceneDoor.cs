@@ -1,0 +1,27 @@
+/// <summary>
+/// A door of a scene: a centre (thousandths of a pixel) and radii in pixels, with a word. _21 is
+/// its rectangle on the screen, kept up to date with the scroll.
+/// </summary>
+public class SceneDoor
+{
+	public Scene m_scene;
+	public string m_uid = string.Empty;
+	public int m_index;
+	public int m_x16K;
+	public int m_y16K;
+	public int m_rX;
+	public int m_rY;
+	public Term _394;
+	public Rectangle _21;
+
+	public void __31()
+	{
+		_394.m_sub = 0;
+		__355();
+	}
+
+	public void __355()
+	{
+		_21 = new Rectangle(m_scene.ToViewX(m_x16K / 1000 - m_rX), m_scene.ToViewY(m_y16K / 1000 - m_rY), m_rX * 2, m_rY * 2);
+	}
+}

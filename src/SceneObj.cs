@@ -1,0 +1,380 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// An object placed in a scene (or, with m_obj null, the scene's global object). Positions are in
+/// thousandths of a pixel (m_x16K; a 16 px cell is 16000). It plays its current animation in its
+/// direction, keeps its screen rectangle _416 and depth (_579 + _550) for drawing and hit tests,
+/// walks to a target at its speeds, and says dialog lines as subtitles above itself.
+/// </summary>
+public class SceneObj
+{
+	public const float FRAME_DURATION = 0.1f;
+
+	public Scene m_scene;
+	public Obj m_obj;
+	public int m_index;
+	public int m_startX;
+	public int m_startY;
+	public int m_sizeFactor;
+	public int m_grpActRange;
+	public int m_startAnim;
+	public bool m_isCG;
+	public BLENDMODE m_blendingMode;
+	public bool m_colliderEnabled;
+	public SpotPath[] m_spotsInAction;
+	public Sheet[] m_listSheets;
+	public int[] m_forceDirections;
+	public float[] m_forceLevels;
+	public int[] m_groupsIndices;
+	public float[] m_groupsValues;
+
+	/// <summary>-1 shown when the scene opens, 0 hidden, 1 shown.</summary>
+	public int m_iDisplay = -1;
+	public int m_x16K;
+	public int m_y16K;
+	public int m_cellX;
+	public int m_cellY;
+	public int m_mode;
+	public bool m_trigger;
+	public float m_delay = -1;
+	public Delay m_lock;
+	public Obj m_toUse;
+	public string m_godUse = string.Empty;
+	public string m_xmlUse = string.Empty;
+
+	public Rectangle _416;
+	public float _69 = 1f;
+	public float _385 = 120f;
+	public float _386 = 60f;
+	public float _611;
+	public int _579;
+	public int _550;
+	public int _580;
+	public int _569;
+
+	public int m_anim;
+	public int m_frame;
+	public float m_frameTime;
+	public bool m_walking;
+	public int m_targetX16K;
+	public int m_targetY16K;
+	public Material m_material;
+	public string m_sayText = string.Empty;
+	public float m_sayTime;
+
+	public int __353()
+	{
+		return m_x16K / 1000;
+	}
+
+	public int __354()
+	{
+		return m_y16K / 1000;
+	}
+
+	/// <summary>
+	/// Scale at a depth. The data gives one size factor per object (percent, 0 = 100) and no
+	/// perspective, so every depth gets the same scale.
+	/// </summary>
+	public float __375(int y)
+	{
+		return (m_sizeFactor <= 0) ? 1f : m_sizeFactor / 100f;
+	}
+
+	public Anim GetAnim()
+	{
+		if (m_obj == null || m_anim < 0 || m_anim >= m_obj.m_anims.Length)
+		{
+			return null;
+		}
+		return m_obj.m_anims[m_anim];
+	}
+
+	public Frame __365()
+	{
+		Anim anim = GetAnim();
+		if (anim == null)
+		{
+			return null;
+		}
+		AnimDir dir = anim.m_animDirs[_569 & 7];
+		if (dir == null || dir.m_frames.Length == 0)
+		{
+			dir = anim.m_animDirFront;
+		}
+		if (dir == null || dir.m_frames.Length == 0)
+		{
+			return null;
+		}
+		return dir.m_frames[m_frame % dir.m_frames.Length];
+	}
+
+	public void __31()
+	{
+		m_iDisplay = -1;
+		m_x16K = m_startX * 1000;
+		m_y16K = m_startY * 1000;
+		m_cellX = m_x16K / 16000;
+		m_cellY = m_y16K / 16000;
+		m_anim = m_startAnim;
+		_569 = (m_obj == null) ? 0 : m_obj.m_defaultOrientation;
+		m_frame = 0;
+		m_frameTime = 0f;
+		m_walking = false;
+		m_mode = 0;
+		m_trigger = false;
+		m_delay = -1;
+		m_lock = null;
+		m_toUse = null;
+		m_sayText = string.Empty;
+		_69 = __375(__354());
+	}
+
+	public void __32(JsonObj json)
+	{
+		json.AddLong("id", m_index);
+		json.AddLong("display", m_iDisplay);
+		json.AddLong("x", m_x16K);
+		json.AddLong("y", m_y16K);
+		json.AddLong("anim", m_anim);
+		json.AddLong("dir", _569);
+	}
+
+	public void __33(Asset asset)
+	{
+		m_iDisplay = asset.ReadInt();
+		m_x16K = asset.ReadInt();
+		m_y16K = asset.ReadInt();
+		m_anim = asset.ReadInt();
+		_569 = asset.ReadInt();
+		m_cellX = m_x16K / 16000;
+		m_cellY = m_y16K / 16000;
+	}
+
+	public void __34(JsonObj json)
+	{
+		m_iDisplay = json.GetInt("display");
+		m_x16K = json.GetInt("x");
+		m_y16K = json.GetInt("y");
+		m_anim = json.GetInt("anim");
+		_569 = json.GetInt("dir");
+		m_cellX = m_x16K / 16000;
+		m_cellY = m_y16K / 16000;
+	}
+
+	public void __55(Asset asset)
+	{
+		m_material = new Material(G.instance.GetShader(m_blendingMode == BLENDMODE.NORMAL ? SHADER.ALPHA_PRE : SHADER.BLEND_SOFT_LIGHT));
+		if (m_obj != null)
+		{
+			for (int i = 0; i < m_obj.m_animAssets.Length; i++)
+			{
+				if (m_obj.m_animAssets[i] != null && m_obj.m_animAssets[i].NeedsLoading())
+				{
+					m_obj.m_animAssets[i].Load(asset);
+				}
+			}
+		}
+		OnAppear();
+	}
+
+	/// <summary>
+	/// Keeps the sprites when the next scene shows the same object.
+	/// </summary>
+	public void __56(Scene nextScene)
+	{
+		G.__110(m_material);
+		m_material = null;
+		Quit();
+		if (m_obj == null || (nextScene != null && nextScene.GetObject(m_obj) != null))
+		{
+			return;
+		}
+		for (int i = 0; i < m_obj.m_animAssets.Length; i++)
+		{
+			if (m_obj.m_animAssets[i] != null)
+			{
+				m_obj.m_animAssets[i].__56();
+			}
+		}
+	}
+
+	/// <summary>
+	/// Brings the screen rectangle and depth up to date, so a newly shown object can be hit and
+	/// sorted before its first update.
+	/// </summary>
+	public void OnAppear()
+	{
+		_69 = __375(__354());
+		UpdateRect();
+		__25();
+	}
+
+	public void UpdateRect()
+	{
+		Frame frame = __365();
+		if (frame == null || m_scene == null)
+		{
+			_416 = new Rectangle(0, 0, 0, 0);
+			return;
+		}
+		_416.x = m_scene.ToViewX(__353() + (int)(frame.m_aabb.x * _69));
+		_416.y = m_scene.ToViewY(__354() + (int)(frame.m_aabb.y * _69));
+		_416.width = (int)(frame.m_aabb.width * _69);
+		_416.height = (int)(frame.m_aabb.height * _69);
+	}
+
+	public void WalkTo(int x16K, int y16K)
+	{
+		m_targetX16K = x16K;
+		m_targetY16K = y16K;
+		m_walking = true;
+	}
+
+	/// <summary>
+	/// Advances the animation, walks toward the target at the horizontal and vertical speeds (px
+	/// per second, scaled) and updates the rectangle.
+	/// </summary>
+	public void __355()
+	{
+		float delta = G.instance.m_deltaTime;
+		m_frameTime += delta;
+		while (m_frameTime >= FRAME_DURATION)
+		{
+			m_frameTime -= FRAME_DURATION;
+			m_frame++;
+		}
+		if (m_walking)
+		{
+			float dx = (m_targetX16K - m_x16K) / 1000f;
+			float dy = (m_targetY16K - m_y16K) / 1000f;
+			_611 = Mathf.Atan2(dx, dy);
+			float stepX = Mathf.Abs(Mathf.Sin(_611)) * _385 * _69 * delta;
+			float stepY = Mathf.Abs(Mathf.Cos(_611)) * _386 * _69 * delta;
+			m_x16K = Approach(m_x16K, m_targetX16K, (int)(stepX * 1000));
+			m_y16K = Approach(m_y16K, m_targetY16K, (int)(stepY * 1000));
+			m_cellX = m_x16K / 16000;
+			m_cellY = m_y16K / 16000;
+			if (m_x16K == m_targetX16K && m_y16K == m_targetY16K)
+			{
+				m_walking = false;
+			}
+		}
+		if (m_sayTime > 0f)
+		{
+			m_sayTime -= delta;
+			if (m_sayTime <= 0f)
+			{
+				Quit();
+			}
+		}
+		UpdateRect();
+	}
+
+	private static int Approach(int from, int to, int step)
+	{
+		if (from < to)
+		{
+			return (from + step > to) ? to : from + step;
+		}
+		return (from - step < to) ? to : from - step;
+	}
+
+	/// <summary>
+	/// Depth pass: the feet's y plus the animation's depth.
+	/// </summary>
+	public void __25()
+	{
+		Anim anim = GetAnim();
+		_579 = __354();
+		_550 = (anim == null) ? 0 : anim.m_depth;
+	}
+
+	public void __30()
+	{
+		if (m_iDisplay != 1 || m_material == null)
+		{
+			return;
+		}
+		Frame frame = __365();
+		if (frame == null || frame.m_sprite == null || frame.m_sprite.m_texture2D == null)
+		{
+			return;
+		}
+		Texture2D texture = frame.m_sprite.m_texture2D;
+		m_material.mainTexture = texture;
+		m_material.mainTextureOffset = new Vector2(frame.m_source.x / (float)texture.width, frame.m_source.y / (float)texture.height);
+		m_material.mainTextureScale = new Vector2((frame.m_invertedSprite ? -1f : 1f) * frame.m_source.width / (float)texture.width, frame.m_source.height / (float)texture.height);
+		G.m_graphicsDevice.Draw(m_material, _416, 1f);
+	}
+
+	/// <summary>
+	/// Draws the line being said above the object (or at the top for the global object).
+	/// </summary>
+	public void __386()
+	{
+		if (m_sayText == string.Empty || !G.instance.m_displaySubtitles)
+		{
+			return;
+		}
+		FontType font = G.instance.GetFont();
+		Color color = (G.instance.GetCurrentSceneObj() == this) ? G.instance.m_subtitlePhysicalTextColorPlayer : G.instance.m_subtitlePhysicalTextColorDefault;
+		Point size = font.__63(m_sayText);
+		int x = (m_obj == null) ? G.instance.m_rectCamera.width / 2 : _416.x + _416.width / 2;
+		int y = (m_obj == null) ? 16 : _416.y - size.y - 4;
+		x -= size.x / 2;
+		x = (x < 0) ? 0 : (x + size.x > G.instance.m_rectCamera.width) ? G.instance.m_rectCamera.width - size.x : x;
+		font.__57(m_sayText, x, (y < 0) ? 0 : y, color, G.instance.m_useShaderColor);
+	}
+
+	// Dialog lines
+
+	/// <summary>
+	/// Says alternative id of the sentence's text, plays its voice, and returns the id said. The
+	/// line lasts as long as the subtitle option gives for its word count (manual: until clicked).
+	/// </summary>
+	public int Say(Sentence sentence, int id)
+	{
+		string[] choices = sentence.m_optionVerbLanguages.GetChoices();
+		if (id < 0 || id >= choices.Length)
+		{
+			id = 0;
+		}
+		m_sayText = choices[id].Trim('\u0001');
+		m_sayTime = Localization.GetChatSpeedAmount(m_sayText.Split(new char[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries).Length);
+		List<string> voices = sentence.m_voice.m_optionVerbVoices[G.instance.m_yAudioLanguage];
+		if (voices.Count > 0)
+		{
+			G.instance.PlayVoice(voices[id < voices.Count ? id : 0]);
+		}
+		if (m_sayText == string.Empty)
+		{
+			m_sayTime = 0f;
+		}
+		return id;
+	}
+
+	/// <summary>
+	/// True while a line is being said.
+	/// </summary>
+	public bool Update()
+	{
+		return m_sayText != string.Empty;
+	}
+
+	public void OnClick()
+	{
+		Quit();
+	}
+
+	public void Quit()
+	{
+		m_sayText = string.Empty;
+		m_sayTime = 0f;
+		if (G.instance.m_voiceSound != null)
+		{
+			G.instance.m_voiceSound.Stop();
+		}
+	}
+}

@@ -1,0 +1,5 @@
+public class SpotPath
+{
+	public Spot[] m_spots;
+	public int m_index;
+}

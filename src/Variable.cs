@@ -1,0 +1,13 @@
+/// <summary>
+/// A named game variable; its value is text, and event results are written into it.
+/// </summary>
+public class Variable
+{
+	public string m_name = string.Empty;
+	public string _311 = string.Empty;
+
+	public void Reset()
+	{
+		_311 = string.Empty;
+	}
+}
