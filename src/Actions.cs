@@ -8,7 +8,7 @@ using System.Collections.Generic;
 public class Actions
 {
 	public const int CHANGE_SCENE = 1;       // scene uid
-	public const int CHANGE_PLAYER = 2;      // player uid
+	public const int CHANGE_PLAYER = 2;      // player uid, object uid (optional: the object the player is)
 	public const int SHOW_OBJECT = 3;        // scene uid ("" = current), object uid
 	public const int HIDE_OBJECT = 4;        // scene uid ("" = current), object uid
 	public const int GIVE_ITEM = 5;          // object uid: to the current player, with the take animation
@@ -107,6 +107,11 @@ public class Actions
 				game.ChangeScene(args[0]);
 				break;
 			case CHANGE_PLAYER:
+				Player next = game.GetPlayer(args[0]);
+				if (next != null && args.Length > 1)
+				{
+					next._405 = game.GetObj(args[1]);
+				}
 				game.ChangePlayer(args[0]);
 				break;
 			case SHOW_OBJECT:

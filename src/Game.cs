@@ -4536,6 +4536,8 @@ public class Game
 
 	public void SetPause(bool pause)
 	{
-
+		// Update, IsInteractive and CanOpenMenu read m_pause: while set, a frame skips everything
+		// after the pause key check.
+		m_pause = pause;
 	}
 };

@@ -2,7 +2,9 @@ using UnityEngine;
 
 /// <summary>
 /// Turns the mouse and keys into game input: maps the mouse from the screen (y up) into the
-/// camera through the viewport, and tells when the mouse last moved.
+/// camera through the viewport, tells when the mouse last moved, and routes clicks: the menu, a
+/// cinematic, a dialog, then (when the game is interactive) the inventory bar and the scene. A use
+/// of a scene object waits in m_useObj until the player's walker stops next to it.
 /// </summary>
 public class InputManager
 {
@@ -10,6 +12,10 @@ public class InputManager
 	public int m_y;
 	public bool m_wasMouseMoving;
 	public float m_timeMouseMove;
+	public SceneObj m_useWalker;
+	public SceneObj m_useObj;
+	public SubObj m_useSubObj;
+	public Obj m_useWith;
 
 	public void Update()
 	{
@@ -28,5 +34,168 @@ public class InputManager
 		game.m_mouseY = y;
 		game.m_InventoryX = x;
 		game.m_InventoryY = y;
+
+		if (Input.GetMouseButtonDown(0))
+		{
+			OnLeftClick(game, x, y);
+		}
+		else if (Input.GetMouseButtonDown(1) && game.IsInteractive())
+		{
+			Scene scene = game.GetCurrentScene();
+			SceneObj sceneObj = (scene == null) ? null : scene.GetObjectAt(x, y, true);
+			if (sceneObj != null)
+			{
+				game.OnTake(sceneObj.m_obj, scene.GetSubObjectAt(sceneObj, x, y));
+			}
+		}
+		UpdateUse(game);
+	}
+
+	private void OnLeftClick(Game game, int x, int y)
+	{
+		if (game.m_csMenuGame.IsPlaying())
+		{
+			game.m_csMenuGame.OnClick(x, y);
+		}
+		else if (game.m_csCinematicPlayer.IsPlaying())
+		{
+			game.m_csCinematicPlayer.Skip();
+		}
+		else if (game.m_csMenuDialog.IsOpen())
+		{
+			game.m_csMenuDialog.OnClick(x, y);
+		}
+		else if (game.IsInteractive() && !OnInventoryClick(game, x, y))
+		{
+			OnSceneClick(game, x, y);
+		}
+	}
+
+	/// <summary>
+	/// The exit button shows or hides the bar (it does not open while the data locks the
+	/// inventory); while shown, the arrows scroll, an item is picked (again: dropped) as the object
+	/// to use, and a player icon changes player. True when the click was on one of them.
+	/// </summary>
+	private bool OnInventoryClick(Game game, int x, int y)
+	{
+		Rectangle[] rects = game.m_rectInventory;
+		if (rects == null || rects.Length == 0)
+		{
+			return false;
+		}
+		if (rects[rects.Length - 1].__305(x, y))
+		{
+			game.m_takeActions = !game.m_takeActions && !game.m_forceInventoryLocked;
+			return true;
+		}
+		Player player = game.GetCurrentPlayer();
+		if (!game.m_takeActions || player == null)
+		{
+			return false;
+		}
+		if (rects[game.m_rectInventoryLeftFirst].__305(x, y) || rects[game.m_rectInventoryRightFirst].__305(x, y))
+		{
+			player._355 += rects[game.m_rectInventoryLeftFirst].__305(x, y) ? -1 : 1;
+			player.__296();
+			return true;
+		}
+		Obj item = player.__297(x, y);
+		if (item != null)
+		{
+			game.m_subtitleForceText = (item == game.m_subtitleForceText) ? null : item;
+			return true;
+		}
+		Player other = game.GetInventoryPlayer(x, y);
+		if (other != null)
+		{
+			game.ChangePlayer(other._1);
+			return true;
+		}
+		return false;
+	}
+
+	/// <summary>
+	/// Same priority as the hover text: first-pick labels, objects, other labels, doors, then the
+	/// room, where the player walks to the point clicked. A click on an object walks there and
+	/// keeps the use (with the selected item, if any) for the arrival.
+	/// </summary>
+	private void OnSceneClick(Game game, int x, int y)
+	{
+		Scene scene = game.GetCurrentScene();
+		SceneObj walker = game.GetCurrentSceneObj();
+		if (scene == null)
+		{
+			return;
+		}
+		m_useObj = null;
+		SceneLabel label = scene.GetLabelAt(x, y, true);
+		SceneObj sceneObj = (label == null) ? scene.GetObjectAt(x, y, true) : null;
+		if (label == null && sceneObj == null)
+		{
+			label = scene.GetLabelAt(x, y, false);
+		}
+		SceneDoor door = (label == null && sceneObj == null) ? scene.GetDoorAt(x, y) : null;
+		if (label != null)
+		{
+			Obj selected = game.m_subtitleForceText;
+			game.m_subtitleForceText = null;
+			if (selected == null)
+			{
+				scene.OnLabel(label);
+			}
+			else
+			{
+				scene.OnUseObjectOnLabel(selected, label);
+			}
+		}
+		else if (sceneObj != null)
+		{
+			m_useWalker = walker;
+			m_useObj = sceneObj;
+			m_useSubObj = scene.GetSubObjectAt(sceneObj, x, y);
+			m_useWith = game.m_subtitleForceText;
+			walker.WalkTo(sceneObj.m_x16K, sceneObj.m_y16K);
+		}
+		else if (door != null)
+		{
+			scene.OnDoor(door);
+		}
+		else
+		{
+			int xDoc = scene.ToDocX(x);
+			int yDoc = scene.ToDocY(y);
+			scene.OnRoomClick(xDoc, yDoc);
+			walker.WalkTo(xDoc * 1000, yDoc * 1000);
+		}
+	}
+
+	/// <summary>
+	/// Runs the pending use once the walker has stopped and the game takes input again; drops it
+	/// when the player no longer walks with that object (another player, another scene).
+	/// </summary>
+	private void UpdateUse(Game game)
+	{
+		if (m_useObj == null)
+		{
+			return;
+		}
+		if (m_useWalker != game.GetCurrentSceneObj() || m_useObj.m_scene != game.GetCurrentScene())
+		{
+			m_useObj = null;
+		}
+		else if (!m_useWalker.m_walking && game.IsInteractive())
+		{
+			SceneObj sceneObj = m_useObj;
+			m_useObj = null;
+			if (m_useWith == null)
+			{
+				game.OnUse(sceneObj.m_obj, m_useSubObj);
+			}
+			else
+			{
+				game.m_subtitleForceText = null;
+				game.OnUseWith(m_useWith, sceneObj.m_obj, m_useSubObj, true);
+			}
+		}
 	}
 }

@@ -220,8 +220,8 @@ public static class Localization
 	public static Term TERM_36;
 
 	/// <summary>
-	/// The names of the languages (item i of each language is the name of language i), then the
-	/// option labels and the two words of the use-with line.
+	/// LANGUAGES holds the languages' names (item i names language i, written in it), then come
+	/// the option labels and the two words of the use-with line.
 	/// </summary>
 	public static Term LANGUAGES;
 

@@ -3,7 +3,8 @@ using System.Collections.Generic;
 /// <summary>
 /// Path finding over a walk sheet's grid: m_collider marks walkable cells (row-major, m_width
 /// wide), m_bridges links a cell to far cells. _435 holds the current path as x,y cell pairs, and
-/// _443 tells that its first cell is the one the walker stands on.
+/// _443 tells that its first cell is the one the walker stands on. Paths take 8-neighbour steps (a
+/// diagonal only when both cells beside it are walkable, so it never cuts a corner) and bridges.
 /// </summary>
 public class Router
 {
@@ -25,6 +26,90 @@ public class Router
 		m_height = height;
 		m_collider = new bool[width * height];
 		m_bridges = new Bridge[width * height];
+	}
+
+	/// <summary>
+	/// Breadth-first search from the start cell to the goal cell, so the path has the fewest steps.
+	/// Fills _435 from start to goal (the start cell first, _443 set); false, with an empty path,
+	/// when either cell is off the grid or the goal is blocked or unreachable.
+	/// </summary>
+	public bool FindPath(int fromX, int fromY, int toX, int toY)
+	{
+		__307();
+		if (!IsInside(fromX, fromY) || !IsInside(toX, toY) || !m_collider[toY * m_width + toX])
+		{
+			return false;
+		}
+		int start = fromY * m_width + fromX;
+		int goal = toY * m_width + toX;
+		int[] from = new int[m_collider.Length];
+		for (int i = 0; i < from.Length; i++)
+		{
+			from[i] = -1;
+		}
+		from[start] = start;
+		Queue<int> queue = new Queue<int>();
+		queue.Enqueue(start);
+		while (queue.Count > 0 && from[goal] == -1)
+		{
+			int cell = queue.Dequeue();
+			int x = cell % m_width;
+			int y = cell / m_width;
+			for (int dy = -1; dy <= 1; dy++)
+			{
+				for (int dx = -1; dx <= 1; dx++)
+				{
+					if ((dx != 0 || dy != 0) && IsWalkable(x + dx, y + dy) && (dx == 0 || dy == 0 || (IsWalkable(x + dx, y) && IsWalkable(x, y + dy))))
+					{
+						Visit(from, queue, cell, (y + dy) * m_width + x + dx);
+					}
+				}
+			}
+			if (m_bridges[cell] != null)
+			{
+				foreach (int target in m_bridges[cell].m_list)
+				{
+					if (target >= 0 && target < m_collider.Length && m_collider[target])
+					{
+						Visit(from, queue, cell, target);
+					}
+				}
+			}
+		}
+		if (from[goal] == -1)
+		{
+			return false;
+		}
+		for (int cell = goal; ; cell = from[cell])
+		{
+			_435.Insert(0, cell / m_width);
+			_435.Insert(0, cell % m_width);
+			if (cell == start)
+			{
+				break;
+			}
+		}
+		_443 = true;
+		return true;
+	}
+
+	private static void Visit(int[] from, Queue<int> queue, int cell, int next)
+	{
+		if (from[next] == -1)
+		{
+			from[next] = cell;
+			queue.Enqueue(next);
+		}
+	}
+
+	private bool IsInside(int x, int y)
+	{
+		return x >= 0 && y >= 0 && x < m_width && y < m_height;
+	}
+
+	private bool IsWalkable(int x, int y)
+	{
+		return IsInside(x, y) && m_collider[y * m_width + x];
 	}
 
 	public void __307()

@@ -59,6 +59,8 @@ public class SceneObj
 	public bool m_walking;
 	public int m_targetX16K;
 	public int m_targetY16K;
+	public List<int> m_path = new List<int>();
+	public int m_pathIndex;
 	public Material m_material;
 	public string m_sayText = string.Empty;
 	public float m_sayTime;
@@ -225,16 +227,37 @@ public class SceneObj
 		_416.height = (int)(frame.m_aabb.height * _69);
 	}
 
-	public void WalkTo(int x16K, int y16K)
+	/// <summary>
+	/// Walks to a point (thousandths of a pixel). With a router on the current sheet, the walk goes
+	/// through the centres of the path's cells and ends on the point; without one it goes straight.
+	/// False, standing still, when the router finds no path.
+	/// </summary>
+	public bool WalkTo(int x16K, int y16K)
 	{
 		m_targetX16K = x16K;
 		m_targetY16K = y16K;
+		m_path.Clear();
+		m_pathIndex = 0;
+		Sheet sheet = (m_listSheets != null && _569 >= 0 && _569 < m_listSheets.Length) ? m_listSheets[_569] : null;
+		Router router = (sheet == null) ? null : sheet.m_RouterObstacles;
+		if (router != null)
+		{
+			if (!router.FindPath(m_cellX, m_cellY, x16K / 16000, y16K / 16000))
+			{
+				m_walking = false;
+				return false;
+			}
+			// The cell stood on is not walked to; the goal cell is replaced by the point itself.
+			m_path.AddRange(router._435);
+			m_pathIndex = router._443 ? 2 : 0;
+		}
 		m_walking = true;
+		return true;
 	}
 
 	/// <summary>
-	/// Advances the animation, walks toward the target at the horizontal and vertical speeds (px
-	/// per second, scaled) and updates the rectangle.
+	/// Advances the animation, walks toward the next point of the walk at the horizontal and
+	/// vertical speeds (px per second, scaled), stops on the last one, and updates the rectangle.
 	/// </summary>
 	public void __355()
 	{
@@ -247,18 +270,22 @@ public class SceneObj
 		}
 		if (m_walking)
 		{
-			float dx = (m_targetX16K - m_x16K) / 1000f;
-			float dy = (m_targetY16K - m_y16K) / 1000f;
+			bool last = m_pathIndex + 2 >= m_path.Count;
+			int toX16K = last ? m_targetX16K : (m_path[m_pathIndex] * 16 + 8) * 1000;
+			int toY16K = last ? m_targetY16K : (m_path[m_pathIndex + 1] * 16 + 8) * 1000;
+			float dx = (toX16K - m_x16K) / 1000f;
+			float dy = (toY16K - m_y16K) / 1000f;
 			_611 = Mathf.Atan2(dx, dy);
 			float stepX = Mathf.Abs(Mathf.Sin(_611)) * _385 * _69 * delta;
 			float stepY = Mathf.Abs(Mathf.Cos(_611)) * _386 * _69 * delta;
-			m_x16K = Approach(m_x16K, m_targetX16K, (int)(stepX * 1000));
-			m_y16K = Approach(m_y16K, m_targetY16K, (int)(stepY * 1000));
+			m_x16K = Approach(m_x16K, toX16K, (int)(stepX * 1000));
+			m_y16K = Approach(m_y16K, toY16K, (int)(stepY * 1000));
 			m_cellX = m_x16K / 16000;
 			m_cellY = m_y16K / 16000;
-			if (m_x16K == m_targetX16K && m_y16K == m_targetY16K)
+			if (m_x16K == toX16K && m_y16K == toY16K)
 			{
-				m_walking = false;
+				m_pathIndex += 2;
+				m_walking = !last;
 			}
 		}
 		if (m_sayTime > 0f)
