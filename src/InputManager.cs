@@ -74,7 +74,7 @@ public class InputManager
 	/// <summary>
 	/// The exit button shows or hides the bar (it does not open while the data locks the
 	/// inventory); while shown, the arrows scroll, an item is picked (again: dropped) as the object
-	/// to use, and a player icon changes player. True when the click was on one of them.
+	/// to use, and a player icon changes player. True when the click was on the bar.
 	/// </summary>
 	private bool OnInventoryClick(Game game, int x, int y)
 	{
@@ -109,9 +109,9 @@ public class InputManager
 		if (other != null)
 		{
 			game.ChangePlayer(other._1);
-			return true;
 		}
-		return false;
+		// The rest of the shown bar takes the click too, so the player does not walk under it.
+		return other != null || System.Array.Exists(rects, rect => rect.__305(x, y));
 	}
 
 	/// <summary>

@@ -363,14 +363,14 @@ public class SceneObj
 	/// </summary>
 	public int Say(Sentence sentence, int id)
 	{
-		string[] choices = sentence.m_optionVerbLanguages.GetChoices();
+		string[] choices = (sentence.m_optionVerbLanguages == null) ? new string[] { string.Empty } : sentence.m_optionVerbLanguages.GetChoices();
 		if (id < 0 || id >= choices.Length)
 		{
 			id = 0;
 		}
 		m_sayText = choices[id].Trim('\u0001');
 		m_sayTime = Localization.GetChatSpeedAmount(m_sayText.Split(new char[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries).Length);
-		List<string> voices = sentence.m_voice.m_optionVerbVoices[G.instance.m_yAudioLanguage];
+		List<string> voices = (sentence.m_voice == null) ? new List<string>() : sentence.m_voice.m_optionVerbVoices[G.instance.m_yAudioLanguage];
 		if (voices.Count > 0)
 		{
 			G.instance.PlayVoice(voices[id < voices.Count ? id : 0]);

@@ -1,0 +1,221 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Walking (Router, SceneObj) and the click routing of InputManager, through frames of the sample
+/// game with mouse input set as the host sets it.
+/// </summary>
+public class InputTests
+{
+	/// <summary>A new game in the scene, the hero as the current player's object, nothing blocking input, 96 px icons.</summary>
+	private static Game StartIn(string uidScene)
+	{
+		Game game = TestGame.Start();
+		game.m_csMenuGame.StartNewGame();
+		game.m_csMenuGame.Close();
+		game.ChangeScene(uidScene);
+		Player player = game.GetCurrentPlayer();
+		player._405 = game.GetObj("obj_hero");
+		player._430 = game.GetCurrentScene().GetObject(player._405);
+		game.GetCurrentScene().m_delays.Clear();
+		game.m_shake = 0;
+		game.m_fade = 0;
+		game.m_costumeIconScale = 0;
+		game.UpdateCostumeSize();
+		game.UpdateInventory(null);
+		Assert.True(game.IsInteractive());
+		return game;
+	}
+
+	private static void Step(Game game)
+	{
+		Time.deltaTime = 1f / 60f;
+		game.Update();
+		Input.EndFrame();
+	}
+
+	private static void RunUntil(Game game, System.Func<bool> done)
+	{
+		for (int frame = 0; frame < 600 && !done(); frame++)
+		{
+			Step(game);
+		}
+	}
+
+	/// <summary>Presses and releases a button for one frame at camera pixel x, y.</summary>
+	private static void Click(Game game, int x, int y, int button = 0)
+	{
+		Input.mousePosition = new Vector3(G.m_rectViewport.x + (x + 0.5f) * G.m_rectViewport.width / game.m_rectCamera.width,
+			G.m_screenSize.height - G.m_rectViewport.y - (y + 0.5f) * G.m_rectViewport.height / game.m_rectCamera.height, 0f);
+		Input.SetMouseButton(button, true);
+		Step(game);
+		Input.SetMouseButton(button, false);
+	}
+
+	private static void Click(Game game, Rectangle rect)
+	{
+		Point p = rect.__304();
+		Click(game, p.x, p.y);
+	}
+
+	private static List<(int, int)> Cells(Router router)
+	{
+		List<(int, int)> cells = new List<(int, int)>();
+		for (int i = 0; i < router._435.Count; i += 2)
+		{
+			cells.Add((router._435[i], router._435[i + 1]));
+		}
+		return cells;
+	}
+
+	private static Router Scene2Router(Game game)
+	{
+		return game.GetScene("scene2").GetObject(game.GetObj("obj_hero")).m_listSheets[0].m_RouterObstacles;
+	}
+
+	[Fact]
+	public void Router_GoesAroundAnObstacle()
+	{
+		// 5 x 3, a wall at x = 2 on rows 0 and 1: the way is through (2, 2), without cutting corners.
+		Router router = new Router();
+		router.Init(5, 3);
+		for (int i = 0; i < 15; i++)
+		{
+			router.m_collider[i] = i != 2 && i != 7;
+		}
+		Assert.True(router.FindPath(0, 0, 4, 0));
+		Assert.True(router._443);
+		List<(int, int)> cells = Cells(router);
+		Assert.Equal((0, 0), cells[0]);
+		Assert.Equal((4, 0), cells[cells.Count - 1]);
+		Assert.Contains((2, 2), cells);
+		Assert.Equal(7, cells.Count); // cutting the wall's corners would take 5
+	}
+
+	[Fact]
+	public void Router_CrossesTheSampleBridge_BothWays()
+	{
+		Router router = Scene2Router(TestGame.Start());
+		Assert.True(router.FindPath(2, 18, 24, 18));
+		List<(int, int)> cells = Cells(router);
+		Assert.Equal((20, 18), cells[cells.IndexOf((10, 18)) + 1]);
+		Assert.Equal((24, 18), cells[cells.Count - 1]);
+		Assert.True(router.FindPath(24, 18, 2, 18));
+	}
+
+	[Fact]
+	public void Router_NoPathToABlockedCell()
+	{
+		Router router = Scene2Router(TestGame.Start());
+		Assert.False(router.FindPath(2, 18, 15, 18));
+		Assert.Empty(router._435);
+	}
+
+	[Fact]
+	public void Walker_FollowsTheRouterAcrossTheBridge()
+	{
+		Game game = StartIn("scene2");
+		SceneObj hero = game.GetCurrentSceneObj();
+		Assert.True(hero.WalkTo(22 * 16000 + 4000, 18 * 16000 + 9000));
+		bool crossed = false;
+		for (int frame = 0; frame < 600 && hero.m_walking; frame++)
+		{
+			Step(game);
+			// Between the bridge's ends the walk stays on the cells' centre line.
+			crossed |= hero.m_cellX > 10 && hero.m_cellX < 20 && hero.m_y16K == 18 * 16000 + 8000;
+		}
+		Assert.False(hero.m_walking);
+		Assert.True(crossed);
+		Assert.Equal(22 * 16000 + 4000, hero.m_x16K);
+		Assert.Equal(18 * 16000 + 9000, hero.m_y16K);
+		Assert.False(hero.WalkTo(15 * 16000, 18 * 16000));
+		Assert.False(hero.m_walking);
+	}
+
+	[Fact]
+	public void Inventory_ExitButtonShowsTheBar_ArrowsScrollAndClamp()
+	{
+		Game game = StartIn("scene1");
+		Player player = game.GetCurrentPlayer();
+		for (int i = 0; i < game.m_rectInventoryLeftMax + 2; i++)
+		{
+			player._55.Add(new Obj { m_uid = "item" + i });
+		}
+		Click(game, game.m_rectInventory[game.m_rectInventory.Length - 1]);
+		Assert.True(game.m_takeActions);
+		for (int i = 0; i < 3; i++)
+		{
+			Click(game, game.m_rectInventory[game.m_rectInventoryRightFirst]);
+		}
+		Assert.Equal(2, player._355);
+		Click(game, game.m_rectInventory[game.m_rectInventoryLeftFirst]);
+		Assert.Equal(1, player._355);
+		Click(game, game.m_rectInventory[game.m_rectInventoryLeftFirst]);
+		Click(game, game.m_rectInventory[game.m_rectInventoryLeftFirst]);
+		Assert.Equal(0, player._355);
+	}
+
+	[Fact]
+	public void Inventory_PicksAnItemDropsItAndAPlayerIconChangesPlayer()
+	{
+		Game game = StartIn("scene1");
+		Obj key = game.GetObj("obj_key");
+		game.GetCurrentPlayer().__293(key);
+		game.UpdateInventory(new[] { "player1", "player2" });
+		game.m_takeActions = true;
+		Click(game, game.m_rectInventory[1]);
+		Assert.Same(key, game.m_subtitleForceText);
+		Click(game, game.m_rectInventory[1]);
+		Assert.Null(game.m_subtitleForceText);
+		Click(game, game.m_rectInventory[game.m_rectInventoryLeftMax + 2]);
+		Assert.Equal(2, game.m_player);
+	}
+
+	[Fact]
+	public void SceneClick_WalksToTheObjectThenUsesIt_OrUsesTheSelectedItemOnIt()
+	{
+		Game game = StartIn("scene1");
+		SceneObj hero = game.GetCurrentSceneObj();
+		Click(game, 500, 260); // the door: its use sets door_open
+		Assert.True(hero.m_walking);
+		Assert.Null(game.GetVariable("door_open"));
+		RunUntil(game, () => game.GetVariable("door_open") != null);
+		Assert.Equal("1", game.GetVariable("door_open")._311);
+		Assert.Equal(500000, hero.m_x16K);
+
+		game = StartIn("scene1");
+		Obj key = game.GetObj("obj_key");
+		game.GetCurrentPlayer().__293(key);
+		game.m_subtitleForceText = key;
+		Click(game, 500, 260); // key with door plays box 2 and takes the key
+		RunUntil(game, () => game.IsBoxPlayed(2));
+		Assert.True(game.IsBoxPlayed(2));
+		Assert.Null(game.m_subtitleForceText);
+		Assert.False(game.GetCurrentPlayer().__295(key));
+	}
+
+	[Fact]
+	public void Click_GoesToTheMenuBeforeTheScene()
+	{
+		Game game = StartIn("scene1");
+		game.OpenMenu(false);
+		Rectangle options = game.m_csMenuGame.GetItemRect(MenuGame.ITEM_OPTIONS);
+		Click(game, options);
+		Assert.Equal(MenuGame.PAGE_OPTIONS, game.m_csMenuGame.m_page);
+		Assert.False(game.GetCurrentSceneObj().m_walking);
+	}
+
+	[Fact]
+	public void Click_GoesToTheDialogBeforeTheScene()
+	{
+		Game game = StartIn("scene1");
+		game.StartDialog("dlg1", 1);
+		SceneObj friend = game.GetCurrentScene().GetObject(game.GetObj("obj_friend"));
+		Assert.NotEqual(string.Empty, friend.m_sayText);
+		game.m_timeManual += 1f;
+		Click(game, 260, 290); // on the friend: the click ends its line instead of walking there
+		Assert.Equal(string.Empty, friend.m_sayText);
+		Assert.False(game.GetCurrentSceneObj().m_walking);
+	}
+}
