@@ -165,7 +165,7 @@ public class Actions
 				Sound sound = game.GetSound(args[0]);
 				if (sound != null && command.m_code == PLAY_SOUND)
 				{
-					sound.Play(1.0f);
+					sound.Play(sound.m_baseVolume);
 				}
 				else if (sound != null)
 				{

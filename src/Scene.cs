@@ -1110,7 +1110,7 @@ public class Scene
 		// are already sorted. _580 keeps each object's slot, but only for the object just placed;
 		// objects shifted right keep their old _580.
 		for( int i = 0; i < m_objects.Length; i++ ){
-			int index = FindSortIndex( m_objects[ i ]._579 + m_objects[ i ]._550, i );
+			int index = FindSortIndex( m_objects[ i ].m_colliderEnabled ? 100000 : m_objects[ i ]._579 + m_objects[ i ]._550, i );
 			if( index != i ){
 				for( int j = i; j > index; j-- ){
 					m_sortedObjects[ j ] = m_sortedObjects[ j - 1 ];
@@ -1214,14 +1214,14 @@ public class Scene
 				int to = ComputeFollowScroll( player._430.__353(), true );
 				// the camera has to move to the right
 				if( m_scroll < to ){
-					m_scroll += (int)( speed * G.instance.m_deltaTime );
+					m_scroll += Mathf.Max( 1, (int)( speed * G.instance.m_deltaTime ) );
 					if( m_scroll > to ){
 						m_scroll = to;
 					}
 				}
 				// the camera has to move to the left
 				else {
-					m_scroll -= (int)( speed * G.instance.m_deltaTime );
+					m_scroll -= Mathf.Max( 1, (int)( speed * G.instance.m_deltaTime ) );
 					if( m_scroll < to ){
 						m_scroll = to;
 					}

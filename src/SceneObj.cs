@@ -331,17 +331,18 @@ public class SceneObj
 		}
 		Texture2D texture = frame.m_sprite.m_texture2D;
 		m_material.mainTexture = texture;
-		m_material.mainTextureOffset = new Vector2(frame.m_source.x / (float)texture.width, frame.m_source.y / (float)texture.height);
+		m_material.mainTextureOffset = new Vector2((frame.m_invertedSprite ? frame.m_source.__302() : frame.m_source.x) / (float)texture.width, 1f - frame.m_source.__303() / (float)texture.height);
 		m_material.mainTextureScale = new Vector2((frame.m_invertedSprite ? -1f : 1f) * frame.m_source.width / (float)texture.width, frame.m_source.height / (float)texture.height);
 		G.m_graphicsDevice.Draw(m_material, _416, 1f);
 	}
 
 	/// <summary>
-	/// Draws the line being said above the object (or at the top for the global object).
+	/// Draws the line being said above the object (or at the top for the global object), unless
+	/// the subtitle option is NONE.
 	/// </summary>
 	public void __386()
 	{
-		if (m_sayText == string.Empty || !G.instance.m_displaySubtitles)
+		if (m_sayText == string.Empty || !G.instance.m_displaySubtitles || G.instance.m_subtitle == SUBTITLE.NONE)
 		{
 			return;
 		}

@@ -53,7 +53,9 @@ public class Sentence
 	}
 
 	/// <summary>
-	/// The nearest ancestor whose children are still available, or null.
+	/// The line to go on with after a line without children: the first child of the nearest
+	/// ancestor with an available child, or null. From a used choice there MenuDialog.Next offers
+	/// its available siblings; getting the same line back means the dialog has run out.
 	/// </summary>
 	public Sentence GetNextParentWithChildren()
 	{
@@ -68,7 +70,9 @@ public class Sentence
 	}
 
 	/// <summary>
-	/// The scene object named by the sentence, else the current player's.
+	/// The scene object named by the sentence; a sentence naming nobody is the current player's,
+	/// and one naming an object absent from the scene is said by the scene's global object (at the
+	/// top of the screen).
 	/// </summary>
 	public SceneObj GetSayer()
 	{
@@ -78,7 +82,7 @@ public class Sentence
 			return null;
 		}
 		SceneObj sayer = scene.GetObject(m_remarkCharacter);
-		return (sayer != null) ? sayer : G.instance.GetCurrentSceneObj();
+		return (sayer != null) ? sayer : (m_remarkCharacter == string.Empty) ? G.instance.GetCurrentSceneObj() : scene.m_globalObj;
 	}
 
 	public void Hide()

@@ -66,6 +66,8 @@ public class Sound
 		}
 		if (m_type == TYPE.MUSIC)
 		{
+			// A fade left from the previous song (a scene's music starts without StopSong) ends here.
+			G.instance.m_musicFade = 0;
 			G.instance.m_songPlaying = this;
 		}
 		return true;

@@ -6,39 +6,21 @@ using Xunit;
 /// </summary>
 public class ActionTests
 {
-	private static void Frames(Game game, int count)
-	{
-		for (int i = 0; i < count; i++)
-		{
-			UnityEngine.Time.deltaTime = 0.02f;
-			game.Update();
-			game.Render();
-		}
-	}
-
-	private static Game NewGame()
-	{
-		Game game = TestGame.Start();
-		Assert.True(game.LoadSave(0, true));
-		game.m_csMenuGame.Close();
-		return game;
-	}
-
 	[Fact]
 	public void EnterChain_DelayFiresThenFadeThenShakeEndsWithItsEvent()
 	{
-		Game game = NewGame();
+		Game game = TestGame.NewGame();
 		game.ChangeScene("scene1");
 		Assert.Equal(0, game.GetCurrentScene().GetObject("obj_key").m_iDisplay);
 		Assert.Single(game.GetCurrentScene().m_delays);
-		Frames(game, 20);
+		TestGame.Frames(game, 20);
 		Assert.Equal(0, game.m_fade);
-		Frames(game, 10);
+		TestGame.Frames(game, 10);
 		Assert.NotEqual(0, game.m_fade);
-		Frames(game, 10);
+		TestGame.Frames(game, 10);
 		Assert.NotEqual(0, game.m_shake);
 		Assert.False(game.IsBoxPlayed(1));
-		Frames(game, 40);
+		TestGame.Frames(game, 40);
 		Assert.Equal(0, game.m_fade);
 		Assert.Equal(0, game.m_shake);
 		Assert.True(game.IsBoxPlayed(1));
@@ -47,10 +29,10 @@ public class ActionTests
 	[Fact]
 	public void Goal_RunsItsStatesInOrder_AndAStaleGoalDelayIsIgnored()
 	{
-		Game game = NewGame();
+		Game game = TestGame.NewGame();
 		game.ChangeScene("scene2");
 		Assert.Equal("1", game.GetVariable("goal")._311);
-		Frames(game, 30);
+		TestGame.Frames(game, 30);
 		Assert.Equal("2", game.GetVariable("goal")._311);
 
 		Goal goal = game.GetCurrentScene().GetGoal("goal1");
@@ -59,7 +41,7 @@ public class ActionTests
 		goal.Start();
 		game.GetCurrentScene().m_delays.Remove(game.GetCurrentScene().m_delays[1]);
 		game.GetVariable("goal")._311 = "0";
-		Frames(game, 30);
+		TestGame.Frames(game, 30);
 		Assert.NotEqual(stale.m_goalId, goal._299);
 		Assert.Equal("0", game.GetVariable("goal")._311);
 	}
@@ -67,7 +49,7 @@ public class ActionTests
 	[Fact]
 	public void RaiseUserEvent_ExactSwappedAndWildcard_WithTheResult()
 	{
-		Game game = NewGame();
+		Game game = TestGame.NewGame();
 		Scene scene = game.GetCurrentScene();
 		Variable result = new Variable();
 		UserEvent[] events =
@@ -87,6 +69,52 @@ public class ActionTests
 		Assert.Equal("0", result._311);
 		Assert.True(scene.RaiseUserEvent(1, "c", "", false, false, result));
 		Assert.Equal("0", result._311);
+	}
+
+	[Fact]
+	public void FadeToAnotherScene_SwitchesAtBlackAndSendsItsEvents()
+	{
+		Game game = TestGame.NewGame();
+		Run(Actions.FADE, "100", "0", "100", "scene2");
+		TestGame.Frames(game, 4);
+		Assert.Equal(game.GetSceneIndex("scene1"), game.m_scene);
+		TestGame.Frames(game, 4);
+		Assert.Equal(game.GetSceneIndex("scene2"), game.m_scene);
+		Assert.Equal("1", game.GetVariable("visited2")._311);
+		Assert.NotEqual(0, game.m_fade);
+		TestGame.Frames(game, 10);
+		Assert.Equal(0, game.m_fade);
+	}
+
+	[Fact]
+	public void OnUseWith_TriesTheSceneThenObjectsThenThePlayer()
+	{
+		Game game = TestGame.NewGame();
+		Obj key = game.GetObj("obj_key");
+		Obj door = game.GetObj("obj_door");
+		Obj hero = game.GetObj("obj_hero");
+		hero.m_usersEvents = new[] { Event(5, "obj_hero", "obj_key", "by", "hero") };
+		game.GetCurrentPlayer()._402 = new[] { Event(5, "*", "*", "by", "player") };
+
+		game.OnUseWith(door, key, null, true);
+		Assert.True(game.IsBoxPlayed(2));
+		Assert.Null(game.GetVariable("by"));
+		game.OnUseWith(key, hero, null, true);
+		Assert.Equal("hero", game.GetVariable("by")._311);
+		game.OnUseWith(key, hero, null, false);
+		Assert.Equal("player", game.GetVariable("by")._311);
+	}
+
+	private static int Run(int code, params string[] args)
+	{
+		return new Actions { m_commands = { new Actions.Command { m_code = code, m_args = args } } }.__389();
+	}
+
+	private static UserEvent Event(int type, string param1, string param2, string name, string value)
+	{
+		UserEvent userEvent = new UserEvent { _56 = type, _650 = param1, _651 = param2 };
+		userEvent._51.m_commands.Add(new Actions.Command { m_code = Actions.SET_VARIABLE, m_args = new[] { name, value } });
+		return userEvent;
 	}
 
 	private static UserEvent Event(int type, string param1, string param2, int value)

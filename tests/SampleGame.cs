@@ -66,7 +66,7 @@ public class SampleGame
 
 	public static GameWriter Build()
 	{
-		GameWriter g = new GameWriter { m_title = "Sample", m_defaultLanguage = "english", m_versionScenario = "1", m_width = 640, m_height = 360 };
+		GameWriter g = new GameWriter { m_dialogEnabled = false, m_title = "Sample", m_defaultLanguage = "english", m_versionScenario = "1", m_width = 640, m_height = 360 };
 		g.m_languages.Add(("english", 0));
 		g.m_languages.Add(("french", 0));
 		string[] names = ("Russian,Russian,Spanish,Spanish,French,French,German,German,Latin,Latin,Cyrillic,Cyrillic,CJK,CJK,Off,Flicker,No choices,"
@@ -94,7 +94,7 @@ public class SampleGame
 		ObjDef door = Character("obj_door", T("door", "porte"), "idle", 1, 2, 32, 64,
 			f => Enumerable.Range(0, 256).Select(i => (byte)(f == 0 ? (i < 32 ? 0 : 0xFF) : (i % 4 < 2 ? 0 : 0xFF))).ToArray());
 		door.m_subs.Add(("handle", T("handle", "poignée")));
-		foreach (FrameDef f in door.m_anims[0].m_dirs[0]) f.m_emitters = new[] { 8, -32, 4, 4 };
+		foreach (FrameDef f in door.m_anims[0].m_dirs[0]) f.m_emitters = new[] { 24, 32, 4, 4 };
 		g.m_elements.AddRange(new Element[] { hero, friend, key, door });
 		g.m_elements.Add(new PlayerDef { m_uid = "player1", m_icon = Image(64, 64) });
 		g.m_elements.Add(new PlayerDef { m_uid = "player2", m_icon = Image(64, 64) });
@@ -103,8 +103,20 @@ public class SampleGame
 			m_uid = "dlg1",
 			m_onClose = new[] { A(Actions.SET_VARIABLE, "talked", "1") },
 			m_lines = { new Line { m_index = 1, m_character = "obj_friend", m_text = T("Hello there.", "Bonjour."), m_children = {
-				new Line { m_index = 2, m_choice = true, m_jump = -1, m_text = T("Who are you?", "Qui es-tu ?") },
-				new Line { m_index = 3, m_choice = true, m_final = true, m_text = T("Bye.", "Au revoir.") } } } }
+				new Line { m_index = 2, m_choice = true, m_text = T("Who are you?", "Qui es-tu ?"), m_children = {
+					new Line { m_index = 4, m_character = "obj_friend", m_jump = -1,
+						m_text = T("I am your old friend from the house over there.", "Je suis ton vieil ami de la maison d'en face.") } } },
+				new Line { m_index = 3, m_choice = true, m_final = true, m_text = T("Bye.", "Au revoir.") } } },
+				// Started at 10 only: a never-hidden choice jumps back to the line; an answer is followed
+				// by an empty-text choice (chosen unshown), then by the line of a character absent from
+				// the scene, after which the dialog has run out.
+				new Line { m_index = 10, m_character = "obj_friend", m_text = T("What now?", "Et alors ?"), m_children = {
+					new Line { m_index = 11, m_choice = true, m_neverHide = true, m_jump = 10, m_text = T("Again.", "Encore.") },
+					new Line { m_index = 12, m_choice = true, m_text = T("Tell me.", "Raconte."), m_children = {
+						new Line { m_index = 13, m_character = "obj_friend", m_text = T("Listen.", "Ecoute."), m_children = {
+							new Line { m_index = 14, m_choice = true, m_text = T(""), m_children = {
+								new Line { m_index = 15, m_character = "narrator", m_text = T("Nothing more was said.", "Rien de plus.") } } } } } } },
+					new Line { m_index = 16, m_choice = true, m_final = true, m_text = T("Bye.", "Au revoir.") } } } }
 		});
 		g.m_elements.Add(new CinematicDef
 		{

@@ -7,13 +7,6 @@ using Xunit;
 /// </summary>
 public class SaveTests
 {
-	private static Game NewGame()
-	{
-		Game game = TestGame.Start();
-		Assert.True(game.LoadSave(0, true));
-		return game;
-	}
-
 	/// <summary>Starts the program again on the same files, as a restart does.</summary>
 	private static Game Restart()
 	{
@@ -36,7 +29,7 @@ public class SaveTests
 	[Fact]
 	public void Save_ThenLoadInANewGame_RestoresTheState()
 	{
-		Game game = NewGame();
+		Game game = TestGame.NewGame();
 		game.ChangeScene("scene2");
 		game.GetCurrentPlayer().__293(game.GetObj("obj_key"));
 		new Actions { m_commands = { new Actions.Command { m_code = Actions.SET_VARIABLE, m_args = new[] { "door_open", "1" } } } }.__389();
@@ -67,7 +60,7 @@ public class SaveTests
 	[Fact]
 	public void LogToFile_AppendsFormattedLines()
 	{
-		Game game = NewGame();
+		Game game = TestGame.NewGame();
 		game.LogToFile("first");
 		game.LogToFile("second");
 		string[] lines = File.ReadAllLines(G.m_pathLog);

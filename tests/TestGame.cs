@@ -27,4 +27,27 @@ public static class TestGame
 		main.Start();
 		return G.instance;
 	}
+
+	/// <summary>Starts the sample's new game (slot 0) in scene1, with the menu closed.</summary>
+	public static Game NewGame()
+	{
+		Game game = Start();
+		Xunit.Assert.True(game.LoadSave(0, true));
+		game.m_csMenuGame.Close();
+		return game;
+	}
+
+	/// <summary>Runs frames of 20 ms as the host does: update, draw, then audio and input.</summary>
+	public static void Frames(Game game, int count)
+	{
+		for (int i = 0; i < count; i++)
+		{
+			Time.deltaTime = 0.02f;
+			game.Update();
+			Graphics.ClearLog();
+			game.Render();
+			AudioSource.AdvanceAll(0.02f);
+			Input.EndFrame();
+		}
+	}
 }
