@@ -33,7 +33,7 @@ public class SampleGame
 
 	/// <summary>
 	/// The new-game slot's embedded save (format 26): the game starts in scene1 as player1, who is
-	/// obj_hero, with player2 (obj_friend) in the inventory bar.
+	/// obj_hero, with player2 (obj_friend) in the inventory bar, and the open door hidden.
 	/// </summary>
 	private static byte[] NewGameSave()
 	{
@@ -54,6 +54,13 @@ public class SampleGame
 			player.AddLong("lastX1K", -1);
 			player.AddLong("lastY1K", -1);
 		}
+		JsonObj doorOpen = root.AddArray("scenes").AddObj();
+		doorOpen.AddString("uid", "scene1");
+		doorOpen = doorOpen.AddArray("objects").AddObj();
+		doorOpen.AddLong("id", 5);
+		doorOpen.AddLong("display", 0);
+		doorOpen.AddLong("x", 500000);
+		doorOpen.AddLong("y", 280000);
 		MemoryStream stream = new MemoryStream();
 		G.WriteUInt(stream, 26);
 		G.WriteString(stream, "Sample");
@@ -95,7 +102,8 @@ public class SampleGame
 			f => Enumerable.Range(0, 256).Select(i => (byte)(f == 0 ? (i < 32 ? 0 : 0xFF) : (i % 4 < 2 ? 0 : 0xFF))).ToArray());
 		door.m_subs.Add(("handle", T("handle", "poignée")));
 		foreach (FrameDef f in door.m_anims[0].m_dirs[0]) f.m_emitters = new[] { 24, 32, 4, 4 };
-		g.m_elements.AddRange(new Element[] { hero, friend, key, door });
+		ObjDef doorOpen = Character("obj_door_open", T("open door", "porte ouverte"), "idle", 1, 1, 32, 64);
+		g.m_elements.AddRange(new Element[] { hero, friend, key, door, doorOpen });
 		g.m_elements.Add(new PlayerDef { m_uid = "player1", m_icon = Image(64, 64) });
 		g.m_elements.Add(new PlayerDef { m_uid = "player2", m_icon = Image(64, 64) });
 		g.m_elements.Add(new DialogDef
@@ -127,7 +135,8 @@ public class SampleGame
 
 		SceneDef scene1 = new SceneDef { m_uid = "scene1", m_width = 640, m_height = 360, m_back = Whole(640, 360) };
 		scene1.m_objects.AddRange(new[] { new Place { m_obj = "obj_hero", m_index = 1, m_x = 120, m_y = 300 }, new Place { m_obj = "obj_friend", m_index = 2, m_x = 260, m_y = 300 },
-			new Place { m_obj = "obj_door", m_index = 3, m_x = 500, m_y = 280, m_collider = true }, new Place { m_obj = "obj_key", m_index = 4, m_x = 400, m_y = 320 } });
+			new Place { m_obj = "obj_door", m_index = 3, m_x = 500, m_y = 280, m_collider = true }, new Place { m_obj = "obj_key", m_index = 4, m_x = 400, m_y = 320 },
+			new Place { m_obj = "obj_door_open", m_index = 5, m_x = 500, m_y = 280 } });
 		scene1.m_labels.Add(new Zone { m_uid = "window", m_key = 1, m_x = 320, m_y = 100, m_rX = 40, m_rY = 30, m_word = T("window", "fenêtre") });
 		scene1.m_doors.Add(new Zone { m_uid = "exit", m_key = 1, m_x = 600, m_y = 200, m_rX = 30, m_rY = 80, m_word = T("exit", "sortie") });
 		scene1.m_events.AddRange(new[] {
@@ -136,7 +145,9 @@ public class SampleGame
 			E(19, "", "ENTER", A(Actions.SHAKE, "quake", "1", "300", "4", "0")),
 			E(20, "quake", "", A(Actions.BOX_PLAYED, "1")),
 			E(1, "obj_door", "", A(Actions.SET_VARIABLE, "door_open", "1"), A(Actions.SHOW_OBJECT, "", "obj_key")),
-			E(5, "obj_key", "obj_door", A(Actions.PLAY_SOUND, "sfx_door"), A(Actions.REMOVE_ITEM, "obj_key"), A(Actions.BOX_PLAYED, "2")),
+			E(2, "obj_key", "", A(Actions.GIVE_ITEM, "obj_key"), A(Actions.HIDE_OBJECT, "", "obj_key")),
+			E(5, "obj_key", "obj_door", A(Actions.PLAY_SOUND, "sfx_door"), A(Actions.REMOVE_ITEM, "obj_key"), A(Actions.BOX_PLAYED, "2"),
+				A(Actions.SET_VARIABLE, "door", "open"), A(Actions.HIDE_OBJECT, "", "obj_door"), A(Actions.SHOW_OBJECT, "", "obj_door_open")),
 			E(3, "window", "", A(Actions.START_CINEMATIC, "cin1")),
 			E(4, "exit", "", A(Actions.CHANGE_SCENE, "scene2")) });
 

@@ -73,7 +73,7 @@ public class SceneTests
 		TestGame.Frames(game, 1);
 		game.GetCurrentPlayer()._430.m_y16K = 270000;
 		TestGame.Frames(game, 1);
-		Assert.Equal(new[] { "obj_hero", "obj_friend", "obj_key", "obj_door" }, Order(scene));
+		Assert.Equal(new[] { "obj_hero", "obj_door_open", "obj_friend", "obj_key", "obj_door" }, Order(scene));
 		string[] rects = { "rect=0,0,640,360", "rect=108,222,", "rect=248,252,", "rect=392,304,", "rect=484,216," };
 		int[] lines = rects.Select(r => Graphics.log.FindIndex(l => l.Contains(r))).ToArray();
 		Assert.Equal(lines.OrderBy(i => i), lines);

@@ -12,7 +12,7 @@ public class StartTests
 		Assert.Equal(new[] { "english", "french" }, game.m_languageNames);
 		Assert.Equal(0, game.m_yTextLanguage);
 		Assert.Equal(2, game.m_scenes.Length);
-		Assert.Equal(4, game.m_objs.Length);
+		Assert.Equal(5, game.m_objs.Length);
 		Assert.Single(game.m_dialogs);
 		Assert.Equal(3, game.m_players.Length); // slot 0 is the placeholder
 		Assert.Equal("player2", game.m_players[2]._1);
