@@ -1645,7 +1645,7 @@ public class Game
 			// Event type 14 flags the scene as having a bounds area.
 			if (scene.m_userEvents[eventIndex]._56 == 14)
 			{
-				scene.m_hasBoundsArea = true;
+				scene.m_beforeExit = true;
 			}
 		}
 

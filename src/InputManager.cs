@@ -129,7 +129,7 @@ public class InputManager
 		}
 		m_useObj = null;
 		SceneLabel label = scene.GetLabelAt(x, y, true);
-		SceneObj sceneObj = (label == null) ? scene.GetObjectAt(x, y, true) : null;
+		SceneObj sceneObj = (label == null) ? scene.GetObjectAt(x, y, game.m_subtitleForceText == null) : null;
 		if (label == null && sceneObj == null)
 		{
 			label = scene.GetLabelAt(x, y, false);

@@ -23,7 +23,6 @@ public class Scene
 	public SceneDoor[] m_doors;
 	public UserEvent[] m_userEvents;
 	public bool m_beforeExit;
-	public bool m_hasBoundsArea;
 	public bool m_boundsTriggered;
 	public Goal[] m_goals;
 	public int m_width;

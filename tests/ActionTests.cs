@@ -32,8 +32,10 @@ public class ActionTests
 		Game game = TestGame.NewGame();
 		game.ChangeScene("scene2");
 		Assert.Equal("1", game.GetVariable("goal")._311);
+		Assert.Null(game.GetVariable("frames2"));
 		TestGame.Frames(game, 30);
 		Assert.Equal("2", game.GetVariable("goal")._311);
+		Assert.Equal("1", game.GetVariable("frames2")._311);
 
 		Goal goal = game.GetCurrentScene().GetGoal("goal1");
 		goal.Start();

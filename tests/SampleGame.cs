@@ -162,6 +162,7 @@ public class SampleGame
 		scene2.m_objects.Add(new Place { m_obj = "obj_hero", m_index = 1, m_x = 100, m_y = 300, m_sheets = new[] { cells, null, null, null, null, null, null, null } });
 		scene2.m_objects.Add(new Place { m_obj = "obj_friend", m_index = 2, m_x = 900, m_y = 300 });
 		scene2.m_events.Add(E(12, "scene2", "", A(Actions.SET_VARIABLE, "visited2", "1")));
+		scene2.m_events.Add(E(14, "scene2", "", A(Actions.SET_VARIABLE, "frames2", "1")));
 		scene2.m_goals.Add(new GoalDef { m_uid = "goal1", m_states = {
 			("start", new[] { A(Actions.RETURN, "1") }, new[] { A(Actions.SET_VARIABLE, "goal", "1"), A(Actions.GOAL_DELAY, "500") }),
 			("end", new[] { A(Actions.TEST_VARIABLE, "goal", "1") }, new[] { A(Actions.SET_VARIABLE, "goal", "2"), A(Actions.PLAY_SOUND, "sfx_door") }) } });
