@@ -13,6 +13,7 @@ using UnityEngine;
 ///   click [right]     press and release a mouse button on the next frame
 ///   key NAME          press a key (Space, Escape, P, Return) on the next frame
 ///   print             print the draw requests of the next frame
+/// The script stops when the menu's Quit was chosen.
 /// </summary>
 public static class Program
 {
@@ -36,6 +37,10 @@ public static class Program
 			if (line.Length == 0)
 			{
 				continue;
+			}
+			if (G.instance.m_csMenuGame.m_quit)
+			{
+				break;
 			}
 			string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
 			switch (words[0])

@@ -27,7 +27,7 @@ public class CinematicPlayer
 		}
 		m_cinematic = cinematic;
 		m_time = 0f;
-		m_sound.m_name = cinematic.m_audioFileNames[G.instance.m_yAudioLanguage];
+		m_sound.m_name = cinematic.m_audioFileNames[G.instance.m_youtubeLanguage];
 		if (m_sound.m_name != string.Empty)
 		{
 			m_sound.Play(1f);

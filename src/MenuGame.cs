@@ -282,9 +282,7 @@ public class MenuGame : Menu
 		switch (option)
 		{
 			case OPTION_AUDIO_LANGUAGE:
-				// Voices and cinematics play in m_yAudioLanguage; the config keeps m_youtubeLanguage.
 				game.m_youtubeLanguage = (game.m_youtubeLanguage + 1) % languages;
-				game.m_yAudioLanguage = game.m_youtubeLanguage;
 				break;
 			case OPTION_TEXT_LANGUAGE:
 				game.m_yTextLanguage = (game.m_yTextLanguage + 1) % languages;

@@ -371,7 +371,7 @@ public class SceneObj
 		}
 		m_sayText = choices[id].Trim('\u0001');
 		m_sayTime = Localization.GetChatSpeedAmount(m_sayText.Split(new char[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries).Length);
-		List<string> voices = (sentence.m_voice == null) ? new List<string>() : sentence.m_voice.m_optionVerbVoices[G.instance.m_yAudioLanguage];
+		List<string> voices = (sentence.m_voice == null) ? new List<string>() : sentence.m_voice.m_optionVerbVoices[G.instance.m_youtubeLanguage];
 		if (voices.Count > 0)
 		{
 			G.instance.PlayVoice(voices[id < voices.Count ? id : 0]);

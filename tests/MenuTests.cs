@@ -52,7 +52,7 @@ public class MenuTests : IDisposable
 		{
 			Click(game, option);
 		}
-		Assert.Equal(new[] { 1, 1, 1 }, new[] { game.m_youtubeLanguage, game.m_yAudioLanguage, game.m_yTextLanguage });
+		Assert.Equal(new[] { 1, 1 }, new[] { game.m_youtubeLanguage, game.m_yTextLanguage });
 		Assert.Equal(SUBTITLE.MANUAL, game.m_subtitle);
 		Assert.Equal(new[] { 9, 9, 9, 5, 3 }, new[] { game.m_sound, game.m_voice, game.m_song, game.m_font, game.m_costumeIconScale });
 		Assert.Equal(0.9f, game.m_songPlaying.m_source.volume, 3);
