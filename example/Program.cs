@@ -22,7 +22,12 @@ public static class Program
 		string script = args.Length > 0 ? args[0] : "example/script.txt";
 		string sample = args.Length > 1 ? args[1] : "example/sample";
 		Application.streamingAssetsPath = sample;
+		// Each run starts with no saves and no config, so the script always plays the same way.
 		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "adventure-example");
+		if (Directory.Exists(Application.persistentDataPath))
+		{
+			Directory.Delete(Application.persistentDataPath, true);
+		}
 		Directory.CreateDirectory(Application.persistentDataPath);
 
 		global::Main start = new GameObject("camera").AddComponent<global::Main>();
