@@ -27,7 +27,7 @@ public class ActionTests
 	}
 
 	[Fact]
-	public void Goal_RunsItsStatesInOrder_AndAStaleGoalDelayIsIgnored()
+	public void Goal_RunsItsStatesInOrder_AStaleGoalDelayIsIgnored_AFailedConditionEndsIt()
 	{
 		Game game = TestGame.NewGame();
 		game.ChangeScene("scene2");
@@ -46,6 +46,11 @@ public class ActionTests
 		TestGame.Frames(game, 30);
 		Assert.NotEqual(stale.m_goalId, goal._299);
 		Assert.Equal("0", game.GetVariable("goal")._311);
+
+		// The second state's condition (goal is 1) fails: its actions don't run and the goal ends.
+		goal.__200(1);
+		Assert.Equal("0", game.GetVariable("goal")._311);
+		Assert.Equal(-1, goal._299);
 	}
 
 	[Fact]
