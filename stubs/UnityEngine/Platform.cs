@@ -21,19 +21,9 @@ namespace UnityEngine
 			return keysDown.Contains(key);
 		}
 
-		public static bool GetKey(KeyCode key)
-		{
-			return keysHeld.Contains(key);
-		}
-
 		public static bool GetMouseButtonDown(int button)
 		{
 			return buttonsDown.Contains(button);
-		}
-
-		public static bool GetMouseButton(int button)
-		{
-			return buttonsHeld.Contains(button);
 		}
 
 		public static void SetKey(KeyCode key, bool down)
@@ -130,9 +120,6 @@ namespace UnityEngine
 
 	public static class Resources
 	{
-		// Folder searched by Load; null means "Resources" next to the application.
-		public static string root;
-
 		public static Object Load(string path, Type systemTypeInstance)
 		{
 			if (string.IsNullOrEmpty(path) || systemTypeInstance == null)
@@ -177,12 +164,12 @@ namespace UnityEngine
 			return null;
 		}
 
-		// Files whose path relative to the root, without extension, equals the given path.
+		// Files whose path relative to the Resources folder, without extension, equals the given path.
 		// Exact-case matches come first, then case-insensitive ones.
 		private static List<string> FindFiles(string path)
 		{
 			List<string> result = new List<string>();
-			string baseDir = root ?? Path.Combine(AppContext.BaseDirectory, "Resources");
+			string baseDir = Path.Combine(AppContext.BaseDirectory, "Resources");
 			string normalized = path.Replace('\\', '/').Trim('/');
 			int slash = normalized.LastIndexOf('/');
 			string dirPart = slash >= 0 ? normalized.Substring(0, slash) : string.Empty;
@@ -259,11 +246,6 @@ namespace UnityEngine
 		{
 			isPlaying = false;
 			time = 0f;
-		}
-
-		public void Pause()
-		{
-			isPlaying = false;
 		}
 
 		public static void AdvanceAll(float deltaTime)

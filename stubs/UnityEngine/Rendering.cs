@@ -107,8 +107,6 @@ namespace UnityEngine
 	{
 		public static RenderTexture active { get; set; }
 
-		public static int temporaryCount;
-
 		private bool heldTemporary;
 
 		public RenderTexture(int width, int height, int depth)
@@ -121,7 +119,6 @@ namespace UnityEngine
 		{
 			RenderTexture rt = new RenderTexture(width, height, 0);
 			rt.heldTemporary = true;
-			temporaryCount++;
 			return rt;
 		}
 
@@ -132,7 +129,6 @@ namespace UnityEngine
 				return;
 			}
 			rt.heldTemporary = false;
-			temporaryCount--;
 			if (active == rt)
 			{
 				active = null;
@@ -165,16 +161,6 @@ namespace UnityEngine
 		public void SetFloat(string name, float value)
 		{
 			floats[name] = value;
-		}
-
-		public float GetFloat(string name)
-		{
-			float value;
-			if (name != null && floats.TryGetValue(name, out value))
-			{
-				return value;
-			}
-			return 0f;
 		}
 
 		public void SetTexture(string name, Texture value)
@@ -283,7 +269,6 @@ namespace UnityEngine
 	public static class GL
 	{
 		public const int LINES = 1;
-		public const int QUADS = 7;
 
 		private static int mode = -1;
 		private static int vertexCount;
@@ -292,22 +277,6 @@ namespace UnityEngine
 		public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor)
 		{
 			Graphics.log.Add("clear");
-		}
-
-		public static void PushMatrix()
-		{
-		}
-
-		public static void PopMatrix()
-		{
-		}
-
-		public static void LoadOrtho()
-		{
-		}
-
-		public static void LoadPixelMatrix()
-		{
 		}
 
 		public static void Begin(int mode)
