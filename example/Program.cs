@@ -11,7 +11,7 @@ using UnityEngine;
 ///   frames N          run N frames (60 per second)
 ///   mouse X Y         move the mouse to camera pixel X, Y (top-left origin)
 ///   click [right]     press and release a mouse button on the next frame
-///   key NAME          press a key (Space, Escape, P, Return) on the next frame
+///   key NAME          press a key (Space, Escape, P) on the next frame
 ///   print             print the draw requests of the next frame
 /// The script stops when the menu's Quit was chosen.
 /// </summary>

@@ -196,12 +196,12 @@ public class Actions
 				Goal goal = (scene == null) ? null : scene.GetGoal(args[0]);
 				if (goal != null && command.m_code == START_GOAL)
 				{
-					goal.Start();
+					goal.__55();
 				}
 				else if (goal != null)
 				{
 					scene.RemoveGoalDelays(goal);
-					goal.Stop();
+					goal.__56();
 				}
 				break;
 			case FADE:

@@ -19,11 +19,6 @@ public class Effect
 		m_value = asset.ReadInt() / 100.0f;
 	}
 
-	public void Reset()
-	{
-		__56();
-	}
-
 	public void __55()
 	{
 		if (m_material != null)

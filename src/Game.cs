@@ -2202,7 +2202,7 @@ public class Game
 
 		for (int effectIndex = 0; effectIndex < m_effects.Length; effectIndex++)
 		{
-			m_effects[effectIndex].Reset();
+			m_effects[effectIndex].__56();
 		}
 
 		// Loops over a copy because Variable.Reset might change the map.
@@ -3338,7 +3338,7 @@ public class Game
 				m_scenes[m_scene].m_objects[sceneObjIndex].OnAppear();
 			}
 
-			m_scenes[m_scene].StartEmitters();
+			m_scenes[m_scene].SortObjects();
 		}
 
 	}

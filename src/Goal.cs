@@ -6,26 +6,13 @@
 /// </summary>
 public class Goal
 {
-	private static int s_runCount = 0;
+	private static int m_runCount = 0;
 
 	public string m_uid = string.Empty;
 	public GoalState[] m_states;
 	public int _299 = -1;
 	public int m_state = -1;
 	public bool m_waiting;
-
-	public void Start()
-	{
-		_299 = ++s_runCount;
-		__200(0);
-	}
-
-	public void Stop()
-	{
-		_299 = -1;
-		m_state = -1;
-		m_waiting = false;
-	}
 
 	/// <summary>
 	/// Runs the states from the given one until one makes the goal wait, or the last ends it.
@@ -48,7 +35,7 @@ public class Goal
 		}
 		if (_299 == run)
 		{
-			Stop();
+			__56();
 		}
 	}
 
@@ -62,11 +49,14 @@ public class Goal
 	/// </summary>
 	public void __55()
 	{
-		Start();
+		_299 = ++m_runCount;
+		__200(0);
 	}
 
 	public void __56()
 	{
-		Stop();
+		_299 = -1;
+		m_state = -1;
+		m_waiting = false;
 	}
 }

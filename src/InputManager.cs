@@ -111,7 +111,14 @@ public class InputManager
 			game.ChangePlayer(other._1);
 		}
 		// The rest of the shown bar takes the click too, so the player does not walk under it.
-		return other != null || System.Array.Exists(rects, rect => rect.__305(x, y));
+		for (int i = 0; i < rects.Length; i++)
+		{
+			if (rects[i].__305(x, y))
+			{
+				return true;
+			}
+		}
+		return other != null;
 	}
 
 	/// <summary>

@@ -398,7 +398,7 @@ public class MenuDialog : Menu
 			}
 			else if (this.m_sayerGao != null)
 			{
-				this.m_sayerGao.OnClick();
+				this.m_sayerGao.Quit();
 				this.m_fxIndex = -1;
 			}
 		}

@@ -371,18 +371,12 @@ public class MenuGame : Menu
 			Asset asset = G.OpenAsset(G.m_pathSaves + "game" + i + ".sav");
 			if (asset != null)
 			{
-				try
+				if (asset.ReadUInt() >= 25)
 				{
-					if (asset.ReadUInt() >= 25)
-					{
-						asset.ReadString();
-						asset.ReadBool();
-						asset.ReadUInt();
-						label = asset.ReadString();
-					}
-				}
-				catch (Exception)
-				{
+					asset.ReadString();
+					asset.ReadBool();
+					asset.ReadUInt();
+					label = asset.ReadString();
 				}
 				asset.Close();
 			}

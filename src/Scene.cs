@@ -1213,14 +1213,14 @@ public class Scene
 				int to = ComputeFollowScroll( player._430.__353(), true );
 				// the camera has to move to the right
 				if( m_scroll < to ){
-					m_scroll += Mathf.Max( 1, (int)( speed * G.instance.m_deltaTime ) );
+					m_scroll += (int)( speed * G.instance.m_deltaTime );
 					if( m_scroll > to ){
 						m_scroll = to;
 					}
 				}
 				// the camera has to move to the left
 				else {
-					m_scroll -= Mathf.Max( 1, (int)( speed * G.instance.m_deltaTime ) );
+					m_scroll -= (int)( speed * G.instance.m_deltaTime );
 					if( m_scroll < to ){
 						m_scroll = to;
 					}
@@ -1505,15 +1505,6 @@ public class Scene
 			G.m_graphicsDevice.Draw( G.m_blackTexture, new Rectangle( 0, 0, widthL, G.instance.m_rectCamera.height ), 1.0f );
 			G.m_graphicsDevice.Draw( G.m_blackTexture, new Rectangle( G.instance.m_rectCamera.width - widthR, 0, widthR, G.instance.m_rectCamera.height ), 1.0f );
 		}
-	}
-	
-	/// <summary>
-	/// Runs after the scene is entered and its events are sent: objects shown by those events are
-	/// sorted before the first draw.
-	/// </summary>
-	public void StartEmitters()
-	{
-		SortObjects();
 	}
 	
 	/// <summary>

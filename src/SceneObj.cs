@@ -46,7 +46,7 @@ public class SceneObj
 	public Rectangle _416;
 	public float _69 = 1f;
 	public float _385 = 120f;
-	public float _386 = 60f;
+	public float _386 = 90f;
 	public float _611;
 	public int _579;
 	public int _550;
@@ -389,11 +389,6 @@ public class SceneObj
 	public bool Update()
 	{
 		return m_sayText != string.Empty;
-	}
-
-	public void OnClick()
-	{
-		Quit();
 	}
 
 	public void Quit()

@@ -38,9 +38,9 @@ public class ActionTests
 		Assert.Equal("1", game.GetVariable("frames2")._311);
 
 		Goal goal = game.GetCurrentScene().GetGoal("goal1");
-		goal.Start();
+		goal.__55();
 		Delay stale = game.GetCurrentScene().m_delays[0];
-		goal.Start();
+		goal.__55();
 		game.GetCurrentScene().m_delays.Remove(game.GetCurrentScene().m_delays[1]);
 		game.GetVariable("goal")._311 = "0";
 		TestGame.Frames(game, 30);

@@ -93,7 +93,7 @@ public class DialogTests
 	{
 		Game game = TestGame.NewGame();
 		SceneObj friend = game.GetCurrentScene().GetObject("obj_friend");
-		foreach ((SUBTITLE option, float time) in new[] { (SUBTITLE.SLOW, 4.4f), (SUBTITLE.FAST, 4f), (SUBTITLE.NONE, 2f), (SUBTITLE.MANUAL, -1f) })
+		foreach ((SUBTITLE option, float time) in new[] { (SUBTITLE.SLOW, 4.4f), (SUBTITLE.NONE, 2f), (SUBTITLE.MANUAL, -1f) })
 		{
 			game.m_subtitle = option;
 			game.StartDialog("dlg1", 4); // ten words

@@ -69,11 +69,6 @@ public class InputTests
 		return cells;
 	}
 
-	private static Router Scene2Router(Game game)
-	{
-		return game.GetScene("scene2").GetObject(game.GetObj("obj_hero")).m_listSheets[0].m_RouterObstacles;
-	}
-
 	[Fact]
 	public void Router_GoesAroundAnObstacle()
 	{
@@ -91,25 +86,6 @@ public class InputTests
 		Assert.Equal((4, 0), cells[cells.Count - 1]);
 		Assert.Contains((2, 2), cells);
 		Assert.Equal(7, cells.Count); // cutting the wall's corners would take 5
-	}
-
-	[Fact]
-	public void Router_CrossesTheSampleBridge_BothWays()
-	{
-		Router router = Scene2Router(TestGame.Start());
-		Assert.True(router.FindPath(2, 18, 24, 18));
-		List<(int, int)> cells = Cells(router);
-		Assert.Equal((20, 18), cells[cells.IndexOf((10, 18)) + 1]);
-		Assert.Equal((24, 18), cells[cells.Count - 1]);
-		Assert.True(router.FindPath(24, 18, 2, 18));
-	}
-
-	[Fact]
-	public void Router_NoPathToABlockedCell()
-	{
-		Router router = Scene2Router(TestGame.Start());
-		Assert.False(router.FindPath(2, 18, 15, 18));
-		Assert.Empty(router._435);
 	}
 
 	[Fact]

@@ -120,86 +120,30 @@ namespace UnityEngine
 
 	public static class Resources
 	{
+		// Reads the file whose path relative to the Resources folder, without extension, is the given path.
 		public static Object Load(string path, Type systemTypeInstance)
 		{
-			if (string.IsNullOrEmpty(path) || systemTypeInstance == null)
+			string dir = Path.Combine(AppContext.BaseDirectory, "Resources", Path.GetDirectoryName(path));
+			string[] files = Directory.Exists(dir) ? Directory.GetFiles(dir, Path.GetFileName(path) + ".*") : new string[0];
+			if (files.Length == 0)
 			{
 				return null;
 			}
-			bool wantText = systemTypeInstance == typeof(TextAsset);
-			bool wantTexture = systemTypeInstance == typeof(Texture2D) || systemTypeInstance == typeof(Texture);
-			if (!wantText && !wantTexture)
+			byte[] data = File.ReadAllBytes(files[0]);
+			if (systemTypeInstance == typeof(TextAsset))
+			{
+				TextAsset asset = new TextAsset();
+				asset.name = Path.GetFileNameWithoutExtension(files[0]);
+				asset.bytes = data;
+				return asset;
+			}
+			Texture2D texture = new Texture2D(2, 2);
+			if (!texture.LoadImage(data))
 			{
 				return null;
 			}
-			foreach (string file in FindFiles(path))
-			{
-				byte[] data;
-				try
-				{
-					data = File.ReadAllBytes(file);
-				}
-				catch (IOException)
-				{
-					continue;
-				}
-				catch (UnauthorizedAccessException)
-				{
-					continue;
-				}
-				if (wantText)
-				{
-					TextAsset asset = new TextAsset();
-					asset.name = Path.GetFileNameWithoutExtension(file);
-					asset.bytes = data;
-					return asset;
-				}
-				Texture2D texture = new Texture2D(2, 2);
-				if (texture.LoadImage(data))
-				{
-					texture.name = path;
-					return texture;
-				}
-			}
-			return null;
-		}
-
-		// Files whose path relative to the Resources folder, without extension, equals the given path.
-		// Exact-case matches come first, then case-insensitive ones.
-		private static List<string> FindFiles(string path)
-		{
-			List<string> result = new List<string>();
-			string baseDir = Path.Combine(AppContext.BaseDirectory, "Resources");
-			string normalized = path.Replace('\\', '/').Trim('/');
-			int slash = normalized.LastIndexOf('/');
-			string dirPart = slash >= 0 ? normalized.Substring(0, slash) : string.Empty;
-			string fileName = slash >= 0 ? normalized.Substring(slash + 1) : normalized;
-			string dir = dirPart.Length > 0 ? Path.Combine(baseDir, dirPart.Replace('/', Path.DirectorySeparatorChar)) : baseDir;
-			if (fileName.Length == 0 || !Directory.Exists(dir))
-			{
-				return result;
-			}
-			string[] files = Directory.GetFiles(dir);
-			Array.Sort(files, StringComparer.Ordinal);
-			List<string> looseMatches = new List<string>();
-			foreach (string file in files)
-			{
-				if (file.EndsWith(".meta", StringComparison.OrdinalIgnoreCase))
-				{
-					continue;
-				}
-				string stem = Path.GetFileNameWithoutExtension(file);
-				if (string.Equals(stem, fileName, StringComparison.Ordinal))
-				{
-					result.Add(file);
-				}
-				else if (string.Equals(stem, fileName, StringComparison.OrdinalIgnoreCase))
-				{
-					looseMatches.Add(file);
-				}
-			}
-			result.AddRange(looseMatches);
-			return result;
+			texture.name = path;
+			return texture;
 		}
 	}
 

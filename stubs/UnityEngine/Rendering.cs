@@ -9,22 +9,17 @@ namespace UnityEngine
 {
 	public enum FilterMode
 	{
-		Point,
-		Bilinear,
-		Trilinear
+		Bilinear
 	}
 
 	public enum TextureWrapMode
 	{
-		Repeat,
 		Clamp
 	}
 
 	public enum TextureFormat
 	{
-		RGB24,
-		ARGB32,
-		RGBA32
+		RGB24
 	}
 
 	public class Shader : Object
