@@ -108,7 +108,7 @@ public class Actions
 				break;
 			case CHANGE_PLAYER:
 				Player next = game.GetPlayer(args[0]);
-				if (next != null && args.Length > 1)
+				if (next != null && args.Length > 1 && args[1] != string.Empty)
 				{
 					next._405 = game.GetObj(args[1]);
 				}

@@ -3662,9 +3662,8 @@ public class Game
 		if (scene != null && currentSceneObj != null)
 		{
 			Point pos = currentSceneObj._416.__304();
-			// Screen positions are divided by 10 for the take animation.
-			op.m_xView = pos.x / 10;
-			op.m_yView = pos.y / 10;
+			op.m_xView = pos.x;
+			op.m_yView = pos.y;
 			m_listTakers.Add(op);
 		}
 	}
@@ -3694,7 +3693,7 @@ public class Game
 		// Player icons start just after the right arrow, in the same order and skipping the same
 		// current player as UpdateInventory.
 		int inventoryItemIndex = m_rectInventoryLeftMax + 1 + 1;
-		for (int inventoryIndex = 0; inventoryIndex < m_itemPlayers.Length; inventoryIndex++)
+		for (int inventoryIndex = 0; inventoryIndex < m_itemPlayers.Length && inventoryItemIndex < m_rectInventory.Length; inventoryIndex++)
 		{
 			if (m_itemPlayers[inventoryIndex] == arrowPlayer)
 			{
@@ -4112,7 +4111,7 @@ public class Game
 					op.m_time = m_timeManual;
 				}
 			}
-			else if (m_timeManual - m_listTakers[takerIndex - 1].m_time > (takerIndex * 0.5f))
+			else if (m_listTakers[takerIndex - 1].m_time > 0 && m_timeManual - m_listTakers[takerIndex - 1].m_time > (takerIndex * 0.5f))
 			{ // Play turn for taker anim
 				op.m_time = m_timeManual;
 			}

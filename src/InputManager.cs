@@ -34,6 +34,13 @@ public class InputManager
 		game.m_mouseY = y;
 		game.m_InventoryX = x;
 		game.m_InventoryY = y;
+		// The scene takes the point unzoomed, in view coordinates; menus and dialogs keep the camera point.
+		Scene scene = game.GetCurrentScene();
+		if (scene != null && !game.m_csMenuGame.IsPlaying() && !game.m_csMenuDialog.IsOpen())
+		{
+			game.m_mouseX = scene.ToViewX(scene.FromZoomX(x));
+			game.m_mouseY = scene.ToViewY(scene.FromZoomY(y));
+		}
 
 		if (Input.GetMouseButtonDown(0))
 		{
@@ -41,11 +48,10 @@ public class InputManager
 		}
 		else if (Input.GetMouseButtonDown(1) && game.IsInteractive())
 		{
-			Scene scene = game.GetCurrentScene();
-			SceneObj sceneObj = (scene == null) ? null : scene.GetObjectAt(x, y, true);
+			SceneObj sceneObj = (scene == null) ? null : scene.GetObjectAt(game.m_mouseX, game.m_mouseY, true);
 			if (sceneObj != null)
 			{
-				game.OnTake(sceneObj.m_obj, scene.GetSubObjectAt(sceneObj, x, y));
+				game.OnTake(sceneObj.m_obj, scene.GetSubObjectAt(sceneObj, game.m_mouseX, game.m_mouseY));
 			}
 		}
 		UpdateUse(game);
@@ -67,7 +73,7 @@ public class InputManager
 		}
 		else if (game.IsInteractive() && !OnInventoryClick(game, x, y))
 		{
-			OnSceneClick(game, x, y);
+			OnSceneClick(game, game.m_mouseX, game.m_mouseY);
 		}
 	}
 

@@ -423,7 +423,7 @@ public class Player
         // Other players' icons follow the item slots. Null entries still take a slot; only this
         // player is skipped.
         int portraitSlot = G.instance.m_rectInventoryLeftMax + 2;
-        for (int playerIndex = 0; playerIndex < G.instance.m_itemPlayers.Length; ++playerIndex)
+        for (int playerIndex = 0; playerIndex < G.instance.m_itemPlayers.Length && portraitSlot < G.instance.m_rectInventory.Length; ++playerIndex)
         {
             Player player = G.instance.m_itemPlayers[playerIndex];
             if (player != this)

@@ -240,6 +240,11 @@ public class SceneObj
 		m_pathIndex = 0;
 		Sheet sheet = (m_listSheets != null && _569 >= 0 && _569 < m_listSheets.Length) ? m_listSheets[_569] : null;
 		Router router = (sheet == null) ? null : sheet.m_RouterObstacles;
+		// The current player walks in the second router when the game has one, so its path is drawn.
+		if (this == G.instance.GetCurrentSceneObj() && G.instance.GetRouter() != null)
+		{
+			router = G.instance.GetRouter();
+		}
 		if (router != null)
 		{
 			if (!router.FindPath(m_cellX, m_cellY, x16K / 16000, y16K / 16000))
@@ -286,6 +291,10 @@ public class SceneObj
 			{
 				m_pathIndex += 2;
 				m_walking = !last;
+				if (last && this == G.instance.GetCurrentSceneObj())
+				{
+					G.instance.GetCurrentPlayer().__298();
+				}
 			}
 		}
 		if (m_sayTime > 0f)

@@ -112,6 +112,18 @@ public class ActionTests
 		Assert.Equal("player", game.GetVariable("by")._311);
 	}
 
+	[Fact]
+	public void ChangePlayer_AnEmptyObjectKeepsThePlayersObject_AGivenOneIsSet()
+	{
+		Game game = TestGame.NewGame();
+		Run(Actions.CHANGE_PLAYER, "player2", "");
+		Assert.Equal(game.GetPlayerIndex("player2"), game.m_player);
+		Assert.Same(game.GetObj("obj_friend"), game.GetCurrentPlayer()._405);
+		Assert.True(game.GetCurrentSceneObj().WalkTo(100000, 300000));
+		Run(Actions.CHANGE_PLAYER, "player1", "obj_friend");
+		Assert.Same(game.GetObj("obj_friend"), game.GetCurrentPlayer()._405);
+	}
+
 	private static int Run(int code, params string[] args)
 	{
 		return new Actions { m_commands = { new Actions.Command { m_code = code, m_args = args } } }.__389();

@@ -9,9 +9,9 @@ using Xunit;
 public class InputTests
 {
 	/// <summary>A new game in the scene, the hero as the current player's object, nothing blocking input, 96 px icons.</summary>
-	private static Game StartIn(string uidScene)
+	private static Game StartIn(string uidScene, GameWriter variant = null)
 	{
-		Game game = TestGame.Start();
+		Game game = TestGame.Start(variant);
 		game.m_csMenuGame.StartNewGame();
 		game.m_csMenuGame.Close();
 		game.ChangeScene(uidScene);
@@ -110,6 +110,22 @@ public class InputTests
 	}
 
 	[Fact]
+	public void UnderFlag_TheHerosPathIsDrawnWhileHeWalks()
+	{
+		GameWriter variant = SampleGame.Build();
+		((GameWriter.PlayerDef)variant.m_elements.Find(e => e.m_uid == "player1")).m_useUnder = true;
+		Game game = StartIn("scene2", variant);
+		SceneObj hero = game.GetCurrentSceneObj();
+		Assert.True(hero.WalkTo(22 * 16000 + 4000, 18 * 16000 + 9000));
+		TestGame.Frames(game, 1);
+		Assert.Contains(Graphics.log, l => l.StartsWith("lines"));
+		Assert.Contains(Graphics.log, l => l.StartsWith("mesh shader=AGE/AlphaPre"));
+		RunUntil(game, () => !hero.m_walking);
+		TestGame.Frames(game, 1);
+		Assert.DoesNotContain(Graphics.log, l => l.StartsWith("lines") || l.StartsWith("mesh shader=AGE/AlphaPre"));
+	}
+
+	[Fact]
 	public void Inventory_ExitButtonShowsTheBar_ArrowsScrollAndClamp()
 	{
 		Game game = StartIn("scene1");
@@ -146,6 +162,51 @@ public class InputTests
 		Assert.Null(game.m_subtitleForceText);
 		Click(game, game.m_rectInventory[game.m_rectInventoryLeftMax + 2]);
 		Assert.Equal(2, game.m_player);
+	}
+
+	[Fact]
+	public void Inventory_LargeIconsLeaveTheOtherPlayerNoSlot_TheBarStillOpensAndCloses()
+	{
+		Game game = StartIn("scene1");
+		game.m_costumeIconScale = 4;
+		game.UpdateCostumeSize();
+		game.UpdateInventory(new[] { "player1", "player2" });
+		Rectangle exit = game.m_rectInventory[game.m_rectInventory.Length - 1];
+		Click(game, exit);
+		Assert.True(game.m_takeActions);
+		TestGame.Frames(game, 1);
+		Click(game, 20, 300); // off the bar's slots
+		Assert.Equal(1, game.m_player);
+		Click(game, exit);
+		Assert.False(game.m_takeActions);
+	}
+
+	[Fact]
+	public void Take_TheIconFliesFromTheHerosCentreOnScreen()
+	{
+		Game game = StartIn("scene1");
+		game.SetObjVisible("", "obj_key", true);
+		Step(game);
+		Click(game, 400, 312, 1);
+		Point hero = game.GetCurrentSceneObj()._416.__304();
+		Assert.Equal((hero.x, hero.y), (game.m_listTakers[0].m_xView, game.m_listTakers[0].m_yView));
+	}
+
+	[Fact]
+	public void Take_ItemsGivenTogetherFlyInTheOrderGiven()
+	{
+		Game game = StartIn("scene1");
+		Actions give = new Actions();
+		for (int i = 0; i < 3; i++)
+		{
+			give.m_commands.Add(new Actions.Command { m_code = Actions.GIVE_ITEM, m_args = new[] { "obj_key" } });
+		}
+		give.__389();
+		List<Taker> takers = new List<Taker>(game.m_listTakers);
+		TestGame.Frames(game, 120);
+		Assert.True(takers[0].m_time > 0);
+		Assert.Equal(0.5f, takers[1].m_time - takers[0].m_time, 1);
+		Assert.True(takers[2].m_time > takers[1].m_time);
 	}
 
 	[Fact]

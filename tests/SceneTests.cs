@@ -116,6 +116,27 @@ public class SceneTests
 	}
 
 	[Fact]
+	public void ZoomedScene_HoverAndWalkTargetTakeTheScenePointUnderTheMouse()
+	{
+		// Zoom 1.25 around the centre: screen = scene * 1.25 - (80, 45).
+		Game game = TestGame.NewGame();
+		game.GetCurrentScene().GetObject("obj_hero").m_sizeFactor = 125;
+		game.ChangeScene("scene1");
+		game.GetCurrentScene().m_delays.Clear();
+		TestGame.Frames(game, 1);
+		Input.mousePosition = new Vector3(245 * 2, Screen.height - 300 * 2, 0f); // the friend's feet, drawn at (245, 300)
+		TestGame.Frames(game, 1);
+		Assert.Contains(Graphics.log, l => l.Contains("AGE/Text") && l.EndsWith("quads=6"));
+
+		Input.mousePosition = new Vector3(560 * 2, Screen.height - 330 * 2, 0f);
+		Input.SetMouseButton(0, true);
+		TestGame.Frames(game, 1);
+		Input.SetMouseButton(0, false);
+		Assert.Equal(512000, game.GetCurrentSceneObj().m_targetX16K);
+		Assert.Equal(300000, game.GetCurrentSceneObj().m_targetY16K);
+	}
+
+	[Fact]
 	public void ChangeScene_SendsExit15Enter12Switch13_AndPlaysTheScenesMusic()
 	{
 		Game game = TestGame.NewGame();

@@ -9,17 +9,17 @@ using UnityEngine;
 /// </summary>
 public static class TestGame
 {
-	public static string WriteSample()
+	public static string WriteSample(GameWriter game = null)
 	{
 		string dir = Directory.CreateTempSubdirectory("adventure-").FullName;
-		SampleGame.Build().Write(Path.Combine(dir, "game.dat"), Path.Combine(dir, "game.gfx"));
+		(game ?? SampleGame.Build()).Write(Path.Combine(dir, "game.dat"), Path.Combine(dir, "game.gfx"));
 		return dir;
 	}
 
-	/// <summary>Starts Main on the sample (saves and config in its "save" subfolder) and returns G.instance.</summary>
-	public static Game Start()
+	/// <summary>Starts Main on the sample or a variant of it (saves and config in its "save" subfolder) and returns G.instance.</summary>
+	public static Game Start(GameWriter variant = null)
 	{
-		string dir = WriteSample();
+		string dir = WriteSample(variant);
 		Application.streamingAssetsPath = dir;
 		Application.persistentDataPath = Directory.CreateDirectory(Path.Combine(dir, "save")).FullName;
 		Main main = new GameObject("camera").AddComponent<Main>();
