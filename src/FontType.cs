@@ -123,6 +123,7 @@ public class FontType
 	public void __54()
 	{
 		for (int i = 0; i < 2; i++) {
+			G.__110(_71[i]);
 			_71[i] = null;
 		}
 		_72 = null;

@@ -654,7 +654,10 @@ public class Game
 			m_backgroundVerbsXM.Load(asset);
 			m_backgroundVerbsOff.Load(asset);
 		}
-		m_backgroundInventory.Load(asset);
+		if (m_backgroundInventory != null)
+		{
+			m_backgroundInventory.Load(asset);
+		}
 		m_backgroundInventoryLeft.Load(asset);
 		m_backgroundInventorySeparator.Load(asset);
 		m_backgroundInventoryRight.Load(asset);
@@ -2271,7 +2274,7 @@ public class Game
 		JsonArray jsonItemPlayers = jsonGame.AddArray("itemPlayers");
 		for (int iItemPlayer = 0; iItemPlayer < m_itemPlayers.Length; iItemPlayer++)
 		{
-			jsonItemPlayers.AddString(m_itemPlayers[iItemPlayer]._1);
+			jsonItemPlayers.AddString(m_itemPlayers[iItemPlayer] == null ? string.Empty : m_itemPlayers[iItemPlayer]._1);
 		}
 		jsonGame.SetBool("locked", m_locked);
 		jsonGame.SetBool("inventoryLocked", m_forceInventoryLocked);
@@ -3975,7 +3978,7 @@ public class Game
 			if (m_backgroundInventory != null)
 			{
 				// Fill inventory bar with the background image
-				int ratio = m_backgroundInventory.m_width / m_backgroundInventory.m_height;
+				int ratio = System.Math.Max(1, m_backgroundInventory.m_width / m_backgroundInventory.m_height);
 				int width = m_costumeIconWidth * ratio;
 				int x = 0;
 

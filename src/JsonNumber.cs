@@ -71,9 +71,8 @@ public class JsonNumber : JsonValue
         switch (m_subType)
         {
             case SUBTYPE.INTEGER: return System.Convert.ToString(m_int);
-            // Convert uses the current culture, so some locales write a comma as the decimal mark.
-            // NaN and infinity also come out as text JSON does not allow.
-            case SUBTYPE.DOUBLE: return System.Convert.ToString(m_double);
+            // NaN and infinity come out as text JSON does not allow.
+            case SUBTYPE.DOUBLE: return System.Convert.ToString(m_double, System.Globalization.CultureInfo.InvariantCulture);
             default: return System.String.Empty;
         }
     }

@@ -178,7 +178,7 @@ public class JsonObj : JsonValue
     //------------------------------------------------
 
     //指定要素を削除
-    public void Remove(string name) { Remove(IndexOf(name)); }
+    public void Remove(string name) { int index = IndexOf(name); if (index != -1) { Remove(index); } }
     //指定要素を削除
     public void Remove(int index) { m_names.RemoveAt(index); m_values.RemoveAt(index); }
 

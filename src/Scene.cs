@@ -1360,9 +1360,8 @@ public class Scene
 		Rectangle rc = m_rcAll;
 		int left = rc.x;
 		// Scroll as a fraction of the scrollable range, used for layers whose speed is 0. Example:
-		// room 1200 wide, view 800, scroll 200 gives 0.5. When the room does not scroll the
-		// divisor is zero and the result is NaN or infinity.
-		float pos = (float)m_scroll / (float)( m_rcAll.width - m_rect.width );
+		// room 1200 wide, view 800, scroll 200 gives 0.5. A room that does not scroll gives 0.
+		float pos = m_rcAll.width > m_rect.width ? (float)m_scroll / (float)( m_rcAll.width - m_rect.width ) : 0.0f;
 		
 		// Far backgrounds are drawn from index 1 down to 0, so layer 1 is the farthest and layer 0
 		// is drawn over it.

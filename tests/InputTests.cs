@@ -128,7 +128,9 @@ public class InputTests
 	[Fact]
 	public void Inventory_ExitButtonShowsTheBar_ArrowsScrollAndClamp()
 	{
-		Game game = StartIn("scene1");
+		GameWriter variant = SampleGame.Build();
+		variant.m_inventory = GameWriter.Image(64, 128, 0, 296); // taller than wide
+		Game game = StartIn("scene1", variant);
 		Player player = game.GetCurrentPlayer();
 		for (int i = 0; i < game.m_rectInventoryLeftMax + 2; i++)
 		{
@@ -136,6 +138,8 @@ public class InputTests
 		}
 		Click(game, game.m_rectInventory[game.m_rectInventory.Length - 1]);
 		Assert.True(game.m_takeActions);
+		TestGame.Frames(game, 1);
+		Assert.Contains(Graphics.log, l => l.Contains("64x128") && l.Contains("rect=96,254,96,96"));
 		for (int i = 0; i < 3; i++)
 		{
 			Click(game, game.m_rectInventory[game.m_rectInventoryRightFirst]);

@@ -8,7 +8,7 @@ public class JsonTests
 	[Fact]
 	public void SerializeThenParseGivesTheSameTree(){
 		CultureInfo saved = CultureInfo.CurrentCulture;
-		CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // a comma decimal mark
 		try{
 			JsonObj root = Json.CreateObj();
 			root.AddString("text", "say \"hi\" to C:\\dir\nnext line");

@@ -80,7 +80,9 @@ public class MenuTests : IDisposable
 	public void Options_ResolutionAndFullScreenSetTheScreen()
 	{
 		Screen.resolutions = new[] { new Resolution { width = 1280, height = 720 }, new Resolution { width = 1920, height = 1080 } };
-		Game game = TestGame.Start();
+		GameWriter variant = SampleGame.Build();
+		variant.m_inventory = null; // the data may leave out the inventory background
+		Game game = TestGame.Start(variant);
 		Click(game, MenuGame.ITEM_OPTIONS);
 		Assert.Equal("Resolution 1280*720", game.m_csMenuGame.GetItemText(MenuGame.OPTION_RESOLUTION));
 		Click(game, MenuGame.OPTION_RESOLUTION);

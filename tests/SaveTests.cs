@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text;
 using Xunit;
 
 /// <summary>
@@ -41,6 +42,14 @@ public class SaveTests
 		Assert.Null(game.GetCurrentScene());
 		Assert.True(game.LoadSave(0));
 		AssertState(game);
+
+		// An inventory player the data no longer has is saved as an empty uid.
+		string path = G.m_pathSaves + "game0.sav";
+		string text = Encoding.Latin1.GetString(File.ReadAllBytes(path));
+		File.WriteAllBytes(path, Encoding.Latin1.GetBytes(text.Replace("[\"player1\",\"player2\"]", "[\"player1\",\"ghost\"]")));
+		Assert.True(game.LoadSave(0));
+		Assert.True(game.Save(0));
+		Assert.Contains("[\"player1\",\"\"]", Encoding.Latin1.GetString(File.ReadAllBytes(path)));
 	}
 
 	[Fact]
