@@ -3978,7 +3978,7 @@ public class Game
 			if (m_backgroundInventory != null)
 			{
 				// Fill inventory bar with the background image
-				int ratio = System.Math.Max(1, m_backgroundInventory.m_width / m_backgroundInventory.m_height);
+				int ratio = Math.Max(1, m_backgroundInventory.m_width / m_backgroundInventory.m_height);
 				int width = m_costumeIconWidth * ratio;
 				int x = 0;
 
