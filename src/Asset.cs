@@ -7,7 +7,7 @@ using UnityEngine;
 /// Reads the game's data file, graphics file and saves. Little-endian.
 /// Primitives: ReadBool, ReadByte: 1 byte; ReadInt8: 1 signed byte; ReadInt: 4 bytes signed;
 /// ReadUInt: 4 bytes unsigned, returned as int; ReadString: a UInt byte length then UTF-8;
-/// __7(n): n raw bytes; __2(offset) seeks; __5() is the count of bytes left.
+/// ReadBytes(n): n raw bytes; Seek(offset) seeks; BytesLeft() is the count of bytes left.
 /// Compound readers, in the order of their fields:
 /// - ReadHeader: UInt format version.
 /// - ReadColor(r, g, b): Bool present; if present, Byte r, Byte g, Byte b; else the given colour.
@@ -42,24 +42,24 @@ public class Asset
 		}
 	}
 
-	public void __2(int offset)
+	public void Seek(int offset)
 	{
 		m_stream.Position = offset;
 	}
 
-	public int __5()
+	public int BytesLeft()
 	{
 		return (int)(m_stream.Length - m_stream.Position);
 	}
 
-	public byte[] __7(int count)
+	public byte[] ReadBytes(int count)
 	{
 		byte[] data = new byte[count];
-		__7(data, count);
+		ReadBytes(data, count);
 		return data;
 	}
 
-	public void __7(byte[] data, int count)
+	public void ReadBytes(byte[] data, int count)
 	{
 		int done = 0;
 		while (done < count)
@@ -95,17 +95,17 @@ public class Asset
 
 	public int ReadInt()
 	{
-		return BitConverter.ToInt32(__7(4), 0);
+		return BitConverter.ToInt32(ReadBytes(4), 0);
 	}
 
 	public int ReadUInt()
 	{
-		return (int)BitConverter.ToUInt32(__7(4), 0);
+		return (int)BitConverter.ToUInt32(ReadBytes(4), 0);
 	}
 
 	public string ReadString()
 	{
-		return Encoding.UTF8.GetString(__7(ReadUInt()));
+		return Encoding.UTF8.GetString(ReadBytes(ReadUInt()));
 	}
 
 	public int ReadHeader()
@@ -167,7 +167,7 @@ public class Asset
 	public HitBox ReadHitBox()
 	{
 		HitBox hitBox = new HitBox();
-		hitBox._424 = __7(ReadUInt());
+		hitBox._424 = ReadBytes(ReadUInt());
 		return hitBox;
 	}
 

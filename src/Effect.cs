@@ -37,7 +37,7 @@ public class Effect
 
 	public void __56()
 	{
-		G.__110(m_material);
+		G.Destroy(m_material);
 		m_material = null;
 	}
 }

@@ -52,12 +52,12 @@ public class FontType
 		_11.mainTexture = _12;
 		int offset = 0;
 		TextAsset data = (TextAsset)Resources.Load("Texts/font", typeof(TextAsset));
-		m_textureDim = G.__11(data.bytes, ref offset);
-		_62 = G.__10(data.bytes, ref offset);
-		_63 = G.__10(data.bytes, ref offset);
+		m_textureDim = G.ReadIntAt(data.bytes, ref offset);
+		_62 = G.ReadByteAt(data.bytes, ref offset);
+		_63 = G.ReadByteAt(data.bytes, ref offset);
 		_64 = 0;
-		_65 = G.__10(data.bytes, ref offset);
-		_66 = G.__13(data.bytes, ref offset);
+		_65 = G.ReadByteAt(data.bytes, ref offset);
+		_66 = G.ReadStringAt(data.bytes, ref offset);
 		// Two bytes after the glyph string are skipped to reach the rectangle table.
 		offset += 2;
 		for (int i = 0; i < _66.Length; i++) {
@@ -68,10 +68,10 @@ public class FontType
 		_67 = new Rectangle[_65];
 		for (int i = 0; i < _65; i++) {
 			_67[i] = default (Rectangle);
-			_67[i].x = G.__11(data.bytes, ref offset);
-			_67[i].y = G.__11(data.bytes, ref offset);
-			_67[i].width = G.__11(data.bytes, ref offset);
-			_67[i].height = G.__11(data.bytes, ref offset);
+			_67[i].x = G.ReadIntAt(data.bytes, ref offset);
+			_67[i].y = G.ReadIntAt(data.bytes, ref offset);
+			_67[i].width = G.ReadIntAt(data.bytes, ref offset);
+			_67[i].height = G.ReadIntAt(data.bytes, ref offset);
 		}
 		for (int i = 0; i < 2; i++) {
 			_71[i] = new Mesh();
@@ -123,15 +123,15 @@ public class FontType
 	public void __54()
 	{
 		for (int i = 0; i < 2; i++) {
-			G.__110(_71[i]);
+			G.Destroy(_71[i]);
 			_71[i] = null;
 		}
 		_72 = null;
 		_73 = null;
 		_74 = null;
-		G.__110(_11);
+		G.Destroy(_11);
 		_11 = null;
-		G.__110(_12);
+		G.Destroy(_12);
 		_12 = null;
 		_61 = null;
 		_67 = null;
@@ -149,8 +149,8 @@ public class FontType
 	public void __55(Asset assetGraphics)
 	{
 		// Needs the offset and size read by __53 first.
-		assetGraphics.__2(m_textureOffset);
-		byte[] data = assetGraphics.__7(m_textureSize);
+		assetGraphics.Seek(m_textureOffset);
+		byte[] data = assetGraphics.ReadBytes(m_textureSize);
 		// The 4x4 size is only a placeholder; LoadImage resizes the texture to the encoded image.
 		_12 = new Texture2D(4, 4, TextureFormat.RGB24, false);
 		_12.LoadImage(data);
@@ -165,7 +165,7 @@ public class FontType
 			return;
 		}
 		_11.mainTexture = null;
-		G.__110(_12);
+		G.Destroy(_12);
 		_12 = null;
 	}
 
@@ -280,12 +280,12 @@ public class FontType
 						// because texture v grows upward; x = 64 on a 256 texture gives u = 0.25.
 						_73[vertex].x = (float)_67[index].x / (float)m_textureDim;
 						_73[vertex].y = 1f - (float)_67[index].y / (float)m_textureDim;
-						_73[vertex + 1].x = (float)_67[index].__302() / (float)m_textureDim;
+						_73[vertex + 1].x = (float)_67[index].Right() / (float)m_textureDim;
 						_73[vertex + 1].y = 1f - (float)_67[index].y / (float)m_textureDim;
-						_73[vertex + 2].x = (float)_67[index].__302() / (float)m_textureDim;
-						_73[vertex + 2].y = 1f - (float)_67[index].__303() / (float)m_textureDim;
+						_73[vertex + 2].x = (float)_67[index].Right() / (float)m_textureDim;
+						_73[vertex + 2].y = 1f - (float)_67[index].Bottom() / (float)m_textureDim;
 						_73[vertex + 3].x = (float)_67[index].x / (float)m_textureDim;
-						_73[vertex + 3].y = 1f - (float)_67[index].__303() / (float)m_textureDim;
+						_73[vertex + 3].y = 1f - (float)_67[index].Bottom() / (float)m_textureDim;
 						// Two triangles per glyph, (0,1,2) and (2,3,0), share the quad's four
 						// corners.
 						_74[triangle] = vertex;
@@ -318,12 +318,12 @@ public class FontType
 			int top = positions[0].y - 2;
 			int bottom = positions[positions.Length - 1].y + (int)((float)_62 * __62());
 			Rectangle back = new Rectangle(left, top, (int)maxWidth - left + 4, bottom - top + 2);
-			G._130.color = new Color(0f, 0f, 0f, 0.5f);
-			G.m_graphicsDevice.Draw(G._130, back, 1f);
+			G.m_textBack.color = new Color(0f, 0f, 0f, 0.5f);
+			G.m_graphicsDevice.Draw(G.m_textBack, back, 1f);
 		}
 		_11.color = new Color(color.r, color.g, color.b, 1f);
 		if (_71[_70] != null) {
-			G.m_graphicsDevice.__215(_71[_70], _11);
+			G.m_graphicsDevice.DrawMesh(_71[_70], _11);
 		}
 		_70 = 1 - _70;
 	}
@@ -334,7 +334,7 @@ public class FontType
 		List<int> rowIndexes = new List<int>();
 		List<Rectangle> rowRects = new List<Rectangle>();
 		List<Point> rowPositions = new List<Point>();
-		G.__98(rows, rowIndexes, rowRects, rowPositions, text, this, maxRowWidth);
+		G.WrapText(rows, rowIndexes, rowRects, rowPositions, text, this, maxRowWidth);
 		// Row heights are summed first so the last row ends vertMargin above the bottom edge; rows
 		// are then drawn downward from there, each centred horizontally.
 		if (isBottom) {

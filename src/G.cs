@@ -34,7 +34,7 @@ public static class G
 	public static GraphicsDevice m_graphicsDevice = new GraphicsDevice();
 	public static Material m_blackTexture = new Material(Shader.Find("AGE/AlphaPre")) { color = new Color(0f, 0f, 0f) };
 	public static Material m_quadRender = new Material(Shader.Find("AGE/Opaque"));
-	public static Material _130 = new Material(Shader.Find("AGE/AlphaPre"));
+	public static Material m_textBack = new Material(Shader.Find("AGE/AlphaPre"));
 
 	private static System.Random m_random = new System.Random();
 	private static FontType m_debugFont = null;
@@ -86,7 +86,7 @@ public static class G
 		return previous;
 	}
 
-	public static void __103(RenderTexture target)
+	public static void ReleaseRenderTexture(RenderTexture target)
 	{
 		if (target != null)
 		{
@@ -99,7 +99,7 @@ public static class G
 		GL.Clear(true, true, new Color(0f, 0f, 0f, 1f));
 	}
 
-	public static void __110(UnityEngine.Object obj)
+	public static void Destroy(UnityEngine.Object obj)
 	{
 		if (obj != null)
 		{
@@ -119,7 +119,7 @@ public static class G
 		return from + (to - from) * t;
 	}
 
-	public static int __84(float t, int from, int to)
+	public static int LerpInt(float t, int from, int to)
 	{
 		return from + (int)((to - from) * t);
 	}
@@ -213,21 +213,21 @@ public static class G
 		return Encoding.UTF8.GetString(bytes);
 	}
 
-	public static int __10(byte[] data, ref int offset)
+	public static int ReadByteAt(byte[] data, ref int offset)
 	{
 		return data[offset++];
 	}
 
-	public static int __11(byte[] data, ref int offset)
+	public static int ReadIntAt(byte[] data, ref int offset)
 	{
 		int value = BitConverter.ToInt32(data, offset);
 		offset += 4;
 		return value;
 	}
 
-	public static string __13(byte[] data, ref int offset)
+	public static string ReadStringAt(byte[] data, ref int offset)
 	{
-		int length = __11(data, ref offset);
+		int length = ReadIntAt(data, ref offset);
 		string value = Encoding.UTF8.GetString(data, offset, length);
 		offset += length;
 		return value;
@@ -238,7 +238,7 @@ public static class G
 	/// a row of its own), filling rows, the index of each row's first character, its size and its
 	/// position below the previous row.
 	/// </summary>
-	public static void __98(List<string> rows, List<int> rowIndexes, List<Rectangle> rowRects, List<Point> rowPositions, string text, FontType font, int maxWidth)
+	public static void WrapText(List<string> rows, List<int> rowIndexes, List<Rectangle> rowRects, List<Point> rowPositions, string text, FontType font, int maxWidth)
 	{
 		string[] words = text.Split(' ');
 		string row = null;

@@ -310,7 +310,7 @@ public class Game
 
 	public void Unload()
 	{
-		G.__110(m_lut);
+		G.Destroy(m_lut);
 		m_lut = null;
 	}
 
@@ -954,7 +954,7 @@ public class Game
 			if (size > 0)
 			{
 				string filePath = G.m_pathSaves + "newgame" + i + ".sav";
-				byte[] byteArray = asset.__7(size);
+				byte[] byteArray = asset.ReadBytes(size);
 				Stream streamNewgame = new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.Write);
 				if (streamNewgame != null)
 				{
@@ -3467,12 +3467,12 @@ public class Game
 		m_rectInventory[0].width = m_costumeIconWidth;
 		for (int i = 0; i < m_rectInventoryLeftMax; i++)
 		{
-			m_rectInventory[i + 1].x = m_rectInventory[i].__302();
+			m_rectInventory[i + 1].x = m_rectInventory[i].Right();
 			m_rectInventory[i + 1].width = m_costumeIconWidth;
 		}
 		if (m_rectInventoryLeftMax + 1 < maxIconsHorz)
 		{
-			m_rectInventory[m_rectInventoryLeftMax + 1].x = m_rectInventory[m_rectInventoryLeftMax].__302();
+			m_rectInventory[m_rectInventoryLeftMax + 1].x = m_rectInventory[m_rectInventoryLeftMax].Right();
 			m_rectInventory[m_rectInventoryLeftMax + 1].width = m_costumeIconWidth;
 		}
 
@@ -3489,14 +3489,14 @@ public class Game
 				break;
 			}
 
-			m_rectInventory[playerInventoryIndex].x = m_rectInventory[playerInventoryIndex - 1].__302();
+			m_rectInventory[playerInventoryIndex].x = m_rectInventory[playerInventoryIndex - 1].Right();
 			m_rectInventory[playerInventoryIndex].width = m_costumeIconWidth;
 			playerInventoryIndex++;
 		}
 
 		if (maxIconsHorz - 3 >= 0)
 		{
-			m_rectInventory[maxIconsHorz - 2].x = m_rectInventory[maxIconsHorz - 3].__302();
+			m_rectInventory[maxIconsHorz - 2].x = m_rectInventory[maxIconsHorz - 3].Right();
 			m_rectInventory[maxIconsHorz - 2].width = m_costumeIconWidth;
 		}
 
@@ -3511,8 +3511,8 @@ public class Game
 		}
 		m_rectInventory[maxIconsHorz - 1].width = m_costumeIconWidth;
 		m_rectInventory[maxIconsHorz - 1].y = 10;
-		m_inventoryBackX = m_rectInventory[maxIconsHorz - 1].__304().x;
-		m_inventoryBackY = m_rectInventory[maxIconsHorz - 1].__304().y;
+		m_inventoryBackX = m_rectInventory[maxIconsHorz - 1].Center().x;
+		m_inventoryBackY = m_rectInventory[maxIconsHorz - 1].Center().y;
 	}
 
 	/// <summary>
@@ -3664,7 +3664,7 @@ public class Game
 		SceneObj currentSceneObj = GetCurrentSceneObj();
 		if (scene != null && currentSceneObj != null)
 		{
-			Point pos = currentSceneObj._416.__304();
+			Point pos = currentSceneObj._416.Center();
 			op.m_xView = pos.x;
 			op.m_yView = pos.y;
 			m_listTakers.Add(op);
@@ -3677,7 +3677,7 @@ public class Game
 			return null;
 		}
 
-		if (!G.instance.m_rectCamera.__305(xView, yView))
+		if (!G.instance.m_rectCamera.Contains(xView, yView))
 		{
 			return null;
 		}
@@ -3704,7 +3704,7 @@ public class Game
 			}
 
 			Rectangle rect = m_rectInventory[inventoryItemIndex];
-			if (rect.__305(xView, yView))
+			if (rect.Contains(xView, yView))
 			{
 				return m_itemPlayers[inventoryIndex];
 			}
@@ -4487,7 +4487,7 @@ public class Game
 			G.m_graphicsDevice.Draw(G.m_quadRender, viewRect, 1.0f);
 			G.m_quadRender.mainTexture = null;
 
-			G.__103(rtShaker);
+			G.ReleaseRenderTexture(rtShaker);
 
 			if (alphaTimeShake == 1.0f)
 			{

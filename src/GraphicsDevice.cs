@@ -44,18 +44,18 @@ public class GraphicsDevice
 		}
 	}
 
-	public void __212(RenderTexture source, Effect effect)
+	public void DrawEffect(RenderTexture source, Effect effect)
 	{
 		Graphics.Blit(source, RenderTexture.active, effect.m_material);
 	}
 
-	public void __215(Mesh mesh, Material material)
+	public void DrawMesh(Mesh mesh, Material material)
 	{
 		material.SetPass(0);
 		Graphics.DrawMeshNow(mesh, Matrix4x4.identity);
 	}
 
-	public void __216(int x1, int y1, int x2, int y2, Color color, int width)
+	public void DrawLine(int x1, int y1, int x2, int y2, Color color, int width)
 	{
 		GL.Begin(GL.LINES);
 		GL.Color(color);
@@ -70,6 +70,6 @@ public class GraphicsDevice
 		G.m_quadRender.mainTexture = frame;
 		Draw(G.m_quadRender, G.m_rectViewport, 1f);
 		G.m_quadRender.mainTexture = null;
-		G.__103(frame);
+		G.ReleaseRenderTexture(frame);
 	}
 }

@@ -89,7 +89,7 @@ public class InputManager
 		{
 			return false;
 		}
-		if (rects[rects.Length - 1].__305(x, y))
+		if (rects[rects.Length - 1].Contains(x, y))
 		{
 			game.m_takeActions = !game.m_takeActions && !game.m_forceInventoryLocked;
 			return true;
@@ -99,9 +99,9 @@ public class InputManager
 		{
 			return false;
 		}
-		if (rects[game.m_rectInventoryLeftFirst].__305(x, y) || rects[game.m_rectInventoryRightFirst].__305(x, y))
+		if (rects[game.m_rectInventoryLeftFirst].Contains(x, y) || rects[game.m_rectInventoryRightFirst].Contains(x, y))
 		{
-			player._355 += rects[game.m_rectInventoryLeftFirst].__305(x, y) ? -1 : 1;
+			player._355 += rects[game.m_rectInventoryLeftFirst].Contains(x, y) ? -1 : 1;
 			player.__296();
 			return true;
 		}
@@ -119,7 +119,7 @@ public class InputManager
 		// The rest of the shown bar takes the click too, so the player does not walk under it.
 		for (int i = 0; i < rects.Length; i++)
 		{
-			if (rects[i].__305(x, y))
+			if (rects[i].Contains(x, y))
 			{
 				return true;
 			}

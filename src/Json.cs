@@ -35,12 +35,12 @@ public class Json
 		return jstream;
 	}
 	public static JsonBuffer ToBuffer(Asset asset){
-		int len = asset.__5();
+		int len = asset.BytesLeft();
 		JsonBuffer jstream = new JsonBuffer(len);
 		// An empty asset still yields a JsonBuffer of length zero rather than null.
 		if(0 < len){
 			byte[] buff = new byte[len];
-			asset.__7(buff, len);
+			asset.ReadBytes(buff, len);
 			for(int i=0; i<len; ++i){
 				jstream.data[i] = (char)buff[i];
 			}
@@ -210,7 +210,7 @@ public class Json
 				stream.Add(1);
 				
 				JsonObj obj = new JsonObj();
-				int res = JsonValue.__267(stream, obj);
+				int res = JsonValue.ParseObj(stream, obj);
 				if(res == -1){
 					return null;
 				}
@@ -221,7 +221,7 @@ public class Json
 				stream.Add(1);
 				
 				JsonArray array = new JsonArray();
-				int res = JsonValue.__268(stream, array, string.Empty, true);
+				int res = JsonValue.ParseArray(stream, array, string.Empty, true);
 				if(res == -1){
 					return null;
 				}

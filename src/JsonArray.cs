@@ -65,19 +65,19 @@ public class JsonArray : JsonValue
     //- パース -------------------------
     //------------------------------------------------
 
-    public override bool __221(JsonBuffer src)
+    public override bool Deserialize(JsonBuffer src)
     {
         Clear();
         if (src.ReadChar(0) != '[') { return false; }//先頭チェック
 
         src.Add(1);
         // The empty name and true flag are passed to the shared array parser, as in Json.Parse.
-        return (JsonValue.__268(src, this, System.String.Empty, true) != -1);
+        return (JsonValue.ParseArray(src, this, System.String.Empty, true) != -1);
     }
-    public override bool __221(System.IO.Stream stream)
+    public override bool Deserialize(System.IO.Stream stream)
     {
         if (stream == null) { return false; }
-        return __221(Json.ToBuffer(stream));
+        return Deserialize(Json.ToBuffer(stream));
     }
 
     //ディープコピー
@@ -217,9 +217,9 @@ public class JsonArray : JsonValue
     public JsonValue.SUBTYPE GetConst(int index) { if (m_values[index].Type() != TYPE.CONST) { return JsonValue.SUBTYPE.ERROR; } return ((JsonConst)m_values[index]).m_value; }
 
     public JsonConst SetBool(int index, bool value) { return SetConst(index, value ? JsonValue.SUBTYPE.TRUE : JsonValue.SUBTYPE.FALSE); }
-    public bool GetBool(int index) { return m_values[index].__255(); }
+    public bool GetBool(int index) { return m_values[index].IsTrue(); }
     public JsonConst SetNull(int index) { return SetConst(index, JsonValue.SUBTYPE.NULL); }
-    public bool IsNull(int index) { return m_values[index].__254(); }
-    public bool IsTrue(int index) { return m_values[index].__255(); }
-    public bool IsFalse(int index) { return m_values[index].__256(); }
+    public bool IsNull(int index) { return m_values[index].IsNull(); }
+    public bool IsTrue(int index) { return m_values[index].IsTrue(); }
+    public bool IsFalse(int index) { return m_values[index].IsFalse(); }
 }

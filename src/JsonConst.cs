@@ -33,14 +33,14 @@ public class JsonConst : JsonValue
         result += GetValue();
     }
 
-    public override bool __221(JsonBuffer src)
+    public override bool Deserialize(JsonBuffer src)
     {
         return false;
     }
-    public override bool __221(System.IO.Stream stream)
+    public override bool Deserialize(System.IO.Stream stream)
     {
         if (stream == null) { return false; }
-        return __221(Json.ToBuffer(stream));
+        return Deserialize(Json.ToBuffer(stream));
     }
 
     public override JsonValue Clone(){ return new JsonConst(m_value); }
@@ -58,9 +58,9 @@ public class JsonConst : JsonValue
         return System.String.Empty;
     }
 
-    public override bool __254() { return (m_value == SUBTYPE.NULL); }
-    public override bool __255() { return (m_value == SUBTYPE.TRUE); }
-    public override bool __256() { return (m_value == SUBTYPE.FALSE); }
+    public override bool IsNull() { return (m_value == SUBTYPE.NULL); }
+    public override bool IsTrue() { return (m_value == SUBTYPE.TRUE); }
+    public override bool IsFalse() { return (m_value == SUBTYPE.FALSE); }
 
     public void SetTrue() { m_value = SUBTYPE.TRUE; }
     public void SetFalse() { m_value = SUBTYPE.FALSE; }

@@ -50,14 +50,14 @@ public class JsonNumber : JsonValue
         result += GetValue();
     }
 
-    public override bool __221(JsonBuffer src)
+    public override bool Deserialize(JsonBuffer src)
     {
         return false;
     }
-    public override bool __221(System.IO.Stream stream)
+    public override bool Deserialize(System.IO.Stream stream)
     {
         if (stream == null) { return false; }
-        return __221(Json.ToBuffer(stream));
+        return Deserialize(Json.ToBuffer(stream));
     }
 
     /// <summary>

@@ -84,7 +84,7 @@ public class JsonObj : JsonValue
     //- パース -------------------------
     //------------------------------------------------
 
-    public override bool __221(JsonBuffer src)
+    public override bool Deserialize(JsonBuffer src)
     {
         // Clears first, so a failed parse still leaves this object empty and never holds stale
         // members.
@@ -92,12 +92,12 @@ public class JsonObj : JsonValue
         if (src.ReadChar(0) != '{') { return false; }//先頭チェック
 
         src.Add(1);
-        return (JsonValue.__267(src, this) != -1);
+        return (JsonValue.ParseObj(src, this) != -1);
     }
-    public override bool __221(System.IO.Stream stream)
+    public override bool Deserialize(System.IO.Stream stream)
     {
         if (stream == null) { return false; }
-        return __221(Json.ToBuffer(stream));
+        return Deserialize(Json.ToBuffer(stream));
     }
 
     //------------------------------------------------
@@ -356,9 +356,9 @@ public class JsonObj : JsonValue
         if (value == null) { return false; }
 
         // Returns true only for a TRUE constant. A string "true" or a number gives false.
-        return value.__255();
+        return value.IsTrue();
     }
-    public bool GetBool(int index) { return m_values[index].__255(); }
+    public bool GetBool(int index) { return m_values[index].IsTrue(); }
     public JsonConst SetNull(string name) { return SetConst(name, JsonValue.SUBTYPE.NULL); }
     public JsonConst SetNull(int index) { return SetConst(index, JsonValue.SUBTYPE.NULL); }
     public bool IsNull(string name)
@@ -366,23 +366,23 @@ public class JsonObj : JsonValue
         JsonValue value = Get(name);
         if (value == null) { return false; }
 
-        return value.__254();
+        return value.IsNull();
     }
-    public bool IsNull(int index) { return m_values[index].__254(); }
+    public bool IsNull(int index) { return m_values[index].IsNull(); }
     public bool IsTrue(string name)
     {
         JsonValue value = Get(name);
         if (value == null) { return false; }
 
-        return value.__255();
+        return value.IsTrue();
     }
-    public bool IsTrue(int index) { return m_values[index].__255(); }
+    public bool IsTrue(int index) { return m_values[index].IsTrue(); }
     public bool IsFalse(string name)
     {
         JsonValue value = Get(name);
         if (value == null) { return false; }
 
-        return value.__256();
+        return value.IsFalse();
     }
-    public bool IsFalse(int index) { return m_values[index].__256(); }
+    public bool IsFalse(int index) { return m_values[index].IsFalse(); }
 }

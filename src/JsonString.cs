@@ -41,15 +41,15 @@ public class JsonString : JsonValue
         result += "\"";
     }
 
-    public override bool __221(JsonBuffer src)
+    public override bool Deserialize(JsonBuffer src)
     {
         // Always false: a string cannot be the top-level value in this parser.
         return false;
     }
-    public override bool __221(System.IO.Stream stream)
+    public override bool Deserialize(System.IO.Stream stream)
     {
         if (stream == null) { return false; }
-        return __221(Json.ToBuffer(stream));
+        return Deserialize(Json.ToBuffer(stream));
     }
 
     /// <summary>

@@ -20,15 +20,15 @@ public abstract class JsonValue
 
 	public abstract void Serialize(System.IO.Stream stream, int tab);
 	public abstract void Serialize(ref string result);
-	public abstract bool __221(JsonBuffer src);
-	public abstract bool __221(System.IO.Stream stream);
+	public abstract bool Deserialize(JsonBuffer src);
+	public abstract bool Deserialize(System.IO.Stream stream);
 	public abstract JsonValue Clone();
 	public abstract string GetValue();
 
 	// Null, true and false tests; only JsonConst answers true.
-	public virtual bool __254(){ return false; }
-	public virtual bool __255(){ return false; }
-	public virtual bool __256(){ return false; }
+	public virtual bool IsNull(){ return false; }
+	public virtual bool IsTrue(){ return false; }
+	public virtual bool IsFalse(){ return false; }
 
 	public JsonObj AsObj(){ return (Type() == TYPE.OBJ) ? (JsonObj)this : null; }
 
@@ -40,7 +40,7 @@ public abstract class JsonValue
 	/// Parses "name" : value pairs starting just after the opening '{' and adds them to obj.
 	/// Returns the offset just after the closing '}', or -1 on malformed text.
 	/// </summary>
-	public static int __267(JsonBuffer src, JsonObj obj){
+	public static int ParseObj(JsonBuffer src, JsonObj obj){
 		SkipSpace(ref src);
 		if(src.ReadChar(0) == '}'){ src.Add(1); return src.GetOffset(); }
 
@@ -68,7 +68,7 @@ public abstract class JsonValue
 	/// Parses values starting just after the opening '[' and adds them to arr. Returns the offset
 	/// just after the closing ']', or -1 on malformed text. name and flag do not affect the parse.
 	/// </summary>
-	public static int __268(JsonBuffer src, JsonArray arr, string name, bool flag){
+	public static int ParseArray(JsonBuffer src, JsonArray arr, string name, bool flag){
 		SkipSpace(ref src);
 		if(src.ReadChar(0) == ']'){ src.Add(1); return src.GetOffset(); }
 
@@ -102,7 +102,7 @@ public abstract class JsonValue
 				src.Add(1);
 				JsonObj obj = new JsonObj();
 				// src is passed by value, so the nested parse hands back where it stopped.
-				int ret = __267(src, obj);
+				int ret = ParseObj(src, obj);
 				if(ret == -1){ return null; }
 				src.Set(ret);
 				return obj;
@@ -110,7 +110,7 @@ public abstract class JsonValue
 			case '[': {
 				src.Add(1);
 				JsonArray arr = new JsonArray();
-				int ret = __268(src, arr, string.Empty, true);
+				int ret = ParseArray(src, arr, string.Empty, true);
 				if(ret == -1){ return null; }
 				src.Set(ret);
 				return arr;

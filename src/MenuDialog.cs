@@ -17,7 +17,7 @@ public class MenuDialog : Menu
 				int num = -1;
 				for (int i = 0; i < this.m_listChoiceRect.Count; i++)
 				{
-					if (this.m_listChoiceRect[i].m_rectangle.__305(G.instance.m_mouseX, G.instance.m_mouseY))
+					if (this.m_listChoiceRect[i].m_rectangle.Contains(G.instance.m_mouseX, G.instance.m_mouseY))
 					{
 						num = i;
 						break;
@@ -311,7 +311,7 @@ public class MenuDialog : Menu
 		{
 			return;
 		}
-		int num = G.instance.m_rectCamera.__303() - 20;
+		int num = G.instance.m_rectCamera.Bottom() - 20;
 		for (int i = this.m_sentence.m_children.Length - 1; i >= 0; i--)
 		{
 			if (this.m_sentence.m_children[i].m_isAvailable && this.m_sentence.m_children[i].m_isPlayerChoice)
@@ -357,7 +357,7 @@ public class MenuDialog : Menu
 				bool flag = true;
 				for (int i = 0; i < this.m_listChoiceRect.Count; i++)
 				{
-					if (this.m_listChoiceRect[i].m_rectangle.__305(x, y))
+					if (this.m_listChoiceRect[i].m_rectangle.Contains(x, y))
 					{
 						flag = false;
 						// The clicked alternative's index becomes the id passed on to Say.
@@ -383,7 +383,7 @@ public class MenuDialog : Menu
 					}
 					if (G.instance.m_dialogEndEnabled)
 					{
-						if (G.instance.m_rectInventory[G.instance.m_rectInventory.Length - 1].__305(x, y))
+						if (G.instance.m_rectInventory[G.instance.m_rectInventory.Length - 1].Contains(x, y))
 						{
 							this.Quit();
 							return;
@@ -416,7 +416,7 @@ public class MenuDialog : Menu
 			{
 				if (this.m_sentence.m_children[this.m_listChoiceRect[i].m_parentId].m_isAvailable && this.m_sentence.m_children[this.m_listChoiceRect[i].m_parentId].m_isPlayerChoice)
 				{
-					Color colWrite = this.m_listChoiceRect[i].m_rectangle.__305(G.instance.m_mouseX, G.instance.m_mouseY) ? G.instance.m_subtitlePhysicalBorderColorDialog : G.instance.m_subtitleTextColorDialog;
+					Color colWrite = this.m_listChoiceRect[i].m_rectangle.Contains(G.instance.m_mouseX, G.instance.m_mouseY) ? G.instance.m_subtitlePhysicalBorderColorDialog : G.instance.m_subtitleTextColorDialog;
 					// Only the hovered overlong choice is shifted left by the scroll amount.
 					int num2 = (i == this.m_fxIndex) ? ((int)this.m_fxTimer) : 0;
 					G.instance.GetFont().__57(this.m_listChoiceRect[i].m_text, this.m_listChoiceRect[i].m_rectangle.x - num2, this.m_listChoiceRect[i].m_rectangle.y, colWrite, false);

@@ -570,7 +570,7 @@ public class MenuGame : Menu
 	{
 		for (int i = GetItemCount() - 1; i >= 0; i--)
 		{
-			if (GetItemRect(i).__305(x, y))
+			if (GetItemRect(i).Contains(x, y))
 			{
 				return i;
 			}

@@ -199,14 +199,14 @@ public class Player
     /// </summary>
     public Obj __297(int xView, int yView)
     {
-        if (!G.instance.m_takeActions || !G.instance.m_rectCamera.__305(xView, yView))
+        if (!G.instance.m_takeActions || !G.instance.m_rectCamera.Contains(xView, yView))
             return null;
         int itemIndex = _355;
         for (int slot = 0; slot < G.instance.m_rectInventoryLeftMax; ++slot)
         {
             if (itemIndex >= _55.Count)
                 break;
-            if (G.instance.m_rectInventory[slot + 1].__305(xView, yView))
+            if (G.instance.m_rectInventory[slot + 1].Contains(xView, yView))
                 return _55[itemIndex];
             ++itemIndex;
         }
@@ -331,7 +331,7 @@ public class Player
                         // Adjacent cells are left to the tiles. A line joins cell centres (cell *
                         // 16 + 7) only across a gap wider than one cell.
                         if ((x2 != 0 || y2 != 0) && (Mathf.Abs(x1 - x2) > 1 || Mathf.Abs(y1 - y2) > 1))
-                            G.m_graphicsDevice.__216(x1 * 16 + 7 - G.instance.GetCurrentScene().m_scroll, y1 * 16 + 7, x2 * 16 + 7 - G.instance.GetCurrentScene().m_scroll, y2 * 16 + 7, lineColor, 3);
+                            G.m_graphicsDevice.DrawLine(x1 * 16 + 7 - G.instance.GetCurrentScene().m_scroll, y1 * 16 + 7, x2 * 16 + 7 - G.instance.GetCurrentScene().m_scroll, y2 * 16 + 7, lineColor, 3);
                     }
                 }
                 float aspect = G.m_ratioViewport;
@@ -402,9 +402,9 @@ public class Player
                 this._71[this._70].uv = this._73;
                 this._71[this._70].triangles = this._74;
                 if ((UnityEngine.Object)this._71[this._70] != (UnityEngine.Object)null)
-                    G.m_graphicsDevice.__215(this._71[this._70], material);
+                    G.m_graphicsDevice.DrawMesh(this._71[this._70], material);
                 // Alternates between the two meshes, so the next call never clears the one just
-                // passed to __215.
+                // passed to DrawMesh.
                 this._70 = 1 - this._70;
                 G.m_blackTexture.color = new Color(0.0f, 0.0f, 0.0f);
             }

@@ -1,5 +1,5 @@
 /// <summary>
-/// Integer position, as returned by Rectangle.__304.
+/// Integer position, as returned by Rectangle.Center.
 /// </summary>
 public struct Point
 {

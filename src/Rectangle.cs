@@ -17,17 +17,17 @@ public struct Rectangle
         height = h;
     }
 
-    public int __302()
+    public int Right()
     {
         return x + width;
     }
 
-    public int __303()
+    public int Bottom()
     {
         return y + height;
     }
 
-    public Point __304()
+    public Point Center()
     {
         return new Point(x + width / 2, y + height / 2);
     }
@@ -35,7 +35,7 @@ public struct Rectangle
     /// <summary>
     /// Half-open: x = 0, width = 16 contains 0 to 15.
     /// </summary>
-    public bool __305(int xx, int yy)
+    public bool Contains(int xx, int yy)
     {
         return xx >= x && xx < x + width && yy >= y && yy < y + height;
     }

@@ -548,7 +548,7 @@ public class Scene
 	public SceneObj GetObjectAt( int xView, int yView, bool excludePlayer )
 	{
 		// test if the coordinates are on the screen
-		if( !G.instance.m_rectCamera.__305( xView, yView ) ){
+		if( !G.instance.m_rectCamera.Contains( xView, yView ) ){
 			return null;
 		}
 		// test if the coordinates are not on the interface
@@ -595,7 +595,7 @@ public class Scene
 			}
 			
 			// test if the coordinates are within the rectangle
-			if( !sceneObj._416.__305( xView, yView ) ){
+			if( !sceneObj._416.Contains( xView, yView ) ){
 				continue;
 			}
 			// test collision frame
@@ -647,7 +647,7 @@ public class Scene
 		// many rectangles as the object has sub-objects.
 		for( int i = 0; i < sceneObj.m_obj.m_subObjs.Length; i++ ){
 			if( xFrame >= frame.m_listFxRIndex[i].x && yFrame >= frame.m_listFxRIndex[i].y &&
-			    xFrame < frame.m_listFxRIndex[i].__302() && yFrame < frame.m_listFxRIndex[i].__303() )
+			    xFrame < frame.m_listFxRIndex[i].Right() && yFrame < frame.m_listFxRIndex[i].Bottom() )
 			{
 				return sceneObj.m_obj.m_subObjs[i];
 			}
@@ -660,7 +660,7 @@ public class Scene
 	public SceneLabel GetLabelAt( int xView, int yView, bool forward )
 	{
 		// test if the coordinates are on the screen
-		if( !G.instance.m_rectCamera.__305( xView, yView ) ){
+		if( !G.instance.m_rectCamera.Contains( xView, yView ) ){
 			return null;
 		}
 		// test if the coordinates are not on the interface
@@ -674,7 +674,7 @@ public class Scene
 				continue;
 			}
 			// test the rectangle
-			if( !sceneLabel._21.__305( xView, yView ) ){
+			if( !sceneLabel._21.Contains( xView, yView ) ){
 				continue;
 			}
 			// test if the label works
@@ -692,7 +692,7 @@ public class Scene
 	public SceneDoor GetDoorAt( int xView, int yView )
 	{
 		// test if the coordinates are on the screen
-		if( !G.instance.m_rectCamera.__305( xView, yView ) ){
+		if( !G.instance.m_rectCamera.Contains( xView, yView ) ){
 			return null;
 		}
 		// test if the coordinates are not on the interface
@@ -702,7 +702,7 @@ public class Scene
 		
 		foreach( SceneDoor sceneDoor in m_doors ){
 			// test the rectangle
-			if( !sceneDoor._21.__305( xView, yView ) ){
+			if( !sceneDoor._21.Contains( xView, yView ) ){
 				continue;
 			}
 			// test if the door works
@@ -965,7 +965,7 @@ public class Scene
 
 	public bool IsOutOfRoom( int x, int width )
 	{
-		return ( x > m_rect.__302() || x + width < 0 );
+		return ( x > m_rect.Right() || x + width < 0 );
 	}
 	
 	// advance scripting
@@ -1236,7 +1236,7 @@ public class Scene
 				m_scrollProgress = 1.0f;
 			}
 			// A sine ease-out from the start scroll to the target, taking one time unit.
-			m_scroll = G.__84( Mathf.Sin( m_scrollProgress * Mathf.PI/2.0f ), m_scrollFrom, m_scrollTo );
+			m_scroll = G.LerpInt( Mathf.Sin( m_scrollProgress * Mathf.PI/2.0f ), m_scrollFrom, m_scrollTo );
 			break;
 		case 2:
 			UpdateCameraFollow();
@@ -1244,7 +1244,7 @@ public class Scene
 			if( m_scrollProgress > 1.0f ){
 				m_scrollProgress = 1.0f;
 			}
-			m_scroll = G.__84( Mathf.Sin( m_scrollProgress * Mathf.PI/2.0f ), m_scrollFrom, m_scrollTo );
+			m_scroll = G.LerpInt( Mathf.Sin( m_scrollProgress * Mathf.PI/2.0f ), m_scrollFrom, m_scrollTo );
 			if( m_scrollProgress == 1.0f ){
 				m_cameraMode = 0;
 			}
@@ -1383,7 +1383,7 @@ public class Scene
 				}
 				
 				// draw the far background
-				while( rcFar.x < m_rcAll.__302() ){
+				while( rcFar.x < m_rcAll.Right() ){
 					if( !IsOutOfRoom( rcFar.x, rcFar.width ) ){
 						G.m_graphicsDevice.Draw( m_farBacks[i], rcFar, m_currentFarFxs[i] );
 					}
@@ -1459,7 +1459,7 @@ public class Scene
 				}
 				
 				// draw the mask
-				while( rcClose.x < m_rcAll.__302() ){
+				while( rcClose.x < m_rcAll.Right() ){
 					if( !IsOutOfRoom( rcClose.x, rcClose.width ) ){
 						G.m_graphicsDevice.Draw( m_masks[i], rcClose, m_currentMaskFxs[i] );
 					}
@@ -1477,7 +1477,7 @@ public class Scene
 			G.m_graphicsDevice.Draw( G.m_quadRender, m_rcZoom, 1.0f );
 			
 			G.m_quadRender.mainTexture = null;
-			G.__103( tmp1 );
+			G.ReleaseRenderTexture( tmp1 );
 		}
 		
 		// effect
@@ -1486,8 +1486,8 @@ public class Scene
 			RenderTexture tmp1 = G.SetRenderTarget( tmp0 );
 			G.ClearScreen();
 			
-			G.m_graphicsDevice.__212( tmp1, m_currentPostFx );
-			G.__103( tmp1 );
+			G.m_graphicsDevice.DrawEffect( tmp1, m_currentPostFx );
+			G.ReleaseRenderTexture( tmp1 );
 		}
 		
 		foreach( SceneObj sceneObj in m_overlayObjects ){

@@ -186,7 +186,7 @@ public class SceneObj
 	/// </summary>
 	public void __56(Scene nextScene)
 	{
-		G.__110(m_material);
+		G.Destroy(m_material);
 		m_material = null;
 		Quit();
 		if (m_obj == null || (nextScene != null && nextScene.GetObject(m_obj) != null))
@@ -340,7 +340,7 @@ public class SceneObj
 		}
 		Texture2D texture = frame.m_sprite.m_texture2D;
 		m_material.mainTexture = texture;
-		m_material.mainTextureOffset = new Vector2((frame.m_invertedSprite ? frame.m_source.__302() : frame.m_source.x) / (float)texture.width, 1f - frame.m_source.__303() / (float)texture.height);
+		m_material.mainTextureOffset = new Vector2((frame.m_invertedSprite ? frame.m_source.Right() : frame.m_source.x) / (float)texture.width, 1f - frame.m_source.Bottom() / (float)texture.height);
 		m_material.mainTextureScale = new Vector2((frame.m_invertedSprite ? -1f : 1f) * frame.m_source.width / (float)texture.width, frame.m_source.height / (float)texture.height);
 		G.m_graphicsDevice.Draw(m_material, _416, 1f);
 	}

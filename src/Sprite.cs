@@ -24,10 +24,10 @@ public class Sprite
 	public void Load(Asset asset)
 	{
 		__56();
-		asset.__2(m_offset);
+		asset.Seek(m_offset);
 		m_texture2D = new Texture2D(4, 4);
 		m_texture2D.name = "gfx" + m_offset;
-		m_texture2D.LoadImage(asset.__7(m_size));
+		m_texture2D.LoadImage(asset.ReadBytes(m_size));
 		m_width = m_texture2D.width;
 		m_height = m_texture2D.height;
 		m_material = new Material(G.instance.GetShader(SHADER.ALPHA_PRE));
@@ -40,8 +40,8 @@ public class Sprite
 		{
 			return;
 		}
-		G.__110(m_material);
-		G.__110(m_texture2D);
+		G.Destroy(m_material);
+		G.Destroy(m_texture2D);
 		m_material = null;
 		m_texture2D = null;
 	}

@@ -47,7 +47,7 @@ public class DialogTests
 			{
 				for (int i = 0; i < 30; i++)
 					Frame(game);
-				Click(game, game.m_csMenuDialog.m_listChoiceRect.First(r => r.m_text == step.Substring(2)).m_rectangle.__304());
+				Click(game, game.m_csMenuDialog.m_listChoiceRect.First(r => r.m_text == step.Substring(2)).m_rectangle.Center());
 				continue;
 			}
 			bool moved = false;

@@ -55,7 +55,7 @@ public class InputTests
 
 	private static void Click(Game game, Rectangle rect)
 	{
-		Point p = rect.__304();
+		Point p = rect.Center();
 		Click(game, p.x, p.y);
 	}
 
@@ -192,7 +192,7 @@ public class InputTests
 		game.SetObjVisible("", "obj_key", true);
 		Step(game);
 		Click(game, 400, 312, 1);
-		Point hero = game.GetCurrentSceneObj()._416.__304();
+		Point hero = game.GetCurrentSceneObj()._416.Center();
 		Assert.Equal((hero.x, hero.y), (game.m_listTakers[0].m_xView, game.m_listTakers[0].m_yView));
 	}
 

@@ -31,7 +31,7 @@ public class MenuTests : IDisposable
 
 	private static void Click(Game game, int item)
 	{
-		Point p = game.m_csMenuGame.GetItemRect(item).__304();
+		Point p = game.m_csMenuGame.GetItemRect(item).Center();
 		game.m_csMenuGame.OnClick(p.x, p.y);
 	}
 

@@ -47,7 +47,7 @@ public class StartTests
 		string text = "The old door of the house was locked, and the key was lost long ago.";
 		List<string> rows = new List<string>();
 		List<int> starts = new List<int>();
-		G.__98(rows, starts, new List<Rectangle>(), new List<Point>(), text, font, 160);
+		G.WrapText(rows, starts, new List<Rectangle>(), new List<Point>(), text, font, 160);
 		Assert.True(rows.Count > 2);
 		Assert.Equal(text, string.Join(" ", rows));
 		for (int i = 0; i < rows.Count; i++)
