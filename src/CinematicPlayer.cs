@@ -86,11 +86,11 @@ public class CinematicPlayer
 		string movieText = m_cinematic.m_textsMovie[G.instance.m_yTextLanguage];
 		if (movieText != string.Empty)
 		{
-			font.__64(movieText, G.instance.m_subtitleTextColorDialog, G.instance.m_rectCamera.width - 32, G.instance.m_rectCamera.height / 3, false);
+			font.DrawCentered(movieText, G.instance.m_subtitleTextColorDialog, G.instance.m_rectCamera.width - 32, G.instance.m_rectCamera.height / 3, false);
 		}
 		foreach (CinematicText text in GetCurrentTexts())
 		{
-			font.__64(text.m_text, G.instance.m_subtitleTextColorDialog, G.instance.m_rectCamera.width - 32, 16, true);
+			font.DrawCentered(text.m_text, G.instance.m_subtitleTextColorDialog, G.instance.m_rectCamera.width - 32, 16, true);
 		}
 	}
 }

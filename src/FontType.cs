@@ -4,13 +4,13 @@ using UnityEngine;
 public class FontType
 {
 
-	public Localization.ALPHABET _60;
+	public Localization.ALPHABET m_alphabet;
 
-	public Shader _61;
+	public Shader m_shader;
 
-	public Texture2D _12;
+	public Texture2D m_texture;
 
-	public Material _11;
+	public Material m_textMaterial;
 
 	public int m_textureOffset;
 
@@ -18,163 +18,163 @@ public class FontType
 
 	public int m_textureDim;
 
-	public int _62;
+	public int m_glyphHeight;
 
-	public int _63;
+	public int m_spaceWidth;
 
-	public int _64;
+	public int m_glyphSpacing;
 
-	public int _65;
+	public int m_rectCount;
 
-	public string _66;
+	public string m_chars;
 
-	public Rectangle[] _67;
+	public Rectangle[] m_rects;
 
-	public Dictionary<char, int> _68 = new Dictionary<char, int>();
+	public Dictionary<char, int> m_charIndex = new Dictionary<char, int>();
 
-	public float _69 = 1f;
+	public float m_scale = 1f;
 
-	public int _70;
+	public int m_meshIndex;
 
-	public Mesh[] _71 = new Mesh[2];
+	public Mesh[] m_meshes = new Mesh[2];
 
-	public Vector3[] _72;
+	public Vector3[] m_vertices;
 
-	public Vector2[] _73;
+	public Vector2[] m_uvs;
 
-	public int[] _74;
+	public int[] m_triangles;
 
-	public void __61(float scale)
+	public void LoadFromResources(float scale)
 	{
-		_12 = (Texture2D)Resources.Load("Textures/font", typeof(Texture2D));
-		_61 = Shader.Find("AGE/Text");
-		_11 = new Material(_61);
-		_11.mainTexture = _12;
+		m_texture = (Texture2D)Resources.Load("Textures/font", typeof(Texture2D));
+		m_shader = Shader.Find("AGE/Text");
+		m_textMaterial = new Material(m_shader);
+		m_textMaterial.mainTexture = m_texture;
 		int offset = 0;
 		TextAsset data = (TextAsset)Resources.Load("Texts/font", typeof(TextAsset));
 		m_textureDim = G.ReadIntAt(data.bytes, ref offset);
-		_62 = G.ReadByteAt(data.bytes, ref offset);
-		_63 = G.ReadByteAt(data.bytes, ref offset);
-		_64 = 0;
-		_65 = G.ReadByteAt(data.bytes, ref offset);
-		_66 = G.ReadStringAt(data.bytes, ref offset);
+		m_glyphHeight = G.ReadByteAt(data.bytes, ref offset);
+		m_spaceWidth = G.ReadByteAt(data.bytes, ref offset);
+		m_glyphSpacing = 0;
+		m_rectCount = G.ReadByteAt(data.bytes, ref offset);
+		m_chars = G.ReadStringAt(data.bytes, ref offset);
 		// Two bytes after the glyph string are skipped to reach the rectangle table.
 		offset += 2;
-		for (int i = 0; i < _66.Length; i++) {
-			// Add throws on a repeated character, and _68 is never cleared here, so loading twice
-			// without __54 in between fails.
-			_68.Add(_66[i], i);
+		for (int i = 0; i < m_chars.Length; i++) {
+			// Add throws on a repeated character, and m_charIndex is never cleared here, so loading
+			// twice without Release in between fails.
+			m_charIndex.Add(m_chars[i], i);
 		}
-		_67 = new Rectangle[_65];
-		for (int i = 0; i < _65; i++) {
-			_67[i] = default (Rectangle);
-			_67[i].x = G.ReadIntAt(data.bytes, ref offset);
-			_67[i].y = G.ReadIntAt(data.bytes, ref offset);
-			_67[i].width = G.ReadIntAt(data.bytes, ref offset);
-			_67[i].height = G.ReadIntAt(data.bytes, ref offset);
+		m_rects = new Rectangle[m_rectCount];
+		for (int i = 0; i < m_rectCount; i++) {
+			m_rects[i] = default (Rectangle);
+			m_rects[i].x = G.ReadIntAt(data.bytes, ref offset);
+			m_rects[i].y = G.ReadIntAt(data.bytes, ref offset);
+			m_rects[i].width = G.ReadIntAt(data.bytes, ref offset);
+			m_rects[i].height = G.ReadIntAt(data.bytes, ref offset);
 		}
 		for (int i = 0; i < 2; i++) {
-			_71[i] = new Mesh();
-			_71[i].MarkDynamic();
+			m_meshes[i] = new Mesh();
+			m_meshes[i].MarkDynamic();
 		}
-		_69 = scale;
+		m_scale = scale;
 	}
 
-	public void __53(Asset asset, float scale, Localization.ALPHABET alphabet)
+	public void Read(Asset asset, float scale, Localization.ALPHABET alphabet)
 	{
-		_60 = alphabet;
+		m_alphabet = alphabet;
 		m_textureOffset = asset.ReadUInt();
 		asset.ReadInt();
 		m_textureSize = asset.ReadUInt();
-		_12 = null;
-		_61 = Shader.Find("AGE/Text");
-		_11 = new Material(_61);
+		m_texture = null;
+		m_shader = Shader.Find("AGE/Text");
+		m_textMaterial = new Material(m_shader);
 		m_textureDim = asset.ReadInt();
-		_62 = asset.ReadByte();
-		_63 = asset.ReadByte();
+		m_glyphHeight = asset.ReadByte();
+		m_spaceWidth = asset.ReadByte();
 		// CJK glyphs get an extra gap of half the space width after each glyph; other alphabets
 		// get none.
-		_64 = (_60 == Localization.ALPHABET.CJK) ? _63 / 2 : 0;
-		_65 = asset.ReadInt();
-		_66 = asset.ReadString();
-		for (int i = 0; i < _66.Length; i++) {
-			_68.Add(_66[i], i);
+		m_glyphSpacing = (m_alphabet == Localization.ALPHABET.CJK) ? m_spaceWidth / 2 : 0;
+		m_rectCount = asset.ReadInt();
+		m_chars = asset.ReadString();
+		for (int i = 0; i < m_chars.Length; i++) {
+			m_charIndex.Add(m_chars[i], i);
 		}
 		// Extra characters listed after the glyph string are mapped to indices following it, so
-		// _65 must count those rectangles too. A duplicate character makes Add throw.
+		// m_rectCount must count those rectangles too. A duplicate character makes Add throw.
 		for (int count = asset.ReadInt(), i = 0; i < count; i++) {
-			_68.Add((char)asset.ReadInt(), _66.Length + i);
+			m_charIndex.Add((char)asset.ReadInt(), m_chars.Length + i);
 		}
-		_67 = new Rectangle[_65];
-		for (int i = 0; i < _65; i++) {
-			_67[i] = default (Rectangle);
-			_67[i].x = asset.ReadInt();
-			_67[i].y = asset.ReadInt();
-			_67[i].width = asset.ReadInt();
-			_67[i].height = asset.ReadInt();
+		m_rects = new Rectangle[m_rectCount];
+		for (int i = 0; i < m_rectCount; i++) {
+			m_rects[i] = default (Rectangle);
+			m_rects[i].x = asset.ReadInt();
+			m_rects[i].y = asset.ReadInt();
+			m_rects[i].width = asset.ReadInt();
+			m_rects[i].height = asset.ReadInt();
 		}
 		for (int i = 0; i < 2; i++) {
-			_71[i] = new Mesh();
-			_71[i].MarkDynamic();
+			m_meshes[i] = new Mesh();
+			m_meshes[i].MarkDynamic();
 		}
-		_69 = scale;
+		m_scale = scale;
 	}
 
-	public void __54()
+	public void Release()
 	{
 		for (int i = 0; i < 2; i++) {
-			G.Destroy(_71[i]);
-			_71[i] = null;
+			G.Destroy(m_meshes[i]);
+			m_meshes[i] = null;
 		}
-		_72 = null;
-		_73 = null;
-		_74 = null;
-		G.Destroy(_11);
-		_11 = null;
-		G.Destroy(_12);
-		_12 = null;
-		_61 = null;
-		_67 = null;
-		_66 = string.Empty;
-		_68.Clear();
-		_65 = 0;
-		_63 = 0;
-		_64 = 0;
-		_62 = 0;
+		m_vertices = null;
+		m_uvs = null;
+		m_triangles = null;
+		G.Destroy(m_textMaterial);
+		m_textMaterial = null;
+		G.Destroy(m_texture);
+		m_texture = null;
+		m_shader = null;
+		m_rects = null;
+		m_chars = string.Empty;
+		m_charIndex.Clear();
+		m_rectCount = 0;
+		m_spaceWidth = 0;
+		m_glyphSpacing = 0;
+		m_glyphHeight = 0;
 		m_textureDim = 0;
 		m_textureOffset = 0;
 		m_textureSize = 0;
 	}
 
-	public void __55(Asset assetGraphics)
+	public void Load(Asset assetGraphics)
 	{
-		// Needs the offset and size read by __53 first.
+		// Needs the offset and size read by Read first.
 		assetGraphics.Seek(m_textureOffset);
 		byte[] data = assetGraphics.ReadBytes(m_textureSize);
 		// The 4x4 size is only a placeholder; LoadImage resizes the texture to the encoded image.
-		_12 = new Texture2D(4, 4, TextureFormat.RGB24, false);
-		_12.LoadImage(data);
-		_12.filterMode = FilterMode.Bilinear;
-		_12.wrapMode = TextureWrapMode.Clamp;
-		_11.mainTexture = _12;
+		m_texture = new Texture2D(4, 4, TextureFormat.RGB24, false);
+		m_texture.LoadImage(data);
+		m_texture.filterMode = FilterMode.Bilinear;
+		m_texture.wrapMode = TextureWrapMode.Clamp;
+		m_textMaterial.mainTexture = m_texture;
 	}
 
-	public void __56()
+	public void Unload()
 	{
-		if (_12 == null) {
+		if (m_texture == null) {
 			return;
 		}
-		_11.mainTexture = null;
-		G.Destroy(_12);
-		_12 = null;
+		m_textMaterial.mainTexture = null;
+		G.Destroy(m_texture);
+		m_texture = null;
 	}
 
-	public float __62()
+	public float GetScale()
 	{
-		return _69;
+		return m_scale;
 	}
 
-	public Point __63(string text)
+	public Point GetTextSize(string text)
 	{
 		// An empty string measures 0 x 0. Otherwise height is the tallest known glyph, and spaces
 		// and unknown characters add the space width and no height.
@@ -185,40 +185,40 @@ public class FontType
 		int height = 0;
 		for (int i = 0; i < text.Length; i++) {
 			if (text[i] == ' ' || text[i] == '\u0001') {
-				width += _63;
+				width += m_spaceWidth;
 			} else {
 				char ch = text[i];
 				int index = -1;
-				if (!_68.TryGetValue(ch, out index)) {
-					width += _63;
+				if (!m_charIndex.TryGetValue(ch, out index)) {
+					width += m_spaceWidth;
 				} else {
-					width += _67[index].width;
-					width += _64;
-					if (_67[index].height > height) {
-						height = _67[index].height;
+					width += m_rects[index].width;
+					width += m_glyphSpacing;
+					if (m_rects[index].height > height) {
+						height = m_rects[index].height;
 					}
 				}
 			}
 		}
-		return new Point((int)((float)width * __62()), (int)((float)height * __62()));
+		return new Point((int)((float)width * GetScale()), (int)((float)height * GetScale()));
 	}
 
-	public void __57(string text, int x, int y, Color color, bool drawBack = false)
+	public void DrawText(string text, int x, int y, Color color, bool drawBack = false)
 	{
 		string[] lines = new string[] {text};
 		Point[] positions = new Point[] {new Point(x, y)};
-		__57(color, ref lines, ref positions, drawBack);
+		DrawText(color, ref lines, ref positions, drawBack);
 	}
 
-	public void __57(Color color, ref string[] lines, ref Point[] positions, bool drawBack = false)
+	public void DrawText(Color color, ref string[] lines, ref Point[] positions, bool drawBack = false)
 	{
 		float aspect = G.m_ratioViewport;
 		float screenWidth = (float)G.instance.m_rectCamera.width;
 		float screenHeight = (float)G.instance.m_rectCamera.height;
-		float glyphHeight = (float)_62 * __62() / screenHeight * 2f;
-		float spaceWidth = (float)_63 * __62() / screenWidth * 2f * aspect;
-		float glyphSpacing = (float)_64 * __62() / screenWidth * 2f * aspect;
-		float spacePixels = (float)_63 * __62();
+		float glyphHeight = (float)m_glyphHeight * GetScale() / screenHeight * 2f;
+		float spaceWidth = (float)m_spaceWidth * GetScale() / screenWidth * 2f * aspect;
+		float glyphSpacing = (float)m_glyphSpacing * GetScale() / screenWidth * 2f * aspect;
+		float spacePixels = (float)m_spaceWidth * GetScale();
 		int glyphCount = 0;
 		for (int i = 0; i < lines.Length; i++) {
 			for (int j = 0; j < lines[i].Length; j++) {
@@ -227,18 +227,18 @@ public class FontType
 				}
 			}
 		}
-		// With nothing visible to draw, no mesh is touched, no backing box is drawn and _70 does
-		// not flip.
+		// With nothing visible to draw, no mesh is touched, no backing box is drawn and
+		// m_meshIndex does not flip.
 		if (glyphCount == 0) {
 			return;
 		}
-		// The two meshes alternate: each call fills _71[_70] and then flips _70, so the mesh
-		// handed to the renderer on the previous call is not cleared and rewritten while it may
-		// still be in use.
-		_71[_70].Clear(false);
-		_72 = new Vector3[glyphCount * 4];
-		_73 = new Vector2[glyphCount * 4];
-		_74 = new int[glyphCount * 6];
+		// The two meshes alternate: each call fills m_meshes[m_meshIndex] and then flips
+		// m_meshIndex, so the mesh handed to the renderer on the previous call is not cleared and
+		// rewritten while it may still be in use.
+		m_meshes[m_meshIndex].Clear(false);
+		m_vertices = new Vector3[glyphCount * 4];
+		m_uvs = new Vector2[glyphCount * 4];
+		m_triangles = new int[glyphCount * 6];
 		float maxWidth = 0f;
 		int line = 0;
 		int glyph = 0;
@@ -258,45 +258,45 @@ public class FontType
 					int triangle = glyph * 6;
 					char ch = lines[line][i];
 					int index = -1;
-					if (!_68.TryGetValue(ch, out index)) {
+					if (!m_charIndex.TryGetValue(ch, out index)) {
 						pixelX += spacePixels;
 						x += spaceWidth;
 					} else {
-						float glyphWidth = (float)_67[index].width * __62() / screenWidth * 2f;
+						float glyphWidth = (float)m_rects[index].width * GetScale() / screenWidth * 2f;
 						glyphWidth *= aspect;
-						_72[vertex].z = 0f;
-						_72[vertex + 1].z = 0f;
-						_72[vertex + 2].z = 0f;
-						_72[vertex + 3].z = 0f;
-						_72[vertex].x = x;
-						_72[vertex].y = -y;
-						_72[vertex + 1].x = x + glyphWidth;
-						_72[vertex + 1].y = -y;
-						_72[vertex + 2].x = x + glyphWidth;
-						_72[vertex + 2].y = -(y + glyphHeight);
-						_72[vertex + 3].x = x;
-						_72[vertex + 3].y = -(y + glyphHeight);
+						m_vertices[vertex].z = 0f;
+						m_vertices[vertex + 1].z = 0f;
+						m_vertices[vertex + 2].z = 0f;
+						m_vertices[vertex + 3].z = 0f;
+						m_vertices[vertex].x = x;
+						m_vertices[vertex].y = -y;
+						m_vertices[vertex + 1].x = x + glyphWidth;
+						m_vertices[vertex + 1].y = -y;
+						m_vertices[vertex + 2].x = x + glyphWidth;
+						m_vertices[vertex + 2].y = -(y + glyphHeight);
+						m_vertices[vertex + 3].x = x;
+						m_vertices[vertex + 3].y = -(y + glyphHeight);
 						// UVs are glyph pixel positions divided by m_textureDim, with v flipped
 						// because texture v grows upward; x = 64 on a 256 texture gives u = 0.25.
-						_73[vertex].x = (float)_67[index].x / (float)m_textureDim;
-						_73[vertex].y = 1f - (float)_67[index].y / (float)m_textureDim;
-						_73[vertex + 1].x = (float)_67[index].Right() / (float)m_textureDim;
-						_73[vertex + 1].y = 1f - (float)_67[index].y / (float)m_textureDim;
-						_73[vertex + 2].x = (float)_67[index].Right() / (float)m_textureDim;
-						_73[vertex + 2].y = 1f - (float)_67[index].Bottom() / (float)m_textureDim;
-						_73[vertex + 3].x = (float)_67[index].x / (float)m_textureDim;
-						_73[vertex + 3].y = 1f - (float)_67[index].Bottom() / (float)m_textureDim;
+						m_uvs[vertex].x = (float)m_rects[index].x / (float)m_textureDim;
+						m_uvs[vertex].y = 1f - (float)m_rects[index].y / (float)m_textureDim;
+						m_uvs[vertex + 1].x = (float)m_rects[index].Right() / (float)m_textureDim;
+						m_uvs[vertex + 1].y = 1f - (float)m_rects[index].y / (float)m_textureDim;
+						m_uvs[vertex + 2].x = (float)m_rects[index].Right() / (float)m_textureDim;
+						m_uvs[vertex + 2].y = 1f - (float)m_rects[index].Bottom() / (float)m_textureDim;
+						m_uvs[vertex + 3].x = (float)m_rects[index].x / (float)m_textureDim;
+						m_uvs[vertex + 3].y = 1f - (float)m_rects[index].Bottom() / (float)m_textureDim;
 						// Two triangles per glyph, (0,1,2) and (2,3,0), share the quad's four
 						// corners.
-						_74[triangle] = vertex;
-						_74[triangle + 1] = vertex + 1;
-						_74[triangle + 2] = vertex + 2;
-						_74[triangle + 3] = vertex + 2;
-						_74[triangle + 4] = vertex + 3;
-						_74[triangle + 5] = vertex;
+						m_triangles[triangle] = vertex;
+						m_triangles[triangle + 1] = vertex + 1;
+						m_triangles[triangle + 2] = vertex + 2;
+						m_triangles[triangle + 3] = vertex + 2;
+						m_triangles[triangle + 4] = vertex + 3;
+						m_triangles[triangle + 5] = vertex;
 						// pixelX tracks the line end in screen pixels for the backing box; unlike
-						// x, it leaves out the extra _64 spacing.
-						pixelX += (float)_67[index].width * __62();
+						// x, it leaves out the extra m_glyphSpacing.
+						pixelX += (float)m_rects[index].width * GetScale();
 						x += glyphWidth;
 						x += glyphSpacing;
 						glyph++;
@@ -307,28 +307,28 @@ public class FontType
 				maxWidth = pixelX;
 			}
 		}
-		_71[_70].vertices = _72;
-		_71[_70].uv = _73;
-		_71[_70].triangles = _74;
+		m_meshes[m_meshIndex].vertices = m_vertices;
+		m_meshes[m_meshIndex].uv = m_uvs;
+		m_meshes[m_meshIndex].triangles = m_triangles;
 		if (drawBack) {
 			// The box runs from 4 pixels left of and 2 above the first line's position down to the
 			// last line's y plus one glyph height; its width is taken from the widest line end
 			// found above.
 			int left = positions[0].x - 4;
 			int top = positions[0].y - 2;
-			int bottom = positions[positions.Length - 1].y + (int)((float)_62 * __62());
+			int bottom = positions[positions.Length - 1].y + (int)((float)m_glyphHeight * GetScale());
 			Rectangle back = new Rectangle(left, top, (int)maxWidth - left + 4, bottom - top + 2);
 			G.m_textBack.color = new Color(0f, 0f, 0f, 0.5f);
 			G.m_graphicsDevice.Draw(G.m_textBack, back, 1f);
 		}
-		_11.color = new Color(color.r, color.g, color.b, 1f);
-		if (_71[_70] != null) {
-			G.m_graphicsDevice.DrawMesh(_71[_70], _11);
+		m_textMaterial.color = new Color(color.r, color.g, color.b, 1f);
+		if (m_meshes[m_meshIndex] != null) {
+			G.m_graphicsDevice.DrawMesh(m_meshes[m_meshIndex], m_textMaterial);
 		}
-		_70 = 1 - _70;
+		m_meshIndex = 1 - m_meshIndex;
 	}
 
-	public void __64(string text, Color color, int maxRowWidth, int vertMargin, bool isBottom = true)
+	public void DrawCentered(string text, Color color, int maxRowWidth, int vertMargin, bool isBottom = true)
 	{
 		List<string> rows = new List<string>();
 		List<int> rowIndexes = new List<int>();
@@ -344,7 +344,7 @@ public class FontType
 			}
 			for (int i = 0; i < rows.Count; i++) {
 				int x = G.instance.m_rectCamera.width / 2 - rowRects[i].width / 2;
-				__57(rows[i], x, y, color, G.instance.m_useShaderColor);
+				DrawText(rows[i], x, y, color, G.instance.m_useShaderColor);
 				y += rowRects[i].height;
 			}
 			return;
@@ -352,7 +352,7 @@ public class FontType
 		int top = vertMargin;
 		for (int i = 0; i < rows.Count; i++) {
 			int x = G.instance.m_rectCamera.width / 2 - rowRects[i].width / 2;
-			__57(rows[i], x, top, color, G.instance.m_useShaderColor);
+			DrawText(rows[i], x, top, color, G.instance.m_useShaderColor);
 			top += rowRects[i].height;
 		}
 	}

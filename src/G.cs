@@ -59,7 +59,7 @@ public static class G
 		if (m_debugFont == null)
 		{
 			m_debugFont = new FontType();
-			m_debugFont.__61(1f);
+			m_debugFont.LoadFromResources(1f);
 		}
 		return m_debugFont;
 	}
@@ -248,9 +248,9 @@ public static class G
 		for (int i = 0; i <= words.Length; i++)
 		{
 			string candidate = (i == words.Length) ? null : (row == null) ? words[i] : row + " " + words[i];
-			if (row != null && (candidate == null || font.__63(candidate).x > maxWidth))
+			if (row != null && (candidate == null || font.GetTextSize(candidate).x > maxWidth))
 			{
-				Point size = font.__63(row);
+				Point size = font.GetTextSize(row);
 				rows.Add(row);
 				rowIndexes.Add(rowStart);
 				rowRects.Add(new Rectangle(0, y, size.x, size.y));

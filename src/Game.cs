@@ -445,12 +445,12 @@ public class Game
 			case 9: m_scaleDPI = 1.7f; break;
 		}
 
-		if (m_fontLatin != null) m_fontLatin._69 = m_scaleDPI;
-		if (m_fontCyrillic != null) m_fontCyrillic._69 = m_scaleDPI;
+		if (m_fontLatin != null) m_fontLatin.m_scale = m_scaleDPI;
+		if (m_fontCyrillic != null) m_fontCyrillic.m_scale = m_scaleDPI;
 		// Requires m_fontIndividual to exist, so this may only run after LoadData has sized it.
 		for (int fi = 0; fi < m_fontIndividual.Length; fi++)
 		{
-			if (m_fontIndividual[fi] != null) m_fontIndividual[fi]._69 = m_scaleDPI;
+			if (m_fontIndividual[fi] != null) m_fontIndividual[fi].m_scale = m_scaleDPI;
 		}
 	}
 
@@ -468,23 +468,23 @@ public class Game
 			assetGraphics = G.OpenAsset(G.m_appFileNameGraphics);
 		}
 
-		if (m_fontLatin != null) m_fontLatin.__56();
-		if (m_fontCyrillic != null) m_fontCyrillic.__56();
+		if (m_fontLatin != null) m_fontLatin.Unload();
+		if (m_fontCyrillic != null) m_fontCyrillic.Unload();
 		for (int fi = 0; fi < m_fontIndividual.Length; fi++)
 		{
-			if (m_fontIndividual[fi] != null) m_fontIndividual[fi].__56();
+			if (m_fontIndividual[fi] != null) m_fontIndividual[fi].Unload();
 		}
 
 		switch (GetAlphabet())
 		{
 			case Localization.ALPHABET.LATIN:
-				if (m_fontLatin != null) m_fontLatin.__55(assetGraphics);
+				if (m_fontLatin != null) m_fontLatin.Load(assetGraphics);
 				break;
 			case Localization.ALPHABET.CYRILLIC:
-				if (m_fontCyrillic != null) m_fontCyrillic.__55(assetGraphics);
+				if (m_fontCyrillic != null) m_fontCyrillic.Load(assetGraphics);
 				break;
 			case Localization.ALPHABET.CJK:
-				if (m_fontIndividual[m_yTextLanguage] != null) m_fontIndividual[m_yTextLanguage].__55(assetGraphics);
+				if (m_fontIndividual[m_yTextLanguage] != null) m_fontIndividual[m_yTextLanguage].Load(assetGraphics);
 				break;
 		}
 
@@ -913,9 +913,9 @@ public class Game
 		m_ratioMode = (RATIOMODE)asset.ReadByte();
 
 		m_fontLatin = new FontType();
-		m_fontLatin.__53(asset, m_scaleDPI, Localization.ALPHABET.LATIN);
+		m_fontLatin.Read(asset, m_scaleDPI, Localization.ALPHABET.LATIN);
 		m_fontCyrillic = new FontType();
-		m_fontCyrillic.__53(asset, m_scaleDPI, Localization.ALPHABET.CYRILLIC);
+		m_fontCyrillic.Read(asset, m_scaleDPI, Localization.ALPHABET.CYRILLIC);
 
 		// Each argument triple is the fallback RGB passed to ReadColor.
 		m_subtitleTextColorDialog = asset.ReadColor(255, 255, 255);
@@ -995,7 +995,7 @@ public class Game
 			}
 
 			m_fontIndividual[fontLanguageIndex] = new FontType();
-			m_fontIndividual[fontLanguageIndex].__53(asset, m_scaleDPI, Localization.ALPHABET.CJK);
+			m_fontIndividual[fontLanguageIndex].Read(asset, m_scaleDPI, Localization.ALPHABET.CJK);
 		}
 
 		for (int i = 0; i < m_GameOvers.Length; i++)
@@ -3928,7 +3928,7 @@ public class Game
 			Draw();
 
 			if (m_logToFileText.Length > 0)
-				G.GetDebugFont().__57(m_logToFileText, 10, 10, Color.white, false);
+				G.GetDebugFont().DrawText(m_logToFileText, 10, 10, Color.white, false);
 
 			G.m_graphicsDevice.Flush();
 		}
@@ -4353,12 +4353,12 @@ public class Game
 
 				if (G.IsMobile())
 				{
-					fontCurrent.__64(txtAction, color, m_rectCamera.width, 16, false);
+					fontCurrent.DrawCentered(txtAction, color, m_rectCamera.width, 16, false);
 				}
 				else
 				{
 					int titleX = m_takeActions ? (m_costumeIconHeight + 16) : 16;
-					fontCurrent.__64(txtAction, color, m_rectCamera.width, titleX, true);
+					fontCurrent.DrawCentered(txtAction, color, m_rectCamera.width, titleX, true);
 				}
 			}
 		}

@@ -39,7 +39,7 @@ public class MenuDialog : Menu
 				{
 					// Scroll speed scales with the font's line height relative to the screen
 					// height.
-					float num3 = G.instance.GetFont()._69 * G.instance.GetFont()._62 / G.instance.m_rectCamera.height * 2000f;
+					float num3 = G.instance.GetFont().m_scale * G.instance.GetFont().m_glyphHeight / G.instance.m_rectCamera.height * 2000f;
 					this.m_fxTimer += G.instance.m_deltaTime * num3;
 					// The scroll stops once the text's right end reaches the margin. For example,
 					// text 1000 wide on an 800-wide camera stops at 220.
@@ -330,7 +330,7 @@ public class MenuDialog : Menu
 					choiceRectangle.m_parentId = i;
 					choiceRectangle.m_id = j;
 					choiceRectangle.m_text = choices[j];
-					choiceRectangle.m_size = G.instance.GetFont().__63(choiceRectangle.m_text);
+					choiceRectangle.m_size = G.instance.GetFont().GetTextSize(choiceRectangle.m_text);
 					choiceRectangle.m_rectangle.width = choiceRectangle.m_size.x;
 					choiceRectangle.m_rectangle.height = choiceRectangle.m_size.y;
 					choiceRectangle.m_rectangle.x = 20;
@@ -419,7 +419,7 @@ public class MenuDialog : Menu
 					Color colWrite = this.m_listChoiceRect[i].m_rectangle.Contains(G.instance.m_mouseX, G.instance.m_mouseY) ? G.instance.m_subtitlePhysicalBorderColorDialog : G.instance.m_subtitleTextColorDialog;
 					// Only the hovered overlong choice is shifted left by the scroll amount.
 					int num2 = (i == this.m_fxIndex) ? ((int)this.m_fxTimer) : 0;
-					G.instance.GetFont().__57(this.m_listChoiceRect[i].m_text, this.m_listChoiceRect[i].m_rectangle.x - num2, this.m_listChoiceRect[i].m_rectangle.y, colWrite, false);
+					G.instance.GetFont().DrawText(this.m_listChoiceRect[i].m_text, this.m_listChoiceRect[i].m_rectangle.x - num2, this.m_listChoiceRect[i].m_rectangle.y, colWrite, false);
 				}
 			}
 		}

@@ -508,7 +508,7 @@ public class MenuGame : Menu
 	private int GetRowHeight()
 	{
 		FontType font = G.instance.GetFont();
-		int glyph = (int)(font._62 * font.__62());
+		int glyph = (int)(font.m_glyphHeight * font.GetScale());
 		if (m_page == PAGE_MAIN)
 		{
 			return glyph + 8;
@@ -523,7 +523,7 @@ public class MenuGame : Menu
 	private Rectangle GetRowRect(string text, int row)
 	{
 		Rectangle camera = G.instance.m_rectCamera;
-		Point size = G.instance.GetFont().__63(text);
+		Point size = G.instance.GetFont().GetTextSize(text);
 		int height = GetRowHeight();
 		int top = camera.height / 3;
 		if (m_page != PAGE_MAIN)
@@ -608,7 +608,7 @@ public class MenuGame : Menu
 			{
 				string title = GetTitle();
 				Rectangle rectTitle = GetRowRect(title, -1);
-				font.__57(title, rectTitle.x, rectTitle.y, game.m_subtitleTextColorDialog, false);
+				font.DrawText(title, rectTitle.x, rectTitle.y, game.m_subtitleTextColorDialog, false);
 			}
 			for (int i = 0; i < GetItemCount(); i++)
 			{
@@ -622,12 +622,12 @@ public class MenuGame : Menu
 				if (m_page == PAGE_NEWGAME && i < game.m_newgameCount)
 				{
 					// A slot's number and progress are centred in its image.
-					Point size = font.__63(text);
+					Point size = font.GetTextSize(text);
 					rect.x += rect.width / 2 - size.x / 2;
 					rect.y += rect.height / 2 - size.y / 2;
 				}
 				Color color = (i == hover) ? game.m_subtitlePhysicalBorderColorDialog : game.m_subtitleTextColorDialog;
-				font.__57(text, rect.x, rect.y, color, false);
+				font.DrawText(text, rect.x, rect.y, color, false);
 			}
 		}
 		base.Draw();

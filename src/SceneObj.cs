@@ -357,12 +357,12 @@ public class SceneObj
 		}
 		FontType font = G.instance.GetFont();
 		Color color = (G.instance.GetCurrentSceneObj() == this) ? G.instance.m_subtitlePhysicalTextColorPlayer : G.instance.m_subtitlePhysicalTextColorDefault;
-		Point size = font.__63(m_sayText);
+		Point size = font.GetTextSize(m_sayText);
 		int x = (m_obj == null) ? G.instance.m_rectCamera.width / 2 : _416.x + _416.width / 2;
 		int y = (m_obj == null) ? 16 : _416.y - size.y - 4;
 		x -= size.x / 2;
 		x = (x < 0) ? 0 : (x + size.x > G.instance.m_rectCamera.width) ? G.instance.m_rectCamera.width - size.x : x;
-		font.__57(m_sayText, x, (y < 0) ? 0 : y, color, G.instance.m_useShaderColor);
+		font.DrawText(m_sayText, x, (y < 0) ? 0 : y, color, G.instance.m_useShaderColor);
 	}
 
 	// Dialog lines

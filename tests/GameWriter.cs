@@ -6,7 +6,7 @@ using System.Text;
 
 /// <summary>
 /// Writes a game's data file and graphics file in the exact order Game.LoadData reads them (see
-/// src/Game.cs, Localization.LoadLocalizationTerms, FontType.__53 and the formats in src/Asset.cs).
+/// src/Game.cs, Localization.LoadLocalizationTerms, FontType.Read and the formats in src/Asset.cs).
 /// Tests fill in the model, then call Write. Images go to the graphics file as header-only PNGs,
 /// appended in the order the data file names them; the same Img object is stored once.
 /// Terms (string[]) hold one text per language; a single text is used for every language.

@@ -56,7 +56,7 @@ public class MenuTests : IDisposable
 		Assert.Equal(SUBTITLE.MANUAL, game.m_subtitle);
 		Assert.Equal(new[] { 9, 9, 9, 5, 3 }, new[] { game.m_sound, game.m_voice, game.m_song, game.m_font, game.m_costumeIconScale });
 		Assert.Equal(0.9f, game.m_songPlaying.m_source.volume, 3);
-		Assert.Equal(1.3f, game.m_fontLatin._69);
+		Assert.Equal(1.3f, game.m_fontLatin.m_scale);
 		Assert.Equal(192, game.m_costumeIconWidth);
 		Assert.Equal(QUALITY.LOW, game.m_quality);
 		Assert.Equal(G.m_frameRateLow, Application.targetFrameRate);

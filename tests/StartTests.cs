@@ -20,8 +20,8 @@ public class StartTests
 		Assert.Equal(32, game.m_buttonQuit.m_height);
 		FontType font = game.m_fontLatin;
 		int[] a = SampleGame.Build().m_fontLatin.m_rects[SampleGame.LATIN.IndexOf('A')];
-		Assert.Equal(new Rectangle(a[0], a[1], 8, 16), font._67[font._68['A']]);
-		Assert.Equal(SampleGame.LATIN.Length, font._68['é']); // first extra character
+		Assert.Equal(new Rectangle(a[0], a[1], 8, 16), font.m_rects[font.m_charIndex['A']]);
+		Assert.Equal(SampleGame.LATIN.Length, font.m_charIndex['é']); // first extra character
 		Assert.Equal("song1", game.m_mapSounds["SONG1"].m_name);
 		Assert.Equal(1, game.m_csMenuGame.m_index);
 		Assert.Equal("Nouvelle partie", game.m_csMenuGame.m_terms[0].m_items[1]);
@@ -36,13 +36,13 @@ public class StartTests
 	public void LatinFont_MeasuresAndWrapsText()
 	{
 		FontType font = TestGame.Start().m_fontLatin;
-		Assert.Equal(new Point(0, 0), font.__63(""));
+		Assert.Equal(new Point(0, 0), font.GetTextSize(""));
 		int width = 0;
 		foreach (char c in "Milk")
 		{
 			width += SampleGame.GlyphWidth(c);
 		}
-		Assert.Equal(new Point((int)(width * font.__62()), (int)(16 * font.__62())), font.__63("Milk"));
+		Assert.Equal(new Point((int)(width * font.GetScale()), (int)(16 * font.GetScale())), font.GetTextSize("Milk"));
 
 		string text = "The old door of the house was locked, and the key was lost long ago.";
 		List<string> rows = new List<string>();
@@ -52,7 +52,7 @@ public class StartTests
 		Assert.Equal(text, string.Join(" ", rows));
 		for (int i = 0; i < rows.Count; i++)
 		{
-			Assert.True(font.__63(rows[i]).x <= 160, rows[i]);
+			Assert.True(font.GetTextSize(rows[i]).x <= 160, rows[i]);
 			Assert.StartsWith(rows[i], text.Substring(starts[i]));
 		}
 	}
