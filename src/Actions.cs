@@ -110,7 +110,7 @@ public class Actions
 				Player next = game.GetPlayer(args[0]);
 				if (next != null && args.Length > 1 && args[1] != string.Empty)
 				{
-					next._405 = game.GetObj(args[1]);
+					next.m_obj = game.GetObj(args[1]);
 				}
 				game.ChangePlayer(args[0]);
 				break;
@@ -124,12 +124,12 @@ public class Actions
 				Obj obj = game.GetObj(args[0]);
 				if (player != null && obj != null && command.m_code == GIVE_ITEM)
 				{
-					player.__293(obj);
+					player.AddItem(obj);
 					game.AddTaker(obj);
 				}
 				else if (player != null && obj != null)
 				{
-					player.__294(obj);
+					player.RemoveItem(obj);
 				}
 				break;
 			case SET_VARIABLE:

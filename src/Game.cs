@@ -679,9 +679,9 @@ public class Game
 		for (int playerIndex = 0; playerIndex < m_players.Length; playerIndex++)
 		{
 			Player player = m_players[playerIndex];
-			if (player != null && player._397 != null && player._397.NeedsLoading())
+			if (player != null && player.m_icon != null && player.m_icon.NeedsLoading())
 			{
-				player._397.Load(asset);
+				player.m_icon.Load(asset);
 			}
 		}
 
@@ -1060,9 +1060,9 @@ public class Game
 
 		for (int playerIndex = 0; playerIndex < m_players.Length; playerIndex++)
 		{
-			if (m_players[playerIndex] != null && m_players[playerIndex]._397 != null)
+			if (m_players[playerIndex] != null && m_players[playerIndex].m_icon != null)
 			{
-				m_players[playerIndex]._397.Load(asset2);
+				m_players[playerIndex].m_icon.Load(asset2);
 			}
 		}
 
@@ -2127,28 +2127,28 @@ public class Game
 	public Player ReadPlayer(Asset asset, string uid)
 	{
 		Player player = new Player();
-		player._1 = uid;
-		player._425 = asset.ReadBool();
-		player._426 = asset.ReadBool();
-		player._427 = asset.ReadBool();
-		if (player._427)
+		player.m_uid = uid;
+		player.m_defaultScrolling = asset.ReadBool();
+		player.m_defaultSmooth = asset.ReadBool();
+		player.m_useUnderObject = asset.ReadBool();
+		if (player.m_useUnderObject)
 		{
 			m_router2 = true;
 		}
-		player._397 = asset.ReadSprite();
+		player.m_icon = asset.ReadSprite();
 
-		player._402 = new UserEvent[asset.ReadInt()];
-		for (int eventIndex = 0; eventIndex < player._402.Length; eventIndex++)
+		player.m_usersEvents = new UserEvent[asset.ReadInt()];
+		for (int eventIndex = 0; eventIndex < player.m_usersEvents.Length; eventIndex++)
 		{
-			player._402[eventIndex] = ReadUserEvent(asset);
+			player.m_usersEvents[eventIndex] = ReadUserEvent(asset);
 		}
 
-		if (player._427)
+		if (player.m_useUnderObject)
 		{
 			for (int meshIndex = 0; meshIndex < 2; meshIndex++)
 			{
-				player._71[meshIndex] = new Mesh();
-				player._71[meshIndex].MarkDynamic();
+				player.m_meshes[meshIndex] = new Mesh();
+				player.m_meshes[meshIndex].MarkDynamic();
 			}
 		}
 
@@ -2200,7 +2200,7 @@ public class Game
 
 		for (int playerIndex = 0; playerIndex < m_players.Length; playerIndex++)
 		{
-			m_players[playerIndex].__31();
+			m_players[playerIndex].Reset();
 		}
 
 		for (int effectIndex = 0; effectIndex < m_effects.Length; effectIndex++)
@@ -2270,11 +2270,11 @@ public class Game
 		JsonObj jsonGame = jsonRoot.AddObj("game");
 		jsonGame.SetString("scene", m_scene == -1 ? string.Empty : m_scenes[m_scene].m_uid);
 		jsonGame.SetString("oldScene", m_oldScene == -1 ? string.Empty : m_scenes[m_oldScene].m_uid);
-		jsonGame.SetString("player", m_player == -1 ? string.Empty : m_players[m_player]._1);
+		jsonGame.SetString("player", m_player == -1 ? string.Empty : m_players[m_player].m_uid);
 		JsonArray jsonItemPlayers = jsonGame.AddArray("itemPlayers");
 		for (int iItemPlayer = 0; iItemPlayer < m_itemPlayers.Length; iItemPlayer++)
 		{
-			jsonItemPlayers.AddString(m_itemPlayers[iItemPlayer] == null ? string.Empty : m_itemPlayers[iItemPlayer]._1);
+			jsonItemPlayers.AddString(m_itemPlayers[iItemPlayer] == null ? string.Empty : m_itemPlayers[iItemPlayer].m_uid);
 		}
 		jsonGame.SetBool("locked", m_locked);
 		jsonGame.SetBool("inventoryLocked", m_forceInventoryLocked);
@@ -2284,7 +2284,7 @@ public class Game
 		for (int iPlayer = 0; iPlayer < m_players.Length; iPlayer++)
 		{
 			JsonObj jsonPlayer = jsonPlayers.AddObj();
-			m_players[iPlayer].__32(jsonPlayer);
+			m_players[iPlayer].Save(jsonPlayer);
 		}
 
 		JsonArray jsonObjs = jsonRoot.AddArray("objects");
@@ -2444,7 +2444,7 @@ public class Game
 
 		for (int iPlayer = 0; iPlayer < m_players.Length; iPlayer++)
 		{
-			m_players[iPlayer].__33(asset);
+			m_players[iPlayer].LoadBinary(asset);
 		}
 
 		for (int iObj = 0; iObj < m_objs.Length; iObj++)
@@ -2536,7 +2536,7 @@ public class Game
 				Player player = GetPlayer(uidObj);
 				if (player != null)
 				{
-					player.__34(jsonPlayer);
+					player.LoadJson(jsonPlayer);
 				}
 			}
 		}
@@ -3154,7 +3154,7 @@ public class Game
 		}
 		for (int playerIndex = 1; playerIndex < m_players.Length; playerIndex++)
 		{
-			if (G.Compare(m_players[playerIndex]._1, uid) == 0)
+			if (G.Compare(m_players[playerIndex].m_uid, uid) == 0)
 			{
 				return playerIndex;
 			}
@@ -3223,7 +3223,7 @@ public class Game
 	public SceneObj GetCurrentSceneObj()
 	{
 		Player player = (m_player == -1) ? null : m_players[m_player];
-		return (player != null) ? player._430 : null;
+		return (player != null) ? player.m_SceneObj : null;
 	}
 
 	public Router GetRouter()
@@ -3233,12 +3233,12 @@ public class Game
 			return null;
 		}
 		Player player = G.instance.GetCurrentPlayer();
-		if ((player == null) || (player._430 == null))
+		if ((player == null) || (player.m_SceneObj == null))
 		{
 			return null;
 		}
 
-		return player.__176();
+		return player.GetRouter();
 	}
 	/// <summary>
 	/// Enters the scene restored from a save without enter events; the player's visibility is
@@ -3256,12 +3256,12 @@ public class Game
 		Player player = GetCurrentPlayer();
 		if (player != null)
 		{
-			player._430 = m_scenes[m_scene].GetObject(player._405);
+			player.m_SceneObj = m_scenes[m_scene].GetObject(player.m_obj);
 		}
 
-		if (player != null && player._430 != null)
+		if (player != null && player.m_SceneObj != null)
 		{
-			SetObjVisible(m_scenes[m_scene].m_uid, player._430.m_obj.m_uid, true);
+			SetObjVisible(m_scenes[m_scene].m_uid, player.m_SceneObj.m_obj.m_uid, true);
 		}
 
 		for (int sceneObjIndex = 0; sceneObjIndex < m_scenes[m_scene].m_objects.Length; sceneObjIndex++)
@@ -3301,17 +3301,17 @@ public class Game
 		{
 			if (m_scene == -1)
 			{
-				player._430 = null;
+				player.m_SceneObj = null;
 			}
 			else
 			{
-				player._430 = m_scenes[m_scene].GetObject(player._405);
+				player.m_SceneObj = m_scenes[m_scene].GetObject(player.m_obj);
 			}
 		}
 
-		if (m_scene != -1 && player != null && player._430 != null)
+		if (m_scene != -1 && player != null && player.m_SceneObj != null)
 		{
-			SetObjVisible(m_scenes[m_scene].m_uid, player._430.m_obj.m_uid, true);
+			SetObjVisible(m_scenes[m_scene].m_uid, player.m_SceneObj.m_obj.m_uid, true);
 		}
 
 		if (m_scene != -1)
@@ -3357,7 +3357,7 @@ public class Game
 		// The current scene is used when the new player has no last scene
 		Scene fromScene = GetCurrentScene();
 		Scene toScene = m_players[newIndex].m_lastScene;
-		Obj player_obj = m_players[newIndex]._405;
+		Obj player_obj = m_players[newIndex].m_obj;
 		SceneObj newSceneObj = null;
 		if (toScene != null)
 		{
@@ -3370,17 +3370,17 @@ public class Game
 
 		if (m_player != -1)
 		{
-			m_players[m_player].__56();
+			m_players[m_player].Unload();
 			m_players[m_player].m_lastScene = fromScene;
 			// Requires the outgoing player to have a scene object here, or this dereferences null.
-			m_players[m_player].m_lastX1K = m_players[m_player]._430.m_x16K;
-			m_players[m_player].m_lastY1K = m_players[m_player]._430.m_y16K;
-			m_players[m_player]._430 = null;
+			m_players[m_player].m_lastX1K = m_players[m_player].m_SceneObj.m_x16K;
+			m_players[m_player].m_lastY1K = m_players[m_player].m_SceneObj.m_y16K;
+			m_players[m_player].m_SceneObj = null;
 		}
 		m_player = newIndex;
 		m_takeActions = false;
-		m_players[m_player].__55();
-		m_players[m_player]._430 = newSceneObj;
+		m_players[m_player].Load();
+		m_players[m_player].m_SceneObj = newSceneObj;
 		OnPlayerSelect(m_players[m_player]);
 
 		// When the new player is in another scene, a fade is started; Draw switches scenes at the
@@ -3731,7 +3731,7 @@ public class Game
 
 		if (player != null)
 		{
-			player.__286(1, obj.m_uid, string.Empty, false, false);
+			player.CallEvent(1, obj.m_uid, string.Empty, false, false);
 		}
 
 		m_subObj = null;
@@ -3755,7 +3755,7 @@ public class Game
 
 		if (player != null)
 		{
-			player.__286(2, obj.m_uid, string.Empty, false, false);
+			player.CallEvent(2, obj.m_uid, string.Empty, false, false);
 		}
 
 		m_subObj = null;
@@ -3796,7 +3796,7 @@ public class Game
 		if (!use && player != null)
 		{
 			// Player
-			if (player.__286(5, objA.m_uid, objB.m_uid, use, twice))
+			if (player.CallEvent(5, objA.m_uid, objB.m_uid, use, twice))
 			{
 				use = true;
 			}
@@ -3816,20 +3816,20 @@ public class Game
 
 		if (scene != null)
 		{
-			scene.RaiseUserEvent(21, player._1, string.Empty, false, false, null);
+			scene.RaiseUserEvent(21, player.m_uid, string.Empty, false, false, null);
 		}
 
 		for (int sceneObjIndex = 0; sceneObjIndex < m_objs.Length; sceneObjIndex++)
 		{
-			m_objs[sceneObjIndex].CallEvent(21, player._1, string.Empty, false, false);
+			m_objs[sceneObjIndex].CallEvent(21, player.m_uid, string.Empty, false, false);
 		}
 
 		if (playerCurrent != null)
 		{
-			playerCurrent.__286(21, player._1, string.Empty, false, false);
+			playerCurrent.CallEvent(21, player.m_uid, string.Empty, false, false);
 		}
 
-		player.__286(21, player._1, string.Empty, false, false);
+		player.CallEvent(21, player.m_uid, string.Empty, false, false);
 	}
 
 	public void OnMetagame(string name) // Metagame
@@ -3848,7 +3848,7 @@ public class Game
 		Player player = GetCurrentPlayer();
 		if (player != null)
 		{
-			player.__286(23, name, string.Empty, false, false);
+			player.CallEvent(23, name, string.Empty, false, false);
 		}
 	}
 
@@ -3990,17 +3990,17 @@ public class Game
 				}
 			}
 
-			bool hasMoreItems = (playerCurrent != null && playerCurrent._55.Count > m_rectInventoryLeftMax);
+			bool hasMoreItems = (playerCurrent != null && playerCurrent.m_inventory.Count > m_rectInventoryLeftMax);
 			bool canScrollLeft = false;
 			bool canScrollRight = false;
 			if (hasMoreItems)
 			{
-				int leftMaxCurrent = playerCurrent._355;
+				int leftMaxCurrent = playerCurrent.m_inventoryScroll;
 				if (leftMaxCurrent > 0)
 				{
 					canScrollLeft = true;
 				}
-				if (playerCurrent._55.Count - leftMaxCurrent > m_rectInventoryLeftMax)
+				if (playerCurrent.m_inventory.Count - leftMaxCurrent > m_rectInventoryLeftMax)
 				{
 					canScrollRight = true;
 				}
@@ -4064,7 +4064,7 @@ public class Game
 
 		if (playerCurrent != null)
 		{
-			playerCurrent.__30(); // Cursor
+			playerCurrent.Draw(); // Cursor
 		}
 
 		for (int takerIndex = 0; takerIndex < m_listTakers.Count; takerIndex++)
@@ -4163,7 +4163,7 @@ public class Game
 				// Player
 				if (overTextObj == null && playerCurrent != null)
 				{
-					overTextObj = playerCurrent.__297(m_InventoryX, m_InventoryY);
+					overTextObj = playerCurrent.PickInventoryObj(m_InventoryX, m_InventoryY);
 				}
 
 				if (overTextObj != null)
@@ -4198,9 +4198,9 @@ public class Game
 				if (scene != null && !m_csMenuDialog.IsOpen())
 				{
 					overTextPlayer = GetInventoryPlayer(m_InventoryX, m_InventoryY);
-					if (overTextPlayer != null && overTextPlayer._405 != null)
+					if (overTextPlayer != null && overTextPlayer.m_obj != null)
 					{
-						txtAction = overTextPlayer._405.m_word.GetText();
+						txtAction = overTextPlayer.m_obj.m_word.GetText();
 					}
 				}
 			}
@@ -4391,17 +4391,17 @@ public class Game
 					ChangeScene(m_doReturnSceneUid,
 						m_doReturnCinematics,
 						m_doReturnEvents);
-					if (m_doReturnKeepXY && playerCurrent != null && playerCurrent._430 != null)
+					if (m_doReturnKeepXY && playerCurrent != null && playerCurrent.m_SceneObj != null)
 					{
 						if (playerCurrent.m_lastX1K != -1)
 						{
-							playerCurrent._430.m_x16K = playerCurrent.m_lastX1K;
-							playerCurrent._430.m_cellX = playerCurrent._430.m_x16K / 16000;
+							playerCurrent.m_SceneObj.m_x16K = playerCurrent.m_lastX1K;
+							playerCurrent.m_SceneObj.m_cellX = playerCurrent.m_SceneObj.m_x16K / 16000;
 						}
 						if (playerCurrent.m_lastY1K != -1)
 						{
-							playerCurrent._430.m_y16K = playerCurrent.m_lastY1K;
-							playerCurrent._430.m_cellY = playerCurrent._430.m_y16K / 16000;
+							playerCurrent.m_SceneObj.m_y16K = playerCurrent.m_lastY1K;
+							playerCurrent.m_SceneObj.m_cellY = playerCurrent.m_SceneObj.m_y16K / 16000;
 						}
 					}
 				}

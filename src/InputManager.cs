@@ -101,11 +101,11 @@ public class InputManager
 		}
 		if (rects[game.m_rectInventoryLeftFirst].Contains(x, y) || rects[game.m_rectInventoryRightFirst].Contains(x, y))
 		{
-			player._355 += rects[game.m_rectInventoryLeftFirst].Contains(x, y) ? -1 : 1;
-			player.__296();
+			player.m_inventoryScroll += rects[game.m_rectInventoryLeftFirst].Contains(x, y) ? -1 : 1;
+			player.ClampInventoryScroll();
 			return true;
 		}
-		Obj item = player.__297(x, y);
+		Obj item = player.PickInventoryObj(x, y);
 		if (item != null)
 		{
 			game.m_subtitleForceText = (item == game.m_subtitleForceText) ? null : item;
@@ -114,7 +114,7 @@ public class InputManager
 		Player other = game.GetInventoryPlayer(x, y);
 		if (other != null)
 		{
-			game.ChangePlayer(other._1);
+			game.ChangePlayer(other.m_uid);
 		}
 		// The rest of the shown bar takes the click too, so the player does not walk under it.
 		for (int i = 0; i < rects.Length; i++)

@@ -253,11 +253,11 @@ public class MenuGame : Menu
 			return;
 		}
 		Player player = game.m_players[1];
-		game.ChangePlayer(player._1);
+		game.ChangePlayer(player.m_uid);
 		Scene start = null;
 		for (int i = 0; i < game.m_scenes.Length && start == null; i++)
 		{
-			if (player._405 != null && game.m_scenes[i].GetObject(player._405) != null)
+			if (player.m_obj != null && game.m_scenes[i].GetObject(player.m_obj) != null)
 			{
 				start = game.m_scenes[i];
 			}

@@ -53,7 +53,7 @@ public class Obj
 	{
 		for (int i = 1; i < G.instance.m_players.Length; i++)
 		{
-			if (G.instance.m_players[i]._405 == this)
+			if (G.instance.m_players[i].m_obj == this)
 			{
 				return G.instance.m_players[i];
 			}
@@ -62,7 +62,7 @@ public class Obj
 	}
 
 	/// <summary>
-	/// Same matching rules as Player.__286: exact pair, swapped pair for type 5 with twice, then
+	/// Same matching rules as Player.CallEvent: exact pair, swapped pair for type 5 with twice, then
 	/// (param1, "*") and ("*", "*") when nothing matched and alreadyFound is false.
 	/// </summary>
 	public bool CallEvent(int type, string param1, string param2, bool alreadyFound, bool twice)

@@ -3,47 +3,47 @@ using UnityEngine;
 
 public class Player
 {
-    public string _1 = string.Empty;
+    public string m_uid = string.Empty;
     public bool m_dump;
-    public bool _425 = true;
-    public bool _426 = true;
-    public bool _427;
-    public bool _428;
-    public bool _429;
-    public UserEvent[] _402;
-    public Sprite _397;
-    public List<Obj> _55 = new List<Obj>();
-    public Obj _405;
-    public SceneObj _430;
-    public int _355;
+    public bool m_defaultScrolling = true;
+    public bool m_defaultSmooth = true;
+    public bool m_useUnderObject;
+    public bool m_scrolling;
+    public bool m_smooth;
+    public UserEvent[] m_usersEvents;
+    public Sprite m_icon;
+    public List<Obj> m_inventory = new List<Obj>();
+    public Obj m_obj;
+    public SceneObj m_SceneObj;
+    public int m_inventoryScroll;
     public Scene m_lastScene;
     public int m_lastX1K = -1;
     public int m_lastY1K = -1;
-    public int _70;
-    public UnityEngine.Mesh[] _71 = new UnityEngine.Mesh[2];
-    public Vector3[] _72;
-    public Vector2[] _73;
-    public int[] _74;
+    public int m_meshIndex;
+    public UnityEngine.Mesh[] m_meshes = new UnityEngine.Mesh[2];
+    public Vector3[] m_vertices;
+    public Vector2[] m_uvs;
+    public int[] m_triangles;
 
     /// <summary>
     /// Resets to an empty inventory. Each held item gets __56 on m_sprite and m_spriteEffect before the list is
-    /// cleared. Scroll flags return to their defaults _425 and _426.
+    /// cleared. Scroll flags return to their defaults m_defaultScrolling and m_defaultSmooth.
     /// </summary>
-    public void __31()
+    public void Reset()
     {
-        __56();
-        _430 = null;
-        for (int i = 0; i < _55.Count; i++)
+        Unload();
+        m_SceneObj = null;
+        for (int i = 0; i < m_inventory.Count; i++)
         {
-            if (_55[i].m_sprite != null)
-                _55[i].m_sprite.__56();
-            if (_55[i].m_spriteEffect != null)
-                _55[i].m_spriteEffect.__56();
+            if (m_inventory[i].m_sprite != null)
+                m_inventory[i].m_sprite.__56();
+            if (m_inventory[i].m_spriteEffect != null)
+                m_inventory[i].m_spriteEffect.__56();
         }
-        _55.Clear();
-        _405 = null;
-        _428 = _425;
-        _429 = _426;
+        m_inventory.Clear();
+        m_obj = null;
+        m_scrolling = m_defaultScrolling;
+        m_smooth = m_defaultSmooth;
         m_lastScene = null;
         m_lastX1K = -1;
         m_lastY1K = -1;
@@ -53,35 +53,35 @@ public class Player
     /// A missing item or scene is written as an empty string, so the matching load must accept an
     /// empty id.
     /// </summary>
-    public void __32(JsonObj json)
+    public void Save(JsonObj json)
     {
-        json.AddString("uid", _1);
-        json.AddBool("scroll", _428);
-        json.AddBool("smooth", _429);
-        json.AddString("obj", _405 == null ? string.Empty : _405.m_uid);
+        json.AddString("uid", m_uid);
+        json.AddBool("scroll", m_scrolling);
+        json.AddBool("smooth", m_smooth);
+        json.AddString("obj", m_obj == null ? string.Empty : m_obj.m_uid);
         json.AddString("lastScene", m_lastScene == null ? string.Empty : m_lastScene.m_uid);
         json.AddLong("lastX1K", m_lastX1K);
         json.AddLong("lastY1K", m_lastY1K);
         JsonArray jsonArray = json.AddArray("items");
-        for (int i = 0; i < _55.Count; i++)
+        for (int i = 0; i < m_inventory.Count; i++)
         {
-            jsonArray.AddString(_55[i].m_uid);
+            jsonArray.AddString(m_inventory[i].m_uid);
         }
     }
 
     /// <summary>
     /// Fields are read in fixed order: two bools, item id, count, item ids, scene id, two ints. It
-    /// must match the writer exactly. _1 is not read here.
+    /// must match the writer exactly. m_uid is not read here.
     /// </summary>
-    public void __33(Asset asset)
+    public void LoadBinary(Asset asset)
     {
-        _428 = asset.ReadBool();
-        _429 = asset.ReadBool();
-        _405 = G.instance.GetObj(asset.ReadString());
+        m_scrolling = asset.ReadBool();
+        m_smooth = asset.ReadBool();
+        m_obj = G.instance.GetObj(asset.ReadString());
         int i = asset.ReadUInt();
         for (int j = 0; j < i; j++)
         {
-            __293(G.instance.GetObj(asset.ReadString()));
+            AddItem(G.instance.GetObj(asset.ReadString()));
         }
         m_lastScene = G.instance.GetScene(asset.ReadString());
         m_lastX1K = asset.ReadUInt();
@@ -89,14 +89,14 @@ public class Player
     }
 
     /// <summary>
-    /// Items are optional. Without "items" the list is left as is. Ids are added through __293, so
+    /// Items are optional. Without "items" the list is left as is. Ids are added through AddItem, so
     /// duplicates already held are skipped.
     /// </summary>
-    public void __34(JsonObj json)
+    public void LoadJson(JsonObj json)
     {
-        _428 = json.GetBool("scroll");
-        _429 = json.GetBool("smooth");
-        _405 = G.instance.GetObj(json.GetString("obj"));
+        m_scrolling = json.GetBool("scroll");
+        m_smooth = json.GetBool("smooth");
+        m_obj = G.instance.GetObj(json.GetString("obj"));
         m_lastScene = G.instance.GetScene(json.GetString("lastScene"));
         m_lastX1K = json.GetInt("lastX1K");
         m_lastY1K = json.GetInt("lastY1K");
@@ -105,35 +105,35 @@ public class Player
             return;
         for (int i = 0; i < jsonArray.Count(); i++)
         {
-            __293(G.instance.GetObj(jsonArray.GetString(i)));
+            AddItem(G.instance.GetObj(jsonArray.GetString(i)));
         }
     }
 
-    public void __55()
+    public void Load()
     {
     }
 
-    public void __56()
+    public void Unload()
     {
-        _355 = 0;
+        m_inventoryScroll = 0;
     }
 
-    public bool __292()
+    public bool IsEmpty()
     {
-        return _1 == string.Empty;
+        return m_uid == string.Empty;
     }
 
     /// <summary>
     /// Null and already held items are ignored. In dump mode the item is listed without loading its
     /// resources. If the graphics file cannot be opened, the item is still added.
     /// </summary>
-    public void __293(Obj obj)
+    public void AddItem(Obj obj)
     {
         if (obj == null)
             return;
-        if (_55.IndexOf(obj) != -1)
+        if (m_inventory.IndexOf(obj) != -1)
             return;
-        _55.Add(obj);
+        m_inventory.Add(obj);
         if (m_dump)
             return;
         Asset asset = G.OpenAsset(G.m_appFileNameGraphics);
@@ -151,13 +151,13 @@ public class Player
     /// The scroll offset is re-clamped before the resources are released, so the bar never starts
     /// past the shortened list.
     /// </summary>
-    public void __294(Obj obj)
+    public void RemoveItem(Obj obj)
     {
-        int index = _55.IndexOf(obj);
+        int index = m_inventory.IndexOf(obj);
         if (index == -1)
             return;
-        _55.RemoveAt(index);
-        __296();
+        m_inventory.RemoveAt(index);
+        ClampInventoryScroll();
         if (m_dump)
             return;
         if (obj.m_sprite != null)
@@ -167,72 +167,72 @@ public class Player
         obj.m_spriteEffect.__56();
     }
 
-    public bool __295(Obj obj)
+    public bool HasItem(Obj obj)
     {
         if (obj == null)
             return false;
-        return _55.IndexOf(obj) != -1;
+        return m_inventory.IndexOf(obj) != -1;
     }
 
     /// <summary>
-    /// Clamps _355 so the last page is full. With 5 slots and 8 items, freeSlots is -3 and an
+    /// Clamps m_inventoryScroll so the last page is full. With 5 slots and 8 items, freeSlots is -3 and an
     /// offset of 6 becomes 3. When all items fit, the offset is 0.
     /// </summary>
-    public void __296()
+    public void ClampInventoryScroll()
     {
-        if (_355 < 0)
+        if (m_inventoryScroll < 0)
         {
-            _355 = 0;
+            m_inventoryScroll = 0;
         }
         else
         {
-            int freeSlots = G.instance.m_rectInventoryLeftMax - _55.Count;
+            int freeSlots = G.instance.m_rectInventoryLeftMax - m_inventory.Count;
             if (freeSlots >= 0)
-                _355 = 0;
-            else if (_355 > -freeSlots)
-                _355 = _55.Count - G.instance.m_rectInventoryLeftMax;
+                m_inventoryScroll = 0;
+            else if (m_inventoryScroll > -freeSlots)
+                m_inventoryScroll = m_inventory.Count - G.instance.m_rectInventoryLeftMax;
         }
     }
 
     /// <summary>
-    /// Slot rectangles in _177 start at index 1. Slot n shows item _355 + n.
+    /// Slot rectangles in m_rectInventory start at index 1. Slot n shows item m_inventoryScroll + n.
     /// </summary>
-    public Obj __297(int xView, int yView)
+    public Obj PickInventoryObj(int xView, int yView)
     {
         if (!G.instance.m_takeActions || !G.instance.m_rectCamera.Contains(xView, yView))
             return null;
-        int itemIndex = _355;
+        int itemIndex = m_inventoryScroll;
         for (int slot = 0; slot < G.instance.m_rectInventoryLeftMax; ++slot)
         {
-            if (itemIndex >= _55.Count)
+            if (itemIndex >= m_inventory.Count)
                 break;
             if (G.instance.m_rectInventory[slot + 1].Contains(xView, yView))
-                return _55[itemIndex];
+                return m_inventory[itemIndex];
             ++itemIndex;
         }
         return null;
     }
 
     /// <summary>
-    /// Returns null unless _427 is set and _569 indexes an existing sheet.
+    /// Returns null unless m_useUnderObject is set and _569 indexes an existing sheet.
     /// </summary>
-    public Router __176()
+    public Router GetRouter()
     {
-        if (!_427)
+        if (!m_useUnderObject)
             return null;
-        if (_430 == null)
+        if (m_SceneObj == null)
             return null;
-        if (_430.m_listSheets == null)
+        if (m_SceneObj.m_listSheets == null)
             return null;
-        if (_430.m_listSheets.Length == 0 || _430._569 >= _430.m_listSheets.Length)
+        if (m_SceneObj.m_listSheets.Length == 0 || m_SceneObj._569 >= m_SceneObj.m_listSheets.Length)
             return null;
-        Sheet obj = _430.m_listSheets[_430._569];
+        Sheet obj = m_SceneObj.m_listSheets[m_SceneObj._569];
         return obj == null ? (Router)null : obj.m_RouterObstacles2;
     }
 
-    public void __298()
+    public void ClearPath()
     {
-        Router router = __176();
+        Router router = GetRouter();
         if (router == null)
             return;
         router.__307();
@@ -241,14 +241,14 @@ public class Player
     /// <summary>
     /// Fires every type 22 trigger, not just the first.
     /// </summary>
-    public bool __299()
+    public bool RunAdvanceEvents()
     {
         bool found = false;
-        for (int index = 0; index < _402.Length; ++index)
+        for (int index = 0; index < m_usersEvents.Length; ++index)
         {
-            if (_402[index]._56 == 22)
+            if (m_usersEvents[index]._56 == 22)
             {
-                _402[index]._51.__389();
+                m_usersEvents[index]._51.__389();
                 found = true;
             }
         }
@@ -260,46 +260,46 @@ public class Player
     /// swapped. Then, only if nothing fired and alreadyFound is false: (param1, "*"); then ("*",
     /// "*") only if still nothing.
     /// </summary>
-    public bool __286(int type, string param1, string param2, bool alreadyFound = false, bool twice = false)
+    public bool CallEvent(int type, string param1, string param2, bool alreadyFound = false, bool twice = false)
     {
         bool found = false;
-        for (int index = 0; index < _402.Length; ++index)
+        for (int index = 0; index < m_usersEvents.Length; ++index)
         {
-            if (_402[index]._56 == type && _402[index]._650 == param1 && _402[index]._651 == param2)
+            if (m_usersEvents[index]._56 == type && m_usersEvents[index]._650 == param1 && m_usersEvents[index]._651 == param2)
             {
                 found = true;
-                _402[index]._51.__389();
+                m_usersEvents[index]._51.__389();
             }
         }
         if (twice && type == 5)
         {
-            for (int index = 0; index < _402.Length; ++index)
+            for (int index = 0; index < m_usersEvents.Length; ++index)
             {
-                if (_402[index]._56 == type && _402[index]._650 == param2 && _402[index]._651 == param1)
+                if (m_usersEvents[index]._56 == type && m_usersEvents[index]._650 == param2 && m_usersEvents[index]._651 == param1)
                 {
                     found = true;
-                    _402[index]._51.__389();
+                    m_usersEvents[index]._51.__389();
                 }
             }
         }
         if (!found && !alreadyFound)
         {
-            for (int index = 0; index < _402.Length; ++index)
+            for (int index = 0; index < m_usersEvents.Length; ++index)
             {
-                if (_402[index]._56 == type && _402[index]._650 == param1 && _402[index]._651 == "*")
+                if (m_usersEvents[index]._56 == type && m_usersEvents[index]._650 == param1 && m_usersEvents[index]._651 == "*")
                 {
                     found = true;
-                    _402[index]._51.__389();
+                    m_usersEvents[index]._51.__389();
                 }
             }
             if (!found)
             {
-                for (int index = 0; index < _402.Length; ++index)
+                for (int index = 0; index < m_usersEvents.Length; ++index)
                 {
-                    if (_402[index]._56 == type && _402[index]._650 == "*" && _402[index]._651 == "*")
+                    if (m_usersEvents[index]._56 == type && m_usersEvents[index]._650 == "*" && m_usersEvents[index]._651 == "*")
                     {
                         found = true;
-                        _402[index]._51.__389();
+                        m_usersEvents[index]._51.__389();
                     }
                 }
             }
@@ -307,11 +307,11 @@ public class Player
         return found;
     }
 
-    public void __30()
+    public void Draw()
     {
         if (G.instance.CanOpenMenu())
         {
-            Router router = __176();
+            Router router = GetRouter();
             if (router != null && router._435.Count > 0)
             {
                 // _435 is a flat x,y list and must have even length. A (0,0) cell is skipped. With
@@ -348,10 +348,10 @@ public class Player
                     if (router._435[i] != 0 || router._435[i + 1] != 0)
                         ++quadCount;
                 }
-                this._71[this._70].Clear(false);
-                this._72 = new Vector3[quadCount * 4];
-                this._73 = new Vector2[quadCount * 4];
-                this._74 = new int[quadCount * 6];
+                this.m_meshes[this.m_meshIndex].Clear(false);
+                this.m_vertices = new Vector3[quadCount * 4];
+                this.m_uvs = new Vector2[quadCount * 4];
+                this.m_triangles = new int[quadCount * 6];
                 i = start;
                 int quad = 0;
                 while (i < router._435.Count)
@@ -366,56 +366,56 @@ public class Player
                         int tri = quad * 6;
                         float left = (px / viewWidth * 2f - 1f) * aspect;
                         float top = py / viewHeight * 2f - 1f;
-                        this._72[vertex].x = left;
+                        this.m_vertices[vertex].x = left;
                         // Y is negated because pixel rows grow downward.
-                        this._72[vertex].y = -top;
-                        this._72[vertex + 1].x = left + quadWidth;
-                        this._72[vertex + 1].y = -top;
-                        this._72[vertex + 2].x = left + quadWidth;
-                        this._72[vertex + 2].y = -(top + quadHeight);
-                        this._72[vertex + 3].x = left;
-                        this._72[vertex + 3].y = -(top + quadHeight);
-                        this._72[vertex].z = 0.0f;
-                        this._72[vertex + 1].z = 0.0f;
-                        this._72[vertex + 2].z = 0.0f;
-                        this._72[vertex + 3].z = 0.0f;
-                        this._73[vertex].x = 0.0f;
-                        this._73[vertex].y = 1f;
-                        this._73[vertex + 1].x = 1f;
-                        this._73[vertex + 1].y = 1f;
-                        this._73[vertex + 2].x = 1f;
-                        this._73[vertex + 2].y = 0.0f;
-                        this._73[vertex + 3].x = 0.0f;
-                        this._73[vertex + 3].y = 0.0f;
-                        this._74[tri] = vertex;
-                        this._74[tri + 1] = vertex + 1;
-                        this._74[tri + 2] = vertex + 2;
-                        this._74[tri + 3] = vertex + 2;
-                        this._74[tri + 4] = vertex + 3;
-                        this._74[tri + 5] = vertex;
+                        this.m_vertices[vertex].y = -top;
+                        this.m_vertices[vertex + 1].x = left + quadWidth;
+                        this.m_vertices[vertex + 1].y = -top;
+                        this.m_vertices[vertex + 2].x = left + quadWidth;
+                        this.m_vertices[vertex + 2].y = -(top + quadHeight);
+                        this.m_vertices[vertex + 3].x = left;
+                        this.m_vertices[vertex + 3].y = -(top + quadHeight);
+                        this.m_vertices[vertex].z = 0.0f;
+                        this.m_vertices[vertex + 1].z = 0.0f;
+                        this.m_vertices[vertex + 2].z = 0.0f;
+                        this.m_vertices[vertex + 3].z = 0.0f;
+                        this.m_uvs[vertex].x = 0.0f;
+                        this.m_uvs[vertex].y = 1f;
+                        this.m_uvs[vertex + 1].x = 1f;
+                        this.m_uvs[vertex + 1].y = 1f;
+                        this.m_uvs[vertex + 2].x = 1f;
+                        this.m_uvs[vertex + 2].y = 0.0f;
+                        this.m_uvs[vertex + 3].x = 0.0f;
+                        this.m_uvs[vertex + 3].y = 0.0f;
+                        this.m_triangles[tri] = vertex;
+                        this.m_triangles[tri + 1] = vertex + 1;
+                        this.m_triangles[tri + 2] = vertex + 2;
+                        this.m_triangles[tri + 3] = vertex + 2;
+                        this.m_triangles[tri + 4] = vertex + 3;
+                        this.m_triangles[tri + 5] = vertex;
                         ++quad;
                     }
                     i += 2;
                 }
                 UnityEngine.Material material = G.instance.m_backgroundDialogOptions == null ? G.m_blackTexture : G.instance.m_backgroundDialogOptions.m_material;
-                this._71[this._70].vertices = this._72;
-                this._71[this._70].uv = this._73;
-                this._71[this._70].triangles = this._74;
-                if ((UnityEngine.Object)this._71[this._70] != (UnityEngine.Object)null)
-                    G.m_graphicsDevice.DrawMesh(this._71[this._70], material);
+                this.m_meshes[this.m_meshIndex].vertices = this.m_vertices;
+                this.m_meshes[this.m_meshIndex].uv = this.m_uvs;
+                this.m_meshes[this.m_meshIndex].triangles = this.m_triangles;
+                if ((UnityEngine.Object)this.m_meshes[this.m_meshIndex] != (UnityEngine.Object)null)
+                    G.m_graphicsDevice.DrawMesh(this.m_meshes[this.m_meshIndex], material);
                 // Alternates between the two meshes, so the next call never clears the one just
                 // passed to DrawMesh.
-                this._70 = 1 - this._70;
+                this.m_meshIndex = 1 - this.m_meshIndex;
                 G.m_blackTexture.color = new Color(0.0f, 0.0f, 0.0f);
             }
         }
         if (!G.instance.m_takeActions)
             return;
-        int itemIndex = _355;
+        int itemIndex = m_inventoryScroll;
         int slot = 0;
-        for (; slot < G.instance.m_rectInventoryLeftMax && itemIndex < _55.Count; ++slot)
+        for (; slot < G.instance.m_rectInventoryLeftMax && itemIndex < m_inventory.Count; ++slot)
         {
-            Obj obj = _55[itemIndex];
+            Obj obj = m_inventory[itemIndex];
             if (obj != null && obj.m_sprite != null && (UnityEngine.Object)obj.m_sprite.m_material != (UnityEngine.Object)null)
                 G.m_graphicsDevice.Draw(obj.m_sprite.m_material, G.instance.m_rectInventory[slot + 1], 1f);
             ++itemIndex;
@@ -428,8 +428,8 @@ public class Player
             Player player = G.instance.m_itemPlayers[playerIndex];
             if (player != this)
             {
-                if (player != null && player._397 != null && (UnityEngine.Object)player._397.m_material != (UnityEngine.Object)null)
-                    G.m_graphicsDevice.Draw(player._397.m_material, G.instance.m_rectInventory[portraitSlot], 1f);
+                if (player != null && player.m_icon != null && (UnityEngine.Object)player.m_icon.m_material != (UnityEngine.Object)null)
+                    G.m_graphicsDevice.Draw(player.m_icon.m_material, G.instance.m_rectInventory[portraitSlot], 1f);
                 ++portraitSlot;
             }
         }
@@ -456,7 +456,7 @@ public class Player
             if (sceneObj != null && sceneObj.m_iDisplay == 1)
             {
                 if (this == G.instance.GetCurrentPlayer())
-                    _430 = sceneObj;
+                    m_SceneObj = sceneObj;
                 else
                     m_lastScene = sceneObj.m_scene;
             }

@@ -569,7 +569,7 @@ public class Scene
 			}
 			
 			// exclude the player if asked
-			if( excludePlayer && player != null && sceneObj == player._430 ){
+			if( excludePlayer && player != null && sceneObj == player.m_SceneObj ){
 				continue;
 			}
 			
@@ -870,11 +870,11 @@ public class Scene
 	public void UpdateCameraFollow()
 	{
 		Player player = G.instance.GetCurrentPlayer();
-		if( player == null || player._430 == null || !player._428 ){
+		if( player == null || player.m_SceneObj == null || !player.m_scrolling ){
 			return;
 		}
 		
-		int to = ComputeFollowScroll( player._430.__353(), true );
+		int to = ComputeFollowScroll( player.m_SceneObj.__353(), true );
 		
 		// the destination has not changed
 		if( to == m_scroll ){
@@ -1022,7 +1022,7 @@ public class Scene
 		if( ! RaiseUserEvent( 6, obj.m_uid, label.m_uid, false ) ){
 			Player player = G.instance.GetCurrentPlayer();
 			if( player != null ){
-				player.__286( 6, obj.m_uid, "*", false );
+				player.CallEvent( 6, obj.m_uid, "*", false );
 			}
 		}
 	}
@@ -1123,14 +1123,14 @@ public class Scene
 	public void UpdateZoom()
 	{
 		Player player = G.instance.GetCurrentPlayer();
-		if( player == null || player._430 == null ){
+		if( player == null || player.m_SceneObj == null ){
 			return;
 		}
 		
-		float zoom = player._430.__375( player._430.__354() );
+		float zoom = player.m_SceneObj.__375( player.m_SceneObj.__354() );
 		// Zoom eases toward the player's zoom by 0.05 per time unit only while the player is
 		// moving and a target is set; otherwise it snaps.
-		if( m_targetZoom != 0f && player._429 ){
+		if( m_targetZoom != 0f && player.m_smooth ){
 			float max = 0.05f;
 			float speed = max * G.instance.m_deltaTime;
 			m_targetZoom = zoom;
@@ -1191,26 +1191,26 @@ public class Scene
 			return;
 		}
 		Player player = G.instance.GetCurrentPlayer();
-		if( player == null || player._430 == null || !player._428 ){
+		if( player == null || player.m_SceneObj == null || !player.m_scrolling ){
 			return;
 		}
 		switch( m_cameraMode ){
 		case -1:
 			m_cameraMode = 0;
-			m_scroll = ComputeFollowScroll( player._430.__353(), true );
+			m_scroll = ComputeFollowScroll( player.m_SceneObj.__353(), true );
 			break;
 		case 0:
-			if( player._429 ){
+			if( player.m_smooth ){
 				// The walk angle splits speed between the horizontal and vertical speeds. The 0.7
 				// factor keeps the camera slightly behind the player.
-				float hSpeed = Mathf.Abs( Mathf.Sin( player._430._611 ) );
-				float vSpeed = Mathf.Abs( Mathf.Cos( player._430._611 ) );
+				float hSpeed = Mathf.Abs( Mathf.Sin( player.m_SceneObj._611 ) );
+				float vSpeed = Mathf.Abs( Mathf.Cos( player.m_SceneObj._611 ) );
 				float decalage = hSpeed + vSpeed;
 				float rateH = hSpeed / decalage;
 				float rateV = vSpeed / decalage;
-				float speed = ( player._430._385 * rateH + player._430._386 * rateV ) * player._430._69;
+				float speed = ( player.m_SceneObj._385 * rateH + player.m_SceneObj._386 * rateV ) * player.m_SceneObj._69;
 				speed *= 0.7f; // the value has been determined by testing
-				int to = ComputeFollowScroll( player._430.__353(), true );
+				int to = ComputeFollowScroll( player.m_SceneObj.__353(), true );
 				// the camera has to move to the right
 				if( m_scroll < to ){
 					m_scroll += (int)( speed * G.instance.m_deltaTime );
@@ -1227,7 +1227,7 @@ public class Scene
 				}
 			}
 			else {
-				m_scroll = ComputeFollowScroll( player._430.__353(), true );
+				m_scroll = ComputeFollowScroll( player.m_SceneObj.__353(), true );
 			}
 			break;
 		case 1:
@@ -1514,7 +1514,7 @@ public class Scene
 		RunAdvanceEvents();
 		Player player = G.instance.GetCurrentPlayer();
 		if( player != null ){
-			player.__299();
+			player.RunAdvanceEvents();
 		}
 	}
 	

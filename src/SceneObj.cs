@@ -293,7 +293,7 @@ public class SceneObj
 				m_walking = !last;
 				if (last && this == G.instance.GetCurrentSceneObj())
 				{
-					G.instance.GetCurrentPlayer().__298();
+					G.instance.GetCurrentPlayer().ClearPath();
 				}
 			}
 		}

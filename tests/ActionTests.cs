@@ -101,7 +101,7 @@ public class ActionTests
 		Obj door = game.GetObj("obj_door");
 		Obj hero = game.GetObj("obj_hero");
 		hero.m_usersEvents = new[] { Event(5, "obj_hero", "obj_key", "by", "hero") };
-		game.GetCurrentPlayer()._402 = new[] { Event(5, "*", "*", "by", "player") };
+		game.GetCurrentPlayer().m_usersEvents = new[] { Event(5, "*", "*", "by", "player") };
 
 		game.OnUseWith(door, key, null, true);
 		Assert.True(game.IsBoxPlayed(2));
@@ -118,10 +118,10 @@ public class ActionTests
 		Game game = TestGame.NewGame();
 		Run(Actions.CHANGE_PLAYER, "player2", "");
 		Assert.Equal(game.GetPlayerIndex("player2"), game.m_player);
-		Assert.Same(game.GetObj("obj_friend"), game.GetCurrentPlayer()._405);
+		Assert.Same(game.GetObj("obj_friend"), game.GetCurrentPlayer().m_obj);
 		Assert.True(game.GetCurrentSceneObj().WalkTo(100000, 300000));
 		Run(Actions.CHANGE_PLAYER, "player1", "obj_friend");
-		Assert.Same(game.GetObj("obj_friend"), game.GetCurrentPlayer()._405);
+		Assert.Same(game.GetObj("obj_friend"), game.GetCurrentPlayer().m_obj);
 	}
 
 	private static int Run(int code, params string[] args)

@@ -16,8 +16,8 @@ public class InputTests
 		game.m_csMenuGame.Close();
 		game.ChangeScene(uidScene);
 		Player player = game.GetCurrentPlayer();
-		player._405 = game.GetObj("obj_hero");
-		player._430 = game.GetCurrentScene().GetObject(player._405);
+		player.m_obj = game.GetObj("obj_hero");
+		player.m_SceneObj = game.GetCurrentScene().GetObject(player.m_obj);
 		game.GetCurrentScene().m_delays.Clear();
 		game.m_shake = 0;
 		game.m_fade = 0;
@@ -134,7 +134,7 @@ public class InputTests
 		Player player = game.GetCurrentPlayer();
 		for (int i = 0; i < game.m_rectInventoryLeftMax + 2; i++)
 		{
-			player._55.Add(new Obj { m_uid = "item" + i });
+			player.m_inventory.Add(new Obj { m_uid = "item" + i });
 		}
 		Click(game, game.m_rectInventory[game.m_rectInventory.Length - 1]);
 		Assert.True(game.m_takeActions);
@@ -144,12 +144,12 @@ public class InputTests
 		{
 			Click(game, game.m_rectInventory[game.m_rectInventoryRightFirst]);
 		}
-		Assert.Equal(2, player._355);
+		Assert.Equal(2, player.m_inventoryScroll);
 		Click(game, game.m_rectInventory[game.m_rectInventoryLeftFirst]);
-		Assert.Equal(1, player._355);
+		Assert.Equal(1, player.m_inventoryScroll);
 		Click(game, game.m_rectInventory[game.m_rectInventoryLeftFirst]);
 		Click(game, game.m_rectInventory[game.m_rectInventoryLeftFirst]);
-		Assert.Equal(0, player._355);
+		Assert.Equal(0, player.m_inventoryScroll);
 	}
 
 	[Fact]
@@ -157,7 +157,7 @@ public class InputTests
 	{
 		Game game = StartIn("scene1");
 		Obj key = game.GetObj("obj_key");
-		game.GetCurrentPlayer().__293(key);
+		game.GetCurrentPlayer().AddItem(key);
 		game.UpdateInventory(new[] { "player1", "player2" });
 		game.m_takeActions = true;
 		Click(game, game.m_rectInventory[1]);
@@ -227,13 +227,13 @@ public class InputTests
 
 		game = StartIn("scene1");
 		Obj key = game.GetObj("obj_key");
-		game.GetCurrentPlayer().__293(key);
+		game.GetCurrentPlayer().AddItem(key);
 		game.m_subtitleForceText = key;
 		Click(game, 500, 260); // key with door plays box 2 and takes the key
 		RunUntil(game, () => game.IsBoxPlayed(2));
 		Assert.True(game.IsBoxPlayed(2));
 		Assert.Null(game.m_subtitleForceText);
-		Assert.False(game.GetCurrentPlayer().__295(key));
+		Assert.False(game.GetCurrentPlayer().HasItem(key));
 	}
 
 	[Fact]

@@ -19,8 +19,8 @@ public class SaveTests
 	private static void AssertState(Game game)
 	{
 		Assert.Equal(game.GetSceneIndex("scene2"), game.m_scene);
-		Assert.Equal("player1", game.GetCurrentPlayer()._1);
-		Assert.True(game.GetCurrentPlayer().__295(game.GetObj("obj_key")));
+		Assert.Equal("player1", game.GetCurrentPlayer().m_uid);
+		Assert.True(game.GetCurrentPlayer().HasItem(game.GetObj("obj_key")));
 		Assert.Equal("1", game.GetVariable("door_open")._311);
 		Assert.Equal(0, game.GetScene("scene2").GetObject("obj_friend").m_iDisplay);
 		Assert.Same(game.GetCurrentSceneObj(), game.GetScene("scene2").GetObject("obj_hero"));
@@ -32,7 +32,7 @@ public class SaveTests
 	{
 		Game game = TestGame.NewGame();
 		game.ChangeScene("scene2");
-		game.GetCurrentPlayer().__293(game.GetObj("obj_key"));
+		game.GetCurrentPlayer().AddItem(game.GetObj("obj_key"));
 		new Actions { m_commands = { new Actions.Command { m_code = Actions.SET_VARIABLE, m_args = new[] { "door_open", "1" } } } }.__389();
 		game.SetObjVisible("scene2", "obj_friend", false);
 		game.PlaySong("song1");
@@ -94,9 +94,9 @@ public class SaveTests
 		foreach (Player player in game.m_players)
 		{
 			G.WriteBool(s, true); G.WriteBool(s, true);
-			G.WriteString(s, player._1 == "player1" ? "obj_hero" : player._1 == "player2" ? "obj_friend" : "");
-			G.WriteUInt(s, player._1 == "player1" ? 1 : 0);
-			if (player._1 == "player1") G.WriteString(s, "obj_key");
+			G.WriteString(s, player.m_uid == "player1" ? "obj_hero" : player.m_uid == "player2" ? "obj_friend" : "");
+			G.WriteUInt(s, player.m_uid == "player1" ? 1 : 0);
+			if (player.m_uid == "player1") G.WriteString(s, "obj_key");
 			G.WriteString(s, ""); G.WriteUInt(s, -1); G.WriteUInt(s, -1);
 		}
 		foreach (Obj obj in game.m_objs) G.WriteBool(s, false);

@@ -19,7 +19,7 @@ public class SceneTests
 		Game game = TestGame.NewGame();
 		game.ChangeScene("scene2");
 		Scene scene = game.GetCurrentScene();
-		SceneObj hero = game.GetCurrentPlayer()._430;
+		SceneObj hero = game.GetCurrentPlayer().m_SceneObj;
 		TestGame.Frames(game, 1);
 		Assert.Equal(0, scene.m_scroll);
 
@@ -31,7 +31,7 @@ public class SceneTests
 		Assert.Equal(700 - 12 - 380, hero._416.x);
 		Assert.Contains(Graphics.log, l => l.Contains("AGE/Grayscale") && l.Contains("rect=-190,0,1728,360"));
 
-		game.GetCurrentPlayer()._429 = false;
+		game.GetCurrentPlayer().m_smooth = false;
 		hero.m_x16K = 1270000;
 		TestGame.Frames(game, 1);
 		Assert.Equal(640, scene.m_scroll);
@@ -71,7 +71,7 @@ public class SceneTests
 		Game game = TestGame.NewGame();
 		Scene scene = game.GetCurrentScene();
 		TestGame.Frames(game, 1);
-		game.GetCurrentPlayer()._430.m_y16K = 270000;
+		game.GetCurrentPlayer().m_SceneObj.m_y16K = 270000;
 		TestGame.Frames(game, 1);
 		Assert.Equal(new[] { "obj_hero", "obj_door_open", "obj_friend", "obj_key", "obj_door" }, Order(scene));
 		string[] rects = { "rect=0,0,640,360", "rect=108,222,", "rect=248,252,", "rect=392,304,", "rect=484,216," };
@@ -99,7 +99,7 @@ public class SceneTests
 		Assert.Same(door, scene.GetObjectAt(509, 250, true));
 		Assert.Equal("handle", scene.GetSubObjectAt(door, 509, 250).m_uid);
 		Assert.Null(scene.GetObjectAt(120, 280, true));
-		Assert.Same(game.GetCurrentPlayer()._430, scene.GetObjectAt(120, 280, false));
+		Assert.Same(game.GetCurrentPlayer().m_SceneObj, scene.GetObjectAt(120, 280, false));
 		Assert.Null(scene.GetLabelAt(320, 100, true));
 		Assert.Equal("window", scene.GetLabelAt(320, 100, false).m_uid);
 		Assert.Equal("exit", scene.GetDoorAt(600, 200).m_uid);

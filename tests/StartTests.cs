@@ -15,7 +15,7 @@ public class StartTests
 		Assert.Equal(5, game.m_objs.Length);
 		Assert.Single(game.m_dialogs);
 		Assert.Equal(3, game.m_players.Length); // slot 0 is the placeholder
-		Assert.Equal("player2", game.m_players[2]._1);
+		Assert.Equal("player2", game.m_players[2].m_uid);
 		Assert.Equal(96, game.m_buttonQuit.m_width);
 		Assert.Equal(32, game.m_buttonQuit.m_height);
 		FontType font = game.m_fontLatin;
