@@ -1610,7 +1610,7 @@ public class Game
 			scene.m_labels[sceneLabelIndex].m_rX = asset.ReadInt();
 			scene.m_labels[sceneLabelIndex].m_rY = asset.ReadInt();
 
-			scene.m_labels[sceneLabelIndex]._394 = asset.ReadTerm();
+			scene.m_labels[sceneLabelIndex].m_word = asset.ReadTerm();
 			scene.m_labels[sceneLabelIndex].m_jumpToSearchingDirection = asset.ReadByte() == 1;
 			scene.m_labels[sceneLabelIndex].m_jumpAllowed = asset.ReadByte() == 1;
 
@@ -1634,7 +1634,7 @@ public class Game
 			scene.m_doors[sceneDoorIndex].m_y16K = asset.ReadInt();
 			scene.m_doors[sceneDoorIndex].m_rX = asset.ReadInt();
 			scene.m_doors[sceneDoorIndex].m_rY = asset.ReadInt();
-			scene.m_doors[sceneDoorIndex]._394 = asset.ReadTerm();
+			scene.m_doors[sceneDoorIndex].m_word = asset.ReadTerm();
 
 			scene.m_doorsByName.Add(scene.m_doors[sceneDoorIndex].m_uid, scene.m_doors[sceneDoorIndex]);
 			scene.m_doorsById.Add(scene.m_doors[sceneDoorIndex].m_index, scene.m_doors[sceneDoorIndex]);
@@ -3664,7 +3664,7 @@ public class Game
 		SceneObj currentSceneObj = GetCurrentSceneObj();
 		if (scene != null && currentSceneObj != null)
 		{
-			Point pos = currentSceneObj._416.Center();
+			Point pos = currentSceneObj.m_rectPosition.Center();
 			op.m_xView = pos.x;
 			op.m_yView = pos.y;
 			m_listTakers.Add(op);
@@ -4143,7 +4143,7 @@ public class Game
 				overTextLabel = scene.GetLabelAt(m_mouseX, m_mouseY, true);
 				if (overTextLabel != null)
 				{
-					txtAction = overTextLabel._394.GetText();
+					txtAction = overTextLabel.m_word.GetText();
 				}
 			}
 
@@ -4187,7 +4187,7 @@ public class Game
 					overTextLabel = scene.GetLabelAt(m_mouseX, m_mouseY, false);
 					if (overTextLabel != null)
 					{
-						txtAction = overTextLabel._394.GetText();
+						txtAction = overTextLabel.m_word.GetText();
 					}
 				}
 			}
@@ -4213,7 +4213,7 @@ public class Game
 					overTextDoor = scene.GetDoorAt(m_mouseX, m_mouseY);
 					if (overTextDoor != null)
 					{
-						txtAction = overTextDoor._394.GetText();
+						txtAction = overTextDoor.m_word.GetText();
 					}
 				}
 			}

@@ -50,7 +50,7 @@ public class MenuDialog : Menu
 					}
 				}
 			}
-			else if (this.m_sayerGao != null && !this.m_sayerGao.Update())
+			else if (this.m_sayerGao != null && !this.m_sayerGao.IsSaying())
 			{
 				this.Next(null, false, false);
 				this.m_fxIndex = -1;

@@ -214,7 +214,8 @@ public class Player
     }
 
     /// <summary>
-    /// Returns null unless m_useUnderObject is set and _569 indexes an existing sheet.
+    /// Returns null unless m_useUnderObject is set and m_SceneObj.m_orientation indexes an
+    /// existing sheet.
     /// </summary>
     public Router GetRouter()
     {
@@ -224,9 +225,9 @@ public class Player
             return null;
         if (m_SceneObj.m_listSheets == null)
             return null;
-        if (m_SceneObj.m_listSheets.Length == 0 || m_SceneObj._569 >= m_SceneObj.m_listSheets.Length)
+        if (m_SceneObj.m_listSheets.Length == 0 || m_SceneObj.m_orientation >= m_SceneObj.m_listSheets.Length)
             return null;
-        Sheet obj = m_SceneObj.m_listSheets[m_SceneObj._569];
+        Sheet obj = m_SceneObj.m_listSheets[m_SceneObj.m_orientation];
         return obj == null ? (Router)null : obj.m_RouterObstacles2;
     }
 

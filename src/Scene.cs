@@ -130,18 +130,18 @@ public class Scene
 		}
 		
 		for( int k = 0; k < m_labels.Length; k++ ){
-			m_labels[k].__31();
+			m_labels[k].Reset();
 		}
 		
 		for( int l = 0; l < m_doors.Length; l++ ){
-			m_doors[l].__31();
+			m_doors[l].Reset();
 		}
 		
 		for( int m = 0; m < m_objects.Length; m++ ){
-			m_objects[m].__31();
+			m_objects[m].Reset();
 		}
 		
-		m_globalObj.__31();
+		m_globalObj.Reset();
 	}
 	
 	public void Save( JsonObj json )
@@ -179,20 +179,20 @@ public class Scene
 		for( int k = 0; k < m_labels.Length; k++ ){
 			JsonObj label = labels.AddObj();
 			label.AddLong( "id", m_labels[k].m_key );
-			label.AddLong( "sub", m_labels[k]._394.m_sub );
+			label.AddLong( "sub", m_labels[k].m_word.m_sub );
 		}
 		
 		JsonArray doors = json.AddArray( "doors" );
 		for( int l = 0; l < m_doors.Length; l++ ){
 			JsonObj door = doors.AddObj();
 			door.AddLong( "id", m_doors[l].m_index );
-			door.AddLong( "sub", m_doors[l]._394.m_sub );
+			door.AddLong( "sub", m_doors[l].m_word.m_sub );
 		}
 		
 		JsonArray objects = json.AddArray( "objects" );
 		for( int m = 0; m < m_objects.Length; m++ ){
 			JsonObj obj = objects.AddObj();
-			m_objects[m].__32( obj );
+			m_objects[m].Save( obj );
 		}
 	}
 	
@@ -233,15 +233,15 @@ public class Scene
 		// Labels and doors are read by position, so the saved data must come from the same room
 		// with the same number and order of labels and doors.
 		for( int k = 0; k < m_labels.Length; k++ ){
-			m_labels[k]._394.m_sub = asset.ReadByte();
+			m_labels[k].m_word.m_sub = asset.ReadByte();
 		}
 		
 		for( int l = 0; l < m_doors.Length; l++ ){
-			m_doors[l]._394.m_sub = asset.ReadByte();
+			m_doors[l].m_word.m_sub = asset.ReadByte();
 		}
 		
 		for( int m = 0; m < m_objects.Length; m++ ){
-			m_objects[m].__33( asset );
+			m_objects[m].LoadBinary( asset );
 		}
 	}
 	
@@ -292,7 +292,7 @@ public class Scene
 					// ids are skipped and missing ones keep their reset state.
 					SceneLabel lb = GetLabel( label.GetInt( "id" ) );
 					if( lb != null ){
-						lb._394.m_sub = label.GetInt( "sub" );
+						lb.m_word.m_sub = label.GetInt( "sub" );
 					}
 				}
 			}
@@ -305,7 +305,7 @@ public class Scene
 				if( door != null ){
 					SceneDoor dr = GetDoor( door.GetInt( "id" ) );
 					if( dr != null ){
-						dr._394.m_sub = door.GetInt( "sub" );
+						dr.m_word.m_sub = door.GetInt( "sub" );
 					}
 				}
 			}
@@ -318,7 +318,7 @@ public class Scene
 				if( obj != null ){
 					SceneObj so = GetObject( obj.GetInt( "id" ) );
 					if( so != null ){
-						so.__34( obj );
+						so.LoadJson( obj );
 					}
 				}
 			}
@@ -370,10 +370,10 @@ public class Scene
 		}
 		
 		for( int m = 0; m < m_objects.Length; m++ ){
-			m_objects[m].__55( asset );
+			m_objects[m].Load( asset );
 		}
 		
-		m_globalObj.__55( asset );
+		m_globalObj.Load( asset );
 		
 		// Objects whose state m_iDisplay is -1 are reported to SetObjVisible with the room uid when the
 		// room opens.
@@ -443,10 +443,10 @@ public class Scene
 		}
 		
 		foreach( SceneObj sceneObj in m_objects ){
-			sceneObj.__56( nextScene );
+			sceneObj.Unload( nextScene );
 		}
 		
-		m_globalObj.__56( nextScene );
+		m_globalObj.Unload( nextScene );
 		
 		if( m_music != string.Empty ){
 			G.instance.m_music.Stop();
@@ -595,21 +595,21 @@ public class Scene
 			}
 			
 			// test if the coordinates are within the rectangle
-			if( !sceneObj._416.Contains( xView, yView ) ){
+			if( !sceneObj.m_rectPosition.Contains( xView, yView ) ){
 				continue;
 			}
 			// test collision frame
 			if( !sceneObj.m_obj._396 ){
-				Frame frame = sceneObj.__365();
+				Frame frame = sceneObj.GetFrame();
 				if( frame == null || frame._418 == null ){
 					continue;
 				}
-				int xFrame = xView - sceneObj._416.x;
-				int yFrame = yView - sceneObj._416.y;
-				// The view offset is divided by the object's scale _69 to get pixel coordinates
+				int xFrame = xView - sceneObj.m_rectPosition.x;
+				int yFrame = yView - sceneObj.m_rectPosition.y;
+				// The view offset is divided by the object's scale to get pixel coordinates
 				// inside the unscaled frame.
-				xFrame = (int)( xFrame / sceneObj._69 );
-				yFrame = (int)( yFrame / sceneObj._69 );
+				xFrame = (int)( xFrame / sceneObj.m_scale );
+				yFrame = (int)( yFrame / sceneObj.m_scale );
 				int index = yFrame * frame.m_aabb.width + xFrame;
 				// The mask holds one bit per pixel, most significant bit first. Example: index 10
 				// reads byte 1, bit 5. An index past the mask counts as a hit, and so does a
@@ -634,14 +634,14 @@ public class Scene
 		if( sceneObj == null || sceneObj.m_obj.m_subObjs.Length == 0 ){
 			return null;
 		}
-		Frame frame = sceneObj.__365();
+		Frame frame = sceneObj.GetFrame();
 		if( frame == null ){
 			return null;
 		}
-		int xFrame = xView - sceneObj._416.x;
-		int yFrame = yView - sceneObj._416.y;
-		xFrame = (int)( xFrame / sceneObj._69 );
-		yFrame = (int)( yFrame / sceneObj._69 );
+		int xFrame = xView - sceneObj.m_rectPosition.x;
+		int yFrame = yView - sceneObj.m_rectPosition.y;
+		xFrame = (int)( xFrame / sceneObj.m_scale );
+		yFrame = (int)( yFrame / sceneObj.m_scale );
 		
 		// Sub-object i is matched against frame rectangle i, so the frame must have at least as
 		// many rectangles as the object has sub-objects.
@@ -674,11 +674,11 @@ public class Scene
 				continue;
 			}
 			// test the rectangle
-			if( !sceneLabel._21.Contains( xView, yView ) ){
+			if( !sceneLabel.m_rect.Contains( xView, yView ) ){
 				continue;
 			}
 			// test if the label works
-			if( sceneLabel._394.GetText() == string.Empty ){
+			if( sceneLabel.m_word.GetText() == string.Empty ){
 				continue;
 			}
 			return sceneLabel;
@@ -702,11 +702,11 @@ public class Scene
 		
 		foreach( SceneDoor sceneDoor in m_doors ){
 			// test the rectangle
-			if( !sceneDoor._21.Contains( xView, yView ) ){
+			if( !sceneDoor.m_rect.Contains( xView, yView ) ){
 				continue;
 			}
 			// test if the door works
-			if( sceneDoor._394.GetText() == string.Empty ){
+			if( sceneDoor.m_word.GetText() == string.Empty ){
 				continue;
 			}
 			return sceneDoor;
@@ -804,12 +804,12 @@ public class Scene
 		while( right - left > 0 ){
 			int middle = ( left + right ) / 2;
 			int value;
-			// Objects with _553 sort as depth 100000, so they stay after every normal object.
+			// Objects with m_colliderEnabled sort as depth 100000, so they stay after every normal object.
 			if( m_sortedObjects[middle].m_colliderEnabled ){
 				value = 100000;
 			}
 			else {
-				value = m_sortedObjects[middle]._579 + m_sortedObjects[middle]._550;
+				value = m_sortedObjects[middle].m_depthY + m_sortedObjects[middle].m_animDepth;
 			}
 			if( z == value ){
 				return middle;
@@ -831,7 +831,7 @@ public class Scene
 			val = 100000;
 		}
 		else {
-			val = m_sortedObjects[left]._579 + m_sortedObjects[left]._550;
+			val = m_sortedObjects[left].m_depthY + m_sortedObjects[left].m_animDepth;
 		}
 		if( z < val ){
 			return left;
@@ -874,7 +874,7 @@ public class Scene
 			return;
 		}
 		
-		int to = ComputeFollowScroll( player.m_SceneObj.__353(), true );
+		int to = ComputeFollowScroll( player.m_SceneObj.GetX(), true );
 		
 		// the destination has not changed
 		if( to == m_scroll ){
@@ -1106,17 +1106,17 @@ public class Scene
 	public void SortObjects()
 	{
 		// This is an insertion sort into m_sortedObjects, searching only the first i slots that
-		// are already sorted. _580 keeps each object's slot, but only for the object just placed;
-		// objects shifted right keep their old _580.
+		// are already sorted. m_sortIndex keeps each object's slot, but only for the object just
+		// placed; objects shifted right keep their old m_sortIndex.
 		for( int i = 0; i < m_objects.Length; i++ ){
-			int index = FindSortIndex( m_objects[ i ].m_colliderEnabled ? 100000 : m_objects[ i ]._579 + m_objects[ i ]._550, i );
+			int index = FindSortIndex( m_objects[ i ].m_colliderEnabled ? 100000 : m_objects[ i ].m_depthY + m_objects[ i ].m_animDepth, i );
 			if( index != i ){
 				for( int j = i; j > index; j-- ){
 					m_sortedObjects[ j ] = m_sortedObjects[ j - 1 ];
 				}
 			}
 			m_sortedObjects[ index ] = m_objects[ i ];
-			m_sortedObjects[ index ]._580 = index;
+			m_sortedObjects[ index ].m_sortIndex = index;
 		}
 	}
 	
@@ -1127,7 +1127,7 @@ public class Scene
 			return;
 		}
 		
-		float zoom = player.m_SceneObj.__375( player.m_SceneObj.__354() );
+		float zoom = player.m_SceneObj.GetScaleAt( player.m_SceneObj.GetY() );
 		// Zoom eases toward the player's zoom by 0.05 per time unit only while the player is
 		// moving and a target is set; otherwise it snaps.
 		if( m_targetZoom != 0f && player.m_smooth ){
@@ -1197,20 +1197,20 @@ public class Scene
 		switch( m_cameraMode ){
 		case -1:
 			m_cameraMode = 0;
-			m_scroll = ComputeFollowScroll( player.m_SceneObj.__353(), true );
+			m_scroll = ComputeFollowScroll( player.m_SceneObj.GetX(), true );
 			break;
 		case 0:
 			if( player.m_smooth ){
 				// The walk angle splits speed between the horizontal and vertical speeds. The 0.7
 				// factor keeps the camera slightly behind the player.
-				float hSpeed = Mathf.Abs( Mathf.Sin( player.m_SceneObj._611 ) );
-				float vSpeed = Mathf.Abs( Mathf.Cos( player.m_SceneObj._611 ) );
+				float hSpeed = Mathf.Abs( Mathf.Sin( player.m_SceneObj.m_angle ) );
+				float vSpeed = Mathf.Abs( Mathf.Cos( player.m_SceneObj.m_angle ) );
 				float decalage = hSpeed + vSpeed;
 				float rateH = hSpeed / decalage;
 				float rateV = vSpeed / decalage;
-				float speed = ( player.m_SceneObj._385 * rateH + player.m_SceneObj._386 * rateV ) * player.m_SceneObj._69;
+				float speed = ( player.m_SceneObj.m_speedX * rateH + player.m_SceneObj.m_speedY * rateV ) * player.m_SceneObj.m_scale;
 				speed *= 0.7f; // the value has been determined by testing
-				int to = ComputeFollowScroll( player.m_SceneObj.__353(), true );
+				int to = ComputeFollowScroll( player.m_SceneObj.GetX(), true );
 				// the camera has to move to the right
 				if( m_scroll < to ){
 					m_scroll += (int)( speed * G.instance.m_deltaTime );
@@ -1227,7 +1227,7 @@ public class Scene
 				}
 			}
 			else {
-				m_scroll = ComputeFollowScroll( player.m_SceneObj.__353(), true );
+				m_scroll = ComputeFollowScroll( player.m_SceneObj.GetX(), true );
 			}
 			break;
 		case 1:
@@ -1333,18 +1333,18 @@ public class Scene
 		
 		// objects
 		foreach( SceneLabel sceneLabel in m_labels ){
-			sceneLabel.__355();
+			sceneLabel.Update();
 		}
 		foreach( SceneDoor sceneDoor in m_doors ){
-			sceneDoor.__355();
+			sceneDoor.Update();
 		}
 		foreach( SceneObj sceneObj in m_objects ){
-			sceneObj.__355();
+			sceneObj.Update();
 		}
-		m_globalObj.__355();
+		m_globalObj.Update();
 		
 		foreach( SceneObj sceneObj in m_objects ){
-			sceneObj.__25();
+			sceneObj.UpdateDepth();
 		}
 		
 		SortObjects();
@@ -1397,15 +1397,15 @@ public class Scene
 			G.m_graphicsDevice.Draw( m_back, rc, m_currentBackFx );
 		}
 		
-		// Only objects with _552 == 0 that are not _553 are drawn here, under the masks; the
-		// others come from m_underMaskObjects or m_overlayObjects.
+		// Only objects with m_blendingMode NORMAL that are not m_colliderEnabled are drawn here,
+		// under the masks; the others come from m_underMaskObjects or m_overlayObjects.
 		foreach( SceneObj sceneObj in m_sortedObjects ){
 			if( sceneObj.m_blendingMode == 0 && !sceneObj.m_colliderEnabled ){
-				sceneObj.__30();
+				sceneObj.Draw();
 			}
 		}
 		foreach( SceneObj sceneObj in m_underMaskObjects ){
-			sceneObj.__30();
+			sceneObj.Draw();
 		}
 		
 		// Masks are drawn from index 3 down to 0, so mask 0 ends up on top.
@@ -1491,7 +1491,7 @@ public class Scene
 		}
 		
 		foreach( SceneObj sceneObj in m_overlayObjects ){
-			sceneObj.__30();
+			sceneObj.Draw();
 		}
 
 		// hide the invisible part of the screen
@@ -1521,12 +1521,12 @@ public class Scene
 	public void DrawInfos()
 	{
 		foreach( SceneLabel sceneLabel in m_labels ){
-			sceneLabel.__30();
+			sceneLabel.Draw();
 		}
 		foreach( SceneObj sceneObj in m_sortedObjects ){
-			sceneObj.__386();
+			sceneObj.DrawSubtitle();
 		}
-		m_globalObj.__386();
+		m_globalObj.DrawSubtitle();
 	}
 }
 

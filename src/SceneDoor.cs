@@ -1,5 +1,5 @@
 /// <summary>
-/// A door of a scene: a centre (thousandths of a pixel) and radii in pixels, with a word. _21 is
+/// A door of a scene: a centre (thousandths of a pixel) and radii in pixels, with a word. m_rect is
 /// its rectangle on the screen, kept up to date with the scroll.
 /// </summary>
 public class SceneDoor
@@ -11,17 +11,17 @@ public class SceneDoor
 	public int m_y16K;
 	public int m_rX;
 	public int m_rY;
-	public Term _394;
-	public Rectangle _21;
+	public Term m_word;
+	public Rectangle m_rect;
 
-	public void __31()
+	public void Reset()
 	{
-		_394.m_sub = 0;
-		__355();
+		m_word.m_sub = 0;
+		Update();
 	}
 
-	public void __355()
+	public void Update()
 	{
-		_21 = new Rectangle(m_scene.ToViewX(m_x16K / 1000 - m_rX), m_scene.ToViewY(m_y16K / 1000 - m_rY), m_rX * 2, m_rY * 2);
+		m_rect = new Rectangle(m_scene.ToViewX(m_x16K / 1000 - m_rX), m_scene.ToViewY(m_y16K / 1000 - m_rY), m_rX * 2, m_rY * 2);
 	}
 }

@@ -4,8 +4,9 @@ using UnityEngine;
 /// <summary>
 /// An object placed in a scene (or, with m_obj null, the scene's global object). Positions are in
 /// thousandths of a pixel (m_x16K; a 16 px cell is 16000). It plays its current animation in its
-/// direction, keeps its screen rectangle _416 and depth (_579 + _550) for drawing and hit tests,
-/// walks to a target at its speeds, and says dialog lines as subtitles above itself.
+/// direction, keeps its screen rectangle m_rectPosition and depth (m_depthY + m_animDepth) for
+/// drawing and hit tests, walks to a target at its speeds, and says dialog lines as subtitles
+/// above itself.
 /// </summary>
 public class SceneObj
 {
@@ -43,15 +44,15 @@ public class SceneObj
 	public string m_godUse = string.Empty;
 	public string m_xmlUse = string.Empty;
 
-	public Rectangle _416;
-	public float _69 = 1f;
-	public float _385 = 120f;
-	public float _386 = 90f;
-	public float _611;
-	public int _579;
-	public int _550;
-	public int _580;
-	public int _569;
+	public Rectangle m_rectPosition;
+	public float m_scale = 1f;
+	public float m_speedX = 120f;
+	public float m_speedY = 90f;
+	public float m_angle;
+	public int m_depthY;
+	public int m_animDepth;
+	public int m_sortIndex;
+	public int m_orientation;
 
 	public int m_anim;
 	public int m_frame;
@@ -65,12 +66,12 @@ public class SceneObj
 	public string m_sayText = string.Empty;
 	public float m_sayTime;
 
-	public int __353()
+	public int GetX()
 	{
 		return m_x16K / 1000;
 	}
 
-	public int __354()
+	public int GetY()
 	{
 		return m_y16K / 1000;
 	}
@@ -79,7 +80,7 @@ public class SceneObj
 	/// Scale at a depth. The data gives one size factor per object (percent, 0 = 100) and no
 	/// perspective, so every depth gets the same scale.
 	/// </summary>
-	public float __375(int y)
+	public float GetScaleAt(int y)
 	{
 		return (m_sizeFactor <= 0) ? 1f : m_sizeFactor / 100f;
 	}
@@ -93,14 +94,14 @@ public class SceneObj
 		return m_obj.m_anims[m_anim];
 	}
 
-	public Frame __365()
+	public Frame GetFrame()
 	{
 		Anim anim = GetAnim();
 		if (anim == null)
 		{
 			return null;
 		}
-		AnimDir dir = anim.m_animDirs[_569 & 7];
+		AnimDir dir = anim.m_animDirs[m_orientation & 7];
 		if (dir == null || dir.m_frames.Length == 0)
 		{
 			dir = anim.m_animDirFront;
@@ -112,7 +113,7 @@ public class SceneObj
 		return dir.m_frames[m_frame % dir.m_frames.Length];
 	}
 
-	public void __31()
+	public void Reset()
 	{
 		m_iDisplay = -1;
 		m_x16K = m_startX * 1000;
@@ -120,7 +121,7 @@ public class SceneObj
 		m_cellX = m_x16K / 16000;
 		m_cellY = m_y16K / 16000;
 		m_anim = m_startAnim;
-		_569 = (m_obj == null) ? 0 : m_obj.m_defaultOrientation;
+		m_orientation = (m_obj == null) ? 0 : m_obj.m_defaultOrientation;
 		m_frame = 0;
 		m_frameTime = 0f;
 		m_walking = false;
@@ -130,42 +131,42 @@ public class SceneObj
 		m_lock = null;
 		m_toUse = null;
 		m_sayText = string.Empty;
-		_69 = __375(__354());
+		m_scale = GetScaleAt(GetY());
 	}
 
-	public void __32(JsonObj json)
+	public void Save(JsonObj json)
 	{
 		json.AddLong("id", m_index);
 		json.AddLong("display", m_iDisplay);
 		json.AddLong("x", m_x16K);
 		json.AddLong("y", m_y16K);
 		json.AddLong("anim", m_anim);
-		json.AddLong("dir", _569);
+		json.AddLong("dir", m_orientation);
 	}
 
-	public void __33(Asset asset)
+	public void LoadBinary(Asset asset)
 	{
 		m_iDisplay = asset.ReadInt();
 		m_x16K = asset.ReadInt();
 		m_y16K = asset.ReadInt();
 		m_anim = asset.ReadInt();
-		_569 = asset.ReadInt();
+		m_orientation = asset.ReadInt();
 		m_cellX = m_x16K / 16000;
 		m_cellY = m_y16K / 16000;
 	}
 
-	public void __34(JsonObj json)
+	public void LoadJson(JsonObj json)
 	{
 		m_iDisplay = json.GetInt("display");
 		m_x16K = json.GetInt("x");
 		m_y16K = json.GetInt("y");
 		m_anim = json.GetInt("anim");
-		_569 = json.GetInt("dir");
+		m_orientation = json.GetInt("dir");
 		m_cellX = m_x16K / 16000;
 		m_cellY = m_y16K / 16000;
 	}
 
-	public void __55(Asset asset)
+	public void Load(Asset asset)
 	{
 		m_material = new Material(G.instance.GetShader(m_blendingMode == BLENDMODE.NORMAL ? SHADER.ALPHA_PRE : SHADER.BLEND_SOFT_LIGHT));
 		if (m_obj != null)
@@ -184,7 +185,7 @@ public class SceneObj
 	/// <summary>
 	/// Keeps the sprites when the next scene shows the same object.
 	/// </summary>
-	public void __56(Scene nextScene)
+	public void Unload(Scene nextScene)
 	{
 		G.Destroy(m_material);
 		m_material = null;
@@ -208,23 +209,23 @@ public class SceneObj
 	/// </summary>
 	public void OnAppear()
 	{
-		_69 = __375(__354());
+		m_scale = GetScaleAt(GetY());
 		UpdateRect();
-		__25();
+		UpdateDepth();
 	}
 
 	public void UpdateRect()
 	{
-		Frame frame = __365();
+		Frame frame = GetFrame();
 		if (frame == null || m_scene == null)
 		{
-			_416 = new Rectangle(0, 0, 0, 0);
+			m_rectPosition = new Rectangle(0, 0, 0, 0);
 			return;
 		}
-		_416.x = m_scene.ToViewX(__353() + (int)(frame.m_aabb.x * _69));
-		_416.y = m_scene.ToViewY(__354() + (int)(frame.m_aabb.y * _69));
-		_416.width = (int)(frame.m_aabb.width * _69);
-		_416.height = (int)(frame.m_aabb.height * _69);
+		m_rectPosition.x = m_scene.ToViewX(GetX() + (int)(frame.m_aabb.x * m_scale));
+		m_rectPosition.y = m_scene.ToViewY(GetY() + (int)(frame.m_aabb.y * m_scale));
+		m_rectPosition.width = (int)(frame.m_aabb.width * m_scale);
+		m_rectPosition.height = (int)(frame.m_aabb.height * m_scale);
 	}
 
 	/// <summary>
@@ -238,7 +239,7 @@ public class SceneObj
 		m_targetY16K = y16K;
 		m_path.Clear();
 		m_pathIndex = 0;
-		Sheet sheet = (m_listSheets != null && _569 >= 0 && _569 < m_listSheets.Length) ? m_listSheets[_569] : null;
+		Sheet sheet = (m_listSheets != null && m_orientation >= 0 && m_orientation < m_listSheets.Length) ? m_listSheets[m_orientation] : null;
 		Router router = (sheet == null) ? null : sheet.m_RouterObstacles;
 		// The current player walks in the second router when the game has one, so its path is drawn.
 		if (this == G.instance.GetCurrentSceneObj() && G.instance.GetRouter() != null)
@@ -264,7 +265,7 @@ public class SceneObj
 	/// Advances the animation, walks toward the next point of the walk at the horizontal and
 	/// vertical speeds (px per second, scaled), stops on the last one, and updates the rectangle.
 	/// </summary>
-	public void __355()
+	public void Update()
 	{
 		float delta = G.instance.m_deltaTime;
 		m_frameTime += delta;
@@ -280,9 +281,9 @@ public class SceneObj
 			int toY16K = last ? m_targetY16K : (m_path[m_pathIndex + 1] * 16 + 8) * 1000;
 			float dx = (toX16K - m_x16K) / 1000f;
 			float dy = (toY16K - m_y16K) / 1000f;
-			_611 = Mathf.Atan2(dx, dy);
-			float stepX = Mathf.Abs(Mathf.Sin(_611)) * _385 * _69 * delta;
-			float stepY = Mathf.Abs(Mathf.Cos(_611)) * _386 * _69 * delta;
+			m_angle = Mathf.Atan2(dx, dy);
+			float stepX = Mathf.Abs(Mathf.Sin(m_angle)) * m_speedX * m_scale * delta;
+			float stepY = Mathf.Abs(Mathf.Cos(m_angle)) * m_speedY * m_scale * delta;
 			m_x16K = Approach(m_x16K, toX16K, (int)(stepX * 1000));
 			m_y16K = Approach(m_y16K, toY16K, (int)(stepY * 1000));
 			m_cellX = m_x16K / 16000;
@@ -320,20 +321,20 @@ public class SceneObj
 	/// <summary>
 	/// Depth pass: the feet's y plus the animation's depth.
 	/// </summary>
-	public void __25()
+	public void UpdateDepth()
 	{
 		Anim anim = GetAnim();
-		_579 = __354();
-		_550 = (anim == null) ? 0 : anim.m_depth;
+		m_depthY = GetY();
+		m_animDepth = (anim == null) ? 0 : anim.m_depth;
 	}
 
-	public void __30()
+	public void Draw()
 	{
 		if (m_iDisplay != 1 || m_material == null)
 		{
 			return;
 		}
-		Frame frame = __365();
+		Frame frame = GetFrame();
 		if (frame == null || frame.m_sprite == null || frame.m_sprite.m_texture2D == null)
 		{
 			return;
@@ -342,14 +343,14 @@ public class SceneObj
 		m_material.mainTexture = texture;
 		m_material.mainTextureOffset = new Vector2((frame.m_invertedSprite ? frame.m_source.Right() : frame.m_source.x) / (float)texture.width, 1f - frame.m_source.Bottom() / (float)texture.height);
 		m_material.mainTextureScale = new Vector2((frame.m_invertedSprite ? -1f : 1f) * frame.m_source.width / (float)texture.width, frame.m_source.height / (float)texture.height);
-		G.m_graphicsDevice.Draw(m_material, _416, 1f);
+		G.m_graphicsDevice.Draw(m_material, m_rectPosition, 1f);
 	}
 
 	/// <summary>
 	/// Draws the line being said above the object (or at the top for the global object), unless
 	/// the subtitle option is NONE.
 	/// </summary>
-	public void __386()
+	public void DrawSubtitle()
 	{
 		if (m_sayText == string.Empty || !G.instance.m_displaySubtitles || G.instance.m_subtitle == SUBTITLE.NONE)
 		{
@@ -358,8 +359,8 @@ public class SceneObj
 		FontType font = G.instance.GetFont();
 		Color color = (G.instance.GetCurrentSceneObj() == this) ? G.instance.m_subtitlePhysicalTextColorPlayer : G.instance.m_subtitlePhysicalTextColorDefault;
 		Point size = font.GetTextSize(m_sayText);
-		int x = (m_obj == null) ? G.instance.m_rectCamera.width / 2 : _416.x + _416.width / 2;
-		int y = (m_obj == null) ? 16 : _416.y - size.y - 4;
+		int x = (m_obj == null) ? G.instance.m_rectCamera.width / 2 : m_rectPosition.x + m_rectPosition.width / 2;
+		int y = (m_obj == null) ? 16 : m_rectPosition.y - size.y - 4;
 		x -= size.x / 2;
 		x = (x < 0) ? 0 : (x + size.x > G.instance.m_rectCamera.width) ? G.instance.m_rectCamera.width - size.x : x;
 		font.DrawText(m_sayText, x, (y < 0) ? 0 : y, color, G.instance.m_useShaderColor);
@@ -395,7 +396,7 @@ public class SceneObj
 	/// <summary>
 	/// True while a line is being said.
 	/// </summary>
-	public bool Update()
+	public bool IsSaying()
 	{
 		return m_sayText != string.Empty;
 	}

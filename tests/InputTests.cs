@@ -192,7 +192,7 @@ public class InputTests
 		game.SetObjVisible("", "obj_key", true);
 		Step(game);
 		Click(game, 400, 312, 1);
-		Point hero = game.GetCurrentSceneObj()._416.Center();
+		Point hero = game.GetCurrentSceneObj().m_rectPosition.Center();
 		Assert.Equal((hero.x, hero.y), (game.m_listTakers[0].m_xView, game.m_listTakers[0].m_yView));
 	}
 

@@ -28,7 +28,7 @@ public class SceneTests
 		Assert.InRange(scene.m_scroll, 1, 379);
 		TestGame.Frames(game, 380); // at least a pixel a frame
 		Assert.Equal(380, scene.m_scroll);
-		Assert.Equal(700 - 12 - 380, hero._416.x);
+		Assert.Equal(700 - 12 - 380, hero.m_rectPosition.x);
 		Assert.Contains(Graphics.log, l => l.Contains("AGE/Grayscale") && l.Contains("rect=-190,0,1728,360"));
 
 		game.GetCurrentPlayer().m_smooth = false;
