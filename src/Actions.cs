@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
 /// <summary>
-/// An action list from the data: commands run in order by __389, which returns 0 unless a command
+/// An action list from the data: commands run in order by Execute, which returns 0 unless a command
 /// returns a value (a test, or RETURN). Each command is a code and text arguments; numbers are
 /// written as text, times in milliseconds and volumes in percent.
 /// </summary>
@@ -65,7 +65,7 @@ public class Actions
 		}
 	}
 
-	public int __389()
+	public int Execute()
 	{
 		int ret = 0;
 		for (int i = 0; i < m_commands.Count; i++)
@@ -78,7 +78,7 @@ public class Actions
 			if (command.m_code == TEST_VARIABLE)
 			{
 				Variable variable = G.instance.GetVariable(command.m_args[0]);
-				ret = (variable != null && G.Compare(variable._311, command.m_args[1]) == 0) ? 1 : 0;
+				ret = (variable != null && G.Compare(variable.m_value, command.m_args[1]) == 0) ? 1 : 0;
 				continue;
 			}
 			Run(command);
@@ -140,7 +140,7 @@ public class Actions
 					variable.m_name = args[0];
 					game.m_mapVariables.Add(variable.m_name, variable);
 				}
-				variable._311 = args[1];
+				variable.m_value = args[1];
 				break;
 			case START_DIALOG:
 				game.StartDialog(args[0], Number(command, 1));
@@ -185,7 +185,7 @@ public class Actions
 				if (scene != null && m_goal != null)
 				{
 					Delay delay = new Delay(Delay.GOAL, Seconds(command, 0), m_goal.m_uid);
-					delay.m_goalId = m_goal._299;
+					delay.m_goalId = m_goal.m_runId;
 					delay.m_sectorId = m_goal.m_state + 1;
 					scene.m_delays.Add(delay);
 					m_goal.m_waiting = true;
@@ -196,12 +196,12 @@ public class Actions
 				Goal goal = (scene == null) ? null : scene.GetGoal(args[0]);
 				if (goal != null && command.m_code == START_GOAL)
 				{
-					goal.__55();
+					goal.Start();
 				}
 				else if (goal != null)
 				{
 					scene.RemoveGoalDelays(goal);
-					goal.__56();
+					goal.Stop();
 				}
 				break;
 			case FADE:
@@ -263,7 +263,7 @@ public class Actions
 					scene.m_maskFadeDurations[mask] = Seconds(command, 2);
 					if (scene.m_masks[mask] != null)
 					{
-						scene.m_masks[mask].__548(true);
+						scene.m_masks[mask].SetVisible(true);
 					}
 				}
 				break;

@@ -154,12 +154,12 @@ public class Asset
 			return null;
 		}
 		BackgroundSprite sprite = new BackgroundSprite();
-		sprite._16 = ReadInt();
-		sprite._17 = ReadInt();
-		sprite._399 = new Sprite[ReadByte()];
-		for (int i = 0; i < sprite._399.Length; i++)
+		sprite.m_width = ReadInt();
+		sprite.m_height = ReadInt();
+		sprite.m_parts = new Sprite[ReadByte()];
+		for (int i = 0; i < sprite.m_parts.Length; i++)
 		{
-			sprite._399[i] = ReadSprite();
+			sprite.m_parts[i] = ReadSprite();
 		}
 		return sprite;
 	}
@@ -167,7 +167,7 @@ public class Asset
 	public HitBox ReadHitBox()
 	{
 		HitBox hitBox = new HitBox();
-		hitBox._424 = ReadBytes(ReadUInt());
+		hitBox.m_mask = ReadBytes(ReadUInt());
 		return hitBox;
 	}
 

@@ -1,41 +1,42 @@
 /// <summary>
-/// A scene layer image of _16 x _17 pixels, stored as parts (_399) placed by their rectangles.
+/// A scene layer image of m_width x m_height pixels, stored as parts (m_parts) placed by their
+/// rectangles.
 /// </summary>
 public class BackgroundSprite
 {
-	public int _16;
-	public int _17;
-	public Sprite[] _399;
+	public int m_width;
+	public int m_height;
+	public Sprite[] m_parts;
 	public bool m_visible;
 
 	public void Load(Asset asset)
 	{
-		for (int i = 0; i < _399.Length; i++)
+		for (int i = 0; i < m_parts.Length; i++)
 		{
-			_399[i].Load(asset);
+			m_parts[i].Load(asset);
 		}
 	}
 
-	public void __56()
+	public void Unload()
 	{
-		for (int i = 0; i < _399.Length; i++)
+		for (int i = 0; i < m_parts.Length; i++)
 		{
-			_399[i].__56();
+			m_parts[i].Unload();
 		}
 	}
 
-	public void __548(bool visible)
+	public void SetVisible(bool visible)
 	{
 		m_visible = visible;
 	}
 
-	public bool __549()
+	public bool IsVisible()
 	{
 		return m_visible;
 	}
 
-	public int __38()
+	public int GetPartCount()
 	{
-		return _399.Length;
+		return m_parts.Length;
 	}
 }

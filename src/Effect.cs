@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// A shader effect for scene layers or the whole scene: its shader, the colour filter it uses and
-/// a strength. __55 makes its material, __56 releases it.
+/// a strength. Load makes its material, Unload releases it.
 /// </summary>
 public class Effect
 {
@@ -19,7 +19,7 @@ public class Effect
 		m_value = asset.ReadInt() / 100.0f;
 	}
 
-	public void __55()
+	public void Load()
 	{
 		if (m_material != null)
 		{
@@ -35,7 +35,7 @@ public class Effect
 		}
 	}
 
-	public void __56()
+	public void Unload()
 	{
 		G.Destroy(m_material);
 		m_material = null;

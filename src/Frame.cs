@@ -8,7 +8,7 @@ public class Frame
 	public int m_frameLinkIndex = -1;
 	public Rectangle m_aabb;
 	public bool m_linked;
-	public HitBox _418;
+	public HitBox m_hitBox;
 	public Rectangle[] m_listFxRIndex;
 	public bool m_hasReversedSprite;
 	public Sprite m_sprite;

@@ -1083,7 +1083,7 @@ public class Game
 
 		if (G.m_splashScreen != null)
 		{
-			G.m_splashScreen.__56();
+			G.m_splashScreen.Unload();
 			G.m_splashScreen = null;
 		}
 
@@ -1120,10 +1120,10 @@ public class Game
 	public UserEvent ReadUserEvent(Asset asset)
 	{
 		UserEvent userEvent = new UserEvent();
-		userEvent._56 = asset.ReadByte();
-		userEvent._650 = (asset.ReadString());
-		userEvent._651 = (asset.ReadString());
-		userEvent._51.Read(asset);
+		userEvent.m_type = asset.ReadByte();
+		userEvent.m_param1 = (asset.ReadString());
+		userEvent.m_param2 = (asset.ReadString());
+		userEvent.m_actions.Read(asset);
 		return userEvent;
 	}
 	/// <summary>
@@ -1646,7 +1646,7 @@ public class Game
 		{
 			scene.m_userEvents[eventIndex] = ReadUserEvent(asset);
 			// Event type 14 flags the scene as having a bounds area.
-			if (scene.m_userEvents[eventIndex]._56 == 14)
+			if (scene.m_userEvents[eventIndex].m_type == 14)
 			{
 				scene.m_beforeExit = true;
 			}
@@ -1788,12 +1788,12 @@ public class Game
 					if (binaryLinked == 255)
 					{
 						obj.m_anims[animIndex].m_animDirs[orientationIndexReal].m_frames[frameIndex].m_linked = false;
-						obj.m_anims[animIndex].m_animDirs[orientationIndexReal].m_frames[frameIndex]._418 = asset.ReadHitBox();
+						obj.m_anims[animIndex].m_animDirs[orientationIndexReal].m_frames[frameIndex].m_hitBox = asset.ReadHitBox();
 					}
 					else
 					{
 						obj.m_anims[animIndex].m_animDirs[orientationIndexReal].m_frames[frameIndex].m_linked = true;
-						obj.m_anims[animIndex].m_animDirs[orientationIndexReal].m_frames[frameIndex]._418 = obj.m_anims[binaryLinked].m_animDirs[orientationIndexEff].m_frames[frameIndexEff]._418;
+						obj.m_anims[animIndex].m_animDirs[orientationIndexReal].m_frames[frameIndex].m_hitBox = obj.m_anims[binaryLinked].m_animDirs[orientationIndexEff].m_frames[frameIndexEff].m_hitBox;
 						asset.ReadUInt();
 					}
 
@@ -2205,7 +2205,7 @@ public class Game
 
 		for (int effectIndex = 0; effectIndex < m_effects.Length; effectIndex++)
 		{
-			m_effects[effectIndex].__56();
+			m_effects[effectIndex].Unload();
 		}
 
 		// Loops over a copy because Variable.Reset might change the map.
@@ -2263,7 +2263,7 @@ public class Game
 		{
 			JsonObj jsonVariable = jsonVariables.AddObj();
 			jsonVariable.SetString("name", listVariables[iVariable].Value.m_name);
-			jsonVariable.SetString("value", listVariables[iVariable].Value._311);
+			jsonVariable.SetString("value", listVariables[iVariable].Value.m_value);
 		}
 		listVariables = null;
 
@@ -2423,7 +2423,7 @@ public class Game
 		{
 			Variable variable = new Variable();
 			variable.m_name = asset.ReadString();
-			variable._311 = asset.ReadString();
+			variable.m_value = asset.ReadString();
 			m_mapVariables.Add(variable.m_name, variable);
 		}
 
@@ -2501,7 +2501,7 @@ public class Game
 				{
 					Variable variable = new Variable();
 					variable.m_name = jsonVariable.GetString("name");
-					variable._311 = jsonVariable.GetString("value");
+					variable.m_value = jsonVariable.GetString("value");
 					m_mapVariables.Add(variable.m_name, variable);
 				}
 			}
@@ -3629,7 +3629,7 @@ public class Game
 
 		m_csMenuDialog.m_doneWithRopper++;
 		m_csMenuDialog.m_dialog = dialog;
-		m_csMenuDialog.m_dialog.m_onShow.__389();
+		m_csMenuDialog.m_dialog.m_onShow.Execute();
 		m_csMenuDialog.Next(m_csMenuDialog.m_sentence, true, true);
 	}
 

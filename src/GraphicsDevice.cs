@@ -20,14 +20,15 @@ public class GraphicsDevice
 	}
 
 	/// <summary>
-	/// Each part's m_rect is its place in the whole image (_16 x _17); the parts are scaled with the
-	/// image into rect. An effect, when loaded, draws the parts with its own material.
+	/// Each part's m_rect is its place in the whole image (m_width x m_height); the parts are
+	/// scaled with the image into rect. An effect, when loaded, draws the parts with its own
+	/// material.
 	/// </summary>
 	public void Draw(BackgroundSprite sprite, Rectangle rect, Effect effect)
 	{
-		for (int i = 0; i < sprite.__38(); i++)
+		for (int i = 0; i < sprite.GetPartCount(); i++)
 		{
-			Sprite part = sprite._399[i];
+			Sprite part = sprite.m_parts[i];
 			Material material = part.m_material;
 			if (effect != null && effect.m_material != null && material != null)
 			{
@@ -36,10 +37,10 @@ public class GraphicsDevice
 				material = effect.m_material;
 			}
 			Rectangle rectPart = new Rectangle(
-				rect.x + part.m_rect.x * rect.width / sprite._16,
-				rect.y + part.m_rect.y * rect.height / sprite._17,
-				part.m_rect.width * rect.width / sprite._16,
-				part.m_rect.height * rect.height / sprite._17);
+				rect.x + part.m_rect.x * rect.width / sprite.m_width,
+				rect.y + part.m_rect.y * rect.height / sprite.m_height,
+				part.m_rect.width * rect.width / sprite.m_width,
+				part.m_rect.height * rect.height / sprite.m_height);
 			Draw(material, rectPart, 1f);
 		}
 	}

@@ -3,5 +3,5 @@
 /// </summary>
 public class HitBox
 {
-	public byte[] _424;
+	public byte[] m_mask;
 }

@@ -77,7 +77,7 @@ public class MenuDialog : Menu
 		{
 			this.m_sayerGao.Quit();
 		}
-		this.m_dialog.m_onClose.__389();
+		this.m_dialog.m_onClose.Execute();
 		this.m_dialog = null;
 		this.m_sayerGao = null;
 		this.m_sentence = null;
@@ -125,7 +125,7 @@ public class MenuDialog : Menu
 		{
 			// If the callback closes the dialog or calls Exit, this call stops here.
 			int doneWithRopper = this.m_doneWithRopper;
-			this.m_sentence.m_onNextFunc.__389();
+			this.m_sentence.m_onNextFunc.Execute();
 			if (!this.IsOpen() || doneWithRopper != this.m_doneWithRopper)
 			{
 				return;

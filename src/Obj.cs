@@ -18,7 +18,7 @@ public class Obj
 	public Term m_word;
 	public bool m_esyncDel;
 	public bool m_backGround;
-	public bool _396;
+	public bool m_skipHitBox;
 	public int m_sizeFactor;
 	public int m_grpActRange;
 	public bool m_delayManagement;
@@ -84,10 +84,10 @@ public class Obj
 		bool found = false;
 		for (int i = 0; i < m_usersEvents.Length; i++)
 		{
-			if (m_usersEvents[i]._56 == type && G.Compare(m_usersEvents[i]._650, param1) == 0 && G.Compare(m_usersEvents[i]._651, param2) == 0)
+			if (m_usersEvents[i].m_type == type && G.Compare(m_usersEvents[i].m_param1, param1) == 0 && G.Compare(m_usersEvents[i].m_param2, param2) == 0)
 			{
 				found = true;
-				m_usersEvents[i]._51.__389();
+				m_usersEvents[i].m_actions.Execute();
 			}
 		}
 		return found;

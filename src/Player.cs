@@ -26,8 +26,9 @@ public class Player
     public int[] m_triangles;
 
     /// <summary>
-    /// Resets to an empty inventory. Each held item gets __56 on m_sprite and m_spriteEffect before the list is
-    /// cleared. Scroll flags return to their defaults m_defaultScrolling and m_defaultSmooth.
+    /// Resets to an empty inventory. Each held item gets Unload on m_sprite and m_spriteEffect
+    /// before the list is cleared. Scroll flags return to their defaults m_defaultScrolling and
+    /// m_defaultSmooth.
     /// </summary>
     public void Reset()
     {
@@ -36,9 +37,9 @@ public class Player
         for (int i = 0; i < m_inventory.Count; i++)
         {
             if (m_inventory[i].m_sprite != null)
-                m_inventory[i].m_sprite.__56();
+                m_inventory[i].m_sprite.Unload();
             if (m_inventory[i].m_spriteEffect != null)
-                m_inventory[i].m_spriteEffect.__56();
+                m_inventory[i].m_spriteEffect.Unload();
         }
         m_inventory.Clear();
         m_obj = null;
@@ -161,10 +162,10 @@ public class Player
         if (m_dump)
             return;
         if (obj.m_sprite != null)
-            obj.m_sprite.__56();
+            obj.m_sprite.Unload();
         if (obj.m_spriteEffect == null)
             return;
-        obj.m_spriteEffect.__56();
+        obj.m_spriteEffect.Unload();
     }
 
     public bool HasItem(Obj obj)
@@ -236,7 +237,7 @@ public class Player
         Router router = GetRouter();
         if (router == null)
             return;
-        router.__307();
+        router.ClearPath();
     }
 
     /// <summary>
@@ -247,9 +248,9 @@ public class Player
         bool found = false;
         for (int index = 0; index < m_usersEvents.Length; ++index)
         {
-            if (m_usersEvents[index]._56 == 22)
+            if (m_usersEvents[index].m_type == 22)
             {
-                m_usersEvents[index]._51.__389();
+                m_usersEvents[index].m_actions.Execute();
                 found = true;
             }
         }
@@ -266,20 +267,20 @@ public class Player
         bool found = false;
         for (int index = 0; index < m_usersEvents.Length; ++index)
         {
-            if (m_usersEvents[index]._56 == type && m_usersEvents[index]._650 == param1 && m_usersEvents[index]._651 == param2)
+            if (m_usersEvents[index].m_type == type && m_usersEvents[index].m_param1 == param1 && m_usersEvents[index].m_param2 == param2)
             {
                 found = true;
-                m_usersEvents[index]._51.__389();
+                m_usersEvents[index].m_actions.Execute();
             }
         }
         if (twice && type == 5)
         {
             for (int index = 0; index < m_usersEvents.Length; ++index)
             {
-                if (m_usersEvents[index]._56 == type && m_usersEvents[index]._650 == param2 && m_usersEvents[index]._651 == param1)
+                if (m_usersEvents[index].m_type == type && m_usersEvents[index].m_param1 == param2 && m_usersEvents[index].m_param2 == param1)
                 {
                     found = true;
-                    m_usersEvents[index]._51.__389();
+                    m_usersEvents[index].m_actions.Execute();
                 }
             }
         }
@@ -287,20 +288,20 @@ public class Player
         {
             for (int index = 0; index < m_usersEvents.Length; ++index)
             {
-                if (m_usersEvents[index]._56 == type && m_usersEvents[index]._650 == param1 && m_usersEvents[index]._651 == "*")
+                if (m_usersEvents[index].m_type == type && m_usersEvents[index].m_param1 == param1 && m_usersEvents[index].m_param2 == "*")
                 {
                     found = true;
-                    m_usersEvents[index]._51.__389();
+                    m_usersEvents[index].m_actions.Execute();
                 }
             }
             if (!found)
             {
                 for (int index = 0; index < m_usersEvents.Length; ++index)
                 {
-                    if (m_usersEvents[index]._56 == type && m_usersEvents[index]._650 == "*" && m_usersEvents[index]._651 == "*")
+                    if (m_usersEvents[index].m_type == type && m_usersEvents[index].m_param1 == "*" && m_usersEvents[index].m_param2 == "*")
                     {
                         found = true;
-                        m_usersEvents[index]._51.__389();
+                        m_usersEvents[index].m_actions.Execute();
                     }
                 }
             }
@@ -313,20 +314,20 @@ public class Player
         if (G.instance.CanOpenMenu())
         {
             Router router = GetRouter();
-            if (router != null && router._435.Count > 0)
+            if (router != null && router.m_path.Count > 0)
             {
-                // _435 is a flat x,y list and must have even length. A (0,0) cell is skipped. With
-                // _443 set, the first two cells are not drawn.
-                int start = router._443 ? 4 : 0;
+                // m_path is a flat x,y list and must have even length. A (0,0) cell is skipped. With
+                // m_includesStart set, the first two cells are not drawn.
+                int start = router.m_includesStart ? 4 : 0;
                 Color lineColor = new Color(0.0f, 0.5f, 1f);
                 G.m_blackTexture.color = new Color(1f, 1f, 1f);
                 // Count - 2 keeps index + 3 in range.
-                for (int index = start; index < router._435.Count - 2; index += 2)
+                for (int index = start; index < router.m_path.Count - 2; index += 2)
                 {
-                    int x1 = router._435[index];
-                    int y1 = router._435[index + 1];
-                    int x2 = router._435[index + 2];
-                    int y2 = router._435[index + 3];
+                    int x1 = router.m_path[index];
+                    int y1 = router.m_path[index + 1];
+                    int x2 = router.m_path[index + 2];
+                    int y2 = router.m_path[index + 3];
                     if (x1 != 0 || y1 != 0)
                     {
                         // Adjacent cells are left to the tiles. A line joins cell centres (cell *
@@ -344,9 +345,9 @@ public class Player
                 int quadCount = 0;
                 int i;
                 // Counted first so the vertex and index arrays are sized exactly.
-                for (i = start; i < router._435.Count; i += 2)
+                for (i = start; i < router.m_path.Count; i += 2)
                 {
-                    if (router._435[i] != 0 || router._435[i + 1] != 0)
+                    if (router.m_path[i] != 0 || router.m_path[i + 1] != 0)
                         ++quadCount;
                 }
                 this.m_meshes[this.m_meshIndex].Clear(false);
@@ -355,10 +356,10 @@ public class Player
                 this.m_triangles = new int[quadCount * 6];
                 i = start;
                 int quad = 0;
-                while (i < router._435.Count)
+                while (i < router.m_path.Count)
                 {
-                    int cellX = router._435[i];
-                    int cellY = router._435[i + 1];
+                    int cellX = router.m_path[i];
+                    int cellY = router.m_path[i + 1];
                     if (cellX != 0 || cellY != 0)
                     {
                         int px = cellX * 16 - G.instance.GetCurrentScene().m_scroll;

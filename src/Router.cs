@@ -2,9 +2,10 @@ using System.Collections.Generic;
 
 /// <summary>
 /// Path finding over a walk sheet's grid: m_collider marks walkable cells (row-major, m_width
-/// wide), m_bridges links a cell to far cells. _435 holds the current path as x,y cell pairs, and
-/// _443 tells that its first cell is the one the walker stands on. Paths take 8-neighbour steps (a
-/// diagonal only when both cells beside it are walkable, so it never cuts a corner) and bridges.
+/// wide), m_bridges links a cell to far cells. m_path holds the current path as x,y cell pairs, and
+/// m_includesStart tells that its first cell is the one the walker stands on. Paths take
+/// 8-neighbour steps (a diagonal only when both cells beside it are walkable, so it never cuts a
+/// corner) and bridges.
 /// </summary>
 public class Router
 {
@@ -17,8 +18,8 @@ public class Router
 	public int m_height;
 	public bool[] m_collider;
 	public Bridge[] m_bridges;
-	public List<int> _435 = new List<int>();
-	public bool _443;
+	public List<int> m_path = new List<int>();
+	public bool m_includesStart;
 
 	public void Init(int width, int height)
 	{
@@ -30,12 +31,12 @@ public class Router
 
 	/// <summary>
 	/// Breadth-first search from the start cell to the goal cell, so the path has the fewest steps.
-	/// Fills _435 from start to goal (the start cell first, _443 set); false, with an empty path,
-	/// when either cell is off the grid or the goal is blocked or unreachable.
+	/// Fills m_path from start to goal (the start cell first, m_includesStart set); false, with an
+	/// empty path, when either cell is off the grid or the goal is blocked or unreachable.
 	/// </summary>
 	public bool FindPath(int fromX, int fromY, int toX, int toY)
 	{
-		__307();
+		ClearPath();
 		if (!IsInside(fromX, fromY) || !IsInside(toX, toY) || !m_collider[toY * m_width + toX])
 		{
 			return false;
@@ -82,14 +83,14 @@ public class Router
 		}
 		for (int cell = goal; ; cell = from[cell])
 		{
-			_435.Insert(0, cell / m_width);
-			_435.Insert(0, cell % m_width);
+			m_path.Insert(0, cell / m_width);
+			m_path.Insert(0, cell % m_width);
 			if (cell == start)
 			{
 				break;
 			}
 		}
-		_443 = true;
+		m_includesStart = true;
 		return true;
 	}
 
@@ -112,9 +113,9 @@ public class Router
 		return IsInside(x, y) && m_collider[y * m_width + x];
 	}
 
-	public void __307()
+	public void ClearPath()
 	{
-		_435.Clear();
-		_443 = false;
+		m_path.Clear();
+		m_includesStart = false;
 	}
 }

@@ -112,19 +112,19 @@ public class Scene
 		// every slot.
 		for( int i = 0; i < 4; i++ ){
 			if( m_masks[i] != null ){
-				m_masks[i].__548( m_maskVisibles[i] );
+				m_masks[i].SetVisible( m_maskVisibles[i] );
 			}
 			m_currentMaskFxs[i] = m_maskFxs[i];
 			m_maskFadeDirs[i] = 0f;
 			m_maskAlphas[i] = 1f;
 		}
 		
-		m_back.__548( m_backVisible );
+		m_back.SetVisible( m_backVisible );
 		m_currentBackFx = m_backFx;
 		
 		for( int j = 0; j < 2; j++ ){
 			if( m_farBacks[j] != null ){
-				m_farBacks[j].__548( m_farVisibles[j] );
+				m_farBacks[j].SetVisible( m_farVisibles[j] );
 			}
 			m_currentFarFxs[j] = m_farFxs[j];
 		}
@@ -160,18 +160,18 @@ public class Scene
 		// LoadJson ignores these arrays unless their counts are 4 and 2.
 		for( int i = 0; i < 4; i++ ){
 			JsonObj mask = masks.AddObj();
-			mask.AddBool( "visible", ( m_masks[i] == null ) ? false : m_masks[i].__549() );
+			mask.AddBool( "visible", ( m_masks[i] == null ) ? false : m_masks[i].IsVisible() );
 			mask.AddString( "fx", ( m_currentMaskFxs[i] == null ) ? string.Empty : m_currentMaskFxs[i].m_uid );
 		}
 		
 		JsonObj back = json.AddObj( "back" );
-		back.AddBool( "visible", m_back.__549() );
+		back.AddBool( "visible", m_back.IsVisible() );
 		back.AddString( "fx", ( m_currentBackFx == null ) ? string.Empty : m_currentBackFx.m_uid );
 		
 		JsonArray farbacks = json.AddArray( "farbacks" );
 		for( int j = 0; j < 2; j++ ){
 			JsonObj farback = farbacks.AddObj();
-			farback.AddBool( "visible", ( m_farBacks[j] == null ) ? false : m_farBacks[j].__549() );
+			farback.AddBool( "visible", ( m_farBacks[j] == null ) ? false : m_farBacks[j].IsVisible() );
 			farback.AddString( "fx", ( m_currentFarFxs[j] == null ) ? string.Empty : m_currentFarFxs[j].m_uid );
 		}
 		
@@ -208,7 +208,7 @@ public class Scene
 		m_currentPostFx = G.instance.GetEffect( asset.ReadString() );
 		for( int i = 0; i < 4; i++ ){
 			if( m_masks[i] != null ){
-				m_masks[i].__548( asset.ReadBool() );
+				m_masks[i].SetVisible( asset.ReadBool() );
 			}
 			else {
 				// The visibility value is still read for an empty slot so the stream stays
@@ -218,11 +218,11 @@ public class Scene
 			m_currentMaskFxs[i] = G.instance.GetEffect( asset.ReadString() );
 		}
 		
-		m_back.__548( asset.ReadBool() );
+		m_back.SetVisible( asset.ReadBool() );
 		m_currentBackFx = G.instance.GetEffect( asset.ReadString() );
 		for( int j = 0; j < 2; j++ ){
 			if( m_farBacks[j] != null ){
-				m_farBacks[j].__548( asset.ReadBool() );
+				m_farBacks[j].SetVisible( asset.ReadBool() );
 			}
 			else {
 				asset.ReadBool();
@@ -260,7 +260,7 @@ public class Scene
 			for( int i = 0; i < 4; i++ ){
 				JsonObj mask = masks.GetObj( i );
 				if( m_masks[i] != null && mask != null ){
-					m_masks[i].__548( mask.GetBool( "visible" ) );
+					m_masks[i].SetVisible( mask.GetBool( "visible" ) );
 				}
 				m_currentMaskFxs[i] = G.instance.GetEffect( mask.GetString( "fx" ) );
 			}
@@ -268,7 +268,7 @@ public class Scene
 		
 		JsonObj back = json.GetObj( "back", false );
 		if( back != null ){
-			m_back.__548( back.GetBool( "visible" ) );
+			m_back.SetVisible( back.GetBool( "visible" ) );
 			m_currentBackFx = G.instance.GetEffect( back.GetString( "fx" ) );
 		}
 		
@@ -277,7 +277,7 @@ public class Scene
 			for( int j = 0; j < 2; j++ ){
 				JsonObj farback = farbacks.GetObj( j );
 				if( m_farBacks[j] != null && farback != null ){
-					m_farBacks[j].__548( farback.GetBool( "visible" ) );
+					m_farBacks[j].SetVisible( farback.GetBool( "visible" ) );
 				}
 				m_currentFarFxs[j] = G.instance.GetEffect( farback.GetString( "fx" ) );
 			}
@@ -341,19 +341,19 @@ public class Scene
 		}
 		
 		if( m_currentPostFx != null ){
-			m_currentPostFx.__55();
+			m_currentPostFx.Load();
 		}
 		for( int i = 0; i < 4; i++ ){
 			if( m_currentMaskFxs[i] != null ){
-				m_currentMaskFxs[i].__55();
+				m_currentMaskFxs[i].Load();
 			}
 		}
 		if( m_currentBackFx != null ){
-			m_currentBackFx.__55();
+			m_currentBackFx.Load();
 		}
 		for( int j = 0; j < 2; j++ ){
 			if( m_currentFarFxs[j] != null ){
-				m_currentFarFxs[j].__55();
+				m_currentFarFxs[j].Load();
 			}
 		}
 		
@@ -384,7 +384,7 @@ public class Scene
 		}
 		
 		for( int o = 0; o < m_goals.Length; o++ ){
-			m_goals[o].__55();
+			m_goals[o].Start();
 		}
 		
 		// Objects must be sorted before the first draw or hit test, because both walk
@@ -407,38 +407,38 @@ public class Scene
 	public void Close( Scene nextScene = null )
 	{
 		foreach( Goal goal in m_goals ){
-			goal.__56();
+			goal.Stop();
 		}
 		
 		if( m_currentPostFx != null ){
-			m_currentPostFx.__56();
+			m_currentPostFx.Unload();
 		}
 		for( int i = 0; i < 4; i++ ){
 			if( m_currentMaskFxs[i] != null ){
-				m_currentMaskFxs[i].__56();
+				m_currentMaskFxs[i].Unload();
 			}
 		}
 		if( m_currentBackFx != null ){
-			m_currentBackFx.__56();
+			m_currentBackFx.Unload();
 		}
 		for( int j = 0; j < 2; j++ ){
 			if( m_currentFarFxs[j] != null ){
-				m_currentFarFxs[j].__56();
+				m_currentFarFxs[j].Unload();
 			}
 		}
 		
 		// Pending delays are dropped on close, so timed events never fire in another room.
 		m_delays.Clear();
 		
-		m_back.__56();
+		m_back.Unload();
 		for( int k = 0; k < 4; k++ ){
 			if( m_masks[k] != null ){
-				m_masks[k].__56();
+				m_masks[k].Unload();
 			}
 		}
 		for( int l = 0; l < 2; l++ ){
 			if( m_farBacks[l] != null ){
-				m_farBacks[l].__56();
+				m_farBacks[l].Unload();
 			}
 		}
 		
@@ -599,9 +599,9 @@ public class Scene
 				continue;
 			}
 			// test collision frame
-			if( !sceneObj.m_obj._396 ){
+			if( !sceneObj.m_obj.m_skipHitBox ){
 				Frame frame = sceneObj.GetFrame();
-				if( frame == null || frame._418 == null ){
+				if( frame == null || frame.m_hitBox == null ){
 					continue;
 				}
 				int xFrame = xView - sceneObj.m_rectPosition.x;
@@ -614,8 +614,8 @@ public class Scene
 				// The mask holds one bit per pixel, most significant bit first. Example: index 10
 				// reads byte 1, bit 5. An index past the mask counts as a hit, and so does a
 				// negative one, because the bit test is then skipped.
-				if( index >= 0 && index / 8 < frame._418._424.Length ){
-					byte value = frame._418._424[ index / 8 ];
+				if( index >= 0 && index / 8 < frame.m_hitBox.m_mask.Length ){
+					byte value = frame.m_hitBox.m_mask[ index / 8 ];
 					if( ( value & ( 1 << ( 7 - ( index % 8 ) ) ) ) == 0 ){
 						continue;
 					}
@@ -975,10 +975,10 @@ public class Scene
 		bool found = false;
 		for( int i = 0; i < m_userEvents.Length; i++ ){
 			// Type 22 events all fire; the return value only reports whether any of them exist.
-			if( m_userEvents[ i ]._56 != 22 ){
+			if( m_userEvents[ i ].m_type != 22 ){
 				continue;
 			}
-			m_userEvents[ i ]._51.__389();
+			m_userEvents[ i ].m_actions.Execute();
 			found = true;
 		}
 		return found;
@@ -987,22 +987,22 @@ public class Scene
 	public void OnRoomClick( int xDoc, int yDoc )
 	{
 		for( int i = 0; i < m_userEvents.Length; i++ ){
-			if( m_userEvents[ i ]._56 != 17 ){
+			if( m_userEvents[ i ].m_type != 17 ){
 				continue;
 			}
-			if( G.Compare( m_userEvents[ i ]._650, m_uid ) == 0 ){
-				if( m_userEvents[ i ]._651 == string.Empty ){
-					m_userEvents[ i ]._51.__389();
+			if( G.Compare( m_userEvents[ i ].m_param1, m_uid ) == 0 ){
+				if( m_userEvents[ i ].m_param2 == string.Empty ){
+					m_userEvents[ i ].m_actions.Execute();
 				}
 				else {
-					string[] pos = m_userEvents[ i ]._651.Split( new char[]{ ',' } );
+					string[] pos = m_userEvents[ i ].m_param2.Split( new char[]{ ',' } );
 					// The parameter is "x1,y1,x2,y2" in room coordinates, with the right and
 					// bottom edges excluded; int.Parse throws on text that is not a number.
 					if( pos.Length == 4 && 
 					   xDoc >= int.Parse( pos[0] ) && xDoc < int.Parse( pos[2] ) &&
 					   yDoc >= int.Parse( pos[1] ) && yDoc < int.Parse( pos[3] ) )
 					{
-						m_userEvents[ i ]._51.__389();
+						m_userEvents[ i ].m_actions.Execute();
 					}
 				}
 			}
@@ -1042,18 +1042,18 @@ public class Scene
 		if( result != null ){
 			// result defaults to "0" and keeps the last non-zero return value among the matched
 			// handlers.
-			result._311 = "0";
+			result.m_value = "0";
 		}
 		
 		bool found = false;
 		for( int i = 0; i < m_userEvents.Length; i++ ){
-			if( m_userEvents[ i ]._56 == type &&
-			    G.Compare( m_userEvents[ i ]._650, param1 ) == 0 &&
-			    G.Compare( m_userEvents[ i ]._651, param2 ) == 0 ){
+			if( m_userEvents[ i ].m_type == type &&
+			    G.Compare( m_userEvents[ i ].m_param1, param1 ) == 0 &&
+			    G.Compare( m_userEvents[ i ].m_param2, param2 ) == 0 ){
 				found = true;
-				int ret = m_userEvents[ i ]._51.__389();
+				int ret = m_userEvents[ i ].m_actions.Execute();
 				if( result != null && ret != 0 ){
-					result._311 = ret.ToString();
+					result.m_value = ret.ToString();
 				}
 			}
 		}
@@ -1061,13 +1061,13 @@ public class Scene
 		// both orders match.
 		if( twice && type == 5 ){
 			for( int i = 0; i < m_userEvents.Length; i++ ){
-				if( m_userEvents[ i ]._56 == type &&
-				    G.Compare( m_userEvents[ i ]._650, param2 ) == 0 &&
-				    G.Compare( m_userEvents[ i ]._651, param1 ) == 0 ){
+				if( m_userEvents[ i ].m_type == type &&
+				    G.Compare( m_userEvents[ i ].m_param1, param2 ) == 0 &&
+				    G.Compare( m_userEvents[ i ].m_param2, param1 ) == 0 ){
 					found = true;
-					int ret = m_userEvents[ i ]._51.__389();
+					int ret = m_userEvents[ i ].m_actions.Execute();
 					if( result != null && ret != 0 ){
-						result._311 = ret.ToString();
+						result.m_value = ret.ToString();
 					}
 				}
 			}
@@ -1076,25 +1076,25 @@ public class Scene
 		// alreadyFound turns both off.
 		if( !found && !alreadyFound ){
 			for( int i = 0; i < m_userEvents.Length; i++ ){
-				if( m_userEvents[ i ]._56 == type &&
-				   G.Compare( m_userEvents[ i ]._650, param1 ) == 0 &&
-				   m_userEvents[ i ]._651 == "*" ){
+				if( m_userEvents[ i ].m_type == type &&
+				   G.Compare( m_userEvents[ i ].m_param1, param1 ) == 0 &&
+				   m_userEvents[ i ].m_param2 == "*" ){
 					found = true;
-					int ret = m_userEvents[ i ]._51.__389();
+					int ret = m_userEvents[ i ].m_actions.Execute();
 					if( result != null && ret != 0 ){
-						result._311 = ret.ToString();
+						result.m_value = ret.ToString();
 					}
 				}
 			}
 			if( !found ){
 				for( int i = 0; i < m_userEvents.Length; i++ ){
-					if( m_userEvents[ i ]._56 == type &&
-					   m_userEvents[ i ]._650 == "*" &&
-					   m_userEvents[ i ]._651 == "*" ){
+					if( m_userEvents[ i ].m_type == type &&
+					   m_userEvents[ i ].m_param1 == "*" &&
+					   m_userEvents[ i ].m_param2 == "*" ){
 						found = true;
-						int ret = m_userEvents[ i ]._51.__389();
+						int ret = m_userEvents[ i ].m_actions.Execute();
 						if( result != null && ret != 0 ){
-							result._311 = ret.ToString();
+							result.m_value = ret.ToString();
 						}
 					}
 				}
@@ -1274,8 +1274,8 @@ public class Scene
 		if( ratio == 1.0f && m_travelGoal != string.Empty ){
 			m_isTraveling = false;
 			Goal goal = GetGoal( m_travelGoal );
-			if( goal != null && goal._299 != -1 ){
-				goal.__201();
+			if( goal != null && goal.m_runId != -1 ){
+				goal.Resume();
 			}
 		}
 	}
@@ -1320,8 +1320,8 @@ public class Scene
 					// A goal delay fires only if the goal is still running the same id it had when
 					// the delay was queued; a goal that was stopped (-1) or restarted since then
 					// ignores the stale delay.
-					if( goal != null && goal._299 != -1 && goal._299 == actions[ i ].m_goalId ){
-						goal.__200( actions[ i ].m_sectorId );
+					if( goal != null && goal.m_runId != -1 && goal.m_runId == actions[ i ].m_goalId ){
+						goal.RunFrom( actions[ i ].m_sectorId );
 					}
 					break;
 				default:
@@ -1366,12 +1366,12 @@ public class Scene
 		// Far backgrounds are drawn from index 1 down to 0, so layer 1 is the farthest and layer 0
 		// is drawn over it.
 		for( int i = 1; i >= 0; i-- ){
-			if( m_farBacks[i] != null && m_farBacks[i].__549() == true ){
+			if( m_farBacks[i] != null && m_farBacks[i].IsVisible() == true ){
 				Rectangle rcFar = rc;
 				rcFar.height = m_rect.height;
 				// Layer width keeps the image aspect ratio at the room height. Example: a 2000x500
 				// image on a 400-high room gets 1600 wide.
-				float ratio = m_farBacks[i]._16 / (float)m_farBacks[i]._17;
+				float ratio = m_farBacks[i].m_width / (float)m_farBacks[i].m_height;
 				rcFar.width = (int)( ratio * rcFar.height );
 				// Speed 0 stretches the layer's scroll so its full width spans the room's scroll
 				// range; any other speed moves it at that fixed fraction of m_scroll.
@@ -1393,7 +1393,7 @@ public class Scene
 		}
 		
 		rc.x = left - m_scroll;
-		if( m_back.__549() == true && !IsOutOfRoom( rc.x, rc.width ) ){
+		if( m_back.IsVisible() == true && !IsOutOfRoom( rc.x, rc.width ) ){
 			G.m_graphicsDevice.Draw( m_back, rc, m_currentBackFx );
 		}
 		
@@ -1410,7 +1410,7 @@ public class Scene
 		
 		// Masks are drawn from index 3 down to 0, so mask 0 ends up on top.
 		for( int i = 3; i >= 0; i-- ){
-			if( m_masks[i] != null && m_masks[i].__549() == true ){
+			if( m_masks[i] != null && m_masks[i].IsVisible() == true ){
 				float alpha = m_maskAlphas[i];
 				// A non-zero fade direction advances the fade each frame; a positive one fades in
 				// and a negative one fades out. A fade-out that reaches 0 also hides the mask, so
@@ -1430,26 +1430,26 @@ public class Scene
 						alpha = 1.0f - m_maskFadeTimes[i] / m_maskFadeDurations[i];
 						if( alpha <= 0.0f ){
 							m_maskFadeDirs[i] = 0.0f;
-							m_masks[i].__548( false );
+							m_masks[i].SetVisible( false );
 						}
 					}
 					alpha = G.Ease( G.Clamp( alpha ), 0.0f, 1.0f, true, true );
 				}
 				
-				for( int j = 0; j < m_masks[i].__38(); j++ )
+				for( int j = 0; j < m_masks[i].GetPartCount(); j++ )
 				{
 					// One branch keeps the colour white and changes only alpha; the other scales
 					// RGB by alpha as well, matching premultiplied-alpha drawing.
 					if( G.instance.m_key0to4ClickOptions ){
-						m_masks[i]._399[ j ].m_material.color = new Color( 1.0f, 1.0f, 1.0f, alpha );
+						m_masks[i].m_parts[ j ].m_material.color = new Color( 1.0f, 1.0f, 1.0f, alpha );
 					}
 					else {
-						m_masks[i]._399[ j ].m_material.color = new Color( alpha, alpha, alpha, alpha );
+						m_masks[i].m_parts[ j ].m_material.color = new Color( alpha, alpha, alpha, alpha );
 					}
 				}
 				Rectangle rcClose = rc;
 				rcClose.height = m_rect.height;
-				float ratio = m_masks[i]._16 / (float)m_masks[i]._17;
+				float ratio = m_masks[i].m_width / (float)m_masks[i].m_height;
 				rcClose.width = (int)( ratio * rcClose.height );
 				if( m_maskSpeeds[i] == 0.0f ){
 					rcClose.x = left - (int)( ( rcClose.width - m_rect.width ) * pos );

@@ -198,7 +198,7 @@ public class SceneObj
 		{
 			if (m_obj.m_animAssets[i] != null)
 			{
-				m_obj.m_animAssets[i].__56();
+				m_obj.m_animAssets[i].Unload();
 			}
 		}
 	}
@@ -254,8 +254,8 @@ public class SceneObj
 				return false;
 			}
 			// The cell stood on is not walked to; the goal cell is replaced by the point itself.
-			m_path.AddRange(router._435);
-			m_pathIndex = router._443 ? 2 : 0;
+			m_path.AddRange(router.m_path);
+			m_pathIndex = router.m_includesStart ? 2 : 0;
 		}
 		m_walking = true;
 		return true;

@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// An image of the graphics file (PNG at m_offset, m_size bytes) with its rectangle on the screen.
-/// Load makes its texture and a material drawing it; __56 releases them.
+/// Load makes its texture and a material drawing it; Unload releases them.
 /// </summary>
 public class Sprite
 {
@@ -23,7 +23,7 @@ public class Sprite
 
 	public void Load(Asset asset)
 	{
-		__56();
+		Unload();
 		asset.Seek(m_offset);
 		m_texture2D = new Texture2D(4, 4);
 		m_texture2D.name = "gfx" + m_offset;
@@ -34,7 +34,7 @@ public class Sprite
 		m_material.mainTexture = m_texture2D;
 	}
 
-	public void __56()
+	public void Unload()
 	{
 		if (m_texture2D == null)
 		{

@@ -4,8 +4,8 @@
 /// </summary>
 public class UserEvent
 {
-	public int _56;
-	public string _650 = string.Empty;
-	public string _651 = string.Empty;
-	public Actions _51 = new Actions();
+	public int m_type;
+	public string m_param1 = string.Empty;
+	public string m_param2 = string.Empty;
+	public Actions m_actions = new Actions();
 }

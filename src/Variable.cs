@@ -4,10 +4,10 @@
 public class Variable
 {
 	public string m_name = string.Empty;
-	public string _311 = string.Empty;
+	public string m_value = string.Empty;
 
 	public void Reset()
 	{
-		_311 = string.Empty;
+		m_value = string.Empty;
 	}
 }

@@ -31,26 +31,26 @@ public class ActionTests
 	{
 		Game game = TestGame.NewGame();
 		game.ChangeScene("scene2");
-		Assert.Equal("1", game.GetVariable("goal")._311);
+		Assert.Equal("1", game.GetVariable("goal").m_value);
 		Assert.Null(game.GetVariable("frames2"));
 		TestGame.Frames(game, 30);
-		Assert.Equal("2", game.GetVariable("goal")._311);
-		Assert.Equal("1", game.GetVariable("frames2")._311);
+		Assert.Equal("2", game.GetVariable("goal").m_value);
+		Assert.Equal("1", game.GetVariable("frames2").m_value);
 
 		Goal goal = game.GetCurrentScene().GetGoal("goal1");
-		goal.__55();
+		goal.Start();
 		Delay stale = game.GetCurrentScene().m_delays[0];
-		goal.__55();
+		goal.Start();
 		game.GetCurrentScene().m_delays.Remove(game.GetCurrentScene().m_delays[1]);
-		game.GetVariable("goal")._311 = "0";
+		game.GetVariable("goal").m_value = "0";
 		TestGame.Frames(game, 30);
-		Assert.NotEqual(stale.m_goalId, goal._299);
-		Assert.Equal("0", game.GetVariable("goal")._311);
+		Assert.NotEqual(stale.m_goalId, goal.m_runId);
+		Assert.Equal("0", game.GetVariable("goal").m_value);
 
 		// The second state's condition (goal is 1) fails: its actions don't run and the goal ends.
-		goal.__200(1);
-		Assert.Equal("0", game.GetVariable("goal")._311);
-		Assert.Equal(-1, goal._299);
+		goal.RunFrom(1);
+		Assert.Equal("0", game.GetVariable("goal").m_value);
+		Assert.Equal(-1, goal.m_runId);
 	}
 
 	[Fact]
@@ -65,17 +65,17 @@ public class ActionTests
 		};
 		scene.m_userEvents = events;
 		Assert.True(scene.RaiseUserEvent(5, "a", "b", false, false, result));
-		Assert.Equal("7", result._311);
+		Assert.Equal("7", result.m_value);
 		Assert.True(scene.RaiseUserEvent(5, "b", "a", false, true, result));
-		Assert.Equal("7", result._311);
+		Assert.Equal("7", result.m_value);
 		Assert.True(scene.RaiseUserEvent(5, "a", "x", false, false, result));
-		Assert.Equal("8", result._311);
+		Assert.Equal("8", result.m_value);
 		Assert.True(scene.RaiseUserEvent(5, "x", "y", false, false, result));
-		Assert.Equal("9", result._311);
+		Assert.Equal("9", result.m_value);
 		Assert.False(scene.RaiseUserEvent(5, "x", "y", true, false, result));
-		Assert.Equal("0", result._311);
+		Assert.Equal("0", result.m_value);
 		Assert.True(scene.RaiseUserEvent(1, "c", "", false, false, result));
-		Assert.Equal("0", result._311);
+		Assert.Equal("0", result.m_value);
 	}
 
 	[Fact]
@@ -87,7 +87,7 @@ public class ActionTests
 		Assert.Equal(game.GetSceneIndex("scene1"), game.m_scene);
 		TestGame.Frames(game, 4);
 		Assert.Equal(game.GetSceneIndex("scene2"), game.m_scene);
-		Assert.Equal("1", game.GetVariable("visited2")._311);
+		Assert.Equal("1", game.GetVariable("visited2").m_value);
 		Assert.NotEqual(0, game.m_fade);
 		TestGame.Frames(game, 10);
 		Assert.Equal(0, game.m_fade);
@@ -107,9 +107,9 @@ public class ActionTests
 		Assert.True(game.IsBoxPlayed(2));
 		Assert.Null(game.GetVariable("by"));
 		game.OnUseWith(key, hero, null, true);
-		Assert.Equal("hero", game.GetVariable("by")._311);
+		Assert.Equal("hero", game.GetVariable("by").m_value);
 		game.OnUseWith(key, hero, null, false);
-		Assert.Equal("player", game.GetVariable("by")._311);
+		Assert.Equal("player", game.GetVariable("by").m_value);
 	}
 
 	[Fact]
@@ -126,20 +126,20 @@ public class ActionTests
 
 	private static int Run(int code, params string[] args)
 	{
-		return new Actions { m_commands = { new Actions.Command { m_code = code, m_args = args } } }.__389();
+		return new Actions { m_commands = { new Actions.Command { m_code = code, m_args = args } } }.Execute();
 	}
 
 	private static UserEvent Event(int type, string param1, string param2, string name, string value)
 	{
-		UserEvent userEvent = new UserEvent { _56 = type, _650 = param1, _651 = param2 };
-		userEvent._51.m_commands.Add(new Actions.Command { m_code = Actions.SET_VARIABLE, m_args = new[] { name, value } });
+		UserEvent userEvent = new UserEvent { m_type = type, m_param1 = param1, m_param2 = param2 };
+		userEvent.m_actions.m_commands.Add(new Actions.Command { m_code = Actions.SET_VARIABLE, m_args = new[] { name, value } });
 		return userEvent;
 	}
 
 	private static UserEvent Event(int type, string param1, string param2, int value)
 	{
-		UserEvent userEvent = new UserEvent { _56 = type, _650 = param1, _651 = param2 };
-		userEvent._51.m_commands.Add(new Actions.Command { m_code = Actions.RETURN, m_args = new[] { value.ToString() } });
+		UserEvent userEvent = new UserEvent { m_type = type, m_param1 = param1, m_param2 = param2 };
+		userEvent.m_actions.m_commands.Add(new Actions.Command { m_code = Actions.RETURN, m_args = new[] { value.ToString() } });
 		return userEvent;
 	}
 }

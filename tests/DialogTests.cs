@@ -72,7 +72,7 @@ public class DialogTests
 		Assert.Equal(2, Graphics.log.Count(l => l.StartsWith("mesh shader=AGE/Text")));
 		Play(game, "> Who are you?", "obj_hero: Who are you?", "obj_friend: I am your old friend from the house over there.",
 			"obj_friend: Hello there.", "[Bye.]", "> Bye.", "obj_hero: Bye.", "closed");
-		Assert.Equal("1", game.GetVariable("talked")._311);
+		Assert.Equal("1", game.GetVariable("talked").m_value);
 		game.StartDialog("dlg1", 0);
 		Play(game, "obj_friend: Hello there.", "closed");
 	}

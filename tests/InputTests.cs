@@ -62,9 +62,9 @@ public class InputTests
 	private static List<(int, int)> Cells(Router router)
 	{
 		List<(int, int)> cells = new List<(int, int)>();
-		for (int i = 0; i < router._435.Count; i += 2)
+		for (int i = 0; i < router.m_path.Count; i += 2)
 		{
-			cells.Add((router._435[i], router._435[i + 1]));
+			cells.Add((router.m_path[i], router.m_path[i + 1]));
 		}
 		return cells;
 	}
@@ -80,7 +80,7 @@ public class InputTests
 			router.m_collider[i] = i != 2 && i != 7;
 		}
 		Assert.True(router.FindPath(0, 0, 4, 0));
-		Assert.True(router._443);
+		Assert.True(router.m_includesStart);
 		List<(int, int)> cells = Cells(router);
 		Assert.Equal((0, 0), cells[0]);
 		Assert.Equal((4, 0), cells[cells.Count - 1]);
@@ -205,7 +205,7 @@ public class InputTests
 		{
 			give.m_commands.Add(new Actions.Command { m_code = Actions.GIVE_ITEM, m_args = new[] { "obj_key" } });
 		}
-		give.__389();
+		give.Execute();
 		List<Taker> takers = new List<Taker>(game.m_listTakers);
 		TestGame.Frames(game, 120);
 		Assert.True(takers[0].m_time > 0);
@@ -222,7 +222,7 @@ public class InputTests
 		Assert.True(hero.m_walking);
 		Assert.Null(game.GetVariable("door_open"));
 		RunUntil(game, () => game.GetVariable("door_open") != null);
-		Assert.Equal("1", game.GetVariable("door_open")._311);
+		Assert.Equal("1", game.GetVariable("door_open").m_value);
 		Assert.Equal(500000, hero.m_x16K);
 
 		game = StartIn("scene1");

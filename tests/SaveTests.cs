@@ -21,7 +21,7 @@ public class SaveTests
 		Assert.Equal(game.GetSceneIndex("scene2"), game.m_scene);
 		Assert.Equal("player1", game.GetCurrentPlayer().m_uid);
 		Assert.True(game.GetCurrentPlayer().HasItem(game.GetObj("obj_key")));
-		Assert.Equal("1", game.GetVariable("door_open")._311);
+		Assert.Equal("1", game.GetVariable("door_open").m_value);
 		Assert.Equal(0, game.GetScene("scene2").GetObject("obj_friend").m_iDisplay);
 		Assert.Same(game.GetCurrentSceneObj(), game.GetScene("scene2").GetObject("obj_hero"));
 		Assert.Equal("song1", game.m_songPlaying.m_name);
@@ -33,7 +33,7 @@ public class SaveTests
 		Game game = TestGame.NewGame();
 		game.ChangeScene("scene2");
 		game.GetCurrentPlayer().AddItem(game.GetObj("obj_key"));
-		new Actions { m_commands = { new Actions.Command { m_code = Actions.SET_VARIABLE, m_args = new[] { "door_open", "1" } } } }.__389();
+		new Actions { m_commands = { new Actions.Command { m_code = Actions.SET_VARIABLE, m_args = new[] { "door_open", "1" } } } }.Execute();
 		game.SetObjVisible("scene2", "obj_friend", false);
 		game.PlaySong("song1");
 		Assert.True(game.Save(0));

@@ -53,16 +53,16 @@ public class SceneTests
 
 		Actions travel = new Actions();
 		travel.m_commands.Add(new Actions.Command { m_code = Actions.CAMERA_TRAVEL, m_args = new[] { "640", "100", "190", "goal1" } });
-		travel.__389();
+		travel.Execute();
 		TestGame.Frames(game, 5);
 		Assert.InRange(scene.m_scroll, 1, 639);
 		Assert.InRange(scene.m_zoom, 1.01f, 1.49f);
-		Assert.Equal("1", game.GetVariable("goal")._311);
+		Assert.Equal("1", game.GetVariable("goal").m_value);
 		TestGame.Frames(game, 5);
 		Assert.False(scene.m_isTraveling);
 		Assert.Equal(640, scene.m_scroll);
 		Assert.Equal(1f, scene.m_zoom);
-		Assert.Equal("2", game.GetVariable("goal")._311);
+		Assert.Equal("2", game.GetVariable("goal").m_value);
 	}
 
 	[Fact]
@@ -142,8 +142,8 @@ public class SceneTests
 		Game game = TestGame.NewGame();
 		UserEvent Set(int type, string scene, string name)
 		{
-			UserEvent e = new UserEvent { _56 = type, _650 = scene };
-			e._51.m_commands.Add(new Actions.Command { m_code = Actions.SET_VARIABLE, m_args = new[] { name, "1" } });
+			UserEvent e = new UserEvent { m_type = type, m_param1 = scene };
+			e.m_actions.m_commands.Add(new Actions.Command { m_code = Actions.SET_VARIABLE, m_args = new[] { name, "1" } });
 			return e;
 		}
 		game.GetScene("scene1").m_userEvents = new[] { Set(15, "scene1", "exit1") };
@@ -157,8 +157,8 @@ public class SceneTests
 		Assert.Null(game.m_songPlaying);
 
 		game.ChangeScene("scene2", true, true);
-		Assert.Equal("1", game.GetVariable("exit1")._311);
-		Assert.Equal("1", game.GetVariable("enter2")._311);
-		Assert.Equal("1", game.GetVariable("switch2")._311);
+		Assert.Equal("1", game.GetVariable("exit1").m_value);
+		Assert.Equal("1", game.GetVariable("enter2").m_value);
+		Assert.Equal("1", game.GetVariable("switch2").m_value);
 	}
 }
