@@ -240,12 +240,12 @@ public class Game
 			Resolution[] resolutions = Screen.resolutions;
 			for (int resScreenIndex = 0; resScreenIndex < resolutions.Length; resScreenIndex++)
 			{
-				string text2 = resolutions[resScreenIndex].width + "*" + resolutions[resScreenIndex].height;
+				string resolutionText = resolutions[resScreenIndex].width + "*" + resolutions[resScreenIndex].height;
 				// Screen.resolutions can list the same size more than once (different refresh
 				// rates); only the first is kept so indices stay unique.
-				if (m_resolutions.IndexOf(text2) == -1)
+				if (m_resolutions.IndexOf(resolutionText) == -1)
 				{
-					m_resolutions.Add(text2);
+					m_resolutions.Add(resolutionText);
 					if (resolutions[resScreenIndex].width == G.m_screenWidth &&
 						resolutions[resScreenIndex].height == G.m_screenHeight)
 					{
@@ -749,8 +749,8 @@ public class Game
 			return false;
 		}
 
-		Asset asset2 = G.OpenAsset(G.m_appFileNameGraphics);
-		if (asset2 == null)
+		Asset graphicsAsset = G.OpenAsset(G.m_appFileNameGraphics);
+		if (graphicsAsset == null)
 		{
 			asset.Close();
 			return false;
@@ -1002,14 +1002,14 @@ public class Game
 		{
 			m_GameOvers[i] = asset.ReadSprite();
 			m_GameOverTimes[i] = asset.ReadByte();
-			if (m_GameOvers[i] != null) m_GameOvers[i].Load(asset2);
+			if (m_GameOvers[i] != null) m_GameOvers[i].Load(graphicsAsset);
 		}
 		m_buttonGoBack = asset.ReadSprite();
 		// These sprites are loaded without a null check, so the data must always provide them.
 		m_buttonClose = asset.ReadSprite();
-		m_buttonClose.Load(asset2);
+		m_buttonClose.Load(graphicsAsset);
 		m_buttonCloseHover = asset.ReadSprite();
-		m_buttonCloseHover.Load(asset2);
+		m_buttonCloseHover.Load(graphicsAsset);
 
 		m_backgroundVerbs = asset.ReadSprite();
 		m_backgroundVerbsXs = asset.ReadSprite();
@@ -1017,52 +1017,52 @@ public class Game
 		m_backgroundVerbsOff = asset.ReadSprite();
 		if (G.IsStandalone())
 		{
-			m_backgroundVerbs.Load(asset2);
-			m_backgroundVerbsXs.Load(asset2);
-			m_backgroundVerbsXM.Load(asset2);
-			m_backgroundVerbsOff.Load(asset2);
+			m_backgroundVerbs.Load(graphicsAsset);
+			m_backgroundVerbsXs.Load(graphicsAsset);
+			m_backgroundVerbsXM.Load(graphicsAsset);
+			m_backgroundVerbsOff.Load(graphicsAsset);
 		}
 
 		m_backgroundInventory = asset.ReadSprite();
 		if (m_backgroundInventory != null)
 		{
-			m_backgroundInventory.Load(asset2);
+			m_backgroundInventory.Load(graphicsAsset);
 		}
 
 		m_backgroundInventoryLeft = asset.ReadSprite();
-		m_backgroundInventoryLeft.Load(asset2);
+		m_backgroundInventoryLeft.Load(graphicsAsset);
 		m_backgroundInventorySeparator = asset.ReadSprite();
-		m_backgroundInventorySeparator.Load(asset2);
+		m_backgroundInventorySeparator.Load(graphicsAsset);
 		m_backgroundInventoryRight = asset.ReadSprite();
-		m_backgroundInventoryRight.Load(asset2);
+		m_backgroundInventoryRight.Load(graphicsAsset);
 		m_buttonInventoryLeftOn = asset.ReadSprite();
-		m_buttonInventoryLeftOn.Load(asset2);
+		m_buttonInventoryLeftOn.Load(graphicsAsset);
 		m_buttonInventoryLeftOff = asset.ReadSprite();
-		m_buttonInventoryLeftOff.Load(asset2);
+		m_buttonInventoryLeftOff.Load(graphicsAsset);
 		m_buttonInventoryRightOn = asset.ReadSprite();
-		m_buttonInventoryRightOn.Load(asset2);
+		m_buttonInventoryRightOn.Load(graphicsAsset);
 		m_buttonInventoryRightOff = asset.ReadSprite();
-		m_buttonInventoryRightOff.Load(asset2);
+		m_buttonInventoryRightOff.Load(graphicsAsset);
 		m_buttonQuit = asset.ReadSprite();
-		m_buttonQuit.Load(asset2);
+		m_buttonQuit.Load(graphicsAsset);
 
 		m_buttonQuitHover = asset.ReadSprite();
 		// The hover quit sprite is only loaded when dialog end is enabled; ReloadGraphics follows
 		// the same rule.
 		if (m_dialogEndEnabled)
 		{
-			m_buttonQuitHover.Load(asset2);
+			m_buttonQuitHover.Load(graphicsAsset);
 		}
 
 		m_backgroundDialogOptions = asset.ReadSprite();
 		if (m_backgroundDialogOptions != null)
-			m_backgroundDialogOptions.Load(asset2);
+			m_backgroundDialogOptions.Load(graphicsAsset);
 
 		for (int playerIndex = 0; playerIndex < m_players.Length; playerIndex++)
 		{
 			if (m_players[playerIndex] != null && m_players[playerIndex].m_icon != null)
 			{
-				m_players[playerIndex].m_icon.Load(asset2);
+				m_players[playerIndex].m_icon.Load(graphicsAsset);
 			}
 		}
 
@@ -1087,11 +1087,11 @@ public class Game
 			G.m_splashScreen = null;
 		}
 
-		// Must run while asset2 is still open, since the fonts are loaded from it.
-		ReloadFonts(asset2);
+		// Must run while graphicsAsset is still open, since the fonts are loaded from it.
+		ReloadFonts(graphicsAsset);
 
 		asset.Close(); asset = null;
-		asset2.Close(); asset2 = null;
+		graphicsAsset.Close(); graphicsAsset = null;
 
 		// When m_gameOverEnabled is false, the menu opens at once: 8 if the first game-over image
 		// exists, else 9 if the second exists, else 1.
@@ -2678,16 +2678,16 @@ public class Game
 
 		while (stream.Position < stream.Length)
 		{
-			string txt1 = G.ReadString(stream);
-			string txt2 = G.ReadString(stream);
+			string configKey = G.ReadString(stream);
+			string configValue = G.ReadString(stream);
 
-			switch (txt1)
+			switch (configKey)
 			{
 				case "audioLanguage":
 					m_youtubeLanguage = 0;
 					for (int languageIndex = 0; languageIndex < m_languageNames.Length; languageIndex++)
 					{
-						if (G.Compare(m_languageNames[languageIndex], txt2) == 0)
+						if (G.Compare(m_languageNames[languageIndex], configValue) == 0)
 						{
 							m_youtubeLanguage = languageIndex;
 							break;
@@ -2699,7 +2699,7 @@ public class Game
 					m_yTextLanguage = 0;
 					for (int languageIndex = 0; languageIndex < m_languageNames.Length; languageIndex++)
 					{
-						if (G.Compare(m_languageNames[languageIndex], txt2) == 0)
+						if (G.Compare(m_languageNames[languageIndex], configValue) == 0)
 						{
 							m_yTextLanguage = languageIndex;
 							break;
@@ -2708,27 +2708,27 @@ public class Game
 					break;
 
 				case "subtitle":
-					m_subtitle = (SUBTITLE)Int32.Parse(txt2);
+					m_subtitle = (SUBTITLE)Int32.Parse(configValue);
 					break;
 
 				case "sound":
-					m_sound = Int32.Parse(txt2);
+					m_sound = Int32.Parse(configValue);
 					break;
 
 				case "voice":
-					m_voice = Int32.Parse(txt2);
+					m_voice = Int32.Parse(configValue);
 					break;
 
 				case "song":
-					m_song = Int32.Parse(txt2);
+					m_song = Int32.Parse(configValue);
 					break;
 
 				case "font":
-					m_font = Int32.Parse(txt2);
+					m_font = Int32.Parse(configValue);
 					break;
 
 				case "icon":
-					m_costumeIconScale = Int32.Parse(txt2);
+					m_costumeIconScale = Int32.Parse(configValue);
 					break;
 
 				case "quality":
@@ -2740,13 +2740,13 @@ public class Game
 					}
 					else
 					{
-						m_quality = (QUALITY)Int32.Parse(txt2);
+						m_quality = (QUALITY)Int32.Parse(configValue);
 					}
 					Application.targetFrameRate = (m_quality == QUALITY.HIGH) ? G.m_frameRateHigh : G.m_frameRateLow;
 					break;
 
 				case "newgame":
-					m_optionNewgame = Int32.Parse(txt2);
+					m_optionNewgame = Int32.Parse(configValue);
 					break;
 			}
 		}
@@ -2768,22 +2768,22 @@ public class Game
 		if (stream != null)
 		{
 			// Braces inside the format string are kept as literal braces in the output.
-			string text1 = DateTime.Now.ToString("{yyyy-MM-dd} {HH:mm:ss.fff} ");
-			text1 += "{" + G.instance.m_input.m_x + "," + G.instance.m_input.m_y + "} ";
+			string logLine = DateTime.Now.ToString("{yyyy-MM-dd} {HH:mm:ss.fff} ");
+			logLine += "{" + G.instance.m_input.m_x + "," + G.instance.m_input.m_y + "} ";
 			Scene scene = GetCurrentScene();
 			if (scene == null)
 			{
-				text1 += "{,0,0} ";
+				logLine += "{,0,0} ";
 			}
 			else
 			{
-				text1 += "{" + scene.m_uid + "," + scene.m_width + "," + scene.m_height + "} ";
+				logLine += "{" + scene.m_uid + "," + scene.m_width + "," + scene.m_height + "} ";
 			}
-			text1 += "{";
-			text1 += msg;
-			text1 += "}";
+			logLine += "{";
+			logLine += msg;
+			logLine += "}";
 
-			G.WriteLine(stream, text1);
+			G.WriteLine(stream, logLine);
 			stream.Dispose(); stream = null;
 		}
 	}

@@ -108,37 +108,37 @@ public static class Localization
 	/// </summary>
 	public static float GetChatSpeedAmount(int wordCount)
 	{
-		float num = 0f;
+		float seconds = 0f;
 		SUBTITLE chatSpeedOption = G.instance.m_subtitle;
 		switch (chatSpeedOption)
 		{
 		case SUBTITLE.SLOW:
 			// Needs LoadLocalizationTerms to have run first, since these arrays are created there
 			// and indexed by the current locale.
-			num = (float)wordCount * Localization.SUBTITLE_SPEED_SLOW_WPS[G.instance.m_yTextLanguage];
+			seconds = (float)wordCount * Localization.SUBTITLE_SPEED_SLOW_WPS[G.instance.m_yTextLanguage];
 			break;
 		case SUBTITLE.FAST:
-			num = (float)wordCount * Localization.SUBTITLE_SPEED_FAST_WPS[G.instance.m_yTextLanguage];
+			seconds = (float)wordCount * Localization.SUBTITLE_SPEED_FAST_WPS[G.instance.m_yTextLanguage];
 			break;
 		case SUBTITLE.MANUAL:
-			num = 0f;
+			seconds = 0f;
 			break;
 		case SUBTITLE.NONE:
-			num = 0.5f;
+			seconds = 0.5f;
 			break;
 		}
 		// Every mode except MANUAL has a floor of 2, so NONE's 0.5 and an unmatched option's 0
 		// both end up as 2.
-		if (chatSpeedOption != SUBTITLE.MANUAL && num < 2f)
+		if (chatSpeedOption != SUBTITLE.MANUAL && seconds < 2f)
 		{
-			num = 2f;
+			seconds = 2f;
 		}
 		// MANUAL returns -1 rather than a duration.
 		if (chatSpeedOption == SUBTITLE.MANUAL)
 		{
-			num = -1f;
+			seconds = -1f;
 		}
-		return num;
+		return seconds;
 	}
 
 	public static Localization.ALPHABET[] LOCALES_ALPHABET;

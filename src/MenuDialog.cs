@@ -14,39 +14,39 @@ public class MenuDialog : Menu
 		{
 			if (this.m_isPlayerChoicesActive)
 			{
-				int num = -1;
+				int hoverIndex = -1;
 				for (int i = 0; i < this.m_listChoiceRect.Count; i++)
 				{
 					if (this.m_listChoiceRect[i].m_rectangle.Contains(G.instance.m_mouseX, G.instance.m_mouseY))
 					{
-						num = i;
+						hoverIndex = i;
 						break;
 					}
 				}
-				int num2 = 0;
-				if (num != -1)
+				int hoverWidth = 0;
+				if (hoverIndex != -1)
 				{
-					num2 = this.m_listChoiceRect[num].m_size.x;
+					hoverWidth = this.m_listChoiceRect[hoverIndex].m_size.x;
 				}
 				// A hover change restarts the scroll. Only a choice wider than the camera width
 				// minus the 20 px margin gets a scroll index.
-				if (num != this.m_fxIndex)
+				if (hoverIndex != this.m_fxIndex)
 				{
 					this.m_fxTimer = 0f;
-					this.m_fxIndex = ((num2 <= G.instance.m_rectCamera.width - 20) ? -1 : num);
+					this.m_fxIndex = ((hoverWidth <= G.instance.m_rectCamera.width - 20) ? -1 : hoverIndex);
 				}
 				if (this.m_fxIndex != -1)
 				{
 					// Scroll speed scales with the font's line height relative to the screen
 					// height.
-					float num3 = G.instance.GetFont().m_scale * G.instance.GetFont().m_glyphHeight / G.instance.m_rectCamera.height * 2000f;
-					this.m_fxTimer += G.instance.m_deltaTime * num3;
+					float scrollSpeed = G.instance.GetFont().m_scale * G.instance.GetFont().m_glyphHeight / G.instance.m_rectCamera.height * 2000f;
+					this.m_fxTimer += G.instance.m_deltaTime * scrollSpeed;
 					// The scroll stops once the text's right end reaches the margin. For example,
 					// text 1000 wide on an 800-wide camera stops at 220.
-					float num4 = (float)(num2 - (G.instance.m_rectCamera.width - 20));
-					if (this.m_fxTimer > num4)
+					float maxScroll = (float)(hoverWidth - (G.instance.m_rectCamera.width - 20));
+					if (this.m_fxTimer > maxScroll)
 					{
-						this.m_fxTimer = num4;
+						this.m_fxTimer = maxScroll;
 					}
 				}
 			}
@@ -135,11 +135,11 @@ public class MenuDialog : Menu
 		// not offered again.
 		if (!init && this.m_sentence.m_isTriggered)
 		{
-			for (Sentence sentence2 = this.m_sentence; sentence2 != null; sentence2 = sentence2.m_parent)
+			for (Sentence node = this.m_sentence; node != null; node = node.m_parent)
 			{
-				if (sentence2.m_isPlayerChoice)
+				if (node.m_isPlayerChoice)
 				{
-					sentence2.m_isAvailable = false;
+					node.m_isAvailable = false;
 				}
 			}
 		}
@@ -170,8 +170,8 @@ public class MenuDialog : Menu
 		}
 		// These keep the prior line and the requested target, so a step that goes nowhere can be
 		// caught below.
-		Sentence sentence3 = this.m_sentence;
-		Sentence sentence4 = sentence;
+		Sentence prevSentence = this.m_sentence;
+		Sentence requestedTarget = sentence;
 		// The default next line is the first child, or else the next ancestor with children. A
 		// choice whose parent has no available children also moves on that way.
 		if (sentence == null && this.m_sentence.m_children != null)
@@ -223,14 +223,14 @@ public class MenuDialog : Menu
 			{
 				for (int j = 0; j < this.m_sentence.m_parent.m_children.Length; j++)
 				{
-					Sentence sentence5 = this.m_sentence.m_parent.m_children[j];
-					if (sentence5.m_isPlayerChoice)
+					Sentence siblingSentence = this.m_sentence.m_parent.m_children[j];
+					if (siblingSentence.m_isPlayerChoice)
 					{
-						if (sentence5.m_isAvailable)
+						if (siblingSentence.m_isAvailable)
 						{
 							break;
 						}
-						if (sentence5.m_optionVerbLanguages.GetText().Length == 0)
+						if (siblingSentence.m_optionVerbLanguages.GetText().Length == 0)
 						{
 							if (j + 1 == this.m_sentence.m_parent.m_children.Length)
 							{
@@ -246,14 +246,14 @@ public class MenuDialog : Menu
 							}
 						}
 					}
-					else if (sentence5.m_isAvailable)
+					else if (siblingSentence.m_isAvailable)
 					{
-						if (sentence5.m_finalSentence)
+						if (siblingSentence.m_finalSentence)
 						{
 							this.Quit();
 							return;
 						}
-						this.m_sentence = sentence5;
+						this.m_sentence = siblingSentence;
 						this.m_sayerGao = this.m_sentence.GetSayer();
 						if (this.m_sayerGao == null)
 						{
@@ -267,7 +267,7 @@ public class MenuDialog : Menu
 			if (!this.m_sentence.m_isPlayerChoice)
 			{
 				// No explicit target and no movement means the dialog has run out.
-				if (sentence4 == null && this.m_sentence == sentence3)
+				if (requestedTarget == null && this.m_sentence == prevSentence)
 				{
 					this.Quit();
 					return;
@@ -311,7 +311,7 @@ public class MenuDialog : Menu
 		{
 			return;
 		}
-		int num = G.instance.m_rectCamera.Bottom() - 20;
+		int rowBottom = G.instance.m_rectCamera.Bottom() - 20;
 		for (int i = this.m_sentence.m_children.Length - 1; i >= 0; i--)
 		{
 			if (this.m_sentence.m_children[i].m_isAvailable && this.m_sentence.m_children[i].m_isPlayerChoice)
@@ -334,9 +334,9 @@ public class MenuDialog : Menu
 					choiceRectangle.m_rectangle.width = choiceRectangle.m_size.x;
 					choiceRectangle.m_rectangle.height = choiceRectangle.m_size.y;
 					choiceRectangle.m_rectangle.x = 20;
-					choiceRectangle.m_rectangle.y = num - choiceRectangle.m_rectangle.height;
+					choiceRectangle.m_rectangle.y = rowBottom - choiceRectangle.m_rectangle.height;
 					this.m_listChoiceRect.Insert(0, choiceRectangle);
-					num = choiceRectangle.m_rectangle.y;
+					rowBottom = choiceRectangle.m_rectangle.y;
 					if (growUpward)
 					{
 						break;
@@ -348,18 +348,18 @@ public class MenuDialog : Menu
 
 	public void OnClick(int x, int y)
 	{
-		float num = 0.5f;
+		float clickDelay = 0.5f;
 		// A click within 0.5 s of the last advance does nothing.
-		if (this.IsOpen() && G.instance.m_timeManual - this.m_idleTimer > num)
+		if (this.IsOpen() && G.instance.m_timeManual - this.m_idleTimer > clickDelay)
 		{
 			if (this.m_isPlayerChoicesActive)
 			{
-				bool flag = true;
+				bool clickMissed = true;
 				for (int i = 0; i < this.m_listChoiceRect.Count; i++)
 				{
 					if (this.m_listChoiceRect[i].m_rectangle.Contains(x, y))
 					{
-						flag = false;
+						clickMissed = false;
 						// The clicked alternative's index becomes the id passed on to Say.
 						this.m_sayerId = this.m_listChoiceRect[i].m_id;
 						this.Next(this.m_sentence.m_children[this.m_listChoiceRect[i].m_parentId], true, false);
@@ -370,7 +370,7 @@ public class MenuDialog : Menu
 				// Missed clicks are ignored in no-choices mode, and quit when the list is empty.
 				// With the dialog end button enabled, only a click on it (the last inventory
 				// slot) quits; otherwise any missed click quits.
-				if (flag)
+				if (clickMissed)
 				{
 					if (this.m_isNoChoices)
 					{
@@ -410,16 +410,16 @@ public class MenuDialog : Menu
 		{
 			// The black backdrop starts 8 px above the top choice; with no choices it covers the
 			// whole screen.
-			int num = (this.m_listChoiceRect.Count == 0) ? 0 : (this.m_listChoiceRect[0].m_rectangle.y - 8);
-			G.m_graphicsDevice.Draw(G.m_blackTexture, new Rectangle(0, num, G.instance.m_rectCamera.width, G.instance.m_rectCamera.height - num), 1f);
+			int backTop = (this.m_listChoiceRect.Count == 0) ? 0 : (this.m_listChoiceRect[0].m_rectangle.y - 8);
+			G.m_graphicsDevice.Draw(G.m_blackTexture, new Rectangle(0, backTop, G.instance.m_rectCamera.width, G.instance.m_rectCamera.height - backTop), 1f);
 			for (int i = 0; i < this.m_listChoiceRect.Count; i++)
 			{
 				if (this.m_sentence.m_children[this.m_listChoiceRect[i].m_parentId].m_isAvailable && this.m_sentence.m_children[this.m_listChoiceRect[i].m_parentId].m_isPlayerChoice)
 				{
 					Color colWrite = this.m_listChoiceRect[i].m_rectangle.Contains(G.instance.m_mouseX, G.instance.m_mouseY) ? G.instance.m_subtitlePhysicalBorderColorDialog : G.instance.m_subtitleTextColorDialog;
 					// Only the hovered overlong choice is shifted left by the scroll amount.
-					int num2 = (i == this.m_fxIndex) ? ((int)this.m_fxTimer) : 0;
-					G.instance.GetFont().DrawText(this.m_listChoiceRect[i].m_text, this.m_listChoiceRect[i].m_rectangle.x - num2, this.m_listChoiceRect[i].m_rectangle.y, colWrite, false);
+					int scrollX = (i == this.m_fxIndex) ? ((int)this.m_fxTimer) : 0;
+					G.instance.GetFont().DrawText(this.m_listChoiceRect[i].m_text, this.m_listChoiceRect[i].m_rectangle.x - scrollX, this.m_listChoiceRect[i].m_rectangle.y, colWrite, false);
 				}
 			}
 		}

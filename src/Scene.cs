@@ -1470,24 +1470,24 @@ public class Scene
 		
 		// test zoom
 		if( m_zoom != 1.0f ){
-			RenderTexture tmp0 = G.GetRenderTexture();
-			RenderTexture tmp1 = G.SetRenderTarget( tmp0 );
-			G.m_quadRender.mainTexture = tmp1;
+			RenderTexture renderTarget = G.GetRenderTexture();
+			RenderTexture frame = G.SetRenderTarget( renderTarget );
+			G.m_quadRender.mainTexture = frame;
 			
 			G.m_graphicsDevice.Draw( G.m_quadRender, m_rcZoom, 1.0f );
 			
 			G.m_quadRender.mainTexture = null;
-			G.ReleaseRenderTexture( tmp1 );
+			G.ReleaseRenderTexture( frame );
 		}
 		
 		// effect
 		if( m_currentPostFx != null ){
-			RenderTexture tmp0 = G.GetRenderTexture();
-			RenderTexture tmp1 = G.SetRenderTarget( tmp0 );
+			RenderTexture renderTarget = G.GetRenderTexture();
+			RenderTexture frame = G.SetRenderTarget( renderTarget );
 			G.ClearScreen();
 			
-			G.m_graphicsDevice.DrawEffect( tmp1, m_currentPostFx );
-			G.ReleaseRenderTexture( tmp1 );
+			G.m_graphicsDevice.DrawEffect( frame, m_currentPostFx );
+			G.ReleaseRenderTexture( frame );
 		}
 		
 		foreach( SceneObj sceneObj in m_overlayObjects ){
