@@ -186,7 +186,7 @@ public class Actions
 				{
 					Delay delay = new Delay(Delay.GOAL, Seconds(command, 0), m_goal.m_uid);
 					delay.m_goalId = m_goal.m_runId;
-					delay.m_sectorId = m_goal.m_state + 1;
+					delay.m_goalState = m_goal.m_state + 1;
 					scene.m_delays.Add(delay);
 					m_goal.m_waiting = true;
 				}

@@ -27,7 +27,7 @@ public class CinematicPlayer
 		}
 		m_cinematic = cinematic;
 		m_time = 0f;
-		m_sound.m_name = cinematic.m_audioFileNames[G.instance.m_youtubeLanguage];
+		m_sound.m_name = cinematic.m_audioFileNames[G.instance.m_audioLanguage];
 		if (m_sound.m_name != string.Empty)
 		{
 			m_sound.Play(1f);
@@ -69,7 +69,7 @@ public class CinematicPlayer
 	public List<CinematicText> GetCurrentTexts()
 	{
 		List<CinematicText> texts = new List<CinematicText>();
-		foreach (CinematicText text in m_cinematic.m_textsNarration[G.instance.m_yTextLanguage])
+		foreach (CinematicText text in m_cinematic.m_textsNarration[G.instance.m_textLanguage])
 		{
 			if (m_time >= text.m_start && m_time < text.m_end)
 			{
@@ -83,7 +83,7 @@ public class CinematicPlayer
 	{
 		G.ClearScreen();
 		FontType font = G.instance.GetFont();
-		string movieText = m_cinematic.m_textsMovie[G.instance.m_yTextLanguage];
+		string movieText = m_cinematic.m_textsMovie[G.instance.m_textLanguage];
 		if (movieText != string.Empty)
 		{
 			font.DrawCentered(movieText, G.instance.m_subtitleTextColorDialog, G.instance.m_rectCamera.width - 32, G.instance.m_rectCamera.height / 3, false);

@@ -9,7 +9,7 @@ public class Frame
 	public Rectangle m_aabb;
 	public bool m_linked;
 	public HitBox m_hitBox;
-	public Rectangle[] m_listFxRIndex;
+	public Rectangle[] m_subObjRects;
 	public bool m_hasReversedSprite;
 	public Sprite m_sprite;
 	public Rectangle m_source;

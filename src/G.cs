@@ -32,7 +32,7 @@ public static class G
 	public static Sprite m_splashScreen = null;
 
 	public static GraphicsDevice m_graphicsDevice = new GraphicsDevice();
-	public static Material m_blackTexture = new Material(Shader.Find("AGE/AlphaPre")) { color = new Color(0f, 0f, 0f) };
+	public static Material m_blackMaterial = new Material(Shader.Find("AGE/AlphaPre")) { color = new Color(0f, 0f, 0f) };
 	public static Material m_quadRender = new Material(Shader.Find("AGE/Opaque"));
 	public static Material m_textBack = new Material(Shader.Find("AGE/AlphaPre"));
 

@@ -70,7 +70,7 @@ public class Game
 	public Color m_subtitlePhysicalBorderColorDialog;
 	public Texture2D m_lut;
 	public Dictionary<string, int> m_colorFilters = null;
-	public float m_scaleDPI;
+	public float m_fontScale;
 	public bool m_highRes;
 	public bool m_key0to4ClickOptions;
 	public bool m_gameOverEnabled;
@@ -81,7 +81,7 @@ public class Game
 	public FontType m_fontLatin = null;
 	public FontType m_fontCyrillic = null;
 	public FontType[] m_fontIndividual = null;
-	public bool m_forceLatin;
+	public bool m_shuffleChoices;
 
 	public bool m_useShaderColor;
 	public bool m_forceFrameRateSync;
@@ -130,9 +130,9 @@ public class Game
 	public MenuDialog m_csMenuDialog = new MenuDialog();
 	public CinematicPlayer m_csCinematicPlayer = new CinematicPlayer();
 	public int m_optionNewgame = 0;
-	public int m_yAudioLanguage;
-	public int m_yTextLanguage;
-	public int m_youtubeLanguage;
+	public int m_initialLanguage;
+	public int m_textLanguage;
+	public int m_audioLanguage;
 	public SUBTITLE m_subtitle = SUBTITLE.FAST;
 	public int m_sound = 8;
 	public int m_voice = 8;
@@ -154,7 +154,7 @@ public class Game
 	/// never returned by GetPlayerIndex.
 	/// </summary>
 	public int m_player = -1;
-	public Obj m_subtitleForceText;
+	public Obj m_selectedItem;
 	public bool m_gameRenderingEnabled;
 	public bool m_inventoryHidden;
 	public bool m_locked = false;
@@ -205,7 +205,7 @@ public class Game
 	public Sound m_songIntro;
 	public Sound m_songPlaying;
 	public Sound m_songSting;
-	public bool m_takeActions = false;
+	public bool m_inventoryOpen = false;
 	public SubObj m_subObj = null;
 	public string m_logToFileText = string.Empty;
 	public bool m_router2 = false;
@@ -345,24 +345,24 @@ public class Game
 
 	public string GetTextLanguageName()
 	{
-		return m_languageNames[m_yTextLanguage];
+		return m_languageNames[m_textLanguage];
 	}
 
 	public string GetTextLanguageLabel()
 	{
 		// Uses the global instance's index, not this object's, so both must be the same Game.
-		return Localization.LANGUAGES.m_items[G.instance.m_yTextLanguage];
+		return Localization.LANGUAGES.m_items[G.instance.m_textLanguage];
 	}
 
 	public string GetAudioLanguageName()
 	{
-		// The audio language name is taken from m_youtubeLanguage, not m_yAudioLanguage; the
+		// The audio language name is taken from m_audioLanguage, not m_initialLanguage; the
 		// config file saves and restores this same field.
-		return m_languageNames[m_youtubeLanguage];
+		return m_languageNames[m_audioLanguage];
 	}
 	public string GetAudioLanguageLabel()
 	{
-		return Localization.LANGUAGES.m_items[G.instance.m_youtubeLanguage];
+		return Localization.LANGUAGES.m_items[G.instance.m_audioLanguage];
 	}
 
 	public string GetSubtitleLabel()
@@ -402,11 +402,11 @@ public class Game
 	}
 
 	/// <summary>
-	/// Assumes m_yTextLanguage is a valid index into the table read from data.
+	/// Assumes m_textLanguage is a valid index into the table read from data.
 	/// </summary>
 	public Localization.ALPHABET GetAlphabet()
 	{
-		return m_languageAlphabets[m_yTextLanguage];
+		return m_languageAlphabets[m_textLanguage];
 	}
 
 	public FontType GetFont()
@@ -420,7 +420,7 @@ public class Game
 			case Localization.ALPHABET.CJK:
 				// CJK languages each have their own font, indexed by language; the entry is null
 				// if the data gave no font for it.
-				return m_fontIndividual[m_yTextLanguage];
+				return m_fontIndividual[m_textLanguage];
 		}
 		return m_fontLatin;
 	}
@@ -433,24 +433,24 @@ public class Game
 	{
 		switch (m_font)
 		{
-			case 0: m_scaleDPI = 0.8f; break;
-			case 1: m_scaleDPI = 0.9f; break;
-			case 2: m_scaleDPI = 1.0f; break;
-			default: m_scaleDPI = 1.1f; break;
-			case 4: m_scaleDPI = 1.2f; break;
-			case 5: m_scaleDPI = 1.3f; break;
-			case 6: m_scaleDPI = 1.4f; break;
-			case 7: m_scaleDPI = 1.5f; break;
-			case 8: m_scaleDPI = 1.6f; break;
-			case 9: m_scaleDPI = 1.7f; break;
+			case 0: m_fontScale = 0.8f; break;
+			case 1: m_fontScale = 0.9f; break;
+			case 2: m_fontScale = 1.0f; break;
+			default: m_fontScale = 1.1f; break;
+			case 4: m_fontScale = 1.2f; break;
+			case 5: m_fontScale = 1.3f; break;
+			case 6: m_fontScale = 1.4f; break;
+			case 7: m_fontScale = 1.5f; break;
+			case 8: m_fontScale = 1.6f; break;
+			case 9: m_fontScale = 1.7f; break;
 		}
 
-		if (m_fontLatin != null) m_fontLatin.m_scale = m_scaleDPI;
-		if (m_fontCyrillic != null) m_fontCyrillic.m_scale = m_scaleDPI;
+		if (m_fontLatin != null) m_fontLatin.m_scale = m_fontScale;
+		if (m_fontCyrillic != null) m_fontCyrillic.m_scale = m_fontScale;
 		// Requires m_fontIndividual to exist, so this may only run after LoadData has sized it.
 		for (int fi = 0; fi < m_fontIndividual.Length; fi++)
 		{
-			if (m_fontIndividual[fi] != null) m_fontIndividual[fi].m_scale = m_scaleDPI;
+			if (m_fontIndividual[fi] != null) m_fontIndividual[fi].m_scale = m_fontScale;
 		}
 	}
 
@@ -484,7 +484,7 @@ public class Game
 				if (m_fontCyrillic != null) m_fontCyrillic.Load(assetGraphics);
 				break;
 			case Localization.ALPHABET.CJK:
-				if (m_fontIndividual[m_yTextLanguage] != null) m_fontIndividual[m_yTextLanguage].Load(assetGraphics);
+				if (m_fontIndividual[m_textLanguage] != null) m_fontIndividual[m_textLanguage].Load(assetGraphics);
 				break;
 		}
 
@@ -771,27 +771,27 @@ public class Game
 		// Zero means no version is stored. Otherwise high-res is kept only when the stored version
 		// is newer than G.m_version. Example: stored 3.2.1 against running 3.2.1 gives false
 		// (equal counts as not newer); against 3.2.0 it gives true.
-		int versionAGK = asset.ReadInt();
-		if (versionAGK != 0)
+		int major = asset.ReadInt();
+		if (major != 0)
 		{
 			m_highRes = true;
 
-			int major = asset.ReadByte();
 			int minor = asset.ReadByte();
+			int build = asset.ReadByte();
 
-			if (G.m_version[0] > versionAGK)
+			if (G.m_version[0] > major)
 			{
 				m_highRes = false;
 			}
-			else if (G.m_version[0] == versionAGK)
+			else if (G.m_version[0] == major)
 			{
-				if (G.m_version[1] > major)
+				if (G.m_version[1] > minor)
 				{
 					m_highRes = false;
 				}
-				else if (G.m_version[1] == major)
+				else if (G.m_version[1] == minor)
 				{
-					if (G.m_version[2] >= minor)
+					if (G.m_version[2] >= build)
 					{
 						m_highRes = false;
 					}
@@ -835,9 +835,9 @@ public class Game
 			// they keep their previous values.
 			if (m_languageNames[i] == defaultLanguageName)
 			{
-				m_yAudioLanguage = i;
-				m_yTextLanguage = i;
-				m_youtubeLanguage = i;
+				m_initialLanguage = i;
+				m_textLanguage = i;
+				m_audioLanguage = i;
 			}
 		}
 
@@ -850,9 +850,9 @@ public class Game
 			{
 				if (m_languageNames[i] == nameLanguage)
 				{
-					m_yAudioLanguage = i;
-					m_yTextLanguage = i;
-					m_youtubeLanguage = i;
+					m_initialLanguage = i;
+					m_textLanguage = i;
+					m_audioLanguage = i;
 					break;
 				}
 			}
@@ -884,17 +884,17 @@ public class Game
 					break;
 				}
 
-				Term logger;
+				Term menuTerm;
 				if (iItem < m_csMenuGame.m_terms.Count)
 				{
-					logger = m_csMenuGame.m_terms[iItem];
+					menuTerm = m_csMenuGame.m_terms[iItem];
 				}
 				else
 				{
-					logger = new Term();
-					m_csMenuGame.m_terms.Add(logger);
+					menuTerm = new Term();
+					m_csMenuGame.m_terms.Add(menuTerm);
 				}
-				logger.m_items[languageIndex] = term;
+				menuTerm.m_items[languageIndex] = term;
 				iItem++;
 			}
 		}
@@ -906,16 +906,16 @@ public class Game
 		m_ratioCamera = m_ratioGame;
 
 		// Must follow LoadConfig so the saved font and icon options are used, and must come before
-		// the fonts are read, which receive m_scaleDPI.
+		// the fonts are read, which receive m_fontScale.
 		UpdateFontScale(); // Update font scale
 		UpdateCostumeSize(); // Update costume size
 
 		m_ratioMode = (RATIOMODE)asset.ReadByte();
 
 		m_fontLatin = new FontType();
-		m_fontLatin.Read(asset, m_scaleDPI, Localization.ALPHABET.LATIN);
+		m_fontLatin.Read(asset, m_fontScale, Localization.ALPHABET.LATIN);
 		m_fontCyrillic = new FontType();
-		m_fontCyrillic.Read(asset, m_scaleDPI, Localization.ALPHABET.CYRILLIC);
+		m_fontCyrillic.Read(asset, m_fontScale, Localization.ALPHABET.CYRILLIC);
 
 		// Each argument triple is the fallback RGB passed to ReadColor.
 		m_subtitleTextColorDialog = asset.ReadColor(255, 255, 255);
@@ -925,7 +925,7 @@ public class Game
 		m_subtitlePhysicalBackgroundColorPlayer = asset.ReadColor(87, 230, 87);
 		m_subtitlePhysicalBorderColorDialog = asset.ReadColor(255, 255, 96);
 
-		m_forceLatin = asset.ReadBool();
+		m_shuffleChoices = asset.ReadBool();
 		m_useShaderColor = asset.ReadBool();
 		m_forceFrameRateSync = asset.ReadBool();
 		m_versionScenario = asset.ReadString();
@@ -995,7 +995,7 @@ public class Game
 			}
 
 			m_fontIndividual[fontLanguageIndex] = new FontType();
-			m_fontIndividual[fontLanguageIndex].Read(asset, m_scaleDPI, Localization.ALPHABET.CJK);
+			m_fontIndividual[fontLanguageIndex].Read(asset, m_fontScale, Localization.ALPHABET.CJK);
 		}
 
 		for (int i = 0; i < m_GameOvers.Length; i++)
@@ -1071,8 +1071,8 @@ public class Game
 
 		// When this flag is set, every looping sound is marked as a singleton.
 		bool imperium = asset.ReadByte() == 1;
-		int effectCount = asset.ReadInt();
-		for (int effectIndex = 0; effectIndex < effectCount; effectIndex++)
+		int soundCount = asset.ReadInt();
+		for (int soundIndex = 0; soundIndex < soundCount; soundIndex++)
 		{
 			Sound sound = asset.ReadSound(Sound.TYPE.SFX);
 			// A duplicate sound name (case-insensitive) makes Add throw.
@@ -1157,51 +1157,51 @@ public class Game
 		int playerCounter = 1;
 		int effectCounter = 0;
 
-		string sceneType;
-		while ((sceneType = asset.ReadString()) != string.Empty)
+		string elementUid;
+		while ((elementUid = asset.ReadString()) != string.Empty)
 		{
-			char firstChar = sceneType[0];
+			char firstChar = elementUid[0];
 			switch (firstChar)
 			{
 				case 'S':
 				case 's':
-					m_scenes[sceneCounter] = ReadScene(asset, sceneType);
-					m_mapScenes.Add(sceneType, m_scenes[sceneCounter]);
+					m_scenes[sceneCounter] = ReadScene(asset, elementUid);
+					m_mapScenes.Add(elementUid, m_scenes[sceneCounter]);
 					sceneCounter++;
 					break;
 
 				case 'O':
 				case 'o':
-					m_objs[objCounter] = ReadObj(asset, sceneType);
-					m_mapObjs.Add(sceneType, m_objs[objCounter]);
+					m_objs[objCounter] = ReadObj(asset, elementUid);
+					m_mapObjs.Add(elementUid, m_objs[objCounter]);
 					objCounter++;
 					break;
 
 				case 'D':
 				case 'd':
-					m_dialogs[dialogCounter] = ReadDialog(asset, sceneType);
-					m_mapDialogs.Add(sceneType, m_dialogs[dialogCounter]);
+					m_dialogs[dialogCounter] = ReadDialog(asset, elementUid);
+					m_mapDialogs.Add(elementUid, m_dialogs[dialogCounter]);
 					dialogCounter++;
 					break;
 
 				case 'C':
 				case 'c':
-					m_cinematics[cinematicCounter] = ReadCinematic(asset, sceneType);
-					m_mapCinematics.Add(sceneType, m_cinematics[cinematicCounter]);
+					m_cinematics[cinematicCounter] = ReadCinematic(asset, elementUid);
+					m_mapCinematics.Add(elementUid, m_cinematics[cinematicCounter]);
 					cinematicCounter++;
 					break;
 
 				case 'P':
 				case 'p':
-					m_players[playerCounter] = ReadPlayer(asset, sceneType);
-					m_mapPlayers.Add(sceneType, m_players[playerCounter]);
+					m_players[playerCounter] = ReadPlayer(asset, elementUid);
+					m_mapPlayers.Add(elementUid, m_players[playerCounter]);
 					playerCounter++;
 					break;
 
 				case 'X':
 				case 'x':
-					m_effects[effectCounter] = ReadEffect(asset, sceneType);
-					m_mapEffects.Add(sceneType, m_effects[effectCounter]);
+					m_effects[effectCounter] = ReadEffect(asset, elementUid);
+					m_mapEffects.Add(elementUid, m_effects[effectCounter]);
 					effectCounter++;
 					break;
 			}
@@ -1282,8 +1282,8 @@ public class Game
 		scene.m_objectsById = new Dictionary<int, SceneObj>(scene.m_objects.Length);
 
 		scene.m_sortedObjects = new SceneObj[scene.m_objects.Length];
-		int cgCount = 0;
-		int colliderCount = 0;
+		int overlayCount = 0;
+		int underMaskCount = 0;
 		for (int sceneObjIndex = 0; sceneObjIndex < scene.m_objects.Length; sceneObjIndex++)
 		{
 			SceneObj sceneObj = new SceneObj();
@@ -1308,17 +1308,14 @@ public class Game
 			sceneObj.m_startAnim = asset.ReadInt();
 			sceneObj.m_isCG = asset.ReadBool();
 			sceneObj.m_blendingMode = asset.ReadBool() ? BLENDMODE.POS : BLENDMODE.NORMAL;
-			// The names of these two counters are swapped: colliderCount counts non-NORMAL
-			// blending and sizes m_underMaskObjects, cgCount counts colliders and sizes
-			// m_overlayObjects.
 			if (sceneObj.m_blendingMode != BLENDMODE.NORMAL)
 			{
-				colliderCount++;
+				underMaskCount++;
 			}
 			sceneObj.m_colliderEnabled = asset.ReadBool();
 			if (sceneObj.m_colliderEnabled)
 			{
-				cgCount++;
+				overlayCount++;
 			}
 
 			// Each object may appear only once per scene, and each index only once; a repeat makes
@@ -1572,25 +1569,25 @@ public class Game
 		}
 
 		// Fills the subsets in scene order so they keep the drawing order of m_objects.
-		scene.m_underMaskObjects = new SceneObj[colliderCount];
-		int iSceneObjCG = 0;
+		scene.m_underMaskObjects = new SceneObj[underMaskCount];
+		int underMaskIndex = 0;
 		for (int iSceneObj = 0; iSceneObj < scene.m_objects.Length; iSceneObj++)
 		{
 			if (scene.m_objects[iSceneObj].m_blendingMode != BLENDMODE.NORMAL)
 			{
-				scene.m_underMaskObjects[iSceneObjCG] = scene.m_objects[iSceneObj];
-				iSceneObjCG++;
+				scene.m_underMaskObjects[underMaskIndex] = scene.m_objects[iSceneObj];
+				underMaskIndex++;
 			}
 		}
 
-		scene.m_overlayObjects = new SceneObj[cgCount];
-		int iSceneObjCollider = 0;
+		scene.m_overlayObjects = new SceneObj[overlayCount];
+		int overlayIndex = 0;
 		for (int iSceneObj = 0; iSceneObj < scene.m_objects.Length; iSceneObj++)
 		{
 			if (scene.m_objects[iSceneObj].m_colliderEnabled)
 			{
-				scene.m_overlayObjects[iSceneObjCollider] = scene.m_objects[iSceneObj];
-				iSceneObjCollider++;
+				scene.m_overlayObjects[overlayIndex] = scene.m_objects[iSceneObj];
+				overlayIndex++;
 			}
 		}
 
@@ -1773,19 +1770,19 @@ public class Game
 					obj.m_anims[animIndex].m_animDirs[orientationIndexReal].m_frames[frameIndex].m_aabb.width = asset.ReadInt();
 					obj.m_anims[animIndex].m_animDirs[orientationIndexReal].m_frames[frameIndex].m_aabb.height = asset.ReadInt();
 
-					int orientationIndexEff = -1;
-					int frameIndexEff = -1;
-					int binaryLinked = asset.ReadByte();
+					int linkedDir = -1;
+					int linkedFrame = -1;
+					int linkedAnim = asset.ReadByte();
 					// 255 marks a frame with its own hit box. Any other value names an earlier
 					// animation whose frame (direction, index) shares its hit box, so that
 					// animation must already have been read.
-					if (binaryLinked != 255)
+					if (linkedAnim != 255)
 					{
-						orientationIndexEff = asset.ReadByte(); // Sprite Anim Dir
-						frameIndexEff = asset.ReadInt(); // Sprite Index
+						linkedDir = asset.ReadByte(); // Sprite Anim Dir
+						linkedFrame = asset.ReadInt(); // Sprite Index
 					}
 
-					if (binaryLinked == 255)
+					if (linkedAnim == 255)
 					{
 						obj.m_anims[animIndex].m_animDirs[orientationIndexReal].m_frames[frameIndex].m_linked = false;
 						obj.m_anims[animIndex].m_animDirs[orientationIndexReal].m_frames[frameIndex].m_hitBox = asset.ReadHitBox();
@@ -1793,21 +1790,21 @@ public class Game
 					else
 					{
 						obj.m_anims[animIndex].m_animDirs[orientationIndexReal].m_frames[frameIndex].m_linked = true;
-						obj.m_anims[animIndex].m_animDirs[orientationIndexReal].m_frames[frameIndex].m_hitBox = obj.m_anims[binaryLinked].m_animDirs[orientationIndexEff].m_frames[frameIndexEff].m_hitBox;
+						obj.m_anims[animIndex].m_animDirs[orientationIndexReal].m_frames[frameIndex].m_hitBox = obj.m_anims[linkedAnim].m_animDirs[linkedDir].m_frames[linkedFrame].m_hitBox;
 						asset.ReadUInt();
 					}
 
 					// For each Emitter
-					int emiterCount = obj.m_subObjs.Length;
-					obj.m_anims[animIndex].m_animDirs[orientationIndexReal].m_frames[frameIndex].m_listFxRIndex = new Rectangle[emiterCount];
-					for (int emitterIndex = 0; emitterIndex < emiterCount; emitterIndex++)
+					int subObjCount = obj.m_subObjs.Length;
+					obj.m_anims[animIndex].m_animDirs[orientationIndexReal].m_frames[frameIndex].m_subObjRects = new Rectangle[subObjCount];
+					for (int subObjIndex = 0; subObjIndex < subObjCount; subObjIndex++)
 					{
 						Rectangle rect = default(Rectangle);
 						rect.x = asset.ReadInt();
 						rect.y = asset.ReadInt();
 						rect.width = asset.ReadInt();
 						rect.height = asset.ReadInt();
-						obj.m_anims[animIndex].m_animDirs[orientationIndexReal].m_frames[frameIndex].m_listFxRIndex[emitterIndex] = rect;
+						obj.m_anims[animIndex].m_animDirs[orientationIndexReal].m_frames[frameIndex].m_subObjRects[subObjIndex] = rect;
 					}
 
 					listLinkedFrames.Add(obj.m_anims[animIndex].m_animDirs[orientationIndexReal].m_frames[frameIndex]);
@@ -1832,8 +1829,8 @@ public class Game
 			}
 			else if (assetInfo.m_packGroup == PACKGROUP.FLY)
 			{
-				string parentObjName = asset.ReadString();
-				Anim parentAnim = obj.GetAnim(parentObjName);
+				string animName = asset.ReadString();
+				Anim parentAnim = obj.GetAnim(animName);
 				if (parentAnim != null)
 				{
 					if (parentAnim.m_assetInfo == null)
@@ -2004,17 +2001,17 @@ public class Game
 	}
 
 	/// <summary>
-	/// With m_forceLatin, the children are shuffled as they are read: enabled options are placed
+	/// With m_shuffleChoices, the children are shuffled as they are read: enabled options are placed
 	/// first in random order, disabled ones after them in file order. If any enabled option has an
-	/// empty verb in the current audio language, the options keep their file order.
+	/// empty verb in the initial language, the options keep their file order.
 	/// </summary>
 	public void ReadChildSentences(Asset asset, Sentence parent)
 	{
-		if (m_forceLatin)
+		if (m_shuffleChoices)
 		{
-			bool forceMemoActif = false;
-			List<Sentence> forceMemoChildren = new List<Sentence>();
-			List<Sentence> forceMemoOk = new List<Sentence>();
+			bool keepOrder = false;
+			List<Sentence> playerChoices = new List<Sentence>();
+			List<Sentence> otherChildren = new List<Sentence>();
 			for (int childIndex = 0; childIndex < parent.m_children.Length; childIndex++)
 			{
 				Sentence child = new Sentence();
@@ -2025,37 +2022,37 @@ public class Game
 
 				if (child.m_isPlayerChoice)
 				{
-					forceMemoChildren.Add(child);
-					if ((!forceMemoActif) && child.m_optionVerbLanguages.m_items[m_yAudioLanguage] == string.Empty)
+					playerChoices.Add(child);
+					if ((!keepOrder) && child.m_optionVerbLanguages.m_items[m_initialLanguage] == string.Empty)
 					{
-						forceMemoActif = true;
+						keepOrder = true;
 					}
 				}
 				else
 				{
-					forceMemoOk.Add(child);
+					otherChildren.Add(child);
 				}
 			}
 
-			int count = forceMemoChildren.Count;
+			int count = playerChoices.Count;
 			int childNewIndex = 0;
 			while (childNewIndex < count)
 			{
 				// G.Random(n) is used as an index into a list of n items, so it must return
 				// 0..n-1.
 				int r = 
-					(forceMemoActif) ? 
+					(keepOrder) ? 
 					childNewIndex : 
-					G.Random(forceMemoChildren.Count);
-				parent.m_children[childNewIndex++] = forceMemoChildren[r]; 
-				if (!forceMemoActif)
+					G.Random(playerChoices.Count);
+				parent.m_children[childNewIndex++] = playerChoices[r]; 
+				if (!keepOrder)
 				{
-					forceMemoChildren.RemoveAt(r);
+					playerChoices.RemoveAt(r);
 				}
 			}
-			for (int iForce = 0; iForce < forceMemoOk.Count; iForce++)
+			for (int iForce = 0; iForce < otherChildren.Count; iForce++)
 			{
-				parent.m_children[childNewIndex++] = forceMemoOk[iForce];
+				parent.m_children[childNewIndex++] = otherChildren[iForce];
 			}
 		}
 		else
@@ -2230,7 +2227,7 @@ public class Game
 		m_scene = -1;
 		m_oldScene = -1;
 		m_player = -1;
-		m_subtitleForceText = null;
+		m_selectedItem = null;
 		// The inventory starts hidden when costumes are enabled.
 		m_inventoryHidden = m_costumeEnabled;
 		m_gameRenderingEnabled = true;
@@ -2244,7 +2241,7 @@ public class Game
 
 		m_shake = 0;
 		m_verbTextTime = -1.0f;
-		m_takeActions = false;
+		m_inventoryOpen = false;
 
 		m_subObj = null;
 	}
@@ -2529,9 +2526,9 @@ public class Game
 		JsonArray jsonPlayers = jsonRoot.GetArray("players", false);
 		if (jsonPlayers != null)
 		{
-			for (int iNextReg = 0; iNextReg < jsonPlayers.Count(); iNextReg++)
+			for (int iPlayer = 0; iPlayer < jsonPlayers.Count(); iPlayer++)
 			{
-				JsonObj jsonPlayer = jsonPlayers.GetObj(iNextReg);
+				JsonObj jsonPlayer = jsonPlayers.GetObj(iPlayer);
 				string uidObj = jsonPlayer == null ? string.Empty : jsonPlayer.GetString("uid");
 				Player player = GetPlayer(uidObj);
 				if (player != null)
@@ -2577,9 +2574,9 @@ public class Game
 		JsonArray jsonDialogs = jsonRoot.GetArray("dialogs", false);
 		if (jsonDialogs != null)
 		{
-			for (int iNextReg = 0; iNextReg < jsonDialogs.Count(); iNextReg++)
+			for (int iDialog = 0; iDialog < jsonDialogs.Count(); iDialog++)
 			{
-				JsonObj jsonDialog = jsonDialogs.GetObj(iNextReg);
+				JsonObj jsonDialog = jsonDialogs.GetObj(iDialog);
 				string uidDialog = jsonDialog == null ? string.Empty : jsonDialog.GetString("uid");
 				Dialog dialog = GetDialog(uidDialog);
 				if (dialog != null)
@@ -2630,9 +2627,9 @@ public class Game
 		G.WriteUInt(stream, 1);
 
 		G.WriteString(stream, "audioLanguage");
-		G.WriteString(stream, m_languageNames[m_youtubeLanguage]);
+		G.WriteString(stream, m_languageNames[m_audioLanguage]);
 		G.WriteString(stream, "textLanguage");
-		G.WriteString(stream, m_languageNames[m_yTextLanguage]);
+		G.WriteString(stream, m_languageNames[m_textLanguage]);
 		G.WriteString(stream, "subtitle");
 		G.WriteString(stream, ((int)m_subtitle).ToString());
 		G.WriteString(stream, "sound");
@@ -2684,24 +2681,24 @@ public class Game
 			switch (configKey)
 			{
 				case "audioLanguage":
-					m_youtubeLanguage = 0;
+					m_audioLanguage = 0;
 					for (int languageIndex = 0; languageIndex < m_languageNames.Length; languageIndex++)
 					{
 						if (G.Compare(m_languageNames[languageIndex], configValue) == 0)
 						{
-							m_youtubeLanguage = languageIndex;
+							m_audioLanguage = languageIndex;
 							break;
 						}
 					}
 					break;
 
 				case "textLanguage":
-					m_yTextLanguage = 0;
+					m_textLanguage = 0;
 					for (int languageIndex = 0; languageIndex < m_languageNames.Length; languageIndex++)
 					{
 						if (G.Compare(m_languageNames[languageIndex], configValue) == 0)
 						{
-							m_yTextLanguage = languageIndex;
+							m_textLanguage = languageIndex;
 							break;
 						}
 					}
@@ -2816,8 +2813,8 @@ public class Game
 		}
 		else
 		{
-			m_subtitleForceText = null;
-			m_takeActions = false;
+			m_selectedItem = null;
+			m_inventoryOpen = false;
 			m_csMenuGame.Open(1, false, inShowCursor, false);
 		}
 	}
@@ -3357,15 +3354,15 @@ public class Game
 		// The current scene is used when the new player has no last scene
 		Scene fromScene = GetCurrentScene();
 		Scene toScene = m_players[newIndex].m_lastScene;
-		Obj player_obj = m_players[newIndex].m_obj;
+		Obj playerObj = m_players[newIndex].m_obj;
 		SceneObj newSceneObj = null;
 		if (toScene != null)
 		{
-			newSceneObj = toScene.GetObject(player_obj);
+			newSceneObj = toScene.GetObject(playerObj);
 		}
 		else if (fromScene != null)
 		{
-			newSceneObj = fromScene.GetObject(player_obj);
+			newSceneObj = fromScene.GetObject(playerObj);
 		}
 
 		if (m_player != -1)
@@ -3378,7 +3375,7 @@ public class Game
 			m_players[m_player].m_SceneObj = null;
 		}
 		m_player = newIndex;
-		m_takeActions = false;
+		m_inventoryOpen = false;
 		m_players[m_player].Load();
 		m_players[m_player].m_SceneObj = newSceneObj;
 		OnPlayerSelect(m_players[m_player]);
@@ -3527,9 +3524,9 @@ public class Game
 			return;
 		}
 
-		if ((!visible) && (m_subtitleForceText == obj))
+		if ((!visible) && (m_selectedItem == obj))
 		{
-			m_subtitleForceText = null;
+			m_selectedItem = null;
 		}
 
 		int iScene;
@@ -3627,7 +3624,7 @@ public class Game
 			m_csMenuDialog.m_sentence = dialog.GetSentence(iReplayJump);
 		}
 
-		m_csMenuDialog.m_doneWithRopper++;
+		m_csMenuDialog.m_startCount++;
 		m_csMenuDialog.m_dialog = dialog;
 		m_csMenuDialog.m_dialog.m_onShow.Execute();
 		m_csMenuDialog.Next(m_csMenuDialog.m_sentence, true, true);
@@ -3635,8 +3632,8 @@ public class Game
 
 	public void StopDialog()
 	{
-		m_subtitleForceText = null;
-		m_takeActions = false;
+		m_selectedItem = null;
+		m_inventoryOpen = false;
 		m_csMenuDialog.Quit();
 	}
 
@@ -3672,7 +3669,7 @@ public class Game
 	}
 	public Player GetInventoryPlayer(int xView, int yView)
 	{
-		if (!m_takeActions)
+		if (!m_inventoryOpen)
 		{
 			return null;
 		}
@@ -3973,7 +3970,7 @@ public class Game
 		bool isInventoryDisplayed = IsInteractive();
 		Player playerCurrent = GetCurrentPlayer();
 
-		if (m_takeActions)
+		if (m_inventoryOpen)
 		{
 			if (m_backgroundInventory != null)
 			{
@@ -4006,7 +4003,7 @@ public class Game
 				}
 			}
 			// Counts the arrows passed so far; slots after both arrows get the separator sprite.
-			int hackP = 0;
+			int arrowsPassed = 0;
 			for (int inventoryIndex = 0; inventoryIndex < m_rectInventory.Length; inventoryIndex++)
 			{
 				if (m_rectInventory[inventoryIndex].width != 0)
@@ -4015,12 +4012,12 @@ public class Game
 					if (inventoryIndex == m_rectInventoryLeftFirst)
 					{
 						spriteArrow = canScrollLeft ? m_buttonInventoryLeftOn : m_buttonInventoryLeftOff;
-						hackP++;
+						arrowsPassed++;
 					}
 					else if (inventoryIndex == m_rectInventoryRightFirst)
 					{
 						spriteArrow = canScrollRight ? m_buttonInventoryRightOn : m_buttonInventoryRightOff;
-						hackP++;
+						arrowsPassed++;
 					}
 					else if (inventoryIndex == m_rectInventory.Length - 1)
 					{
@@ -4031,7 +4028,7 @@ public class Game
 					{
 						spriteArrow = m_backgroundInventoryRight;
 					}
-					else if (hackP == 2)
+					else if (arrowsPassed == 2)
 					{
 						spriteArrow = m_backgroundInventorySeparator;
 					}
@@ -4152,7 +4149,7 @@ public class Game
 			{
 				if (scene != null && !m_csMenuDialog.IsOpen())
 				{
-					SceneObj overSceneObj = scene.GetObjectAt(m_mouseX, m_mouseY, m_subtitleForceText == null);
+					SceneObj overSceneObj = scene.GetObjectAt(m_mouseX, m_mouseY, m_selectedItem == null);
 					if (overSceneObj != null)
 					{
 						overTextObj = overSceneObj.m_obj;
@@ -4227,7 +4224,7 @@ public class Game
 
 		// With a forced object, the bar shows "PHYSIC « object » PHYSIC_PRE « target »" and uses
 		// the object's sprite, pulsing about 5% when it has no effect sprite.
-		if (m_subtitleForceText == null)
+		if (m_selectedItem == null)
 		{
 			rectActions = m_backgroundVerbs.m_rect;
 
@@ -4259,32 +4256,32 @@ public class Game
 			bool isSubtitlePhysical = false;
 			overTextDoor = null;
 
-			if ((overTextObj != null) && (overTextObj != m_subtitleForceText))
+			if ((overTextObj != null) && (overTextObj != m_selectedItem))
 			{
 				isSubtitlePhysical = true;
-				txtAction = Localization.PHYSIC.GetText() + " « " + m_subtitleForceText.m_word.GetText() + " » " + Localization.PHYSIC_PRE.GetText() + " « " + txtAction + " »";
+				txtAction = Localization.PHYSIC.GetText() + " « " + m_selectedItem.m_word.GetText() + " » " + Localization.PHYSIC_PRE.GetText() + " « " + txtAction + " »";
 			}
 			else if (overTextLabel != null)
 			{
 				isSubtitlePhysical = true;
-				txtAction = Localization.PHYSIC.GetText() + " « " + m_subtitleForceText.m_word.GetText() + " » " + Localization.PHYSIC_PRE.GetText() + " « " + txtAction + " »";
+				txtAction = Localization.PHYSIC.GetText() + " « " + m_selectedItem.m_word.GetText() + " » " + Localization.PHYSIC_PRE.GetText() + " « " + txtAction + " »";
 			}
 			else if (overTextPlayer != null)
 			{
 				isSubtitlePhysical = true;
-				txtAction = Localization.PHYSIC.GetText() + " « " + m_subtitleForceText.m_word.GetText() + " » " + Localization.PHYSIC_PRE.GetText() + " « " + txtAction + " »";
+				txtAction = Localization.PHYSIC.GetText() + " « " + m_selectedItem.m_word.GetText() + " » " + Localization.PHYSIC_PRE.GetText() + " « " + txtAction + " »";
 			}
 			else
 			{
-				txtAction = Localization.PHYSIC.GetText() + " « " + m_subtitleForceText.m_word.GetText() + " » " + Localization.PHYSIC_PRE.GetText();
+				txtAction = Localization.PHYSIC.GetText() + " « " + m_selectedItem.m_word.GetText() + " » " + Localization.PHYSIC_PRE.GetText();
 			}
 
 			if (isSubtitlePhysical)
 			{
-				if (m_subtitleForceText.m_spriteEffect == null)
+				if (m_selectedItem.m_spriteEffect == null)
 				{
-					backActions = m_subtitleForceText.m_sprite.m_material;
-					rectActions = m_subtitleForceText.m_sprite.m_rect;
+					backActions = m_selectedItem.m_sprite.m_material;
+					rectActions = m_selectedItem.m_sprite.m_rect;
 					rectActions.x += rectActions.width / 2;
 					rectActions.y += rectActions.height / 2;
 					float sinP = 1.0f - Mathf.Sin(m_timeManual * 5) * 0.05f;
@@ -4298,14 +4295,14 @@ public class Game
 				}
 				else
 				{
-					backActions = m_subtitleForceText.m_spriteEffect.m_material;
-					rectActions = m_subtitleForceText.m_spriteEffect.m_rect;
+					backActions = m_selectedItem.m_spriteEffect.m_material;
+					rectActions = m_selectedItem.m_spriteEffect.m_rect;
 				}
 			}
 			else
 			{
-				backActions = m_subtitleForceText.m_sprite.m_material;
-				rectActions = m_subtitleForceText.m_sprite.m_rect;
+				backActions = m_selectedItem.m_sprite.m_material;
+				rectActions = m_selectedItem.m_sprite.m_rect;
 			}
 		}
 
@@ -4357,7 +4354,7 @@ public class Game
 				}
 				else
 				{
-					int titleX = m_takeActions ? (m_costumeIconHeight + 16) : 16;
+					int titleX = m_inventoryOpen ? (m_costumeIconHeight + 16) : 16;
 					fontCurrent.DrawCentered(txtAction, color, m_rectCamera.width, titleX, true);
 				}
 			}
@@ -4368,15 +4365,15 @@ public class Game
 		{
 			// Fade in to black with easing, then step on.
 			case 1:
-				float factor = m_fadeInDuration;
+				float phaseDuration = m_fadeInDuration;
 				m_fadeTime += m_deltaTime;
-				if (m_fadeTime >= factor)
+				if (m_fadeTime >= phaseDuration)
 				{
-					m_fadeTime = factor;
+					m_fadeTime = phaseDuration;
 				}
-				G.m_blackTexture.color = new Color(0, 0, 0, G.Ease(m_fadeTime / factor, 0.0f, 1.0f, true, true));
-				G.m_graphicsDevice.Draw(G.m_blackTexture, m_rectCamera, 1.0f);
-				if (m_fadeTime == factor)
+				G.m_blackMaterial.color = new Color(0, 0, 0, G.Ease(m_fadeTime / phaseDuration, 0.0f, 1.0f, true, true));
+				G.m_graphicsDevice.Draw(G.m_blackMaterial, m_rectCamera, 1.0f);
+				if (m_fadeTime == phaseDuration)
 				{
 					m_fade++;
 					m_fadeTime = 0;
@@ -4412,22 +4409,22 @@ public class Game
 						scene.RaiseUserEvent(19, m_doReturnSceneUid, "ENTER", false, false, null);
 					}
 				}
-				G.m_blackTexture.color = new Color(0, 0, 0, 1.0f);
-				G.m_graphicsDevice.Draw(G.m_blackTexture, m_rectCamera, 1.0f);
+				G.m_blackMaterial.color = new Color(0, 0, 0, 1.0f);
+				G.m_graphicsDevice.Draw(G.m_blackMaterial, m_rectCamera, 1.0f);
 				m_fade++;
 				m_fadeTime = 0;
 				break;
 
 			case 3:
-				factor = m_fadeOutDuration;
+				phaseDuration = m_fadeOutDuration;
 				m_fadeTime += m_deltaTime;
-				if (m_fadeTime >= factor)
+				if (m_fadeTime >= phaseDuration)
 				{
-					m_fadeTime = factor;
+					m_fadeTime = phaseDuration;
 				}
-				G.m_blackTexture.color = new Color(0, 0, 0, 1.0f);
-				G.m_graphicsDevice.Draw(G.m_blackTexture, m_rectCamera, 1.0f);
-				if (m_fadeTime == factor)
+				G.m_blackMaterial.color = new Color(0, 0, 0, 1.0f);
+				G.m_graphicsDevice.Draw(G.m_blackMaterial, m_rectCamera, 1.0f);
+				if (m_fadeTime == phaseDuration)
 				{
 					m_fade++;
 					m_fadeTime = 0;
@@ -4437,9 +4434,9 @@ public class Game
 			// Fades back in over the midway delay, then sends event 19 "EXIT" when no scene switch
 			// was done.
 			case 4:
-				factor = m_fadeMidwayDelay;
+				phaseDuration = m_fadeMidwayDelay;
 				m_fadeTime += m_deltaTime;
-				if (m_fadeTime >= factor)
+				if (m_fadeTime >= phaseDuration)
 				{
 					m_fade = 0;
 					if (scene != null && (!m_doReturnAppear))
@@ -4449,8 +4446,8 @@ public class Game
 				}
 				else
 				{
-					G.m_blackTexture.color = new Color(0, 0, 0, 1 - G.Ease(m_fadeTime / factor, 0.0f, 1.0f, true, true));
-					G.m_graphicsDevice.Draw(G.m_blackTexture, m_rectCamera, 1.0f);
+					G.m_blackMaterial.color = new Color(0, 0, 0, 1 - G.Ease(m_fadeTime / phaseDuration, 0.0f, 1.0f, true, true));
+					G.m_graphicsDevice.Draw(G.m_blackMaterial, m_rectCamera, 1.0f);
 				}
 				break;
 		}
@@ -4462,17 +4459,17 @@ public class Game
 			float alphaTimeShake = G.Clamp(m_shakeTime / m_shakeDuration);
 			// Shake strength moves from the first power to the second over the duration, scaled by
 			// the frame time.
-			float sec = G.Lerp(alphaTimeShake, m_shakePower1, m_shakePower2) * m_deltaTime;
+			float shakeAmount = G.Lerp(alphaTimeShake, m_shakePower1, m_shakePower2) * m_deltaTime;
 
 			// Update full viewport
 			Rectangle viewRect = G.instance.m_rectCamera;
 			if (m_shake == 1)
 			{
-				viewRect.y += (int)G.Random(-sec, sec);
+				viewRect.y += (int)G.Random(-shakeAmount, shakeAmount);
 			}
 			else
 			{
-				viewRect.x += (int)G.Random(-sec, sec);
+				viewRect.x += (int)G.Random(-shakeAmount, shakeAmount);
 			}
 
 			// Copy game to texture

@@ -91,11 +91,11 @@ public class InputManager
 		}
 		if (rects[rects.Length - 1].Contains(x, y))
 		{
-			game.m_takeActions = !game.m_takeActions && !game.m_forceInventoryLocked;
+			game.m_inventoryOpen = !game.m_inventoryOpen && !game.m_forceInventoryLocked;
 			return true;
 		}
 		Player player = game.GetCurrentPlayer();
-		if (!game.m_takeActions || player == null)
+		if (!game.m_inventoryOpen || player == null)
 		{
 			return false;
 		}
@@ -108,7 +108,7 @@ public class InputManager
 		Obj item = player.PickInventoryObj(x, y);
 		if (item != null)
 		{
-			game.m_subtitleForceText = (item == game.m_subtitleForceText) ? null : item;
+			game.m_selectedItem = (item == game.m_selectedItem) ? null : item;
 			return true;
 		}
 		Player other = game.GetInventoryPlayer(x, y);
@@ -142,7 +142,7 @@ public class InputManager
 		}
 		m_useObj = null;
 		SceneLabel label = scene.GetLabelAt(x, y, true);
-		SceneObj sceneObj = (label == null) ? scene.GetObjectAt(x, y, game.m_subtitleForceText == null) : null;
+		SceneObj sceneObj = (label == null) ? scene.GetObjectAt(x, y, game.m_selectedItem == null) : null;
 		if (label == null && sceneObj == null)
 		{
 			label = scene.GetLabelAt(x, y, false);
@@ -150,8 +150,8 @@ public class InputManager
 		SceneDoor door = (label == null && sceneObj == null) ? scene.GetDoorAt(x, y) : null;
 		if (label != null)
 		{
-			Obj selected = game.m_subtitleForceText;
-			game.m_subtitleForceText = null;
+			Obj selected = game.m_selectedItem;
+			game.m_selectedItem = null;
 			if (selected == null)
 			{
 				scene.OnLabel(label);
@@ -166,7 +166,7 @@ public class InputManager
 			m_useWalker = walker;
 			m_useObj = sceneObj;
 			m_useSubObj = scene.GetSubObjectAt(sceneObj, x, y);
-			m_useWith = game.m_subtitleForceText;
+			m_useWith = game.m_selectedItem;
 			walker.WalkTo(sceneObj.m_x16K, sceneObj.m_y16K);
 		}
 		else if (door != null)
@@ -206,7 +206,7 @@ public class InputManager
 			}
 			else
 			{
-				game.m_subtitleForceText = null;
+				game.m_selectedItem = null;
 				game.OnUseWith(m_useWith, sceneObj.m_obj, m_useSubObj, true);
 			}
 		}

@@ -64,13 +64,13 @@ public static class Localization
 		Localization.PHYSIC = asset.ReadTerm();
 		Localization.PHYSIC_PRE = asset.ReadTerm();
 		// One slot per locale, indexed the same as m_languageNames and m_languageAlphabets.
-		Localization.SUBTITLE_SPEED_SLOW_WPS = new float[G.instance.m_languageNames.Length];
-		Localization.SUBTITLE_SPEED_FAST_WPS = new float[G.instance.m_languageNames.Length];
+		Localization.SUBTITLE_SLOW_SECONDS_PER_WORD = new float[G.instance.m_languageNames.Length];
+		Localization.SUBTITLE_FAST_SECONDS_PER_WORD = new float[G.instance.m_languageNames.Length];
 		for (int i = 0; i < G.instance.m_languageNames.Length; i++)
 		{
 			// Default rates for any locale that the alphabet and name checks below do not match.
-			Localization.SUBTITLE_SPEED_SLOW_WPS[i] = 0.44f;
-			Localization.SUBTITLE_SPEED_FAST_WPS[i] = 0.4f;
+			Localization.SUBTITLE_SLOW_SECONDS_PER_WORD[i] = 0.44f;
+			Localization.SUBTITLE_FAST_SECONDS_PER_WORD[i] = 0.4f;
 			switch (G.instance.m_languageAlphabets[i])
 			{
 			case Localization.ALPHABET.LATIN:
@@ -80,23 +80,23 @@ public static class Localization
 				string text = G.instance.m_languageNames[i].ToLower();
 				if (text == "french")
 				{
-					Localization.SUBTITLE_SPEED_SLOW_WPS[i] = 0.42f;
-					Localization.SUBTITLE_SPEED_FAST_WPS[i] = 0.38f;
+					Localization.SUBTITLE_SLOW_SECONDS_PER_WORD[i] = 0.42f;
+					Localization.SUBTITLE_FAST_SECONDS_PER_WORD[i] = 0.38f;
 				}
 				else if (text == "german")
 				{
-					Localization.SUBTITLE_SPEED_SLOW_WPS[i] = 0.46f;
-					Localization.SUBTITLE_SPEED_FAST_WPS[i] = 0.42f;
+					Localization.SUBTITLE_SLOW_SECONDS_PER_WORD[i] = 0.46f;
+					Localization.SUBTITLE_FAST_SECONDS_PER_WORD[i] = 0.42f;
 				}
 				break;
 			}
 			case Localization.ALPHABET.CYRILLIC:
-				Localization.SUBTITLE_SPEED_SLOW_WPS[i] = 0.5f;
-				Localization.SUBTITLE_SPEED_FAST_WPS[i] = 0.46f;
+				Localization.SUBTITLE_SLOW_SECONDS_PER_WORD[i] = 0.5f;
+				Localization.SUBTITLE_FAST_SECONDS_PER_WORD[i] = 0.46f;
 				break;
 			case Localization.ALPHABET.CJK:
-				Localization.SUBTITLE_SPEED_SLOW_WPS[i] = 0.42f;
-				Localization.SUBTITLE_SPEED_FAST_WPS[i] = 0.38f;
+				Localization.SUBTITLE_SLOW_SECONDS_PER_WORD[i] = 0.42f;
+				Localization.SUBTITLE_FAST_SECONDS_PER_WORD[i] = 0.38f;
 				break;
 			}
 		}
@@ -106,7 +106,7 @@ public static class Localization
 	/// Subtitle display time is word count times a per-locale rate. Ten words at the default slow
 	/// rate give 4.4; three words at the default fast rate give 1.2, which is raised to 2.
 	/// </summary>
-	public static float GetChatSpeedAmount(int wordCount)
+	public static float GetSubtitleDuration(int wordCount)
 	{
 		float seconds = 0f;
 		SUBTITLE chatSpeedOption = G.instance.m_subtitle;
@@ -115,10 +115,10 @@ public static class Localization
 		case SUBTITLE.SLOW:
 			// Needs LoadLocalizationTerms to have run first, since these arrays are created there
 			// and indexed by the current locale.
-			seconds = (float)wordCount * Localization.SUBTITLE_SPEED_SLOW_WPS[G.instance.m_yTextLanguage];
+			seconds = (float)wordCount * Localization.SUBTITLE_SLOW_SECONDS_PER_WORD[G.instance.m_textLanguage];
 			break;
 		case SUBTITLE.FAST:
-			seconds = (float)wordCount * Localization.SUBTITLE_SPEED_FAST_WPS[G.instance.m_yTextLanguage];
+			seconds = (float)wordCount * Localization.SUBTITLE_FAST_SECONDS_PER_WORD[G.instance.m_textLanguage];
 			break;
 		case SUBTITLE.MANUAL:
 			seconds = 0f;
@@ -241,9 +241,9 @@ public static class Localization
 
 	public static Term PHYSIC_PRE;
 
-	public static float[] SUBTITLE_SPEED_SLOW_WPS;
+	public static float[] SUBTITLE_SLOW_SECONDS_PER_WORD;
 
-	public static float[] SUBTITLE_SPEED_FAST_WPS;
+	public static float[] SUBTITLE_FAST_SECONDS_PER_WORD;
 
 	public enum ALPHABET
 	{

@@ -30,30 +30,30 @@ public class MenuDialog : Menu
 				}
 				// A hover change restarts the scroll. Only a choice wider than the camera width
 				// minus the 20 px margin gets a scroll index.
-				if (hoverIndex != this.m_fxIndex)
+				if (hoverIndex != this.m_scrollIndex)
 				{
-					this.m_fxTimer = 0f;
-					this.m_fxIndex = ((hoverWidth <= G.instance.m_rectCamera.width - 20) ? -1 : hoverIndex);
+					this.m_scrollOffset = 0f;
+					this.m_scrollIndex = ((hoverWidth <= G.instance.m_rectCamera.width - 20) ? -1 : hoverIndex);
 				}
-				if (this.m_fxIndex != -1)
+				if (this.m_scrollIndex != -1)
 				{
 					// Scroll speed scales with the font's line height relative to the screen
 					// height.
 					float scrollSpeed = G.instance.GetFont().m_scale * G.instance.GetFont().m_glyphHeight / G.instance.m_rectCamera.height * 2000f;
-					this.m_fxTimer += G.instance.m_deltaTime * scrollSpeed;
+					this.m_scrollOffset += G.instance.m_deltaTime * scrollSpeed;
 					// The scroll stops once the text's right end reaches the margin. For example,
 					// text 1000 wide on an 800-wide camera stops at 220.
 					float maxScroll = (float)(hoverWidth - (G.instance.m_rectCamera.width - 20));
-					if (this.m_fxTimer > maxScroll)
+					if (this.m_scrollOffset > maxScroll)
 					{
-						this.m_fxTimer = maxScroll;
+						this.m_scrollOffset = maxScroll;
 					}
 				}
 			}
-			else if (this.m_sayerGao != null && !this.m_sayerGao.IsSaying())
+			else if (this.m_sayer != null && !this.m_sayer.IsSaying())
 			{
 				this.Next(null, false, false);
-				this.m_fxIndex = -1;
+				this.m_scrollIndex = -1;
 			}
 		}
 		base.Update();
@@ -64,7 +64,7 @@ public class MenuDialog : Menu
 		this.Quit();
 		// Next compares this counter before and after a sentence callback to detect that Exit was
 		// called during it.
-		this.m_doneWithRopper = 0;
+		this.m_startCount = 0;
 	}
 
 	public void Quit()
@@ -73,19 +73,19 @@ public class MenuDialog : Menu
 		{
 			return;
 		}
-		if (this.m_sayerGao != null)
+		if (this.m_sayer != null)
 		{
-			this.m_sayerGao.Quit();
+			this.m_sayer.Quit();
 		}
 		this.m_dialog.m_onClose.Execute();
 		this.m_dialog = null;
-		this.m_sayerGao = null;
+		this.m_sayer = null;
 		this.m_sentence = null;
 		this.m_isPlayerChoicesActive = false;
 		this.m_isNoChoices = false;
-		this.m_fxIndex = -1;
-		this.m_fxTimer = 0f;
-		this.m_idleTimer = 0f;
+		this.m_scrollIndex = -1;
+		this.m_scrollOffset = 0f;
+		this.m_lastAdvanceTime = 0f;
 		this.m_sayerId = 0;
 		Scene activeScene = G.instance.GetCurrentScene();
 		if (activeScene != null)
@@ -109,7 +109,7 @@ public class MenuDialog : Menu
 		{
 			return;
 		}
-		this.m_idleTimer = G.instance.m_timeManual;
+		this.m_lastAdvanceTime = G.instance.m_timeManual;
 		if (!init)
 		{
 			this.m_sentence.m_visited = true;
@@ -124,9 +124,9 @@ public class MenuDialog : Menu
 		if (!init && this.m_sentence.m_onNextFunc != null)
 		{
 			// If the callback closes the dialog or calls Exit, this call stops here.
-			int doneWithRopper = this.m_doneWithRopper;
+			int startCount = this.m_startCount;
 			this.m_sentence.m_onNextFunc.Execute();
-			if (!this.IsOpen() || doneWithRopper != this.m_doneWithRopper)
+			if (!this.IsOpen() || startCount != this.m_startCount)
 			{
 				return;
 			}
@@ -193,8 +193,8 @@ public class MenuDialog : Menu
 		}
 		this.m_sentence = sentence;
 		this.m_isNoChoices = ((this.m_sentence != null) ? this.m_sentence.m_isNoChoices : false);
-		this.m_sayerGao = this.m_sentence.GetSayer();
-		if (this.m_sayerGao == null)
+		this.m_sayer = this.m_sentence.GetSayer();
+		if (this.m_sayer == null)
 		{
 			this.Quit();
 			return;
@@ -208,7 +208,7 @@ public class MenuDialog : Menu
 			this.m_isPlayerChoicesActive = false;
 			if (!this.m_sentence.m_doNotSay)
 			{
-				this.m_sayerId = this.m_sayerGao.Say(this.m_sentence, this.m_sayerId);
+				this.m_sayerId = this.m_sayer.Say(this.m_sentence, this.m_sayerId);
 				return;
 			}
 			this.Next(null, false, false);
@@ -238,8 +238,8 @@ public class MenuDialog : Menu
 								return;
 							}
 							this.m_sentence = this.m_sentence.m_parent.m_children[j + 1];
-							this.m_sayerGao = this.m_sentence.GetSayer();
-							if (this.m_sayerGao == null)
+							this.m_sayer = this.m_sentence.GetSayer();
+							if (this.m_sayer == null)
 							{
 								this.Quit();
 								return;
@@ -254,8 +254,8 @@ public class MenuDialog : Menu
 							return;
 						}
 						this.m_sentence = siblingSentence;
-						this.m_sayerGao = this.m_sentence.GetSayer();
-						if (this.m_sayerGao == null)
+						this.m_sayer = this.m_sentence.GetSayer();
+						if (this.m_sayer == null)
 						{
 							this.Quit();
 							return;
@@ -279,7 +279,7 @@ public class MenuDialog : Menu
 					return;
 				}
 				this.m_isPlayerChoicesActive = false;
-				this.m_sayerId = this.m_sayerGao.Say(this.m_sentence, this.m_sayerId);
+				this.m_sayerId = this.m_sayer.Say(this.m_sentence, this.m_sayerId);
 				return;
 			}
 			else
@@ -350,7 +350,7 @@ public class MenuDialog : Menu
 	{
 		float clickDelay = 0.5f;
 		// A click within 0.5 s of the last advance does nothing.
-		if (this.IsOpen() && G.instance.m_timeManual - this.m_idleTimer > clickDelay)
+		if (this.IsOpen() && G.instance.m_timeManual - this.m_lastAdvanceTime > clickDelay)
 		{
 			if (this.m_isPlayerChoicesActive)
 			{
@@ -363,7 +363,7 @@ public class MenuDialog : Menu
 						// The clicked alternative's index becomes the id passed on to Say.
 						this.m_sayerId = this.m_listChoiceRect[i].m_id;
 						this.Next(this.m_sentence.m_children[this.m_listChoiceRect[i].m_parentId], true, false);
-						this.m_fxIndex = -1;
+						this.m_scrollIndex = -1;
 						break;
 					}
 				}
@@ -396,10 +396,10 @@ public class MenuDialog : Menu
 					}
 				}
 			}
-			else if (this.m_sayerGao != null)
+			else if (this.m_sayer != null)
 			{
-				this.m_sayerGao.Quit();
-				this.m_fxIndex = -1;
+				this.m_sayer.Quit();
+				this.m_scrollIndex = -1;
 			}
 		}
 	}
@@ -411,14 +411,14 @@ public class MenuDialog : Menu
 			// The black backdrop starts 8 px above the top choice; with no choices it covers the
 			// whole screen.
 			int backTop = (this.m_listChoiceRect.Count == 0) ? 0 : (this.m_listChoiceRect[0].m_rectangle.y - 8);
-			G.m_graphicsDevice.Draw(G.m_blackTexture, new Rectangle(0, backTop, G.instance.m_rectCamera.width, G.instance.m_rectCamera.height - backTop), 1f);
+			G.m_graphicsDevice.Draw(G.m_blackMaterial, new Rectangle(0, backTop, G.instance.m_rectCamera.width, G.instance.m_rectCamera.height - backTop), 1f);
 			for (int i = 0; i < this.m_listChoiceRect.Count; i++)
 			{
 				if (this.m_sentence.m_children[this.m_listChoiceRect[i].m_parentId].m_isAvailable && this.m_sentence.m_children[this.m_listChoiceRect[i].m_parentId].m_isPlayerChoice)
 				{
 					Color colWrite = this.m_listChoiceRect[i].m_rectangle.Contains(G.instance.m_mouseX, G.instance.m_mouseY) ? G.instance.m_subtitlePhysicalBorderColorDialog : G.instance.m_subtitleTextColorDialog;
 					// Only the hovered overlong choice is shifted left by the scroll amount.
-					int scrollX = (i == this.m_fxIndex) ? ((int)this.m_fxTimer) : 0;
+					int scrollX = (i == this.m_scrollIndex) ? ((int)this.m_scrollOffset) : 0;
 					G.instance.GetFont().DrawText(this.m_listChoiceRect[i].m_text, this.m_listChoiceRect[i].m_rectangle.x - scrollX, this.m_listChoiceRect[i].m_rectangle.y, colWrite, false);
 				}
 			}
@@ -430,11 +430,11 @@ public class MenuDialog : Menu
 
 	private const int TEXT_OFFSET_Y = 20;
 
-	public int m_doneWithRopper;
+	public int m_startCount;
 
 	public Dialog m_dialog;
 
-	public SceneObj m_sayerGao;
+	public SceneObj m_sayer;
 
 	public Sentence m_sentence;
 
@@ -442,11 +442,11 @@ public class MenuDialog : Menu
 
 	public bool m_isNoChoices;
 
-	public int m_fxIndex;
+	public int m_scrollIndex;
 
-	public float m_fxTimer;
+	public float m_scrollOffset;
 
-	public float m_idleTimer;
+	public float m_lastAdvanceTime;
 
 	public int m_sayerId;
 

@@ -282,10 +282,10 @@ public class MenuGame : Menu
 		switch (option)
 		{
 			case OPTION_AUDIO_LANGUAGE:
-				game.m_youtubeLanguage = (game.m_youtubeLanguage + 1) % languages;
+				game.m_audioLanguage = (game.m_audioLanguage + 1) % languages;
 				break;
 			case OPTION_TEXT_LANGUAGE:
-				game.m_yTextLanguage = (game.m_yTextLanguage + 1) % languages;
+				game.m_textLanguage = (game.m_textLanguage + 1) % languages;
 				game.ReloadFonts();
 				break;
 			case OPTION_SUBTITLE:

@@ -200,7 +200,7 @@ public class Player
     /// </summary>
     public Obj PickInventoryObj(int xView, int yView)
     {
-        if (!G.instance.m_takeActions || !G.instance.m_rectCamera.Contains(xView, yView))
+        if (!G.instance.m_inventoryOpen || !G.instance.m_rectCamera.Contains(xView, yView))
             return null;
         int itemIndex = m_inventoryScroll;
         for (int slot = 0; slot < G.instance.m_rectInventoryLeftMax; ++slot)
@@ -228,8 +228,8 @@ public class Player
             return null;
         if (m_SceneObj.m_listSheets.Length == 0 || m_SceneObj.m_orientation >= m_SceneObj.m_listSheets.Length)
             return null;
-        Sheet obj = m_SceneObj.m_listSheets[m_SceneObj.m_orientation];
-        return obj == null ? (Router)null : obj.m_RouterObstacles2;
+        Sheet sheet = m_SceneObj.m_listSheets[m_SceneObj.m_orientation];
+        return sheet == null ? (Router)null : sheet.m_RouterObstacles2;
     }
 
     public void ClearPath()
@@ -320,7 +320,7 @@ public class Player
                 // m_includesStart set, the first two cells are not drawn.
                 int start = router.m_includesStart ? 4 : 0;
                 Color lineColor = new Color(0.0f, 0.5f, 1f);
-                G.m_blackTexture.color = new Color(1f, 1f, 1f);
+                G.m_blackMaterial.color = new Color(1f, 1f, 1f);
                 // Count - 2 keeps index + 3 in range.
                 for (int index = start; index < router.m_path.Count - 2; index += 2)
                 {
@@ -399,7 +399,7 @@ public class Player
                     }
                     i += 2;
                 }
-                UnityEngine.Material material = G.instance.m_backgroundDialogOptions == null ? G.m_blackTexture : G.instance.m_backgroundDialogOptions.m_material;
+                UnityEngine.Material material = G.instance.m_backgroundDialogOptions == null ? G.m_blackMaterial : G.instance.m_backgroundDialogOptions.m_material;
                 this.m_meshes[this.m_meshIndex].vertices = this.m_vertices;
                 this.m_meshes[this.m_meshIndex].uv = this.m_uvs;
                 this.m_meshes[this.m_meshIndex].triangles = this.m_triangles;
@@ -408,10 +408,10 @@ public class Player
                 // Alternates between the two meshes, so the next call never clears the one just
                 // passed to DrawMesh.
                 this.m_meshIndex = 1 - this.m_meshIndex;
-                G.m_blackTexture.color = new Color(0.0f, 0.0f, 0.0f);
+                G.m_blackMaterial.color = new Color(0.0f, 0.0f, 0.0f);
             }
         }
-        if (!G.instance.m_takeActions)
+        if (!G.instance.m_inventoryOpen)
             return;
         int itemIndex = m_inventoryScroll;
         int slot = 0;

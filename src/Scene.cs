@@ -552,7 +552,7 @@ public class Scene
 			return null;
 		}
 		// test if the coordinates are not on the interface
-		if( G.instance.m_takeActions && yView > m_rect.height - G.instance.m_costumeIconHeight ){
+		if( G.instance.m_inventoryOpen && yView > m_rect.height - G.instance.m_costumeIconHeight ){
 			return null;
 		}
 		
@@ -646,8 +646,8 @@ public class Scene
 		// Sub-object i is matched against frame rectangle i, so the frame must have at least as
 		// many rectangles as the object has sub-objects.
 		for( int i = 0; i < sceneObj.m_obj.m_subObjs.Length; i++ ){
-			if( xFrame >= frame.m_listFxRIndex[i].x && yFrame >= frame.m_listFxRIndex[i].y &&
-			    xFrame < frame.m_listFxRIndex[i].Right() && yFrame < frame.m_listFxRIndex[i].Bottom() )
+			if( xFrame >= frame.m_subObjRects[i].x && yFrame >= frame.m_subObjRects[i].y &&
+			    xFrame < frame.m_subObjRects[i].Right() && yFrame < frame.m_subObjRects[i].Bottom() )
 			{
 				return sceneObj.m_obj.m_subObjs[i];
 			}
@@ -664,7 +664,7 @@ public class Scene
 			return null;
 		}
 		// test if the coordinates are not on the interface
-		if( G.instance.m_takeActions && yView > m_rect.height - G.instance.m_costumeIconHeight ){
+		if( G.instance.m_inventoryOpen && yView > m_rect.height - G.instance.m_costumeIconHeight ){
 			return null;
 		}
 		
@@ -696,7 +696,7 @@ public class Scene
 			return null;
 		}
 		// test if the coordinates are not on the interface
-		if( G.instance.m_takeActions && yView > m_rect.height - G.instance.m_costumeIconHeight ){
+		if( G.instance.m_inventoryOpen && yView > m_rect.height - G.instance.m_costumeIconHeight ){
 			return null;
 		}
 		
@@ -932,13 +932,13 @@ public class Scene
 			int right = screen + m_rect.width/2;
 			// When the player's margin crosses the window edge, the camera moves by the overshoot;
 			// otherwise it stays at the column centre.
-			int frontier = x - m_fieldSize*16;
-			int behindier = x + m_fieldSize*16;
-			if( frontier < left ){
-				to = screen - ( left - frontier );
+			int marginLeft = x - m_fieldSize*16;
+			int marginRight = x + m_fieldSize*16;
+			if( marginLeft < left ){
+				to = screen - ( left - marginLeft );
 			}
-			else if( behindier > right ){
-				to = screen + ( behindier - right );
+			else if( marginRight > right ){
+				to = screen + ( marginRight - right );
 			}
 			else {
 				to = screen;
@@ -1205,9 +1205,9 @@ public class Scene
 				// factor keeps the camera slightly behind the player.
 				float hSpeed = Mathf.Abs( Mathf.Sin( player.m_SceneObj.m_angle ) );
 				float vSpeed = Mathf.Abs( Mathf.Cos( player.m_SceneObj.m_angle ) );
-				float decalage = hSpeed + vSpeed;
-				float rateH = hSpeed / decalage;
-				float rateV = vSpeed / decalage;
+				float speedSum = hSpeed + vSpeed;
+				float rateH = hSpeed / speedSum;
+				float rateV = vSpeed / speedSum;
 				float speed = ( player.m_SceneObj.m_speedX * rateH + player.m_SceneObj.m_speedY * rateV ) * player.m_SceneObj.m_scale;
 				speed *= 0.7f; // the value has been determined by testing
 				int to = ComputeFollowScroll( player.m_SceneObj.GetX(), true );
@@ -1321,7 +1321,7 @@ public class Scene
 					// the delay was queued; a goal that was stopped (-1) or restarted since then
 					// ignores the stale delay.
 					if( goal != null && goal.m_runId != -1 && goal.m_runId == actions[ i ].m_goalId ){
-						goal.RunFrom( actions[ i ].m_sectorId );
+						goal.RunFrom( actions[ i ].m_goalState );
 					}
 					break;
 				default:
@@ -1501,8 +1501,8 @@ public class Scene
 			int widthL = diff / 2;
 			int widthR = diff / 2 + diff % 2;
 			
-			G.m_graphicsDevice.Draw( G.m_blackTexture, new Rectangle( 0, 0, widthL, G.instance.m_rectCamera.height ), 1.0f );
-			G.m_graphicsDevice.Draw( G.m_blackTexture, new Rectangle( G.instance.m_rectCamera.width - widthR, 0, widthR, G.instance.m_rectCamera.height ), 1.0f );
+			G.m_graphicsDevice.Draw( G.m_blackMaterial, new Rectangle( 0, 0, widthL, G.instance.m_rectCamera.height ), 1.0f );
+			G.m_graphicsDevice.Draw( G.m_blackMaterial, new Rectangle( G.instance.m_rectCamera.width - widthR, 0, widthR, G.instance.m_rectCamera.height ), 1.0f );
 		}
 	}
 	
@@ -1541,7 +1541,7 @@ public class Delay
 	public string m_name;
 	
 	public int m_goalId = -1; // goal id
-	public int m_sectorId = -1; // sector id
+	public int m_goalState = -1;
 	
 	public Delay( int type, float duration, string name )
 	{

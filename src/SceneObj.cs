@@ -380,8 +380,8 @@ public class SceneObj
 			id = 0;
 		}
 		m_sayText = choices[id].Trim('\u0001');
-		m_sayTime = Localization.GetChatSpeedAmount(m_sayText.Split(new char[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries).Length);
-		List<string> voices = (sentence.m_voice == null) ? new List<string>() : sentence.m_voice.m_optionVerbVoices[G.instance.m_youtubeLanguage];
+		m_sayTime = Localization.GetSubtitleDuration(m_sayText.Split(new char[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries).Length);
+		List<string> voices = (sentence.m_voice == null) ? new List<string>() : sentence.m_voice.m_optionVerbVoices[G.instance.m_audioLanguage];
 		if (voices.Count > 0)
 		{
 			G.instance.PlayVoice(voices[id < voices.Count ? id : 0]);

@@ -1,6 +1,6 @@
 /// <summary>
 /// A named part of an object with its own word; its rectangle in each frame is the frame's
-/// m_listFxRIndex entry of the same index.
+/// m_subObjRects entry of the same index.
 /// </summary>
 public class SubObj
 {

@@ -9,7 +9,7 @@ public class Term
 
 	public string[] GetChoices()
 	{
-		return m_items[G.instance.m_yTextLanguage].Split('|');
+		return m_items[G.instance.m_textLanguage].Split('|');
 	}
 
 	public string GetText()

@@ -32,7 +32,7 @@ public class DialogTests
 			return "closed";
 		if (dialog.m_isPlayerChoicesActive)
 			return "[" + string.Join("|", dialog.m_listChoiceRect.Select(r => r.m_text)) + "]";
-		SceneObj sayer = dialog.m_sayerGao;
+		SceneObj sayer = dialog.m_sayer;
 		return (sayer.m_sayText == string.Empty) ? string.Empty : ((sayer.m_obj == null) ? "top" : sayer.m_obj.m_uid) + ": " + sayer.m_sayText;
 	}
 

@@ -95,7 +95,7 @@ public class GameWriter
 	public int m_version = 1, m_renderMode, m_agkRam, m_width = 640, m_height = 360, m_ratioMode;
 	public string m_title = "", m_defaultLanguage = "", m_versionScenario = "";
 	public int[] m_highResVersion; // null, or major, minor, patch
-	public bool m_url, m_key0to4, m_gameOverEnabled, m_dpiAware, m_qualityAll, m_agk, m_autoLanguage, m_forceLatin, m_useShaderColor, m_forceFrameRateSync,
+	public bool m_url, m_key0to4, m_gameOverEnabled, m_dpiAware, m_qualityAll, m_agk, m_autoLanguage, m_shuffleChoices, m_useShaderColor, m_forceFrameRateSync,
 		m_autoNewgame, m_rectInventoryLeft, m_costumeEnabled, m_dialogEnabled = true, m_dialogEndEnabled = true, m_dialogBackSkip, m_dialogBackEnabled, m_pauseEnabled, m_imperium;
 	public List<(string name, int alphabet)> m_languages = new List<(string, int)>();
 	public string[][] m_localization = new string[LOCALIZATION_TERMS][];
@@ -211,7 +211,7 @@ public class GameWriter
 		I(m_width); I(m_height); Y(m_ratioMode);
 		Font(m_fontLatin); Font(m_fontCyrillic);
 		foreach (byte[] c in m_colors) Color(c);
-		B(m_forceLatin); B(m_useShaderColor); B(m_forceFrameRateSync); S(m_versionScenario); B(m_autoNewgame); B(m_rectInventoryLeft); B(m_costumeEnabled);
+		B(m_shuffleChoices); B(m_useShaderColor); B(m_forceFrameRateSync); S(m_versionScenario); B(m_autoNewgame); B(m_rectInventoryLeft); B(m_costumeEnabled);
 		B(m_dialogEnabled); B(m_dialogEndEnabled); B(m_dialogBackSkip); B(m_dialogBackEnabled); B(m_pauseEnabled);
 		Y(m_newgames.Count);
 		foreach (NewGame n in m_newgames)

@@ -137,7 +137,7 @@ public class InputTests
 			player.m_inventory.Add(new Obj { m_uid = "item" + i });
 		}
 		Click(game, game.m_rectInventory[game.m_rectInventory.Length - 1]);
-		Assert.True(game.m_takeActions);
+		Assert.True(game.m_inventoryOpen);
 		TestGame.Frames(game, 1);
 		Assert.Contains(Graphics.log, l => l.Contains("64x128") && l.Contains("rect=96,254,96,96"));
 		for (int i = 0; i < 3; i++)
@@ -159,11 +159,11 @@ public class InputTests
 		Obj key = game.GetObj("obj_key");
 		game.GetCurrentPlayer().AddItem(key);
 		game.UpdateInventory(new[] { "player1", "player2" });
-		game.m_takeActions = true;
+		game.m_inventoryOpen = true;
 		Click(game, game.m_rectInventory[1]);
-		Assert.Same(key, game.m_subtitleForceText);
+		Assert.Same(key, game.m_selectedItem);
 		Click(game, game.m_rectInventory[1]);
-		Assert.Null(game.m_subtitleForceText);
+		Assert.Null(game.m_selectedItem);
 		Click(game, game.m_rectInventory[game.m_rectInventoryLeftMax + 2]);
 		Assert.Equal(2, game.m_player);
 	}
@@ -177,12 +177,12 @@ public class InputTests
 		game.UpdateInventory(new[] { "player1", "player2" });
 		Rectangle exit = game.m_rectInventory[game.m_rectInventory.Length - 1];
 		Click(game, exit);
-		Assert.True(game.m_takeActions);
+		Assert.True(game.m_inventoryOpen);
 		TestGame.Frames(game, 1);
 		Click(game, 20, 300); // off the bar's slots
 		Assert.Equal(1, game.m_player);
 		Click(game, exit);
-		Assert.False(game.m_takeActions);
+		Assert.False(game.m_inventoryOpen);
 	}
 
 	[Fact]
@@ -228,11 +228,11 @@ public class InputTests
 		game = StartIn("scene1");
 		Obj key = game.GetObj("obj_key");
 		game.GetCurrentPlayer().AddItem(key);
-		game.m_subtitleForceText = key;
+		game.m_selectedItem = key;
 		Click(game, 500, 260); // key with door plays box 2 and takes the key
 		RunUntil(game, () => game.IsBoxPlayed(2));
 		Assert.True(game.IsBoxPlayed(2));
-		Assert.Null(game.m_subtitleForceText);
+		Assert.Null(game.m_selectedItem);
 		Assert.False(game.GetCurrentPlayer().HasItem(key));
 	}
 

@@ -52,7 +52,7 @@ public class MenuTests : IDisposable
 		{
 			Click(game, option);
 		}
-		Assert.Equal(new[] { 1, 1 }, new[] { game.m_youtubeLanguage, game.m_yTextLanguage });
+		Assert.Equal(new[] { 1, 1 }, new[] { game.m_audioLanguage, game.m_textLanguage });
 		Assert.Equal(SUBTITLE.MANUAL, game.m_subtitle);
 		Assert.Equal(new[] { 9, 9, 9, 5, 3 }, new[] { game.m_sound, game.m_voice, game.m_song, game.m_font, game.m_costumeIconScale });
 		Assert.Equal(0.9f, game.m_songPlaying.m_source.volume, 3);
@@ -70,7 +70,7 @@ public class MenuTests : IDisposable
 		new GameObject("camera").AddComponent<Main>().Start();
 		Game again = G.instance;
 		Assert.NotSame(game, again);
-		Assert.Equal(new[] { 1, 1 }, new[] { again.m_youtubeLanguage, again.m_yTextLanguage });
+		Assert.Equal(new[] { 1, 1 }, new[] { again.m_audioLanguage, again.m_textLanguage });
 		Assert.Equal(SUBTITLE.MANUAL, again.m_subtitle);
 		Assert.Equal(new[] { 9, 9, 9, 5, 3 }, new[] { again.m_sound, again.m_voice, again.m_song, again.m_font, again.m_costumeIconScale });
 		Assert.Equal(QUALITY.LOW, again.m_quality);

@@ -76,7 +76,7 @@ public class SoundTests
 		Assert.Equal("Long ago...", Assert.Single(player.GetCurrentTexts()).m_text);
 		TestGame.Frames(game, 51);
 		Assert.Equal("the door was locked.", Assert.Single(player.GetCurrentTexts()).m_text);
-		game.m_yTextLanguage = 1;
+		game.m_textLanguage = 1;
 		Assert.Equal("la porte était fermée.", Assert.Single(player.GetCurrentTexts()).m_text);
 		TestGame.Frames(game, 48);
 		Assert.True(player.IsPlaying());

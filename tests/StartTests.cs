@@ -10,7 +10,7 @@ public class StartTests
 		Game game = TestGame.Start();
 		Assert.Equal("Sample", game.m_title);
 		Assert.Equal(new[] { "english", "french" }, game.m_languageNames);
-		Assert.Equal(0, game.m_yTextLanguage);
+		Assert.Equal(0, game.m_textLanguage);
 		Assert.Equal(2, game.m_scenes.Length);
 		Assert.Equal(5, game.m_objs.Length);
 		Assert.Single(game.m_dialogs);
