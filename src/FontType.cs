@@ -200,7 +200,7 @@ public class FontType
 				}
 			}
 		}
-		return new Point((int)((float)width * GetScale()), (int)((float)height * GetScale()));
+		return new Point((int)(width * GetScale()), (int)(height * GetScale()));
 	}
 
 	public void DrawText(string text, int x, int y, Color color, bool drawBack = false)
@@ -213,12 +213,12 @@ public class FontType
 	public void DrawText(Color color, ref string[] lines, ref Point[] positions, bool drawBack = false)
 	{
 		float aspect = G.m_ratioViewport;
-		float screenWidth = (float)G.instance.m_rectCamera.width;
-		float screenHeight = (float)G.instance.m_rectCamera.height;
-		float glyphHeight = (float)m_glyphHeight * GetScale() / screenHeight * 2f;
-		float spaceWidth = (float)m_spaceWidth * GetScale() / screenWidth * 2f * aspect;
-		float glyphSpacing = (float)m_glyphSpacing * GetScale() / screenWidth * 2f * aspect;
-		float spacePixels = (float)m_spaceWidth * GetScale();
+		float screenWidth = G.instance.m_rectCamera.width;
+		float screenHeight = G.instance.m_rectCamera.height;
+		float glyphHeight = m_glyphHeight * GetScale() / screenHeight * 2f;
+		float spaceWidth = m_spaceWidth * GetScale() / screenWidth * 2f * aspect;
+		float glyphSpacing = m_glyphSpacing * GetScale() / screenWidth * 2f * aspect;
+		float spacePixels = m_spaceWidth * GetScale();
 		int glyphCount = 0;
 		for (int i = 0; i < lines.Length; i++) {
 			for (int j = 0; j < lines[i].Length; j++) {
@@ -243,12 +243,12 @@ public class FontType
 		int line = 0;
 		int glyph = 0;
 		for (; line < lines.Length; line++) {
-			float pixelX = (float)positions[line].x;
+			float pixelX = positions[line].x;
 			// Pixels map to clip space in [-1, 1] with x scaled by aspect; for example x = 480 on
 			// a 960-wide screen gives 0. y is negated when vertices are written, so screen y grows
 			// downward.
-			float x = ((float)positions[line].x / screenWidth * 2f - 1f) * aspect;
-			float y = (float)positions[line].y / screenHeight * 2f - 1f;
+			float x = (positions[line].x / screenWidth * 2f - 1f) * aspect;
+			float y = positions[line].y / screenHeight * 2f - 1f;
 			for (int i = 0; i < lines[line].Length; i++) {
 				if (lines[line][i] == ' ' || lines[line][i] == '\u0001') {
 					pixelX += spacePixels;
@@ -262,7 +262,7 @@ public class FontType
 						pixelX += spacePixels;
 						x += spaceWidth;
 					} else {
-						float glyphWidth = (float)m_rects[index].width * GetScale() / screenWidth * 2f;
+						float glyphWidth = m_rects[index].width * GetScale() / screenWidth * 2f;
 						glyphWidth *= aspect;
 						m_vertices[vertex].z = 0f;
 						m_vertices[vertex + 1].z = 0f;
@@ -278,14 +278,14 @@ public class FontType
 						m_vertices[vertex + 3].y = -(y + glyphHeight);
 						// UVs are glyph pixel positions divided by m_textureDim, with v flipped
 						// because texture v grows upward; x = 64 on a 256 texture gives u = 0.25.
-						m_uvs[vertex].x = (float)m_rects[index].x / (float)m_textureDim;
-						m_uvs[vertex].y = 1f - (float)m_rects[index].y / (float)m_textureDim;
-						m_uvs[vertex + 1].x = (float)m_rects[index].Right() / (float)m_textureDim;
-						m_uvs[vertex + 1].y = 1f - (float)m_rects[index].y / (float)m_textureDim;
-						m_uvs[vertex + 2].x = (float)m_rects[index].Right() / (float)m_textureDim;
-						m_uvs[vertex + 2].y = 1f - (float)m_rects[index].Bottom() / (float)m_textureDim;
-						m_uvs[vertex + 3].x = (float)m_rects[index].x / (float)m_textureDim;
-						m_uvs[vertex + 3].y = 1f - (float)m_rects[index].Bottom() / (float)m_textureDim;
+						m_uvs[vertex].x = m_rects[index].x / (float)m_textureDim;
+						m_uvs[vertex].y = 1f - m_rects[index].y / (float)m_textureDim;
+						m_uvs[vertex + 1].x = m_rects[index].Right() / (float)m_textureDim;
+						m_uvs[vertex + 1].y = 1f - m_rects[index].y / (float)m_textureDim;
+						m_uvs[vertex + 2].x = m_rects[index].Right() / (float)m_textureDim;
+						m_uvs[vertex + 2].y = 1f - m_rects[index].Bottom() / (float)m_textureDim;
+						m_uvs[vertex + 3].x = m_rects[index].x / (float)m_textureDim;
+						m_uvs[vertex + 3].y = 1f - m_rects[index].Bottom() / (float)m_textureDim;
 						// Two triangles per glyph, (0,1,2) and (2,3,0), share the quad's four
 						// corners.
 						m_triangles[triangle] = vertex;
@@ -296,7 +296,7 @@ public class FontType
 						m_triangles[triangle + 5] = vertex;
 						// pixelX tracks the line end in screen pixels for the backing box; unlike
 						// x, it leaves out the extra m_glyphSpacing.
-						pixelX += (float)m_rects[index].width * GetScale();
+						pixelX += m_rects[index].width * GetScale();
 						x += glyphWidth;
 						x += glyphSpacing;
 						glyph++;
@@ -316,7 +316,7 @@ public class FontType
 			// found above.
 			int left = positions[0].x - 4;
 			int top = positions[0].y - 2;
-			int bottom = positions[positions.Length - 1].y + (int)((float)m_glyphHeight * GetScale());
+			int bottom = positions[positions.Length - 1].y + (int)(m_glyphHeight * GetScale());
 			Rectangle back = new Rectangle(left, top, (int)maxWidth - left + 4, bottom - top + 2);
 			G.m_textBack.color = new Color(0f, 0f, 0f, 0.5f);
 			G.m_graphicsDevice.Draw(G.m_textBack, back, 1f);

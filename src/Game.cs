@@ -269,17 +269,15 @@ public class Game
 		m_songBase = new Sound(Sound.TYPE.MUSIC);
 		m_songBase.m_loop = true;
 
-		// Slot order must match the SHADER enum, because GetShader casts the enum straight to an
-		// index.
 		m_shaders = new Shader[8];
-		m_shaders[0] = Shader.Find("AGE/AlphaPre");
-		m_shaders[1] = Shader.Find("AGE/AlphaPost");
-		m_shaders[2] = Shader.Find("AGE/ColorFilter");
-		m_shaders[3] = Shader.Find("AGE/Fade");
-		m_shaders[4] = Shader.Find("AGE/Grayscale");
-		m_shaders[5] = Shader.Find("AGE/Opaque");
-		m_shaders[6] = Shader.Find("AGE/Text");
-		m_shaders[7] = Shader.Find("AGE/BlendSoftLight");
+		m_shaders[(int)SHADER.ALPHA_PRE] = Shader.Find("AGE/AlphaPre");
+		m_shaders[(int)SHADER.ALPHA_POST] = Shader.Find("AGE/AlphaPost");
+		m_shaders[(int)SHADER.COLOR_FILTER] = Shader.Find("AGE/ColorFilter");
+		m_shaders[(int)SHADER.FADE] = Shader.Find("AGE/Fade");
+		m_shaders[(int)SHADER.GRAYSCALE] = Shader.Find("AGE/Grayscale");
+		m_shaders[(int)SHADER.OPAQUE] = Shader.Find("AGE/Opaque");
+		m_shaders[(int)SHADER.TEXT] = Shader.Find("AGE/Text");
+		m_shaders[(int)SHADER.BLEND_SOFT_LIGHT] = Shader.Find("AGE/BlendSoftLight");
 	}
 
 	/// <summary>
@@ -2872,7 +2870,7 @@ public class Game
 			}
 		}
 
-		if (sceneObj.m_lock != null && sceneObj.m_lock.m_type == 2)
+		if (sceneObj.m_lock != null && sceneObj.m_lock.m_type == Delay.GOAL)
 		{
 			return false;
 		}

@@ -115,10 +115,10 @@ public static class Localization
 		case SUBTITLE.SLOW:
 			// Needs LoadLocalizationTerms to have run first, since these arrays are created there
 			// and indexed by the current locale.
-			seconds = (float)wordCount * Localization.SUBTITLE_SLOW_SECONDS_PER_WORD[G.instance.m_textLanguage];
+			seconds = wordCount * Localization.SUBTITLE_SLOW_SECONDS_PER_WORD[G.instance.m_textLanguage];
 			break;
 		case SUBTITLE.FAST:
-			seconds = (float)wordCount * Localization.SUBTITLE_FAST_SECONDS_PER_WORD[G.instance.m_textLanguage];
+			seconds = wordCount * Localization.SUBTITLE_FAST_SECONDS_PER_WORD[G.instance.m_textLanguage];
 			break;
 		case SUBTITLE.MANUAL:
 			seconds = 0f;

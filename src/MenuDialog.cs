@@ -33,7 +33,7 @@ public class MenuDialog : Menu
 				if (hoverIndex != this.m_scrollIndex)
 				{
 					this.m_scrollOffset = 0f;
-					this.m_scrollIndex = ((hoverWidth <= G.instance.m_rectCamera.width - 20) ? -1 : hoverIndex);
+					this.m_scrollIndex = ((hoverWidth <= G.instance.m_rectCamera.width - TEXT_OFFSET_X) ? -1 : hoverIndex);
 				}
 				if (this.m_scrollIndex != -1)
 				{
@@ -43,7 +43,7 @@ public class MenuDialog : Menu
 					this.m_scrollOffset += G.instance.m_deltaTime * scrollSpeed;
 					// The scroll stops once the text's right end reaches the margin. For example,
 					// text 1000 wide on an 800-wide camera stops at 220.
-					float maxScroll = (float)(hoverWidth - (G.instance.m_rectCamera.width - 20));
+					float maxScroll = hoverWidth - (G.instance.m_rectCamera.width - TEXT_OFFSET_X);
 					if (this.m_scrollOffset > maxScroll)
 					{
 						this.m_scrollOffset = maxScroll;
@@ -311,7 +311,7 @@ public class MenuDialog : Menu
 		{
 			return;
 		}
-		int rowBottom = G.instance.m_rectCamera.Bottom() - 20;
+		int rowBottom = G.instance.m_rectCamera.Bottom() - TEXT_OFFSET_Y;
 		for (int i = this.m_sentence.m_children.Length - 1; i >= 0; i--)
 		{
 			if (this.m_sentence.m_children[i].m_isAvailable && this.m_sentence.m_children[i].m_isPlayerChoice)
@@ -333,7 +333,7 @@ public class MenuDialog : Menu
 					choiceRectangle.m_size = G.instance.GetFont().GetTextSize(choiceRectangle.m_text);
 					choiceRectangle.m_rectangle.width = choiceRectangle.m_size.x;
 					choiceRectangle.m_rectangle.height = choiceRectangle.m_size.y;
-					choiceRectangle.m_rectangle.x = 20;
+					choiceRectangle.m_rectangle.x = TEXT_OFFSET_X;
 					choiceRectangle.m_rectangle.y = rowBottom - choiceRectangle.m_rectangle.height;
 					this.m_listChoiceRect.Insert(0, choiceRectangle);
 					rowBottom = choiceRectangle.m_rectangle.y;

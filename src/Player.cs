@@ -229,7 +229,7 @@ public class Player
         if (m_SceneObj.m_listSheets.Length == 0 || m_SceneObj.m_orientation >= m_SceneObj.m_listSheets.Length)
             return null;
         Sheet sheet = m_SceneObj.m_listSheets[m_SceneObj.m_orientation];
-        return sheet == null ? (Router)null : sheet.m_RouterObstacles2;
+        return sheet == null ? null : sheet.m_RouterObstacles2;
     }
 
     public void ClearPath()
@@ -403,7 +403,7 @@ public class Player
                 this.m_meshes[this.m_meshIndex].vertices = this.m_vertices;
                 this.m_meshes[this.m_meshIndex].uv = this.m_uvs;
                 this.m_meshes[this.m_meshIndex].triangles = this.m_triangles;
-                if ((UnityEngine.Object)this.m_meshes[this.m_meshIndex] != (UnityEngine.Object)null)
+                if (this.m_meshes[this.m_meshIndex] != null)
                     G.m_graphicsDevice.DrawMesh(this.m_meshes[this.m_meshIndex], material);
                 // Alternates between the two meshes, so the next call never clears the one just
                 // passed to DrawMesh.
@@ -418,7 +418,7 @@ public class Player
         for (; slot < G.instance.m_rectInventoryLeftMax && itemIndex < m_inventory.Count; ++slot)
         {
             Obj obj = m_inventory[itemIndex];
-            if (obj != null && obj.m_sprite != null && (UnityEngine.Object)obj.m_sprite.m_material != (UnityEngine.Object)null)
+            if (obj != null && obj.m_sprite != null && obj.m_sprite.m_material != null)
                 G.m_graphicsDevice.Draw(obj.m_sprite.m_material, G.instance.m_rectInventory[slot + 1], 1f);
             ++itemIndex;
         }
@@ -430,7 +430,7 @@ public class Player
             Player player = G.instance.m_itemPlayers[playerIndex];
             if (player != this)
             {
-                if (player != null && player.m_icon != null && (UnityEngine.Object)player.m_icon.m_material != (UnityEngine.Object)null)
+                if (player != null && player.m_icon != null && player.m_icon.m_material != null)
                     G.m_graphicsDevice.Draw(player.m_icon.m_material, G.instance.m_rectInventory[portraitSlot], 1f);
                 ++portraitSlot;
             }

@@ -1400,7 +1400,7 @@ public class Scene
 		// Only objects with m_blendingMode NORMAL that are not m_colliderEnabled are drawn here,
 		// under the masks; the others come from m_underMaskObjects or m_overlayObjects.
 		foreach( SceneObj sceneObj in m_sortedObjects ){
-			if( sceneObj.m_blendingMode == 0 && !sceneObj.m_colliderEnabled ){
+			if( sceneObj.m_blendingMode == BLENDMODE.NORMAL && !sceneObj.m_colliderEnabled ){
 				sceneObj.Draw();
 			}
 		}
