@@ -545,8 +545,7 @@ public class Game
 		if (G.IsStandalone() && m_resolution != -1)
 		{
 			// Entries have the form "width*height", as built in Init.
-			string text = m_resolutions[m_resolution];
-			string[] array = text.Split(new char[] { '*' });
+			string[] array = m_resolutions[m_resolution].Split(new char[] { '*' });
 			resX = int.Parse(array[0]);
 			resY = int.Parse(array[1]);
 			if (!atStart)
@@ -1119,8 +1118,8 @@ public class Game
 	{
 		UserEvent userEvent = new UserEvent();
 		userEvent.m_type = asset.ReadByte();
-		userEvent.m_param1 = (asset.ReadString());
-		userEvent.m_param2 = (asset.ReadString());
+		userEvent.m_param1 = asset.ReadString();
+		userEvent.m_param2 = asset.ReadString();
 		userEvent.m_actions.Read(asset);
 		return userEvent;
 	}
@@ -1416,8 +1415,8 @@ public class Game
 							sheetInAction.m_mapCellByCellName.Add(cell.m_uid, cell);
 						}
 
-						cell.m_cellTakable = (asset.ReadByte() == 0) ? false : true;
-						cell.m_cellPathable = (asset.ReadByte() == 0) ? false : true;
+						cell.m_cellTakable = asset.ReadByte() != 0;
+						cell.m_cellPathable = asset.ReadByte() != 0;
 
 						cell.m_cellObstacleForColor = asset.ReadString();
 						cell.m_opacity = asset.ReadInt() / 100.0f;
@@ -3917,8 +3916,7 @@ public class Game
 	{
 		if (Camera.main != null)
 		{
-			RenderTexture rtShaderVerbs = G.GetRenderTexture();
-			G.SetRenderTarget(rtShaderVerbs);
+			G.SetRenderTarget(G.GetRenderTexture());
 
 			Draw();
 
@@ -4471,8 +4469,7 @@ public class Game
 			}
 
 			// Copy game to texture
-			RenderTexture texGame = G.GetRenderTexture();
-			RenderTexture rtShaker = G.SetRenderTarget(texGame);
+			RenderTexture rtShaker = G.SetRenderTarget(G.GetRenderTexture());
 
 			// Capture game view
 			G.ClearScreen();
@@ -4537,4 +4534,4 @@ public class Game
 		// after the pause key check.
 		m_pause = pause;
 	}
-};
+}

@@ -1131,8 +1131,7 @@ public class Scene
 		// Zoom eases toward the player's zoom by 0.05 per time unit only while the player is
 		// moving and a target is set; otherwise it snaps.
 		if( m_targetZoom != 0f && player.m_smooth ){
-			float max = 0.05f;
-			float speed = max * G.instance.m_deltaTime;
+			float speed = 0.05f * G.instance.m_deltaTime;
 			m_targetZoom = zoom;
 			if( Mathf.Abs( m_targetZoom - m_zoom ) < 0.0001f ){
 				m_zoom = m_targetZoom;
@@ -1366,7 +1365,7 @@ public class Scene
 		// Far backgrounds are drawn from index 1 down to 0, so layer 1 is the farthest and layer 0
 		// is drawn over it.
 		for( int i = 1; i >= 0; i-- ){
-			if( m_farBacks[i] != null && m_farBacks[i].IsVisible() == true ){
+			if( m_farBacks[i] != null && m_farBacks[i].IsVisible() ){
 				Rectangle rcFar = rc;
 				rcFar.height = m_rect.height;
 				// Layer width keeps the image aspect ratio at the room height. Example: a 2000x500
@@ -1393,7 +1392,7 @@ public class Scene
 		}
 		
 		rc.x = left - m_scroll;
-		if( m_back.IsVisible() == true && !IsOutOfRoom( rc.x, rc.width ) ){
+		if( m_back.IsVisible() && !IsOutOfRoom( rc.x, rc.width ) ){
 			G.m_graphicsDevice.Draw( m_back, rc, m_currentBackFx );
 		}
 		
@@ -1410,7 +1409,7 @@ public class Scene
 		
 		// Masks are drawn from index 3 down to 0, so mask 0 ends up on top.
 		for( int i = 3; i >= 0; i-- ){
-			if( m_masks[i] != null && m_masks[i].IsVisible() == true ){
+			if( m_masks[i] != null && m_masks[i].IsVisible() ){
 				float alpha = m_maskAlphas[i];
 				// A non-zero fade direction advances the fade each frame; a positive one fades in
 				// and a negative one fades out. A fade-out that reaches 0 also hides the mask, so
@@ -1470,8 +1469,7 @@ public class Scene
 		
 		// test zoom
 		if( m_zoom != 1.0f ){
-			RenderTexture renderTarget = G.GetRenderTexture();
-			RenderTexture frame = G.SetRenderTarget( renderTarget );
+			RenderTexture frame = G.SetRenderTarget( G.GetRenderTexture() );
 			G.m_quadRender.mainTexture = frame;
 			
 			G.m_graphicsDevice.Draw( G.m_quadRender, m_rcZoom, 1.0f );
@@ -1482,8 +1480,7 @@ public class Scene
 		
 		// effect
 		if( m_currentPostFx != null ){
-			RenderTexture renderTarget = G.GetRenderTexture();
-			RenderTexture frame = G.SetRenderTarget( renderTarget );
+			RenderTexture frame = G.SetRenderTarget( G.GetRenderTexture() );
 			G.ClearScreen();
 			
 			G.m_graphicsDevice.DrawEffect( frame, m_currentPostFx );
