@@ -52,12 +52,12 @@ public class FontType
 		m_textMaterial.mainTexture = m_texture;
 		int offset = 0;
 		TextAsset data = (TextAsset)Resources.Load("Texts/font", typeof(TextAsset));
-		m_textureDim = G.ReadIntAt(data.bytes, ref offset);
-		m_glyphHeight = G.ReadByteAt(data.bytes, ref offset);
-		m_spaceWidth = G.ReadByteAt(data.bytes, ref offset);
+		m_textureDim = G.ReadInt(data.bytes, ref offset);
+		m_glyphHeight = G.ReadByte(data.bytes, ref offset);
+		m_spaceWidth = G.ReadByte(data.bytes, ref offset);
 		m_glyphSpacing = 0;
-		m_rectCount = G.ReadByteAt(data.bytes, ref offset);
-		m_chars = G.ReadStringAt(data.bytes, ref offset);
+		m_rectCount = G.ReadByte(data.bytes, ref offset);
+		m_chars = G.ReadString(data.bytes, ref offset);
 		// Two bytes after the glyph string are skipped to reach the rectangle table.
 		offset += 2;
 		for (int i = 0; i < m_chars.Length; i++) {
@@ -68,10 +68,10 @@ public class FontType
 		m_rects = new Rectangle[m_rectCount];
 		for (int i = 0; i < m_rectCount; i++) {
 			m_rects[i] = default (Rectangle);
-			m_rects[i].x = G.ReadIntAt(data.bytes, ref offset);
-			m_rects[i].y = G.ReadIntAt(data.bytes, ref offset);
-			m_rects[i].width = G.ReadIntAt(data.bytes, ref offset);
-			m_rects[i].height = G.ReadIntAt(data.bytes, ref offset);
+			m_rects[i].x = G.ReadInt(data.bytes, ref offset);
+			m_rects[i].y = G.ReadInt(data.bytes, ref offset);
+			m_rects[i].width = G.ReadInt(data.bytes, ref offset);
+			m_rects[i].height = G.ReadInt(data.bytes, ref offset);
 		}
 		for (int i = 0; i < 2; i++) {
 			m_meshes[i] = new Mesh();

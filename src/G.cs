@@ -213,21 +213,21 @@ public static class G
 		return Encoding.UTF8.GetString(bytes);
 	}
 
-	public static int ReadByteAt(byte[] data, ref int offset)
+	public static int ReadByte(byte[] data, ref int offset)
 	{
 		return data[offset++];
 	}
 
-	public static int ReadIntAt(byte[] data, ref int offset)
+	public static int ReadInt(byte[] data, ref int offset)
 	{
 		int value = BitConverter.ToInt32(data, offset);
 		offset += 4;
 		return value;
 	}
 
-	public static string ReadStringAt(byte[] data, ref int offset)
+	public static string ReadString(byte[] data, ref int offset)
 	{
-		int length = ReadIntAt(data, ref offset);
+		int length = ReadInt(data, ref offset);
 		string value = Encoding.UTF8.GetString(data, offset, length);
 		offset += length;
 		return value;
