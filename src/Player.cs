@@ -176,8 +176,8 @@ public class Player
     }
 
     /// <summary>
-    /// Clamps m_inventoryScroll so the last page is full. With 5 slots and 8 items, freeSlots is -3 and an
-    /// offset of 6 becomes 3. When all items fit, the offset is 0.
+    /// Clamps m_inventoryScroll so the last page is full. With 5 slots and 8 items, freeSlots is -3
+    /// and an offset of 6 becomes 3. When all items fit, the offset is 0.
     /// </summary>
     public void ClampInventoryScroll()
     {

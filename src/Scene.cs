@@ -804,7 +804,8 @@ public class Scene
 		while( right - left > 0 ){
 			int middle = ( left + right ) / 2;
 			int value;
-			// Objects with m_colliderEnabled sort as depth 100000, so they stay after every normal object.
+			// Objects with m_colliderEnabled sort as depth 100000, so they stay after every normal
+			// object.
 			if( m_sortedObjects[middle].m_colliderEnabled ){
 				value = 100000;
 			}

@@ -193,8 +193,9 @@ public class SampleGame
 		File.WriteAllText(Path.Combine(root, FILES[2]), "Sepia\r\nNight");
 		File.WriteAllBytes(Path.Combine(root, FILES[3]), Png(16, 16, true));
 		File.WriteAllBytes(Path.Combine(root, FILES[4]), Png(128, 128, true));
-		// The debug font (FontType.LoadFromResources): Int texture dim, Byte glyph height, Byte space width, Byte
-		// rect count, Int byte length + UTF-8 glyphs, 2 skipped bytes, then 4 Ints per rect.
+		// The debug font (FontType.LoadFromResources): Int texture dim, Byte glyph height, Byte
+		// space width, Byte rect count, Int byte length + UTF-8 glyphs, 2 skipped bytes, then 4
+		// Ints per rect.
 		MemoryStream font = new MemoryStream();
 		BinaryWriter w = new BinaryWriter(font);
 		w.Write(128); w.Write((byte)16); w.Write((byte)6); w.Write((byte)LATIN.Length);
